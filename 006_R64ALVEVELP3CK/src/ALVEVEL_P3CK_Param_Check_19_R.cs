@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+
+namespace R64_ALVEVEL_P3CK
+{
+    /// <summary>
+    /// A list of per-command rows for check 19, filled by AddElements.
+    /// </summary>
+    public class ALVEVEL_P3CK_Param_Check_19_R : System.Collections.Generic.List<ListParamProverka_Check_19>
+    {
+        public bool Isbinding
+        {
+            get;
+            set;
+        } // Isbinding
+
+        public ALVEVEL_P3CK_Param_Check_19_R()
+            : base()
+        {
+            Isbinding = false;
+        }
+
+        public void AddElements(int[] CommandFreq, int maxel=32)
+        {
+            // j starts at 1, so CommandFreq[0] is never read; a null or short array gives rows
+            // with a blank frequency. With maxel above 255 the byte counter wraps and the loop
+            // never ends.
+            for (byte j = 1; j <= maxel; j++)
+            {
+                if ((CommandFreq != null) && (CommandFreq.Length > j) && (CommandFreq[j] > 0))
+                    this.Add(new ListParamProverka_Check_19(j, String.Format("Команда {0}", j), true, CommandFreq[j].ToString(), " ", " "));
+                else
+                    this.Add(new ListParamProverka_Check_19(j, String.Format("Команда {0}", j), true, " ", " ", " "));
+            }
+        } // AddElements
+
+    } // ALVEVEL_P3CK_Param_Check_19_R
+}

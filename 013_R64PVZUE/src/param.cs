@@ -1,0 +1,12 @@
+namespace R64_PVZU_E
+{
+    /// <summary>
+    /// Holds no state or members.
+    /// </summary>
+    public class param
+    {
+        public param()
+        {
+        }
+    }
+}
