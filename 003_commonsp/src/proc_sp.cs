@@ -190,7 +190,7 @@ namespace common_sp
                                             curPos += 2;
                                             //cmpare value
                                             //вычленяем "искомую" строку параметра
-                                            int cPos = stIn.IndexOf("%>");
+                                            int cPos = stIn.IndexOf("%>", curPos);
                                             if (cPos != -1)
                                             {
                                                 // Worked for "<%P1-2_F2%>" at the start of a line:
@@ -570,7 +570,7 @@ namespace common_sp
                                             curPos += 2;
                                             //cmpare value
                                             //вычленяем "искомую" строку параметра
-                                            int cPos = stIn.IndexOf("%>");
+                                            int cPos = stIn.IndexOf("%>", curPos);
                                             if (cPos != -1)
                                             {
                                                 // For "<%P1-2_F2%>" at line start: check "1",
@@ -896,21 +896,21 @@ namespace common_sp
                             else
                             {
                                 //
-                                Microsoft.Office.Interop.Word.Application wordApp = null;
+                                dynamic wordApp = null;
                                 try
                                 {
-                                    // The COM object is created from its class id and cast to the
-                                    // Word interop type. Any failure while starting Word or
+                                    // The COM object is created from its class id and driven by
+                                    // late binding. Any failure while starting Word or
                                     // opening the file is swallowed and nothing opens.
-                                    wordApp = (Microsoft.Office.Interop.Word.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("000209FF-0000-0000-C000-000000000046")));
+                                    wordApp = Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("000209FF-0000-0000-C000-000000000046")));
 
-                                    Microsoft.Office.Interop.Word.Documents wordDocs = wordApp.Documents;
+                                    dynamic wordDocs = wordApp.Documents;
 
                                     object fileName = fullPathFilenameDest_store;
                                     // Type.Missing leaves every optional Open argument after the
                                     // file name at Word's default.
                                     object falseObj = System.Type.Missing;
-                                    Microsoft.Office.Interop.Word.Document wordDoc = wordDocs.Open(ref fileName,		//FileName
+                                    dynamic wordDoc = wordDocs.Open(ref fileName,		//FileName
                                                                                 ref falseObj, ref falseObj, ref falseObj, ref falseObj,
                                                                                 ref falseObj, ref falseObj, ref falseObj, ref falseObj,
                                                                                 ref falseObj, ref falseObj, ref falseObj, ref falseObj,

@@ -1077,11 +1077,11 @@ namespace DrvRetHF64
                                             work[1] = 9;
                                             work[2] = unchecked((byte)(nPac++));
                                             Array.Copy(data, 0, work, 3, data.Length);
-                                            work[16] = 0;
-                                            work[17] = 0;
+                                            work[23] = 0;
+                                            work[24] = 0;
                                             ushort adwCrc = proc.GetChecksum(work);
-                                            work[16] = unchecked((byte)(((short)adwCrc).LoByte()));
-                                            work[17] = unchecked((byte)(((short)adwCrc).HiByte()));
+                                            work[23] = unchecked((byte)(((short)adwCrc).LoByte()));
+                                            work[24] = unchecked((byte)(((short)adwCrc).HiByte()));
                                             _sdWork.dataSend = work;
                                             byte[] io_buffer;
                                             // This case marks Gen2 on only after a successful

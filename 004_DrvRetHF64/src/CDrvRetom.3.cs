@@ -6,10 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Threading;
-using DrvRetHF64.HF64;
 using proc_func_const;
-using proc_func_const.colors;
-using proc_func_const.data;
 
 #endregion
 

@@ -7,7 +7,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Windows.Threading;
-using DrvCommon;
 using proc_func_const;
 
 namespace DrvRetHF64

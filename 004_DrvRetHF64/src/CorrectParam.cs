@@ -8,6 +8,16 @@ namespace DrvRetHF64
 public class CorrectParam
 {
     /// <summary>
+    /// Commands of the driver's measurement messages (121 ADC1, 180 ADC2, 190 discrete inputs).
+    /// </summary>
+    public enum Commands : uint
+    {
+        RECEIVE_DATA = 35,                  // СКЗ напряжения/тока
+        RECEIVE_STATE_OUTER_INTR = 44,      // состояние дискретных входов
+        RECEIVE_DATA_ADC2_IIR__ = 72,       // частота
+    }
+
+    /// <summary>
     /// For an iPribor other than 80 or 20, or a wParam not handled below, iPredel is left as it is
     /// and false is returned. A NaN amplitude fails every comparison, so it never changes the
     /// range. This has the same steps as CalcPredelAuto; only the Uвч and iPribor 20 limits are

@@ -177,7 +177,7 @@ namespace DrvRetHF64
             Boolean b3PredelFlag =false;
             // Without a parent, range 3 is always treated as Hi.
             if (parent != null )
-                b3PredelFlag = ((RetomHF64_Parameters)parent).ChecADC1_3Predel();
+                b3PredelFlag = ((RetomHF64_Parameters)parent).ChecADC1_3Predel(null);
 
             // Throws InvalidOperationException if bPredel_Tek is null.
             byte bPredel = ParamADC.bPredel_Tek.Value;

@@ -11,10 +11,8 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.Xml;
 using common_proc.Controls;
-using DrvRetHF64.Windows;
 using proc_func_const;
 using Proc2Ddll;
-using DrvRetHF64.CommonTable;
 
 namespace DrvRetHF64
 {
@@ -434,7 +432,7 @@ namespace DrvRetHF64
             }
             // Filters on WinRetHF64's local-command channel. Command 100 clears the no-link flag,
             // 101 sets it, and any other command is ignored.
-            if (message == WinRetHF64.WM_LOCAL_COMAND)
+            if (message == WindowPribor.WM_LOCAL_COMAND)
             {
                 if (command == 100)
                 {
@@ -666,7 +664,7 @@ namespace DrvRetHF64
         private void win_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Fires on both show and hide, passing the window as parameter.
-            SendMsg(WinRetHF64.WM_LOCAL_COMAND, 106, sender);
+            SendMsg(WindowPribor.WM_LOCAL_COMAND, 106, sender);
         }
 
         #endregion Повторная проверка Ретома
@@ -1131,7 +1129,7 @@ namespace DrvRetHF64
                     // BeginInvoke on Dispatcher.CurrentDispatcher queues the log on the calling
                     // thread's dispatcher. It is sent only after this method returns, and only if
                     // that thread runs a dispatcher loop.
-                    SendMsg(WinRetHF64.WM_LOCAL_COMAND, 1, "СТАРТ измерителя");
+                    SendMsg(WindowPribor.WM_LOCAL_COMAND, 1, "СТАРТ измерителя");
                 }));
             //---
             UInt32 timeCollection = 4;
@@ -1345,7 +1343,7 @@ namespace DrvRetHF64
                         // thread.
                         Dispatcher.CurrentDispatcher.Invoke(new Action(() =>
                         {
-                            SendMsg(WinRetHF64.WM_LOCAL_COMAND, 1, String.Format("АЦП1 INIT был {0} установливаем предел {1}", stPredel_Old, stPredel));
+                            SendMsg(WindowPribor.WM_LOCAL_COMAND, 1, String.Format("АЦП1 INIT был {0} установливаем предел {1}", stPredel_Old, stPredel));
                         }));
                     }
                 }
@@ -1665,7 +1663,7 @@ namespace DrvRetHF64
                         string stPibor = ip.ADC2.ParamADC.GetNamePribor();
                         Dispatcher.CurrentDispatcher.Invoke(new Action(() =>
                         {
-                            SendMsg(WinRetHF64.WM_LOCAL_COMAND, 1, String.Format("АЦП2 INIT {2} был {0} установливаем предел {1}", stPredel_Old, stPredel, stPibor));
+                            SendMsg(WindowPribor.WM_LOCAL_COMAND, 1, String.Format("АЦП2 INIT {2} был {0} установливаем предел {1}", stPredel_Old, stPredel, stPibor));
                         }));
                     }
                 }
@@ -1710,7 +1708,7 @@ namespace DrvRetHF64
                         else
                             bSost = (byte)proc.ClearBit(bSost, RT_BIT.BIT_1);
                         SendMsg(ReceiveData.T4_OUT, (Int64)Proc86dllLib.COM4.SET_K, bSost);
-                        SendMsg(WinRetHF64.WM_LOCAL_COMAND, 1, String.Format("K1 {0} {1} p{2}", boOn, bSost, bSost_Old));
+                        SendMsg(WindowPribor.WM_LOCAL_COMAND, 1, String.Format("K1 {0} {1} p{2}", boOn, bSost, bSost_Old));
                         boTriggerIn = true;
                     }
                 }
@@ -1759,7 +1757,7 @@ namespace DrvRetHF64
             {
                 Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
                 {
-                    SendMsg(WinRetHF64.WM_LOCAL_COMAND, 1, "СТАРТ опроса цифр вх СП");
+                    SendMsg(WindowPribor.WM_LOCAL_COMAND, 1, "СТАРТ опроса цифр вх СП");
                 }));
                 // Passes 200 as a UInt32. The start log is queued before the command, and the stop
                 // log after it.
@@ -1770,7 +1768,7 @@ namespace DrvRetHF64
                 SendMsg(ReceiveData.T4_IN, (Int64)Proc86dllLib.COM4.STOP_AUTO_READ);
                 Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
                 {
-                    SendMsg(WinRetHF64.WM_LOCAL_COMAND, 1, "СТОП  опроса цифр вх СП");
+                    SendMsg(WindowPribor.WM_LOCAL_COMAND, 1, "СТОП  опроса цифр вх СП");
                 }));
             }
         }

@@ -15,7 +15,7 @@ namespace DrvRetHF64
         private object parent;
 
         /// <summary>
-        /// parent must be an SyrefenHF64_Parameters, because correction code casts it to that type.
+        /// parent must be an RetomHF64_Parameters, because correction code casts it to that type.
         /// </summary>
         public _ADC2_(object obj)
             : this()
@@ -275,9 +275,9 @@ namespace DrvRetHF64
             // stay false.
             if (parent != null)
             {
-                haveHF_3_Predel = ((SyrefenHF64_Parameters)parent).ChecADC2_3Predel_Uнч(null);
-                haveHF_2_Predel = ((SyrefenHF64_Parameters)parent).ChecADC2_2Predel_Uвч(null);
-                ((SyrefenHF64_Parameters)parent).ChecADC1_3Predel(null);
+                haveHF_3_Predel = ((RetomHF64_Parameters)parent).ChecADC2_3Predel_Uнч(null);
+                haveHF_2_Predel = ((RetomHF64_Parameters)parent).ChecADC2_2Predel_Uвч(null);
+                ((RetomHF64_Parameters)parent).ChecADC1_3Predel(null);
             }
 
             switch (Pribor)
@@ -447,17 +447,17 @@ namespace DrvRetHF64
             {
                 // With no parent, or with an empty or missing table, the cast or indexing throws.
                 // The catch then returns ERROR_CORRECT and leaves dParam unchanged.
-                PARAMETRS_GEN1 pg1 = ((SyrefenHF64_Parameters)parent).Gen1.ParamGen;
-                double freq = (double)((SyrefenHF64_Parameters)parent).Gen1.ParamGen.dFreq1.Value;
+                PARAMETRS_Generator1 pg1 = ((RetomHF64_Parameters)parent).Gen1.ParamGen;
+                double freq = (double)((RetomHF64_Parameters)parent).Gen1.ParamGen.dFreq1.Value;
 
 
                 // In Imit mode or with the generator off, a fixed 250001 replaces the set
                 // frequency.
-                if (((SyrefenHF64_Parameters)parent).Gen1.ParamGen.bRegim == (byte)syrefen_const.Reg_GEN.Imit)
+                if (((RetomHF64_Parameters)parent).Gen1.ParamGen.bRegim == (byte)syrefen_const.Reg_GEN.Imit)
                 {
                     freq = 250001;
                 }
-                if (((SyrefenHF64_Parameters)parent).Gen1.ParamGen.bOn.Value == false)
+                if (((RetomHF64_Parameters)parent).Gen1.ParamGen.bOn.Value == false)
                 {
                     freq = 250001;
                 }
@@ -465,9 +465,9 @@ namespace DrvRetHF64
 
                 // Uses the set range bPredel, not the current bPredel_Tek that CorrectParametr
                 // uses.
-                byte predel = ((SyrefenHF64_Parameters)parent).ADC2.ParamADC.bPredel.Value;
+                byte predel = ((RetomHF64_Parameters)parent).ADC2.ParamADC.bPredel.Value;
                 // Hardware without the second high-frequency range always takes the Hi table.
-                if (((SyrefenHF64_Parameters)parent).ChecADC2_2Predel_Uвч(null) == false)
+                if (((RetomHF64_Parameters)parent).ChecADC2_2Predel_Uвч(null) == false)
                 {
                     predel = (byte)syrefen_const.diap.Diap_hi;
                 }

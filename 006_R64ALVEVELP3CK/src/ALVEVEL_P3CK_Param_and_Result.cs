@@ -58,6 +58,7 @@ namespace R64_ALVEVEL_P3CK
             this.Add(new ListParamProverka(19, 150, 0));
             this.Add(new ListParamProverka(36, 100, 0));
             this.Add(new ListParamProverka(37, 100, 0)); 
+            this.Add(new ListParamProverka(0xE6, 40, 2));
         }
 
         /// <summary>

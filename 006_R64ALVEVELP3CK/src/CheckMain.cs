@@ -26,6 +26,11 @@ namespace R64_ALVEVEL_P3CK
         public double Fв = Double.MinValue;
 
         public int[] CommandFreq2 = null;
+        /// <summary>
+        /// Тип поста (0-3: команда двумя частотами f1/f2) и знак сдвига команд от Fнес
+        /// </summary>
+        public int TypePost = 0;
+        public int byPlusMinus = 1;
 
         /// <summary>
         /// Код проверки протокола 

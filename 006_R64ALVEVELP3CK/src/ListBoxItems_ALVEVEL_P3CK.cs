@@ -27,8 +27,7 @@ namespace R64_ALVEVEL_P3CK
             Add(new ListBoxItemSP("Осмотр, проверка механической части", "no", 0x01, 0));
             Add(new ListBoxItemSP("Проверка сопротивления изоляции приемопередатчика", "no", 0x02, 0));
             // These numbers are written in hex. 0xE6 is 230, 0x30 is 48, 0x24 is 36, 0x25 is 37,
-            // 0x0009 is 9 and 0x000B is 11. 0xE6 has no matching case in the window switch, so
-            // double-clicking it opens nothing.
+            // 0x0009 is 9 and 0x000B is 11. 0xE6 opens check_21 (output power).
             Add(new ListBoxItemSP("Проверка выходной мощности приемопередатчика", "no", 0xE6, 0));
             Add(new ListBoxItemSP("Измерение входного сопротивления приемопередатчика", "no", 0x0009, 0));
             Add(new ListBoxItemSP("Проверка чувствительности приемопередатчика", "no", 0x000B, 0));

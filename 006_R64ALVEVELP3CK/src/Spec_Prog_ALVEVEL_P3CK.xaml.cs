@@ -525,8 +525,8 @@ namespace R64_ALVEVEL_P3CK
                 }
 
                 // Mostly the window class number is the check number plus 1. Check 9 uses
-                // check_10_new and check 15 also gets the number and the driver through its
-                // constructor. An unlisted number opens nothing.
+                // check_10_new and check 0xE6 (output power) uses check_21. An unlisted number
+                // opens nothing.
                 switch (num)
                 {
                     case 0: //внешний осмотр
@@ -538,29 +538,14 @@ namespace R64_ALVEVEL_P3CK
                     case 2:
                         win = new check_03(mediator) {NumProverka = 2};
                         break;
-                    case 4:
-                        win = new check_05(mediator) {drv = drv, NumProverka = 4};
-                        break;
-                    case 5:
-                        win = new check_06(mediator) {drv = drv, NumProverka = 5};
+                    case 0xE6: //проверка выходной мощности
+                        win = new check_21(mediator) {drv = drv, NumProverka = 0xE6};
                         break;
                     case 9:
                         win = new check_10_new(mediator) {drv = drv, NumProverka = 9};
                         break;
-                    case 10: //проверка входного сопротивления
-                        win = new check_11(mediator) {drv = drv, NumProverka = 10};
-                        break;
                     case 11: //проверка чувствительности
                         win = new check_12(mediator) {drv = drv, NumProverka = 11};
-                        break;
-                    case 14:
-                        win = new check_15(mediator) { drv = drv, NumProverka = 14 };
-                        break;
-                    case 25:
-                        win = new check_26(mediator) { drv = drv, NumProverka = 25 };
-                        break;
-                    case 15:
-                        win = new check_16(mediator, 15, drv) { drv = drv, NumProverka = 15 };
                         break;
                     case 16:
                         win = new check_17(mediator) { drv = drv, NumProverka = 16 };

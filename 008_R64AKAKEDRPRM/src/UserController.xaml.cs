@@ -11,9 +11,6 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using DrvRetHF64;
 
-using OxyPlot;
-using OxyPlot.Series;
-using OxyPlot.Wpf;
 using proc_func_const;
 using common_sp;
 
@@ -535,11 +532,6 @@ namespace R64_AKA_KEDR_PRM
                         CheckWinPribor = new R64_AKA_KEDR_PRM.check_05(mediator) {drv = drv, NumProverka = 4};
                         break;
                     }
-                    case 5:
-                    {
-                        CheckWinPribor = new R64_AKA_KEDR_PRM.check_06(mediator) {drv = drv, NumProverka = 5};
-                        break;
-                    }
                     case 9:
                     {
                         CheckWinPribor = new R64_AKA_KEDR_PRM.check_10_new(mediator) {drv = drv, NumProverka = 9};
@@ -558,11 +550,6 @@ namespace R64_AKA_KEDR_PRM
                     case 15:
                     {
                         CheckWinPribor = new check_16(mediator) {drv = drv, NumProverka = 15};
-                        break;
-                    }
-                    case 14:
-                    {
-                        CheckWinPribor = new check_15(mediator) {drv = drv, NumProverka = 14};
                         break;
                     }
 

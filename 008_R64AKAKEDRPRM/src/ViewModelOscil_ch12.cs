@@ -113,35 +113,38 @@ namespace R64_AKA_KEDR_PRM
         {
             // This spectrum model is built but never assigned to ModelOscil_ch12, and only tmpO is
             // exposed.
-            PlotModel m = new PlotModel(" ", "Спектр сигнала");
-            m.Axes.Add(new LinearAxis(AxisPosition.Left, Double.NaN, Double.NaN)
+            PlotModel m = new PlotModel { Title = " ", Subtitle = "Спектр сигнала" };
+            m.Axes.Add(new LinearAxis
             {
+                Position = AxisPosition.Left,
                 MinimumPadding = 0.1,
                 MaximumPadding = 0.1,
                 MajorGridlineStyle = LineStyle.Solid,
                 Title = "дБ"
             });
-            m.Axes.Add(new LinearAxis(AxisPosition.Bottom, Double.NaN, Double.NaN)
+            m.Axes.Add(new LinearAxis
             {
+                Position = AxisPosition.Bottom,
                 MinimumPadding = 0.05,
                 MaximumPadding = 0.05,
                 MajorGridlineStyle = LineStyle.Solid,
                 Title = "Гц"
             });
-            var series_1 = new LineSeries("спектр");
-            var series_2 = new LineSeries("") { Smooth = true };
-            var series_3 = new LineSeries("") { Smooth = true };
-            var series_4 = new LineSeries("") { Smooth = true };
-            var series_5 = new LineSeries("") { Smooth = true };
+            var series_1 = new LineSeries { Title = "спектр" };
+            var series_2 = new LineSeries { Title = "", InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline };
+            var series_3 = new LineSeries { Title = "", InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline };
+            var series_4 = new LineSeries { Title = "", InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline };
+            var series_5 = new LineSeries { Title = "", InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline };
 
             // The signal plot. The vertical axis is fixed to ±7 V and time starts at 0 ms.
-            PlotModel tmpO = new PlotModel("   ", "сигнал с блока 'ВЧ'");
-            var series_a = new LineSeries("Вход АЦП 1");
+            PlotModel tmpO = new PlotModel { Title = "   ", Subtitle = "сигнал с блока 'ВЧ'" };
+            var series_a = new LineSeries { Title = "Вход АЦП 1" };
 
             // Axis order matters: the cursor handlers read the vertical axis as Axes[0] and the
             // time axis as Axes[1].
-            tmpO.Axes.Add(new LinearAxis(AxisPosition.Left, Double.NaN, Double.NaN)
+            tmpO.Axes.Add(new LinearAxis
             {
+                Position = AxisPosition.Left,
                 MinimumPadding = 0.05,
                 MaximumPadding = 0.05,
                 MajorGridlineStyle = LineStyle.Solid,
@@ -149,12 +152,12 @@ namespace R64_AKA_KEDR_PRM
                 Maximum = 7.0,
                 Title = "В"
             });
-            tmpO.Axes.Add(new LinearAxis(AxisPosition.Bottom, Double.NaN, Double.NaN)
+            tmpO.Axes.Add(new LinearAxis
             {
+                Position = AxisPosition.Bottom,
                 MinimumPadding = 0.001,
                 MaximumPadding = 0.01,
                 MajorGridlineStyle = LineStyle.Solid,
-                Maximum = Double.NaN,
                 Minimum = 0.0,
                 Title = "мс"
             });
@@ -174,7 +177,7 @@ namespace R64_AKA_KEDR_PRM
                 Y = 0.0,
                 Color = OxyColors.Red,
                 TextOrientation = AnnotationTextOrientation.AlongLine,
-                TextPosition = 0.0
+                TextLinePosition = 0.0
             };
             //
             // Обработчик события.
@@ -301,7 +304,7 @@ namespace R64_AKA_KEDR_PRM
                 X = 0.0,
                 Color = OxyColors.Red,
                 TextOrientation = AnnotationTextOrientation.AlongLine,
-                TextPosition = 0.0
+                TextLinePosition = 0.0
             };
             //
             // Обработчик события.
@@ -362,7 +365,7 @@ namespace R64_AKA_KEDR_PRM
                 TextVerticalAlignment = VerticalTextAlign.Top,
                 X = 0.0,
                 TextOrientation = AnnotationTextOrientation.AlongLine,
-                TextPosition = 1.0
+                TextLinePosition = 1.0
             };
             //
             // Обработчик события.

@@ -223,7 +223,7 @@ namespace R64_AKA_KEDR_PRM
               try
               {
                 foreach (LineSeries pl in mm.ModelOscil_ch12.Series.Select(t => (LineSeries)t))
-                  pl.Smooth = true;
+                  pl.InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline;
               }
               catch (Exception) { }
     }

@@ -151,7 +151,7 @@ namespace R64_AKA_KEDR_PRM
                 {
                     foreach (var pl in mm.ModelOscil_ch12.Series.Select(t => t as LineSeries))
                     {
-                        pl.Smooth = true;
+                        pl.InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline;
                     }
                 }
                 catch (Exception)
@@ -815,7 +815,7 @@ namespace R64_AKA_KEDR_PRM
                 // Enter is replayed as Tab so focus leaves the box and the TwoWay binding commits
                 // Uout before SetFU sends it.
                 KeyEventArgs _e = new System.Windows.Input.KeyEventArgs(e.KeyboardDevice, e.InputSource, e.Timestamp, Key.Tab);
-                _e.RoutedEvent = UIElement.KeyDownEvent;
+                _e.RoutedEvent = System.Windows.UIElement.KeyDownEvent;
                 System.Windows.Input.InputManager.Current.ProcessInput(_e);
                 SetFU();
             }
@@ -828,7 +828,7 @@ namespace R64_AKA_KEDR_PRM
             {
                 e.Handled = true;
                 KeyEventArgs _e = new System.Windows.Input.KeyEventArgs(e.KeyboardDevice, e.InputSource, e.Timestamp, Key.Tab);
-                _e.RoutedEvent = UIElement.KeyDownEvent;
+                _e.RoutedEvent = System.Windows.UIElement.KeyDownEvent;
                 System.Windows.Input.InputManager.Current.ProcessInput(_e);
                 SetFU();
             }

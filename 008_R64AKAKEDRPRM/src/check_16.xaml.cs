@@ -186,8 +186,9 @@ namespace R64_AKA_KEDR_PRM
                     }
                     // Third axis for the Uвч curve in the lower 48 % of the plot; axis 0 takes the
                     // upper part from 52 %, leaving a gap between them.
-                    var yAxis = new LinearAxis(AxisPosition.Left, double.NaN, double.NaN)
+                    var yAxis = new LinearAxis
                     {
+                        Position = AxisPosition.Left,
                         MinimumPadding = 0.05,
                         MaximumPadding = 0.05,
                         MajorGridlineStyle = LineStyle.Solid,
@@ -1833,7 +1834,7 @@ namespace R64_AKA_KEDR_PRM
                     if (ls.Points.Count > 0 && oxypGraph_AFC.AssertAxes())
                     {
                         ParamPoints = new ObservableCollection<Point>();
-                        foreach (IDataPoint p in ls.Points)
+                        foreach (DataPoint p in ls.Points)
                         {
                             ParamPoints.Add(new Point(p.X, p.Y));
                         }
@@ -1845,7 +1846,7 @@ namespace R64_AKA_KEDR_PRM
                     if (ls.Points.Count > 0 && oxypGraph_AFC.AssertAxes())
                     {
                         ParamPoints2 = new ObservableCollection<Point>();
-                        foreach (IDataPoint p in ls.Points)
+                        foreach (DataPoint p in ls.Points)
                         {
                             ParamPoints2.Add(new Point(p.X, p.Y));
                         }

@@ -18,7 +18,7 @@ using OxyPlot;
 
 namespace R64_ANKA_AVPA_PRM
 {
-    public partial class check_32 : DrvRetHF64.CheckMain
+    public partial class check_32 : CheckMain
     {
         byte bNumberActiveGraph = 1;
         private const double iCountPoints = 15;

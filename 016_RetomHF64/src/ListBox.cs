@@ -103,6 +103,7 @@ namespace RetomHF64
             this.Add(new ListBoxItemRetomHF("УПК-Ц ПРМ", "upkc_prm"));
             this.Add(new ListBoxItemRetomHF("УПК-Ц ПРД", "upkc_prd"));
             this.Add(new ListBoxItemRetomHF("ПВЗЛ", "pvzl"));                   
+            this.Add(new ListBoxItemRetomHF("АВАНТ Р3СК", "alvevel_p3ck"));
         }
     }
     public class StringCollection : ObservableCollection<string>

@@ -105,6 +105,9 @@ namespace RetomHF64
             Loaded += IndexWindow_Loaded;
 
             #region базовые параметры
+            // A double tap opens the selected program only when these events have a subscriber.
+            DoubleTouchDown += delegate { };
+            DoubleTouchDownSpec += delegate { };
             Closing += MainWindow_Closing;
             Activated += (MainWindow_Activated);
             Deactivated += (MainWindow_Deactivated);
@@ -841,7 +844,6 @@ namespace RetomHF64
         /// </summary>
         private void ServiceThread_Manual_Work(object sender, DoWorkEventArgs e)
         {
-            ItemCollection it = SlideShow.ItemsSource as ItemCollection;
             this.Dispatcher.Invoke((Action)(() =>
             {
                 string s1 = "no";
@@ -1082,7 +1084,6 @@ namespace RetomHF64
 
         private void ServiceThread_Spec_Work(object sender, DoWorkEventArgs e)
         {
-            ItemCollection it = SlideShow.ItemsSource as ItemCollection;
              this.Dispatcher.Invoke((Action)(() =>
                     {
                          string s1 = "no";
@@ -1155,7 +1156,6 @@ namespace RetomHF64
 
         private void ServiceThread_AutoProv_Work(object sender, DoWorkEventArgs e)
         {
-            ItemCollection it = SlideShow.ItemsSource as ItemCollection;
             this.Dispatcher.Invoke((Action)(() =>
             {
                 string s1 = "no";

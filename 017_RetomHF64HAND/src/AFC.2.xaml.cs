@@ -11,7 +11,6 @@ using proc_func_const;
 using OxyPlot;
 using Microsoft.Win32;
 using System.IO;
-using Fourier;
 
 namespace RetomHF64_HAND
 {
@@ -796,10 +795,10 @@ namespace RetomHF64_HAND
         {
             if (mm != null && mm.ModelAFC_New != null && mm.ModelAFC_New.Annotations != null && mm.ModelAFC_New.Annotations.Count > 0)
             {
-                ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[(int)ViewModelAFC_New.Graphics_Axis.Y]).Y = dH1;
+                ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[(int)ViewModelAFC_New.Graphics_Axis.Y]).Y = dH1;
                 mm.ModelAFC_New.Annotations[(int)ViewModelAFC_New.Graphics_Axis.Y].Text = 
                     string.Format("H1 {0}",
-                    ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[(int)ViewModelAFC_New.Graphics_Axis.Y]).Y.ToString(
+                    ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[(int)ViewModelAFC_New.Graphics_Axis.Y]).Y.ToString(
                     string.Format("0.00 {0}", mm.ModelAFC_New.Axes[(int)ViewModelAFC_New.Graphics_Axis.Y].Title)));
                 OnAnnotation(null, null);
                 OnMoveLine(null, null);

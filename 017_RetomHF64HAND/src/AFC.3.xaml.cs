@@ -133,15 +133,15 @@ namespace RetomHF64_HAND
                         if (mm.ModelAFC_New.Annotations != null && mm.ModelAFC_New.Annotations.Count > 0)
                         {
                             if (mm.ModelAFC_New.Annotations.Count > 0)
-                                textWritter.WriteAttributeString("Marker_Horizontal_1", ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y.ToString(Ci));
+                                textWritter.WriteAttributeString("Marker_Horizontal_1", ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y.ToString(Ci));
                             if (mm.ModelAFC_New.Annotations.Count > 1)
-                                textWritter.WriteAttributeString("Marker_Horizontal_2", ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[1]).Y.ToString(Ci));
+                                textWritter.WriteAttributeString("Marker_Horizontal_2", ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[1]).Y.ToString(Ci));
                             if (mm.ModelAFC_New.Annotations.Count > 2)
-                                textWritter.WriteAttributeString("Marker_Vertical_1", ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X.ToString(Ci));
+                                textWritter.WriteAttributeString("Marker_Vertical_1", ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X.ToString(Ci));
                             if (mm.ModelAFC_New.Annotations.Count > 3)
-                                textWritter.WriteAttributeString("Marker_Vertical_2", ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[3]).X.ToString(Ci));
+                                textWritter.WriteAttributeString("Marker_Vertical_2", ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[3]).X.ToString(Ci));
                             if (mm.ModelAFC_New.Annotations.Count > 6)
-                                textWritter.WriteAttributeString("Marker_Vertical_3", ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[4]).X.ToString(Ci));
+                                textWritter.WriteAttributeString("Marker_Vertical_3", ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[4]).X.ToString(Ci));
                         }
 
                         // Count_Graph is the series count, while the loop below runs over
@@ -399,20 +399,20 @@ namespace RetomHF64_HAND
                                 if (double.TryParse(reader.GetAttribute("Marker_Horizontal_1"), NumberStyles.Number, Ci, out dTemp) &&
                                     mm != null && mm.ModelAFC_New != null && mm.ModelAFC_New.Annotations != null && mm.ModelAFC_New.Annotations.Count > 0)
                                 {
-                                    ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y = dTemp;
+                                    ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y = dTemp;
                                     // The axis title is placed after the number in the custom
                                     // format. For example, Y = -3.5 with the title "dB" gives "H1
                                     // -3.50 dB".
                                     mm.ModelAFC_New.Annotations[0].Text = string.Format("H1 {0}",
-                                        ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
+                                        ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
                                     OnMoveLine(null, null);
                                 }
                                 if (double.TryParse(reader.GetAttribute("Marker_Horizontal_2"), NumberStyles.Number, Ci, out dTemp) &&
                                     mm != null && mm.ModelAFC_New != null && mm.ModelAFC_New.Annotations != null && mm.ModelAFC_New.Annotations.Count > 1)
                                 {
-                                    ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[1]).Y = dTemp;
+                                    ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[1]).Y = dTemp;
                                     mm.ModelAFC_New.Annotations[1].Text = string.Format("H2 {0}",
-                                        ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[1]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
+                                        ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[1]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
                                     OnMoveLine(null, null);
                                 }
                                 int.TryParse(reader.GetAttribute("Count_Graph"), NumberStyles.Integer, Ci, out iTemp);
@@ -450,7 +450,7 @@ namespace RetomHF64_HAND
                                             oMeas.Clear();
                                         if (mm != null && mm.ModelAFC_New != null && mm.ModelAFC_New.Series != null && mm.ModelAFC_New.Series.Count > igraph)
                                         {
-                                            OxyPlot.LineSeries oSer = (OxyPlot.LineSeries)mm.ModelAFC_New.Series[igraph];
+                                            OxyPlot.Series.LineSeries oSer = (OxyPlot.Series.LineSeries)mm.ModelAFC_New.Series[igraph];
                                             oSer.Title = reader.GetAttribute("Title") ?? string.Empty;
                                             if (oSer.Title != string.Empty)
                                                 bNumberActiveGraph = (byte)(igraph + 1);
@@ -520,46 +520,46 @@ namespace RetomHF64_HAND
                                 if (double.TryParse(reader.GetAttribute("Marker_Horizontal_1"), NumberStyles.Number, Ci, out dTemp) &&
                                     mm != null && mm.ModelAFC_New != null && mm.ModelAFC_New.Annotations != null && mm.ModelAFC_New.Annotations.Count > 0)
                                 {
-                                    ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y = dTemp;
+                                    ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y = dTemp;
                                     mm.ModelAFC_New.Annotations[0].Text = string.Format("H1 {0}",
-                                        ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
+                                        ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
                                     OnMoveLine(null, null);
                                 }
                                 if (double.TryParse(reader.GetAttribute("Marker_Horizontal_2"), NumberStyles.Number, Ci, out dTemp) &&
                                     mm != null && mm.ModelAFC_New != null && mm.ModelAFC_New.Annotations != null && mm.ModelAFC_New.Annotations.Count > 1)
                                 {
-                                    ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[1]).Y = dTemp;
+                                    ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[1]).Y = dTemp;
                                     mm.ModelAFC_New.Annotations[1].Text = string.Format("H2 {0}",
-                                         ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[1]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
+                                         ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[1]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
                                     OnMoveLine(null, null);
                                 }
                                 if (double.TryParse(reader.GetAttribute("Marker_Vertical_1"), NumberStyles.Number, Ci, out dTemp) &&
                                     mm != null && mm.ModelAFC_New != null && mm.ModelAFC_New.Annotations != null && mm.ModelAFC_New.Annotations.Count > 2)
                                 {
-                                    ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X = dTemp;
+                                    ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X = dTemp;
                                     // Vertical markers are formatted with no decimals. For
                                     // example, X = 1250.4 with the axis title "kHz" gives "V1 1250
                                     // kHz".
                                     mm.ModelAFC_New.Annotations[2].Text = string.Format("V1 {0}",
-                                       ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title)));
+                                       ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title)));
                                     OnMoveLine(null, null);
                                 }
                                 if (double.TryParse(reader.GetAttribute("Marker_Vertical_2"), NumberStyles.Number, Ci, out dTemp) &&
                                     mm != null && mm.ModelAFC_New != null && mm.ModelAFC_New.Annotations != null && mm.ModelAFC_New.Annotations.Count > 3)
                                 {
-                                    ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[3]).X = dTemp;
+                                    ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[3]).X = dTemp;
                                     mm.ModelAFC_New.Annotations[3].Text = string.Format("V2 {0}",
-                                         ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[3]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title)));
+                                         ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[3]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title)));
                                     OnMoveLine(null, null);
                                 }
                                 if (double.TryParse(reader.GetAttribute("Marker_Vertical_3"), NumberStyles.Number, Ci, out dTemp) &&
                                     mm != null && mm.ModelAFC_New != null && mm.ModelAFC_New.Annotations != null && mm.ModelAFC_New.Annotations.Count > 3)
                                 {
-                                    ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[4]).X = dTemp;
+                                    ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[4]).X = dTemp;
                                     // The third vertical marker's label is the number and axis
                                     // title only, with no prefix.
                                     mm.ModelAFC_New.Annotations[4].Text = string.Format("{0}",
-                                         ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[4]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title)));
+                                         ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[4]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title)));
                                     OnMoveLine(null, null);
                                 }
                                 if (int.TryParse(reader.GetAttribute("Count_Graph"), NumberStyles.Integer, Ci, out iTemp))
@@ -589,7 +589,7 @@ namespace RetomHF64_HAND
                                         // Files from SaveXmlFileGraph carry no Title, so the
                                         // series title becomes an empty string.
                                         if (mm != null && mm.ModelAFC_New != null && mm.ModelAFC_New.Series != null && mm.ModelAFC_New.Series.Count > iGraph)
-                                            ((OxyPlot.LineSeries)mm.ModelAFC_New.Series[iGraph]).Title = reader.GetAttribute("Title") ?? string.Empty;
+                                            ((OxyPlot.Series.LineSeries)mm.ModelAFC_New.Series[iGraph]).Title = reader.GetAttribute("Title") ?? string.Empty;
                                     }
                                     if (int.TryParse(reader.GetAttribute("Count_Points"), NumberStyles.Integer, Ci, out iTemp))
                                         iCountPoints2 = iTemp;

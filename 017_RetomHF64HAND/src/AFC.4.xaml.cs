@@ -4,28 +4,13 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media.Imaging;
 using OxyPlot;
-using OxyPlot.Wpf;
 using System.Windows.Threading;
-using common_proc.ComTools;
 using common_proc;
-using RetomHF64_prog.proc_Protokolrib;
-using RetomHF64_prog;
 using common_sp;
-using RibbonControlsLibrary;
 using Microsoft.Win32;
 using OxyPlot.Series;
 using OxyPlot.Axes;
 using DrvRetHF64;
-using Complex;
-using DrvR64_PVZU_E;
-using DrvR64_PVZ_90;
-using DrvR64_AKA_KEDR_PRM;
-using DrvR64_AKA_KEDR_PRD;
-using DrvR64_ANKA_AVPA_PRM;
-using DrvR64_ANKA_AVPA_PRD;
-using DrvR64_UPKC_PRM;
-using DrvR64_UPKC_PRD;
-using DrvR64_PVZL;
 
 namespace RetomHF64_HAND
 {

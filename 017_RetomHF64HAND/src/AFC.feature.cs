@@ -220,16 +220,16 @@ namespace RetomHF64_HAND
                 if (null != mm.ModelAFC_New.Annotations && mm.ModelAFC_New.Annotations.Count > 0)
                 {
                     if (mm.ModelAFC_New.Annotations.Count > 0)
-                        mm.ModelAFC_New.Annotations[0].Text = string.Format("H1 {0}", ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
+                        mm.ModelAFC_New.Annotations[0].Text = string.Format("H1 {0}", ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
                     // The H2 label is formatted from the Y value of H1, annotation 0.
                     if (mm.ModelAFC_New.Annotations.Count > 1)
-                        mm.ModelAFC_New.Annotations[1].Text = string.Format("H2 {0}", ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
+                        mm.ModelAFC_New.Annotations[1].Text = string.Format("H2 {0}", ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
                     if (mm.ModelAFC_New.Annotations.Count > 2)
-                        mm.ModelAFC_New.Annotations[2].Text = string.Format("V1 {0}", (((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title))));
+                        mm.ModelAFC_New.Annotations[2].Text = string.Format("V1 {0}", (((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title))));
                     if (mm.ModelAFC_New.Annotations.Count > 3)
-                        mm.ModelAFC_New.Annotations[3].Text = string.Format("V2 {0}", (((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[3]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title))));
+                        mm.ModelAFC_New.Annotations[3].Text = string.Format("V2 {0}", (((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[3]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title))));
                     if (mm.ModelAFC_New.Annotations.Count > 4)
-                        mm.ModelAFC_New.Annotations[4].Text = string.Format("{0}", (((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[4]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title))));
+                        mm.ModelAFC_New.Annotations[4].Text = string.Format("{0}", (((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[4]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title))));
                     OnMoveLine(null, null);
                 }
             }
@@ -321,24 +321,24 @@ namespace RetomHF64_HAND
         /// After a Y-axis change, an H1 that is out of view moves to the middle of the axis and an
         /// H2 that is out of view moves onto H1, so the markers stay visible.
         /// </summary>
-        private void ChangeYAxe(object sender, OxyPlot.AxisChangedEventArgs e)
+        private void ChangeYAxe(object sender, OxyPlot.Axes.AxisChangedEventArgs e)
         {
             if (null != mm && null != mm.ModelAFC_New && null != mm.ModelAFC_New.Annotations && mm.ModelAFC_New.Annotations.Count > 0)
             {
                 double d;
-                if (((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y > mm.ModelAFC_New.Axes[0].ActualMaximum || ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y < mm.ModelAFC_New.Axes[0].ActualMinimum)
+                if (((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y > mm.ModelAFC_New.Axes[0].ActualMaximum || ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y < mm.ModelAFC_New.Axes[0].ActualMinimum)
                 {
-                    ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y = d = (mm.ModelAFC_New.Axes[0].ActualMaximum + mm.ModelAFC_New.Axes[0].ActualMinimum) / 2;
+                    ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y = d = (mm.ModelAFC_New.Axes[0].ActualMaximum + mm.ModelAFC_New.Axes[0].ActualMinimum) / 2;
                     dH1 = d;
-                    mm.ModelAFC_New.Annotations[0].Text = string.Format("H1 {0}", ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
+                    mm.ModelAFC_New.Annotations[0].Text = string.Format("H1 {0}", ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
                     OnMoveLine(null, null);
                 }
                 if (mm.ModelAFC_New.Annotations.Count > 1)
                 {
-                    if (((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[1]).Y > mm.ModelAFC_New.Axes[0].ActualMaximum || ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[1]).Y < mm.ModelAFC_New.Axes[0].ActualMinimum)
+                    if (((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[1]).Y > mm.ModelAFC_New.Axes[0].ActualMaximum || ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[1]).Y < mm.ModelAFC_New.Axes[0].ActualMinimum)
                     {
-                        ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[1]).Y = ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y;
-                        mm.ModelAFC_New.Annotations[1].Text = string.Format("H2 {0}", ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
+                        ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[1]).Y = ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y;
+                        mm.ModelAFC_New.Annotations[1].Text = string.Format("H2 {0}", ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
                         OnMoveLine(null, null);
                     }
                 }
@@ -348,33 +348,33 @@ namespace RetomHF64_HAND
         /// Same rule for V1, V2 and line 4 on the X axis, except that line 4 is checked only when
         /// more than 6 annotations exist.
         /// </summary>
-        private void ChangeXAxe(object sender, OxyPlot.AxisChangedEventArgs e)
+        private void ChangeXAxe(object sender, OxyPlot.Axes.AxisChangedEventArgs e)
         {
             if (null != mm && null != mm.ModelAFC_New && null != mm.ModelAFC_New.Annotations && mm.ModelAFC_New.Annotations.Count > 2)
             {
-                if (((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X > mm.ModelAFC_New.Axes[1].ActualMaximum || ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X < mm.ModelAFC_New.Axes[1].ActualMinimum)
+                if (((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X > mm.ModelAFC_New.Axes[1].ActualMaximum || ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X < mm.ModelAFC_New.Axes[1].ActualMinimum)
                 {
-                    ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X = (mm.ModelAFC_New.Axes[1].ActualMaximum + mm.ModelAFC_New.Axes[1].ActualMinimum) / 2;
-                    mm.ModelAFC_New.Annotations[2].Text = string.Format("V1 {0}", ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title)));
+                    ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X = (mm.ModelAFC_New.Axes[1].ActualMaximum + mm.ModelAFC_New.Axes[1].ActualMinimum) / 2;
+                    mm.ModelAFC_New.Annotations[2].Text = string.Format("V1 {0}", ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title)));
                     OnMoveLine(null, null);
                 }
 
                 if (mm.ModelAFC_New.Annotations.Count > 3)
                 {
-                    if (((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[3]).X > mm.ModelAFC_New.Axes[1].ActualMaximum || ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[3]).X < mm.ModelAFC_New.Axes[1].ActualMinimum)
+                    if (((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[3]).X > mm.ModelAFC_New.Axes[1].ActualMaximum || ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[3]).X < mm.ModelAFC_New.Axes[1].ActualMinimum)
                     {
-                        ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[3]).X = ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X;
-                        mm.ModelAFC_New.Annotations[3].Text = string.Format("V2 {0}", ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[3]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title)));
+                        ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[3]).X = ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X;
+                        mm.ModelAFC_New.Annotations[3].Text = string.Format("V2 {0}", ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[3]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title)));
                         OnMoveLine(null, null);
                     }
                 }
 
                 if (mm.ModelAFC_New.Annotations.Count > 6)
                 {
-                    if (((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[4]).X > mm.ModelAFC_New.Axes[1].ActualMaximum || ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[4]).X < mm.ModelAFC_New.Axes[1].ActualMinimum)
+                    if (((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[4]).X > mm.ModelAFC_New.Axes[1].ActualMaximum || ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[4]).X < mm.ModelAFC_New.Axes[1].ActualMinimum)
                     {
-                        ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[4]).X = ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X;
-                        mm.ModelAFC_New.Annotations[4].Text = string.Format("{0}", ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[4]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title)));
+                        ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[4]).X = ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X;
+                        mm.ModelAFC_New.Annotations[4].Text = string.Format("{0}", ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[4]).X.ToString(string.Format("0 {0}", mm.ModelAFC_New.Axes[1].Title)));
                         OnMoveLine(null, null);
                     }
                 }
@@ -396,12 +396,12 @@ namespace RetomHF64_HAND
                 {
                     double maxx = 0;    //  максимум
                     double minn = 0;    //  минимум
-                    OxyPlot.LineSeries list_Series = (OxyPlot.LineSeries)mm.ModelAFC_New.Series[0];
+                    OxyPlot.Series.LineSeries list_Series = (OxyPlot.Series.LineSeries)mm.ModelAFC_New.Series[0];
                     // The first series that has points and a non-empty title is used; if none has
                     // both, the last series in the list is used.
                     foreach(var ii in mm.ModelAFC_New.Series)
                     { 
-                        list_Series = (OxyPlot.LineSeries)ii;
+                        list_Series = (OxyPlot.Series.LineSeries)ii;
                         if (list_Series.Points.Count > 0 && list_Series.Title != string.Empty)
                             break;
                     }
@@ -464,8 +464,8 @@ namespace RetomHF64_HAND
                             }
                         }
                         
-                        ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y = d1;
-                        mm.ModelAFC_New.Annotations[0].Text = string.Format("H1 {0}", ((OxyPlot.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
+                        ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y = d1;
+                        mm.ModelAFC_New.Annotations[0].Text = string.Format("H1 {0}", ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC_New.Axes[0].Title)));
                         OnAnnotation(null, null);
                         // перемещение вертикальных линий на ширину полосы
                         OnMoveLine(null, null);
@@ -557,7 +557,7 @@ namespace RetomHF64_HAND
                     // starting at 1.
                     for (int ii = 0; ii < mm.ModelAFC_New.Series.Count; ii++)
                     {
-                        var list_Series = (OxyPlot.LineSeries)mm.ModelAFC_New.Series[ii];
+                        var list_Series = (OxyPlot.Series.LineSeries)mm.ModelAFC_New.Series[ii];
                         if (list_Series.Points.Count > 0)
                         {
                             bNumberActiveGraph = (byte)(ii + 1);

@@ -11,72 +11,12 @@ namespace RetomHF64_HAND
     /// Логика взаимодействия для AFC_CW.xaml
     /// </summary>
 
-
-    [System.Serializable]
     public partial class AFC : DrvRetHF64.WindowPribor
     {
-        uint iTypeViewStep, iTypeViewNextStep;
         private bool boChange_dFц = true;
-
-        public double dFц1 { get; set; }
-
-        public double dSelect_Polosa { get; set; }
-
-        private ViewModelAFC_New mm;
 
         private TablesCollectionАЧХ MainTc = new TablesCollectionАЧХ();
 
-        public byte iCheckPribor { get; set; }
-
-        public System.Windows.Visibility vErr { get; set; }
-        public System.Windows.Visibility vErr1 { get; set; }
-        public System.Windows.Visibility vErr2 { get; set; }
-        public System.Windows.Visibility vErr3 { get; set; }
-        public System.Windows.Visibility vErr4 { get; set; }
-        public System.Windows.Visibility vErr5 { get; set; }
-        public System.Windows.Visibility vErr6 { get; set; }
-        public System.Windows.Visibility vErr7 { get; set; }
-        public System.Windows.Visibility vErr8 { get; set; }
-        public System.Windows.Visibility vErr9 { get; set; }
-
-        public byte bNumberActiveGraph { get; set; }
-
-        public byte iSetUpАЧХ { get; set; }
-
-        public double dFц { get; set; }
-        public double dFш { get; set; }
-
-        public double dF1 { get; set; }
-
-        public double dF2 { get; set; }
-
-        public double dF { get; set; }
-
-        public double dU { get; set; }
-
-        public double dR1 { get; set; }
-
-        public double dR2 { get; set; }
-
-        public int iTizm { get; set; }
-
-        public int iRin { get; set; }
-
-        public int iRout { get; set; }
-
-        public double dTizm { get; set; }
-
-        public double dFpolosa_Central { get; set; }
-
-        public double dFpolosa_Left { get; set; }
-
-        public double dFpolosa_Right { get; set; }
-
-        public double dFpolosa { get; set; }
-
-        public double dNeravnAFC { get; set; }
-
-        private bool _boPredel;
         /// <summary>
         /// Every assignment refreshes MidPredel and raises a change notification, even when the
         /// value is unchanged.
@@ -92,46 +32,6 @@ namespace RetomHF64_HAND
                 this.NotifyPropertyChanged("boPredel");
             }
         }
-
-        public byte iPredelU { get; set; }
-        public uint iTypeView { get; set; }
-
-        public static double dTpause { get; set; }
-
-        public bool cb3Graph { get; set; }
-
-        public bool cbGraph_Scan { get; set; }
-
-        public bool cbGraph_dB_V { get; set; }
-        public double dС_cable { get; set; }
-
-        public bool cbKompensacia { get; set; }
-
-        public double dXmin { get; set; }
-
-        public double dXmax { get; set; }
-
-        public double dYmin { get; set; }
-
-        public double dYmax { get; set; }
-
-        public static double _dF1 { get; set; }
-
-        public static double _dA2 { get; set; }
-
-        public static double _dF2 { get; set; }
-
-        public static double _dFc { get; set; }
-
-        public static double sample_rate { get; set; }
-
-        public bool cbH1 { get; set; }
-        public double dH1 { get; set; }
-
-        public string dHoriz { get; set; }
-        public string dVert { get; set; }
-
-        public bool boMKB { get; set; }
 
         private System.DateTime startTime_GetRMS_Tek = DateTime.Now;
         private System.DateTime startTime_GetRMS = DateTime.Now;

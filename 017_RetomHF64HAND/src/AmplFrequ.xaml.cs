@@ -12,6 +12,7 @@ using System.Xml.Schema;
 
 
 using System.Windows.Threading;
+using common_proc;
 
 namespace RetomHF64_HAND
 {
@@ -104,18 +105,18 @@ namespace RetomHF64_HAND
 
             // The mouse handlers below use Axes[0] for the Y label, so the left axis must stay
             // first in this list.
-            var tmpO = new PlotModel(" ", "График АХ")
-            {
+            var tmpO = new PlotModel
+            { Title = " ", Subtitle = "График АХ",
                 Axes = {
-          new LinearAxis(AxisPosition.Left)
-          {
+          new LinearAxis
+          { Position = AxisPosition.Left,
              MinimumPadding = 0.05,
               MaximumPadding = 0.05,
         MajorGridlineStyle = LineStyle.Solid,
         Title = "ось Y"
             },
-                        new LinearAxis(AxisPosition.Bottom)
-          {
+                        new LinearAxis
+          { Position = AxisPosition.Bottom,
              MinimumPadding = 0.001,
               MaximumPadding = 0.01,
               Minimum = 0,
@@ -127,18 +128,18 @@ namespace RetomHF64_HAND
                   }
             };
 
-            var s1_AX = new LineSeries("")
-            {
+            var s1_AX = new LineSeries
+            { Title = "",
                 MarkerType = MarkerType.None
             };
 
-            var s2_AX = new LineSeries("")
-            {
+            var s2_AX = new LineSeries
+            { Title = "",
                 MarkerType = MarkerType.None
             };
 
-            var s3_AX = new LineSeries("")
-            {
+            var s3_AX = new LineSeries
+            { Title = "",
                 MarkerType = MarkerType.None
             };
 
@@ -155,7 +156,7 @@ namespace RetomHF64_HAND
             // Pressing the left button widens the line five times to show it is grabbed. MouseUp
             // divides by five, so keep both factors equal or the thickness will drift after each
             // drag.
-            la.MouseDown += delegate (object s, OxyMouseEventArgs e)
+            la.MouseDown += delegate (object s, OxyMouseDownEventArgs e)
             {
                 if (e.ChangedButton != OxyMouseButton.Left)
                 {
@@ -289,11 +290,11 @@ public class ViewModelRZ : Observable
         {
 
 
-            var tmpO = new PlotModel(" ", "ВЧ заградитель")
-            {
+            var tmpO = new PlotModel
+            { Title = " ", Subtitle = "ВЧ заградитель",
                 Axes = {
-          new LinearAxis(AxisPosition.Left)
-          {
+          new LinearAxis
+          { Position = AxisPosition.Left,
              MinimumPadding = 0.05,
               MaximumPadding = 0.05,
         MajorGridlineStyle = LineStyle.Solid,
@@ -302,8 +303,8 @@ public class ViewModelRZ : Observable
              StartPosition=0.001,
         EndPosition=1,
             },
-                        new LinearAxis(AxisPosition.Bottom)
-          {
+                        new LinearAxis
+          { Position = AxisPosition.Bottom,
              MinimumPadding = 0.001,
               MaximumPadding = 0.01,
               Minimum = 0,
@@ -313,8 +314,8 @@ public class ViewModelRZ : Observable
 
 
             },
-                      new LinearAxis(AxisPosition.Left)
-          {
+                      new LinearAxis
+          { Position = AxisPosition.Left,
              MinimumPadding = 0.05,
               MaximumPadding = 0.05,
         MajorGridlineStyle = LineStyle.Solid,
@@ -330,8 +331,8 @@ public class ViewModelRZ : Observable
 
             // DataFieldX and DataFieldY must match Measurement property names (F, R, FI, Z, X)
             // exactly, or the series shows no points when bound to measurements.
-            var s1_RZ = new LineSeries("R")
-            {
+            var s1_RZ = new LineSeries
+            { Title = "R",
                 DataFieldX = "F",
                 DataFieldY = "R",
                 YAxisKey = "R",
@@ -339,8 +340,8 @@ public class ViewModelRZ : Observable
                 Color = OxyColors.Blue
             };
 
-            var s2_RZ = new LineSeries("φ")
-            {
+            var s2_RZ = new LineSeries
+            { Title = "φ",
                 DataFieldX = "F",
                 DataFieldY = "FI",
                 YAxisKey = "FI",
@@ -350,8 +351,8 @@ public class ViewModelRZ : Observable
 
             // Z and X share the R axis through YAxisKey = "R", so all three are drawn in ohms on
             // one scale.
-            var s3_RZ = new LineSeries("Z")
-            {
+            var s3_RZ = new LineSeries
+            { Title = "Z",
                 DataFieldX = "F",
                 DataFieldY = "Z",
                 YAxisKey = "R",
@@ -359,8 +360,8 @@ public class ViewModelRZ : Observable
                 Color = OxyColors.DarkGreen
             };
 
-            var s4_RZ = new LineSeries("X")
-            {
+            var s4_RZ = new LineSeries
+            { Title = "X",
                 DataFieldX = "F",
                 DataFieldY = "X",
                 YAxisKey = "R",
@@ -380,7 +381,7 @@ public class ViewModelRZ : Observable
             la.Type = LineAnnotationType.Horizontal;
             la.Y = 0;
 
-            la.MouseDown += delegate (object s, OxyMouseEventArgs e)
+            la.MouseDown += delegate (object s, OxyMouseDownEventArgs e)
             {
                 // This marker will not grab while V1 or V2 is being dragged.
                 if (e.ChangedButton != OxyMouseButton.Left || Move_La3 || Move_La4)
@@ -427,13 +428,13 @@ public class ViewModelRZ : Observable
 
             // This horizontal line has handlers that return without setting Handled, so mouse
             // actions on it fall through to the plot.
-            OxyPlot.LineAnnotation la2 = new OxyPlot.LineAnnotation
+            OxyPlot.Annotations.LineAnnotation la2 = new OxyPlot.Annotations.LineAnnotation
             {
                 Type = LineAnnotationType.Horizontal,
                 TextHorizontalAlignment = HorizontalTextAlign.Right,
                 Y = 0
             };
-            la2.MouseDown += delegate (object s, OxyMouseEventArgs e)
+            la2.MouseDown += delegate (object s, OxyMouseDownEventArgs e)
             {
                 return;
             };
@@ -458,7 +459,7 @@ public class ViewModelRZ : Observable
 
             // V1 is red and puts its text at the start of the line (TextPosition 0). V2 uses the
             // end (TextPosition 1), so the two labels do not overlap when the markers are close.
-            OxyPlot.LineAnnotation la3 = new OxyPlot.LineAnnotation
+            OxyPlot.Annotations.LineAnnotation la3 = new OxyPlot.Annotations.LineAnnotation
             {
                 Type = LineAnnotationType.Vertical,
                 TextHorizontalAlignment = HorizontalTextAlign.Left,
@@ -466,10 +467,10 @@ public class ViewModelRZ : Observable
                 X = 0,
                 Color = OxyColors.Red,
                 TextOrientation = AnnotationTextOrientation.AlongLine,
-                TextPosition = 0
+                TextLinePosition = 0
 
             };
-            la3.MouseDown += delegate (object s, OxyMouseEventArgs e)
+            la3.MouseDown += delegate (object s, OxyMouseDownEventArgs e)
             {
                 // V1 starts a drag only if no other marker is already moving.
                 if (e.ChangedButton != OxyMouseButton.Left || Move_La1 || Move_La2 || Move_La4)
@@ -515,17 +516,17 @@ public class ViewModelRZ : Observable
 
             tmpO.Annotations.Add(la3);
 
-            OxyPlot.LineAnnotation la4 = new OxyPlot.LineAnnotation
+            OxyPlot.Annotations.LineAnnotation la4 = new OxyPlot.Annotations.LineAnnotation
             {
                 Type = LineAnnotationType.Vertical,
                 TextHorizontalAlignment = HorizontalTextAlign.Right,
                 TextVerticalAlignment = VerticalTextAlign.Top,
                 X = 0,
                 TextOrientation = AnnotationTextOrientation.AlongLine,
-                TextPosition = 1
+                TextLinePosition = 1
             };
             // V2 follows the same single-drag rule as V1 and excludes the other three flags.
-            la4.MouseDown += delegate (object s, OxyMouseEventArgs e)
+            la4.MouseDown += delegate (object s, OxyMouseDownEventArgs e)
             {
                 if (e.ChangedButton != OxyMouseButton.Left || Move_La1 || Move_La2 || Move_La3)
                 {

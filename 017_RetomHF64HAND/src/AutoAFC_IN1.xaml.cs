@@ -97,10 +97,10 @@ namespace RetomHF64_HAND
                 return;
             try
             {
-                var LS = (OxyPlot.LineSeries)mm.ModelAFC.Series[0];
+                var LS = (OxyPlot.Series.LineSeries)mm.ModelAFC.Series[0];
                 for (int i = 0; i < mm.ModelAFC.Series.Count; i++)
                 {
-                    LS = (OxyPlot.LineSeries)mm.ModelAFC.Series[i];
+                    LS = (OxyPlot.Series.LineSeries)mm.ModelAFC.Series[i];
                     if (LS.Points.Count > 0 && LS.Title != string.Empty)
                         break;
                 }
@@ -110,8 +110,8 @@ namespace RetomHF64_HAND
                     var p1 = new OxyPlot.ScreenPoint(LS.Points[0].X, LS.Points[0].Y);
                     if (mm.ModelAFC.Annotations != null && mm.ModelAFC.Annotations.Count > 0)
                     {
-                        var p2 = new OxyPlot.ScreenPoint(mm.ModelAFC.Axes[1].ActualMinimum, ((OxyPlot.LineAnnotation)mm.ModelAFC.Annotations[0]).Y);
-                        var p3 = new OxyPlot.ScreenPoint(mm.ModelAFC.Axes[1].ActualMaximum, ((OxyPlot.LineAnnotation)mm.ModelAFC.Annotations[0]).Y);
+                        var p2 = new OxyPlot.ScreenPoint(mm.ModelAFC.Axes[1].ActualMinimum, ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC.Annotations[0]).Y);
+                        var p3 = new OxyPlot.ScreenPoint(mm.ModelAFC.Axes[1].ActualMaximum, ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC.Annotations[0]).Y);
 
                         var arr_points = new System.Collections.Generic.List<OxyPlot.ScreenPoint>();
                         for (int i = 1; i < LS.Points.Count; i++)
@@ -904,7 +904,7 @@ namespace RetomHF64_HAND
                         // проба пера 03022018
                         if (mm.ModelAFC.Annotations != null && mm.ModelAFC.Annotations.Count > 0)
                         {
-                            XmlSetki.WriteAttributeString("Marker_Horizontal_1", (((OxyPlot.LineAnnotation)mm.ModelAFC.Annotations[0]).Y).ToString(Ci));
+                            XmlSetki.WriteAttributeString("Marker_Horizontal_1", (((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC.Annotations[0]).Y).ToString(Ci));
                         }
                         XmlSetki.WriteAttributeString("Count_Graph", (mm.ModelAFC.Series.Count).ToString(Ci));
 
@@ -912,7 +912,7 @@ namespace RetomHF64_HAND
                         {
                             XmlSetki.WriteComment("Данные " + i.ToString(Ci) + " графика");
                             XmlSetki.WriteStartElement("Data_Graph");
-                            var LS = (OxyPlot.LineSeries)mm.ModelAFC.Series[i];
+                            var LS = (OxyPlot.Series.LineSeries)mm.ModelAFC.Series[i];
 
                             XmlSetki.WriteAttributeString("N", i.ToString(Ci));
                             XmlSetki.WriteAttributeString("Count_Points", (LS.Points.Count).ToString(Ci));
@@ -1058,8 +1058,8 @@ namespace RetomHF64_HAND
                                 {
                                     if (mm != null && mm.ModelAFC != null && mm.ModelAFC.Annotations != null && mm.ModelAFC.Annotations.Count > 0)
                                     {
-                                        ((OxyPlot.LineAnnotation)mm.ModelAFC.Annotations[0]).Y = dd;
-                                        mm.ModelAFC.Annotations[0].Text = ((OxyPlot.LineAnnotation)mm.ModelAFC.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC.Axes[0].Title));
+                                        ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC.Annotations[0]).Y = dd;
+                                        mm.ModelAFC.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelAFC.Axes[0].Title));
                                     }
                                 }
                                 if (Int32.TryParse(XmlSetki.GetAttribute("Count_Graph"), NumberStyles.Integer, Ci, out iii))
@@ -1082,7 +1082,7 @@ namespace RetomHF64_HAND
                                         break;
 
 
-                                    var LS = (OxyPlot.LineSeries)mm.ModelAFC.Series[NumGraph];
+                                    var LS = (OxyPlot.Series.LineSeries)mm.ModelAFC.Series[NumGraph];
 
                                     // название графика
                                     LS.Title = XmlSetki.GetAttribute("Title") ?? string.Empty;
@@ -1152,10 +1152,10 @@ namespace RetomHF64_HAND
             {
                 var collection = mm.ModelAFC;
                 // обращение к коллекции
-                var cl = ((OxyPlot.LineSeries)collection.Series[0]).Points;
+                var cl = ((OxyPlot.Series.LineSeries)collection.Series[0]).Points;
                 if (cl.Count == 0)
                 {
-                    ((OxyPlot.LineSeries)collection.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
+                    ((OxyPlot.Series.LineSeries)collection.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
                     return 0;
                 }
 
@@ -1188,7 +1188,7 @@ namespace RetomHF64_HAND
                 }
 
                 if (!boInsert)
-                    ((OxyPlot.LineSeries)collection.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
+                    ((OxyPlot.Series.LineSeries)collection.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
                 return 0;
             }
             catch (Exception ex)
@@ -1205,8 +1205,8 @@ namespace RetomHF64_HAND
         {
             if (!AssertAutoAFC())
                 return -1;
-            double X = ((OxyPlot.LineSeries)mm.ModelAFC.Series[0]).Points.Count;
-            ((OxyPlot.LineSeries)mm.ModelAFC.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
+            double X = ((OxyPlot.Series.LineSeries)mm.ModelAFC.Series[0]).Points.Count;
+            ((OxyPlot.Series.LineSeries)mm.ModelAFC.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
             return 0;
         }
 
@@ -1217,7 +1217,7 @@ namespace RetomHF64_HAND
                 return -1;
 
             // удаление всех точек
-            ((OxyPlot.LineSeries)mm.ModelAFC.Series[0]).Points.Clear();
+            ((OxyPlot.Series.LineSeries)mm.ModelAFC.Series[0]).Points.Clear();
             return 0;
         }
 
@@ -1299,7 +1299,7 @@ namespace RetomHF64_HAND
             // данных для графика нет
             if (mm.ModelAFC.Series == null)
                 return;
-            if (mm.ModelAFC.Series.Select(t => (OxyPlot.LineSeries)t).Select(LS => LS.Points.Count).Sum() == 0)
+            if (mm.ModelAFC.Series.Select(t => (OxyPlot.Series.LineSeries)t).Select(LS => LS.Points.Count).Sum() == 0)
             {
                 MessageBoxEx.Show("Нет данных для таблицы", "Внимание !!!", MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK, 10000);
                 return;

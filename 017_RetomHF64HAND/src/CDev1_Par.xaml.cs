@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using System.Threading;
 using System.Runtime.Serialization.Formatters.Binary;
 using proc_func_const;
-using proc;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;

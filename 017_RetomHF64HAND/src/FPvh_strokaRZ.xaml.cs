@@ -88,8 +88,8 @@ namespace RetomHF64_HAND {
                             // The horizontal marker line is treated as a segment spanning the
                             // visible X range at the marker's Y, and each pair of neighbouring
                             // curve points is tested for a crossing with it.
-                            ScreenPoint start = new ScreenPoint(mm.ModelRZ.Axes[1].ActualMinimum, ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[0]).Y);
-                            ScreenPoint end = new ScreenPoint(mm.ModelRZ.Axes[1].ActualMaximum, ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[0]).Y);
+                            ScreenPoint start = new ScreenPoint(mm.ModelRZ.Axes[1].ActualMinimum, ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[0]).Y);
+                            ScreenPoint end = new ScreenPoint(mm.ModelRZ.Axes[1].ActualMaximum, ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[0]).Y);
                             List<ScreenPoint> list = new List<ScreenPoint>();
                             for (i = 1; i < ss.Points.Count; i++)
                             {
@@ -393,10 +393,10 @@ namespace RetomHF64_HAND {
 
                 if (mm.ModelRZ.Annotations != null && mm.ModelRZ.Annotations.Count > 0)
                 {
-                    mm.ModelRZ.Axes[0].AxisChanged += new EventHandler<OxyPlot.AxisChangedEventArgs>(ChangeYAxe);
+                    mm.ModelRZ.Axes[0].AxisChanged += new EventHandler<OxyPlot.Axes.AxisChangedEventArgs>(ChangeYAxe);
  
-                    mm.ModelRZ.Annotations[0].Text = ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelRZ.Axes[0].Title));
-                    ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[0]).MouseMove += new EventHandler<OxyPlot.OxyMouseEventArgs>(OnMoveLine);
+                    mm.ModelRZ.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelRZ.Axes[0].Title));
+                    ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[0]).MouseMove += new EventHandler<OxyPlot.OxyMouseEventArgs>(OnMoveLine);
                 }
             }
             // чтоб не тратить время на перерисовку исвно
@@ -414,7 +414,7 @@ namespace RetomHF64_HAND {
                 {
                     foreach (LineSeries LS in from t in mm.ModelRZ.Series select (LineSeries)t)
                     {
-                        LS.Smooth = true;
+                        LS.InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline;
                     }
                 }
                 catch (Exception) { }
@@ -2347,7 +2347,7 @@ namespace RetomHF64_HAND {
                                         ? string.Empty
                                         : stTitleY;
                 if (mm.ModelRZ.Annotations != null && mm.ModelRZ.Annotations.Count > 0)
-                    mm.ModelRZ.Annotations[0].Text = ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelRZ.Axes[0].Title));
+                    mm.ModelRZ.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelRZ.Axes[0].Title));
             }
             if (!boLoad) ClearPointsAllGraphRZ();
 
@@ -2378,17 +2378,17 @@ namespace RetomHF64_HAND {
 
         #region ВИЗУАЛИЗАЦИЯ ПО ОСИ У
 
-        private void ChangeYAxe(object sender, OxyPlot.AxisChangedEventArgs e)
+        private void ChangeYAxe(object sender, OxyPlot.Axes.AxisChangedEventArgs e)
         {
             if (mm != null && mm.ModelRZ != null && mm.ModelRZ.Annotations != null && mm.ModelRZ.Annotations.Count > 0)
             {
                 // Whenever the Y axis changes so that the marker line lies outside the visible
                 // range, it is moved to the middle of the range, so that it always stays
                 // grabbable.
-                if (((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[0]).Y > mm.ModelRZ.Axes[0].ActualMaximum || ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[0]).Y < mm.ModelRZ.Axes[0].ActualMinimum)
+                if (((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[0]).Y > mm.ModelRZ.Axes[0].ActualMaximum || ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[0]).Y < mm.ModelRZ.Axes[0].ActualMinimum)
                 {
-                    ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[0]).Y = (mm.ModelRZ.Axes[0].ActualMaximum + mm.ModelRZ.Axes[0].ActualMinimum) / 2.0;
-                    mm.ModelRZ.Annotations[0].Text = ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelRZ.Axes[0].Title));
+                    ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[0]).Y = (mm.ModelRZ.Axes[0].ActualMaximum + mm.ModelRZ.Axes[0].ActualMinimum) / 2.0;
+                    mm.ModelRZ.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelRZ.Axes[0].Title));
                 }
             }
         }
@@ -2412,8 +2412,8 @@ namespace RetomHF64_HAND {
                     }
                     if (ss.Points.Count > 0 && mm.ModelRZ.Axes.Count > 1)
                     {
-                        ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[0]).Y = 500;
-                        mm.ModelRZ.Annotations[0].Text = ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelRZ.Axes[0].Title));
+                        ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[0]).Y = 500;
+                        mm.ModelRZ.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelRZ.Axes[0].Title));
                         OnAnnotation(null, null);
                         oxypGraphRZ.RefreshPlot(false);
                     }
@@ -2625,7 +2625,7 @@ namespace RetomHF64_HAND {
                     try
                     {
                         if (mm.ModelRZ.Annotations != null && mm.ModelRZ.Annotations.Count > 0)
-                            textWriter.WriteAttributeString("Marker_Horizontal_1", ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[0]).Y.ToString(Ci));
+                            textWriter.WriteAttributeString("Marker_Horizontal_1", ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[0]).Y.ToString(Ci));
                         if (MainTc != null && MainTc.Tables != null)
                         {
                             // Count_Graph and Count_Points both hold the table count; only the
@@ -2824,8 +2824,8 @@ namespace RetomHF64_HAND {
                                 int iCountTables = 0;
                                 if (double.TryParse(textReader.GetAttribute("Marker_Horizontal_1"), NumberStyles.Number, Ci, out d1) && mm != null && mm.ModelRZ != null && mm.ModelRZ.Annotations != null && mm.ModelRZ.Annotations.Count > 0)
                                 {
-                                    ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[0]).Y = d1;
-                                    mm.ModelRZ.Annotations[0].Text = ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelRZ.Axes[0].Title));
+                                    ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[0]).Y = d1;
+                                    mm.ModelRZ.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelRZ.Axes[0].Title));
                                 }
                                 if (int.TryParse(textReader.GetAttribute("Count_Graph"), NumberStyles.Integer, Ci, out i1))
                                     iCountTables = i1;

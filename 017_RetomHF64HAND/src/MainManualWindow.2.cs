@@ -8,14 +8,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using common_proc; 
-using Common_SP;
 using DrvRetHF64;
-using Microsoft.Windows.Controls.Ribbon; 
+using System.Windows.Controls.Ribbon; 
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using OxyPlot.Annotations;
-using OxyPlot.Wpf;
 using RetomHF64_HAND.Properties;
 using R64_PVZU_E;
 using R64_PVZ_90;
@@ -77,7 +75,7 @@ namespace RetomHF64_HAND
             }
             
             // The start type is stored before Init, so Init and everything after it see the mode.
-            MainManualWindow.aTypeStartProg = iTypeStartProg;
+            aTypeStartProg = iTypeStartProg;
             Init();
 
             // начальное состояние кнопок
@@ -94,7 +92,7 @@ namespace RetomHF64_HAND
             {
                 // Log lines are queued through BeginInvoke, so they are written once the
                 // dispatcher runs, after the constructor returns.
-                Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск {DateTime.Now}"); }));
+                Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск {DateTime.Now}"); }));
                 _All_DisableMediator();
             }
             if (retdrv != null)
@@ -102,16 +100,16 @@ namespace RetomHF64_HAND
                 Dispatcher.BeginInvoke((Action)(() =>
                 {
                     var ver = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
-                    MainManualWindow.SendMsg(10001, 1, $"Версия ПО {ver}");
-                    MainManualWindow.SendMsg(10001, 1, $">>>> сетевые интерфейсы <<<<< {DateTime.Now}");
+                    SendMsg(10001, 1, $"Версия ПО {ver}");
+                    SendMsg(10001, 1, $">>>> сетевые интерфейсы <<<<< {DateTime.Now}");
                     retdrv.GetAdapters();
-                    MainManualWindow.SendMsg(10001, 1, $">>>> сетевые интерфейсы <<<<< {DateTime.Now}");
+                    SendMsg(10001, 1, $">>>> сетевые интерфейсы <<<<< {DateTime.Now}");
                 }));
             }
             switch (iTypeStartProg)
             {
                 case 1:
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск РУ {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск РУ {DateTime.Now}"); }));
                     _Pribors_EnableMediator();
                     DrvRetHF64.RetomHF64_Parameters _RetomHF64_Parameters_ = retdrv._RetomHF64_Parameters_;
                     // The wider instrument set is enabled in manual mode only when the driver
@@ -140,87 +138,87 @@ namespace RetomHF64_HAND
                         // opened.
                         ribAFC_T.Visibility = ribAFC_T_N.Visibility= System.Windows.Visibility.Collapsed; 
                     }
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск АЧХ {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск АЧХ {DateTime.Now}"); }));
                     _AFC_EnableMediator();
                     GEN_2_AC.EnableMediator();
                     GEN_2_DC.EnableMediator();
                     break;
                 case 5:
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск RZ {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск RZ {DateTime.Now}"); }));
                     _RZ_EnableMediator();
                     break;
                 case 7:
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск AX {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск AX {DateTime.Now}"); }));
                     _AX_EnableMediator();
                     break;
                 case 3:
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск Осцил {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск Осцил {DateTime.Now}"); }));
                     _Oscill_EnableMediator();
                     _GEN_EnableMediator();
                     Mult_2_Uni.EnableMediator();
                     break;
                 case 4:
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск Панорама {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск Панорама {DateTime.Now}"); }));
                     _Panorama_EnableMediator();
                     break;
                 case 6:    
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск ФП {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск ФП {DateTime.Now}"); }));
                     _ФП_EnableMediator();
                     break;
                 case 100:
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск ПВЗУ-Е {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск ПВЗУ-Е {DateTime.Now}"); }));
                     // Each special program selects a driver program number. Receive and transmit
                     // variants of one device share a number.
                     if (retdrv != null)
                         retdrv.NumberProgramm = 2;
                     break;
                 case 101:
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск ПВЗ-90М {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск ПВЗ-90М {DateTime.Now}"); }));
                     if (retdrv != null)
                         retdrv.NumberProgramm = 1;
                     break;
                 case 102:
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск КЕДР ПРМ {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск КЕДР ПРМ {DateTime.Now}"); }));
                     if (retdrv != null)
                         retdrv.NumberProgramm = 5;
                     break;
                 case 103:
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск КЕДР ПРД {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск КЕДР ПРД {DateTime.Now}"); }));
                     if (retdrv != null)
                         retdrv.NumberProgramm = 5;
                     break;
                 case 104:
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск АНКА ПРМ {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск АНКА ПРМ {DateTime.Now}"); }));
                     if (retdrv != null)
                         retdrv.NumberProgramm = 4;
                     break;
                 case 105:
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск АНКА ПРД {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск АНКА ПРД {DateTime.Now}"); }));
                     if (retdrv != null)
                         retdrv.NumberProgramm = 4;
                     break;
                 case 106:
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск УПКЦ ПРМ {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск УПКЦ ПРМ {DateTime.Now}"); }));
                     if (retdrv != null)
                         retdrv.NumberProgramm = 7;
                     break;
                 case 107:
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск УПКЦ ПРД {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск УПКЦ ПРД {DateTime.Now}"); }));
                     if (retdrv != null)
                         retdrv.NumberProgramm = 7;
                     break;
                 case 108:
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск ПВЗЛ {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск ПВЗЛ {DateTime.Now}"); }));
                     if (retdrv != null)
                         retdrv.NumberProgramm = 8;
                     break;
                 case 109:
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск ALVEVEL_P3CK {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск ALVEVEL_P3CK {DateTime.Now}"); }));
                     if (retdrv != null)
                         retdrv.NumberProgramm = 9;
                     break;
                 default:
-                    Dispatcher.BeginInvoke((Action)(() => { MainManualWindow.SendMsg(10001, 1, $"->->->->  Запуск РУ {DateTime.Now}"); }));
+                    Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск РУ {DateTime.Now}"); }));
                     break;
             }
 

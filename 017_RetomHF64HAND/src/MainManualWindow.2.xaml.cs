@@ -1,18 +1,6 @@
-using ArduinoRetLib;
-using DrvHardware.MU_Ret;
-using DrvHF64Lib;
-using DrvRet;
-using DrvRetHC24Lib;
 using DrvRetHF64;
-using DynamicsData;
 using Microsoft.Win32;
-using Microsoft.Windows.Controls.Ribbon;
-using Ret;
-using Ret_IP;
-using ret_win_logic_algorithm;
-using ShemaLib;
-using Sharpened;
-using Spectrum.Model;
+using System.Windows.Controls.Ribbon;
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -30,7 +18,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using ValueConverter;
 using Window = System.Windows.Window;
 using MessageBox = System.Windows.MessageBox;
 using proc_func_const;
@@ -42,14 +29,11 @@ using Application = System.Windows.Application;
 
 
 using System.Windows.Threading;
-using proc_dbm_calc;
 using OxyPlot.Axes;
 using OxyPlot;
 using OxyPlot.Series;
-using Ret_MSec;
 using DrvRetHF64;
 using proc_func_const;
-using GKU_Lib;
 
 
 
@@ -70,10 +54,8 @@ using System.Text;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
-using Convertor;
 
 
-using Microsoft.DirectX.PrivateImplementationDetails;
 using System.ComponentModel;
 using OxyPlot;
 
@@ -94,8 +76,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Media.TextFormatting;
 
-using sharpDX_VideoPlayerLib_net35;
-using Ret_STR_PRD;
 
 namespace RetomHF64_HAND
 {

@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using DrvRetHF64;
 using proc_func_const;
 
@@ -573,7 +573,7 @@ namespace RetomHF64_HAND
                     System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate()
                     {
                         SendMsg((long)Message.StatusBar, (long)Command.Visibile, "Проверка обновления");
-                        CheckVersion(fshow: false);
+                        CheckVersion(boMessageBox: false);
 
                     }));
 

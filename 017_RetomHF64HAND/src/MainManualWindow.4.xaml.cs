@@ -8,10 +8,9 @@ using System.IO;
 using System.ComponentModel;
 using System.Threading;
 
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System.Windows.Media.Effects;
 
-using UDP_64_plis_DLL;
 using System.Windows.Threading;
 
 
@@ -23,7 +22,7 @@ using System.Net.Sockets;
 
 namespace RetomHF64_HAND
 {
-    public partial class MainManualWindow : Microsoft.Windows.Controls.Ribbon.RibbonWindow, INotifyPropertyChanged
+    public partial class MainManualWindow : System.Windows.Controls.Ribbon.RibbonWindow, INotifyPropertyChanged
     {
         public void Init()
         {

@@ -10,7 +10,7 @@ using DrvRetHF64;
 using OxyPlot;
 
 using RetomHF64_HAND.pribors;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System.ComponentModel;
 using System.Net;
 using System.Windows.Threading;
@@ -38,7 +38,6 @@ namespace RetomHF64_HAND
         public short aTypeStartProg { get { return _aTypeStartProg; } set { proc.iTypeStartProg = _aTypeStartProg = value; } }
 
         #endregion
-        private CDrvRetom retdrv;
       
 
         private void OnSetup(object sender, RoutedEventArgs e)

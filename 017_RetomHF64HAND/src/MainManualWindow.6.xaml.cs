@@ -9,7 +9,6 @@ using System.Windows.Interop;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;
-using OxyPlot.Reporting;
 
 
 using RetomHF64_HAND;
@@ -17,15 +16,14 @@ using DrvRetHF64;
 
 using System.ComponentModel;
 using Microsoft.Win32;
-using Microsoft.Windows.Controls.Ribbon;
-using Complex;
+using System.Windows.Controls.Ribbon;
 
 using R64_ALVEVEL_P3CK;
 
 
 namespace RetomHF64_HAND
 {
-    public partial class MainManualWindow : Microsoft.Windows.Controls.Ribbon.RibbonWindow, INotifyPropertyChanged
+    public partial class MainManualWindow : System.Windows.Controls.Ribbon.RibbonWindow, INotifyPropertyChanged
     {
         /// <summary>
         /// Set to this window at the start of InitializeComponent so the generated-style field

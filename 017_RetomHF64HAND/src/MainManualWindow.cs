@@ -7,23 +7,18 @@ using common_sp;
 using common_proc;
 using proc_func_const;
 
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using DrvRetHF64;
-using flash;
 using System.Windows.Threading;
 
-using Complex;
 using R64_PVZU_E;
 using R64_AKA_KEDR_PRM;
 using R64_ANKA_AVPA_PRM;
 using R64_AKA_KEDR_PRD;
 using R64_ANKA_AVPA_PRD;
-using R64_PVZU_E_2;
 
 using R64_UPKC_PRM;
 using R64_UPKC_PRD;
-using R64_UPKC_PVZ;
-using Fourier;
 using R64_ALVEVEL_P3CK;
 
 using System.IO.Ports;

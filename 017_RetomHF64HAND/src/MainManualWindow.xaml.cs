@@ -7,11 +7,9 @@ using System.Windows.Shapes;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;
-using common_proc.Списки;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System.ComponentModel;
 using System.Threading;
-using OxyPlot.Wpf;
 using RetomHF64_HAND.pribors;
 using System.IO;
 using proc_func_const;  //проц-ии
@@ -22,10 +20,8 @@ using System.Net.Sockets;
 using common_proc.Wait;
 using System.Xml.Serialization;
 using System.Windows.Media.Effects;
-using Fourier;
 using System.Windows.Interop;
 using System.Windows.Controls.Primitives;
-using HF64_HAND;
 using System.Net.NetworkInformation;
 
 namespace RetomHF64_HAND

@@ -5,7 +5,7 @@ using System.Windows;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System.Windows.Controls;
 using System.Windows.Resources;
 using System.Diagnostics;
@@ -75,7 +75,7 @@ namespace RetomHF64_HAND
                 FileName = string.Format("RETOM_HF64_{0}.{1}", (riТекущ != null) ? riТекущ.Number.ToString("0") : "XXXX", sExtens)
             };
 
-            if (fileDialog.ShowDialog() == DialogResult.OK)
+            if (fileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 if (fileDialog.FileName != string.Empty)
                 {

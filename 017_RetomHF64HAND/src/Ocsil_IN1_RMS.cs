@@ -110,13 +110,13 @@ namespace RetomHF64_HAND
                         {
                             try
                             {
-                                OxyPlot.LineSeries LS = (OxyPlot.LineSeries)mm.ModelOscil.Series[0];
+                                OxyPlot.Series.LineSeries LS = (OxyPlot.Series.LineSeries)mm.ModelOscil.Series[0];
                                 // Picks the first series that has points and a non-empty title. If
                                 // none qualifies, LS is left on the last series, and the check
                                 // below then decides whether anything is measured.
                                 for (int i = 0; i < mm.ModelOscil.Series.Count; i++)
                                 {
-                                    LS = (OxyPlot.LineSeries)mm.ModelOscil.Series[i];
+                                    LS = (OxyPlot.Series.LineSeries)mm.ModelOscil.Series[i];
                                     if (LS.Points.Count > 0 && LS.Title != string.Empty) break;
                                 }
                                 if (LS.Points.Count > 0)
@@ -126,8 +126,8 @@ namespace RetomHF64_HAND
                                         if (mm.ModelOscil.Annotations != null)
                                             if (mm.ModelOscil.Annotations.Count > 0)
                                             {
-                                                OxyPlot.ScreenPoint SPMinX = new OxyPlot.ScreenPoint(mm.ModelOscil.Axes[1].ActualMinimum, ((OxyPlot.LineAnnotation)mm.ModelOscil.Annotations[0]).Y);
-                                                OxyPlot.ScreenPoint SPMaxX = new OxyPlot.ScreenPoint(mm.ModelOscil.Axes[1].ActualMaximum, ((OxyPlot.LineAnnotation)mm.ModelOscil.Annotations[0]).Y);
+                                                OxyPlot.ScreenPoint SPMinX = new OxyPlot.ScreenPoint(mm.ModelOscil.Axes[1].ActualMinimum, ((OxyPlot.Annotations.LineAnnotation)mm.ModelOscil.Annotations[0]).Y);
+                                                OxyPlot.ScreenPoint SPMaxX = new OxyPlot.ScreenPoint(mm.ModelOscil.Axes[1].ActualMaximum, ((OxyPlot.Annotations.LineAnnotation)mm.ModelOscil.Annotations[0]).Y);
 
                                                 List<OxyPlot.ScreenPoint> L = new List<OxyPlot.ScreenPoint>();
                                                 for (int i = 1; i < LS.Points.Count; i++)
@@ -378,7 +378,7 @@ namespace RetomHF64_HAND
         {
             if (AssertOscil() == true)
             {
-                ((OxyPlot.LineSeries)mm.ModelOscil.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
+                ((OxyPlot.Series.LineSeries)mm.ModelOscil.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
                 return 0;
             }
             return -1;
@@ -393,8 +393,8 @@ namespace RetomHF64_HAND
             {
                 // The new point's X is the current point count, so points get consecutive indices
                 // 0, 1, 2 and so on.
-                double X = ((OxyPlot.LineSeries)mm.ModelOscil.Series[0]).Points.Count;
-                ((OxyPlot.LineSeries)mm.ModelOscil.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
+                double X = ((OxyPlot.Series.LineSeries)mm.ModelOscil.Series[0]).Points.Count;
+                ((OxyPlot.Series.LineSeries)mm.ModelOscil.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
                 return 0;
             }
             return -1;
@@ -404,7 +404,7 @@ namespace RetomHF64_HAND
         {
             if (AssertOscil() == true)
             {
-                ((OxyPlot.LineSeries)mm.ModelOscil.Series[0]).Points.Clear();
+                ((OxyPlot.Series.LineSeries)mm.ModelOscil.Series[0]).Points.Clear();
                 return 0;
             }
             return -1;
@@ -418,7 +418,7 @@ namespace RetomHF64_HAND
         {
             if (AssertFFT(iNumGraph - 1) == true)
             {
-                ((OxyPlot.LineSeries)mm.ModelFFT.Series[iNumGraph - 1]).Points.Add(new OxyPlot.DataPoint(F, A));
+                ((OxyPlot.Series.LineSeries)mm.ModelFFT.Series[iNumGraph - 1]).Points.Add(new OxyPlot.DataPoint(F, A));
                 return 0;
             }
             return -1;
@@ -433,7 +433,7 @@ namespace RetomHF64_HAND
             {
                 if (AssertFFT(i) == true)
                 {
-                    ((OxyPlot.LineSeries)mm.ModelFFT.Series[i]).Points.Clear();
+                    ((OxyPlot.Series.LineSeries)mm.ModelFFT.Series[i]).Points.Clear();
                     iRet = 0;
                 }
             }
@@ -1343,14 +1343,14 @@ namespace RetomHF64_HAND
                                             {
                                                 // The marker level is stored so that loading can
                                                 // restore the line and its label.
-                                                myXmlTextWriter.WriteAttributeString("Marker_Horizontal_1", ((OxyPlot.LineAnnotation)mm.ModelOscil.Annotations[0]).Y.ToString(Ci));
+                                                myXmlTextWriter.WriteAttributeString("Marker_Horizontal_1", ((OxyPlot.Annotations.LineAnnotation)mm.ModelOscil.Annotations[0]).Y.ToString(Ci));
                                             }
                                         myXmlTextWriter.WriteAttributeString("Count_Graph", mm.ModelOscil.Series.Count.ToString(Ci));
                                         for (int Q = 0; Q < mm.ModelOscil.Series.Count; Q++)
                                         {
                                             myXmlTextWriter.WriteComment("Данные " + Q.ToString(Ci) + " графика");
                                             myXmlTextWriter.WriteStartElement("Data_Graph");
-                                            OxyPlot.LineSeries LS = (OxyPlot.LineSeries)mm.ModelOscil.Series[Q];
+                                            OxyPlot.Series.LineSeries LS = (OxyPlot.Series.LineSeries)mm.ModelOscil.Series[Q];
                                             myXmlTextWriter.WriteAttributeString("N", Q.ToString(Ci));
                                             myXmlTextWriter.WriteAttributeString("Count_Points", LS.Points.Count.ToString(Ci));
                                             // Title is written even if empty; on load it decides
@@ -1511,10 +1511,10 @@ namespace RetomHF64_HAND
                                             if (mm.ModelOscil.Annotations != null)
                                                 if (mm.ModelOscil.Annotations.Count > 0)
                                                 {
-                                                    ((OxyPlot.LineAnnotation)mm.ModelOscil.Annotations[0]).Y = dR;
+                                                    ((OxyPlot.Annotations.LineAnnotation)mm.ModelOscil.Annotations[0]).Y = dR;
                                                     // The marker label shows the level with two decimals
                                                     // followed by the Y axis title.
-                                                    mm.ModelOscil.Annotations[0].Text = ((OxyPlot.LineAnnotation)mm.ModelOscil.Annotations[0]).Y.ToString("0.00 " + mm.ModelOscil.Axes[0].Title);
+                                                    mm.ModelOscil.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)mm.ModelOscil.Annotations[0]).Y.ToString("0.00 " + mm.ModelOscil.Axes[0].Title);
                                                 }
                                 if (int.TryParse(reader.GetAttribute("Count_Graph"), System.Globalization.NumberStyles.Integer, Ci, out iR))
                                     iCountGraph = (iR);
@@ -1537,7 +1537,7 @@ namespace RetomHF64_HAND
                                         // section, and its points are not read.
                                         if (mm == null || mm.ModelOscil == null || mm.ModelOscil.Series == null || mm.ModelOscil.Series.Count <= iNumGraph) break;
 
-                                        OxyPlot.LineSeries LS = (OxyPlot.LineSeries)mm.ModelOscil.Series[iNumGraph];
+                                        OxyPlot.Series.LineSeries LS = (OxyPlot.Series.LineSeries)mm.ModelOscil.Series[iNumGraph];
                                         LS.Title = reader.GetAttribute("Title") ?? string.Empty;
                                         LS.Points.Clear();
 
@@ -1605,7 +1605,7 @@ namespace RetomHF64_HAND
             if (mm.ModelOscil == null) return;
             if (mm.ModelOscil.Series == null) return;
             // Counts points over all series; every series is expected to be a LineSeries.
-            if (mm.ModelOscil.Series.Select(t => (OxyPlot.LineSeries)t).Select(LS => LS.Points.Count).Sum() == 0)
+            if (mm.ModelOscil.Series.Select(t => (OxyPlot.Series.LineSeries)t).Select(LS => LS.Points.Count).Sum() == 0)
             {
                 MessageBoxEx.Show("Нет данных для таблицы", "Внимание !!!", MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK);
                 return;
@@ -1634,7 +1634,7 @@ namespace RetomHF64_HAND
             if (mm == null) return;
             if (mm.ModelOscil == null) return;
             if (mm.ModelOscil.Series == null) return;
-            if (mm.ModelOscil.Series.Select(t => (OxyPlot.LineSeries)t).Select(LS => LS.Points.Count).Sum() == 0)
+            if (mm.ModelOscil.Series.Select(t => (OxyPlot.Series.LineSeries)t).Select(LS => LS.Points.Count).Sum() == 0)
             {
                 MessageBoxEx.Show("Нет данных экспорта в Word", "Внимание !!!", MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK);
                 return;
@@ -1655,7 +1655,7 @@ namespace RetomHF64_HAND
             if (mm == null) return;
             if (mm.ModelOscil == null) return;
             if (mm.ModelOscil.Series == null) return;
-            if (mm.ModelOscil.Series.Select(t => (OxyPlot.LineSeries)t).Select(LS => LS.Points.Count).Sum() == 0)
+            if (mm.ModelOscil.Series.Select(t => (OxyPlot.Series.LineSeries)t).Select(LS => LS.Points.Count).Sum() == 0)
             {
                 MessageBoxEx.Show("Нет данных для экспорта в Excel", "Внимание !!!", MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK);
                 return;

@@ -1454,9 +1454,9 @@ namespace RetomHF64_HAND
 
         private void LoadGraphFromFile_Click(object sender, RoutedEventArgs e)
         {
-            string strKatalog = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Resources.MainDir;
+            string strKatalog = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Properties.Resources.MainDir;
             strKatalog = strKatalog.Replace(@"\\", @"\");
-            string strName = "RETOM_HF64_graph." + Resources.strFilter_Ext_Oscil_ADC2;
+            string strName = "RETOM_HF64_graph." + Properties.Resources.strFilter_Ext_Oscil_ADC2;
             // The last used graph file path from the registry overrides the default folder and
             // name.
             string strPath = (string)proc.GetReesterData((byte)DataUserType.typeDG);
@@ -1470,8 +1470,8 @@ namespace RetomHF64_HAND
 
             System.Windows.Forms.OpenFileDialog OpenDialog = new System.Windows.Forms.OpenFileDialog()
             {
-                DefaultExt = Resources.strFilter_Ext_Oscil_ADC2,
-                Filter = String.Format(Resources.strFilter_Oscil_ADC2, Resources.strFilter_Ext_Oscil_ADC2),
+                DefaultExt = Properties.Resources.strFilter_Ext_Oscil_ADC2,
+                Filter = String.Format(Properties.Resources.strFilter_Oscil_ADC2, Properties.Resources.strFilter_Ext_Oscil_ADC2),
                 FileName = strName,
                 InitialDirectory = strKatalog
             };
@@ -1508,7 +1508,7 @@ namespace RetomHF64_HAND
         }
         private void SaveGraphToFile_Click(object sender, RoutedEventArgs e)
         {
-            string strKatalog = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Resources.MainDir;
+            string strKatalog = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Properties.Resources.MainDir;
             strKatalog = strKatalog.Replace(@"\\", @"\");
             string strPath = (string)proc.GetReesterData((byte)DataUserType.typeDG);
             if (!string.IsNullOrEmpty(strPath))
@@ -1524,9 +1524,9 @@ namespace RetomHF64_HAND
             int iDay = dt.Day;
             System.Windows.Forms.SaveFileDialog CreateDialog = new System.Windows.Forms.SaveFileDialog()
             {
-                DefaultExt = Resources.strFilter_Ext_Oscil_ADC2,
-                Filter = String.Format(Resources.strFilter_Oscil_ADC2, Resources.strFilter_Ext_Oscil_ADC2),
-                FileName = @"RETOM_HF64_graph_" + iDay + "." + iMonth + "." + iYear + "." + Resources.strFilter_Ext_Oscil_ADC2,
+                DefaultExt = Properties.Resources.strFilter_Ext_Oscil_ADC2,
+                Filter = String.Format(Properties.Resources.strFilter_Oscil_ADC2, Properties.Resources.strFilter_Ext_Oscil_ADC2),
+                FileName = @"RETOM_HF64_graph_" + iDay + "." + iMonth + "." + iYear + "." + Properties.Resources.strFilter_Ext_Oscil_ADC2,
                 InitialDirectory = strKatalog
             };
 

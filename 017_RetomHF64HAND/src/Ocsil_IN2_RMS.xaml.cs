@@ -13,7 +13,7 @@ using System.Windows.Threading;
 using System.Xml;
 using common_proc;
 using DrvRetHF64;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using OxyPlot;
 using Proc;
 using proc_func_const;

@@ -417,7 +417,7 @@ dXmin = 0;
                     IEnumerable<LineSeries> series = mm.ModelRZ.Series.Select(t => (LineSeries)t);
                     foreach (var linSer in series)
                     {
-                        linSer.Smooth = true;
+                        linSer.InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline;
                     }
                 }
                 catch (Exception)

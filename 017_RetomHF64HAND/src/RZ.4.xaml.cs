@@ -96,7 +96,7 @@ namespace RetomHF64_HAND
                     // so the graph and the table show the same rows. Each series must be a
                     // LineSeries, or the cast throws.
                     foreach (Series LS in mm.ModelRZ.Series)
-                        ((OxyPlot.ItemsSeries)((OxyPlot.LineSeries)LS)).ItemsSource = MainTc.Tables[0].Measures;
+                        ((OxyPlot.Series.ItemsSeries)((OxyPlot.Series.LineSeries)LS)).ItemsSource = MainTc.Tables[0].Measures;
                 }
             }
         }
@@ -159,8 +159,8 @@ namespace RetomHF64_HAND
             // the title "Ом" gives "H1 12.50 Ом".
             if (mm != null && mm.ModelRZ != null && mm.ModelRZ.Annotations != null && mm.ModelRZ.Annotations.Count > 0)
             {
-                ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[0]).Y = dH1;
-                mm.ModelRZ.Annotations[0].Text = string.Format("H1 {0}", ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelRZ.Axes[0].Title)));
+                ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[0]).Y = dH1;
+                mm.ModelRZ.Annotations[0].Text = string.Format("H1 {0}", ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelRZ.Axes[0].Title)));
                 // The dependent annotation and line handlers run before the redraw, so the plot
                 // shows them in their new state.
                 OnAnnotation(null, null);

@@ -19,7 +19,6 @@ using R64_PVZ_90;
 using R64_PVZU_E;
 
 using DrvRetHF64;
-using Fourier;
 using OxyPlot;
 using OxyPlot.Wpf;
 namespace RetomHF64_HAND

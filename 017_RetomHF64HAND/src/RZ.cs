@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using win = proc_window.ADDITION;
 using proc_func_const;
 
 namespace RetomHF64_HAND
@@ -801,7 +800,7 @@ namespace RetomHF64_HAND
                         // задание текста для линии
                         if (mm.ModelRZ.Annotations != null && mm.ModelRZ.Annotations.Count > 0)
                             mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis].Text =
-                                ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis]).Y.ToString(
+                                ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis]).Y.ToString(
                                     string.Format("0.00 {0}", mm.ModelRZ.Axes[(int)TypeAxe.YLeftAxis].Title));
 
                     }
@@ -836,7 +835,7 @@ namespace RetomHF64_HAND
         /// Keeps the horizontal marker visible: if the Y axis moves past it, the marker is
         /// recentred and its label redrawn.
         /// </summary>
-        private void ChangeYAxe(object sender, OxyPlot.AxisChangedEventArgs e)
+        private void ChangeYAxe(object sender, OxyPlot.Axes.AxisChangedEventArgs e)
         {
             if (mm != null)
             {
@@ -845,14 +844,14 @@ namespace RetomHF64_HAND
                     if (mm.ModelRZ.Annotations != null)
                         if (mm.ModelRZ.Annotations.Count > 0)
                         {
-                            dH1 = ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis]).Y;
+                            dH1 = ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis]).Y;
 
-                            if (((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis]).Y > mm.ModelRZ.Axes[(int)TypeAxe.YLeftAxis].ActualMaximum ||
-                                ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis]).Y < mm.ModelRZ.Axes[(int)TypeAxe.YLeftAxis].ActualMinimum)
+                            if (((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis]).Y > mm.ModelRZ.Axes[(int)TypeAxe.YLeftAxis].ActualMaximum ||
+                                ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis]).Y < mm.ModelRZ.Axes[(int)TypeAxe.YLeftAxis].ActualMinimum)
                             {
-                                dH1 = ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis]).Y = (mm.ModelRZ.Axes[(int)TypeAxe.YLeftAxis].ActualMaximum + mm.ModelRZ.Axes[(int)TypeAxe.YLeftAxis].ActualMinimum) / 2.0;
+                                dH1 = ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis]).Y = (mm.ModelRZ.Axes[(int)TypeAxe.YLeftAxis].ActualMaximum + mm.ModelRZ.Axes[(int)TypeAxe.YLeftAxis].ActualMinimum) / 2.0;
                                 mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis].Text =
-                                     ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis]).Y.ToString(
+                                     ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis]).Y.ToString(
                                         string.Format("0.00 {0}", mm.ModelRZ.Axes[(int)TypeAxe.YLeftAxis].Title));
                             }
                         }
@@ -861,7 +860,7 @@ namespace RetomHF64_HAND
             }
         }
 
-        private void ChangeXAxe(object sender, OxyPlot.AxisChangedEventArgs e)
+        private void ChangeXAxe(object sender, OxyPlot.Axes.AxisChangedEventArgs e)
         {
             if (mm != null)
             {
@@ -871,24 +870,24 @@ namespace RetomHF64_HAND
                     {
                         // Marker V1 (annotation 2) is recentred when it leaves the X range. V2
                         // (annotation 3) is moved onto V1 instead of being recentred separately.
-                        if (((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[2]).X > mm.ModelRZ.Axes[(int)TypeAxe.XBottomAxis].ActualMaximum ||
-                                ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[2]).X < mm.ModelRZ.Axes[(int)TypeAxe.XBottomAxis].ActualMinimum)
+                        if (((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[2]).X > mm.ModelRZ.Axes[(int)TypeAxe.XBottomAxis].ActualMaximum ||
+                                ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[2]).X < mm.ModelRZ.Axes[(int)TypeAxe.XBottomAxis].ActualMinimum)
                         {
-                            ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[2]).X = (mm.ModelRZ.Axes[(int)TypeAxe.XBottomAxis].ActualMaximum + mm.ModelRZ.Axes[(int)TypeAxe.XBottomAxis].ActualMinimum) / 2.0;
+                            ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[2]).X = (mm.ModelRZ.Axes[(int)TypeAxe.XBottomAxis].ActualMaximum + mm.ModelRZ.Axes[(int)TypeAxe.XBottomAxis].ActualMinimum) / 2.0;
                             mm.ModelRZ.Annotations[2].Text =
-                                 string.Format("V1 {0}", ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[2]).X.ToString(
+                                 string.Format("V1 {0}", ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[2]).X.ToString(
                                     string.Format("0 {0}", mm.ModelRZ.Axes[(int)TypeAxe.XBottomAxis].Title)));
                             OnMoveLine(null, null);
                         }
 
                         if (mm.ModelRZ.Annotations.Count > 3)
                         {
-                            if (((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[3]).X > mm.ModelRZ.Axes[(int)TypeAxe.XBottomAxis].ActualMaximum ||
-                                ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[3]).X < mm.ModelRZ.Axes[(int)TypeAxe.XBottomAxis].ActualMinimum)
+                            if (((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[3]).X > mm.ModelRZ.Axes[(int)TypeAxe.XBottomAxis].ActualMaximum ||
+                                ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[3]).X < mm.ModelRZ.Axes[(int)TypeAxe.XBottomAxis].ActualMinimum)
                             {
-                                ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[3]).X = ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[2]).X;
+                                ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[3]).X = ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[2]).X;
                                 mm.ModelRZ.Annotations[3].Text =
-                                     string.Format("V2 {0}", ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[3]).X.ToString(
+                                     string.Format("V2 {0}", ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[3]).X.ToString(
                                         string.Format("0 {0}", mm.ModelRZ.Axes[(int)TypeAxe.XBottomAxis].Title)));
                                 OnMoveLine(null, null);
                             }
@@ -918,18 +917,18 @@ namespace RetomHF64_HAND
                         {
                             try
                             {
-                                OxyPlot.LineSeries ls = (OxyPlot.LineSeries)mm.ModelRZ.Series[0];
-                                foreach (OxyPlot.Series s in mm.ModelRZ.Series)
+                                OxyPlot.Series.LineSeries ls = (OxyPlot.Series.LineSeries)mm.ModelRZ.Series[0];
+                                foreach (OxyPlot.Series.Series s in mm.ModelRZ.Series)
                                 {
-                                    ls = (OxyPlot.LineSeries)s;
+                                    ls = (OxyPlot.Series.LineSeries)s;
                                     if (ls.Points.Count > 0 && ls.Title != string.Empty)
                                         break;
                                 }
                                 if (ls.Points.Count > 0 && mm.ModelRZ.Axes.Count > 1)
                                 {
-                                   ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis]).Y =500;
+                                   ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis]).Y =500;
                                     mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis].Text =
-                                        ((OxyPlot.LineAnnotation)mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis]).Y.ToString(
+                                        ((OxyPlot.Annotations.LineAnnotation)mm.ModelRZ.Annotations[(int)TypeAxe.YLeftAxis]).Y.ToString(
                                             string.Format("0.00 {0}", mm.ModelRZ.Axes[(int)TypeAxe.YLeftAxis].Title));
                                     OnAnnotation(null, null);
                                     oxypGraphRZ.RefreshPlot(false);

@@ -3,10 +3,10 @@ using OxyPlot;
 using DrvRetHF64;
 using System.Windows;
 using Microsoft.Win32;
-using RetomHF64_prog;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using System.Windows.Input;
+using common_proc;
 
 namespace RetomHF64_HAND
 {
@@ -51,12 +51,12 @@ namespace RetomHF64_HAND
         public ViewModelA()
         {
             // This model gets axes but is never assigned; only tmpModel is exposed through ModelA.
-            var model = new PlotModel(" ", "Анс");
+            var model = new PlotModel { Title = " ", Subtitle = "Анс" };
             
             model.Axes.Add(new LinearAxis() { Position = AxisPosition.Left, MinimumPadding = 0.1, MaximumPadding = 0.1, MajorGridlineStyle = LineStyle.Solid, Title = "дБ" });
             model.Axes.Add(new LinearAxis() { Position = AxisPosition.Bottom, MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "Гц" });
 
-            var tmpModel = new PlotModel( " ", "А ФП");
+            var tmpModel = new PlotModel { Title = " ", Subtitle = "А ФП" };
 
             tmpModel.Axes.Add(new LinearAxis() { Position = AxisPosition.Left, MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "дБ", Key = "R", StartPosition = 0.001, EndPosition = 1.0 });
             tmpModel.Axes.Add(new LinearAxis() { Position = AxisPosition.Bottom, MinimumPadding = 0.001, MaximumPadding = 0.01, Minimum = 0, MajorGridlineStyle = LineStyle.Solid, Title = "f, Гц" });
@@ -67,8 +67,8 @@ namespace RetomHF64_HAND
 
             // Series read the "F" and "R" or "FI" properties from their items and bind to axes by
             // key, so the keys must match the axis Key values.
-            var lineAnc = new LineSeries("Aнс") { DataFieldX = "F", DataFieldY = "R", YAxisKey = "R", MarkerType = MarkerType.None, Color = OxyColors.Blue };
-            var lineFI = new LineSeries("φ") { DataFieldX = "F", DataFieldY = "FI", YAxisKey = "FI", MarkerType = MarkerType.None, Color = OxyColors.Red };
+            var lineAnc = new LineSeries { Title = "Aнс", DataFieldX = "F", DataFieldY = "R", YAxisKey = "R", MarkerType = MarkerType.None, Color = OxyColors.Blue };
+            var lineFI = new LineSeries { Title = "φ", DataFieldX = "F", DataFieldY = "FI", YAxisKey = "FI", MarkerType = MarkerType.None, Color = OxyColors.Red };
 
             tmpModel.Series.Add(lineAnc);
             tmpModel.Series.Add(lineFI);

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using OxyPlot;
 using proc_func_const;
+using common_proc;
 
 namespace RetomHF64_HAND
 {
@@ -52,19 +53,19 @@ namespace RetomHF64_HAND
         {
             // This spectrum model is built but never assigned to ModelAFC, so only the
             // frequency-response model below is shown.
-            var model_AFC = new PlotModel(" ", "Спектр сигнала");
+            var model_AFC = new PlotModel { Title = " ", Subtitle = "Спектр сигнала" };
 
-            model_AFC.Axes.Add(new LinearAxis(AxisPosition.Left,  double.NaN, double.NaN, null) { MinimumPadding = 0.1, MaximumPadding = 0.1, MajorGridlineStyle = LineStyle.Solid, Title = "дБ" });
-            model_AFC.Axes.Add(new LinearAxis(AxisPosition.Bottom, double.NaN, double.NaN, null) { MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "Гц" });
+            model_AFC.Axes.Add(new LinearAxis { Position = AxisPosition.Left, MinimumPadding = 0.1, MaximumPadding = 0.1, MajorGridlineStyle = LineStyle.Solid, Title = "дБ" });
+            model_AFC.Axes.Add(new LinearAxis { Position = AxisPosition.Bottom, MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "Гц" });
 
 
-            var model = new PlotModel(" ", "График АЧХ");
-            model.Axes.Add(new LinearAxis(AxisPosition.Left, double.NaN, double.NaN, null) { MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "ось Y" });
+            var model = new PlotModel { Title = " ", Subtitle = "График АЧХ" };
+            model.Axes.Add(new LinearAxis { Position = AxisPosition.Left, MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "ось Y" });
             // The frequency axis never goes below zero.
-            model.Axes.Add(new LinearAxis(AxisPosition.Bottom, double.NaN, double.NaN, null) { MinimumPadding = 0.001, MaximumPadding = 0.01, Minimum = 0, MajorGridlineStyle = LineStyle.Solid, Title = "ось Х" });
-            var series1 = new LineSeries("") { MarkerType = MarkerType.None };
-            var series2 = new LineSeries("") { MarkerType = MarkerType.None };
-            var series3 = new LineSeries("") { MarkerType = MarkerType.None };
+            model.Axes.Add(new LinearAxis { Position = AxisPosition.Bottom, MinimumPadding = 0.001, MaximumPadding = 0.01, Minimum = 0, MajorGridlineStyle = LineStyle.Solid, Title = "ось Х" });
+            var series1 = new LineSeries { Title = "", MarkerType = MarkerType.None };
+            var series2 = new LineSeries { Title = "", MarkerType = MarkerType.None };
+            var series3 = new LineSeries { Title = "", MarkerType = MarkerType.None };
 
             model.Series.Add(series1);
             model.Series.Add(series2);
@@ -72,9 +73,9 @@ namespace RetomHF64_HAND
 
             // H1 keeps its label at the left end of the line, H2 at the right, so the two labels
             // do not overlap when the lines are close.
-            var la1 = new LineAnnotation() { Type = LineAnnotationType.Horizontal, TextHorizontalAlignment = HorizontalTextAlign.Left, Y = 0, Color = OxyColors.Red, TextOrientation = AnnotationTextOrientation.AlongLine, TextPosition = 0 };
+            var la1 = new LineAnnotation() { Type = LineAnnotationType.Horizontal, TextHorizontalAlignment = HorizontalTextAlign.Left, Y = 0, Color = OxyColors.Red, TextOrientation = AnnotationTextOrientation.AlongLine, TextLinePosition = 0 };
 
-            la1.MouseDown += new EventHandler<OxyMouseEventArgs>((s, e) =>
+            la1.MouseDown += new EventHandler<OxyMouseDownEventArgs>((s, e) =>
             {
                 if (e.ChangedButton != OxyMouseButton.Left) return;
                 // Overlapping cursors would otherwise both start dragging from one click.
@@ -128,7 +129,7 @@ namespace RetomHF64_HAND
 
             var la2 = new LineAnnotation() { Type = LineAnnotationType.Horizontal, TextHorizontalAlignment = HorizontalTextAlign.Right, Y = 0 };
 
-            la2.MouseDown += new EventHandler<OxyMouseEventArgs>((s, e) =>
+            la2.MouseDown += new EventHandler<OxyMouseDownEventArgs>((s, e) =>
             {
                 if (e.ChangedButton != OxyMouseButton.Left) return;
                 if (Move_La1 || Move_La3 || Move_La4) return;
@@ -164,10 +165,10 @@ namespace RetomHF64_HAND
             });
             model.Annotations.Add(la2);
 
-            var la3 = new LineAnnotation() { Type = LineAnnotationType.Vertical, TextHorizontalAlignment = HorizontalTextAlign.Left, TextVerticalAlignment = VerticalTextAlign.Top, X = 0, Color = OxyColors.Red, TextOrientation = AnnotationTextOrientation.AlongLine, TextPosition = 0};
+            var la3 = new LineAnnotation() { Type = LineAnnotationType.Vertical, TextHorizontalAlignment = HorizontalTextAlign.Left, TextVerticalAlignment = VerticalTextAlign.Top, X = 0, Color = OxyColors.Red, TextOrientation = AnnotationTextOrientation.AlongLine, TextLinePosition = 0};
 
 
-            la3.MouseDown += new EventHandler<OxyMouseEventArgs>((s, e) =>
+            la3.MouseDown += new EventHandler<OxyMouseDownEventArgs>((s, e) =>
             {
                 if (e.ChangedButton != OxyMouseButton.Left) return;
                 if (Move_La1 || Move_La2 || Move_La4) return;
@@ -209,9 +210,9 @@ namespace RetomHF64_HAND
 
             // V2's label sits at the far end of the line (TextPosition 1), V1's at the near end,
             // keeping their labels apart.
-            var la4 = new LineAnnotation() { Type = LineAnnotationType.Vertical, TextHorizontalAlignment = HorizontalTextAlign.Right, TextVerticalAlignment = VerticalTextAlign.Top, X = 0, TextOrientation = AnnotationTextOrientation.AlongLine, TextPosition = 1 };
+            var la4 = new LineAnnotation() { Type = LineAnnotationType.Vertical, TextHorizontalAlignment = HorizontalTextAlign.Right, TextVerticalAlignment = VerticalTextAlign.Top, X = 0, TextOrientation = AnnotationTextOrientation.AlongLine, TextLinePosition = 1 };
 
-            la4.MouseDown += new EventHandler<OxyMouseEventArgs>((s, e) =>
+            la4.MouseDown += new EventHandler<OxyMouseDownEventArgs>((s, e) =>
             {
                 if (e.ChangedButton != OxyMouseButton.Left) return;
                 if (Move_La1 || Move_La2 || Move_La3) return;

@@ -1,5 +1,6 @@
 using OxyPlot;
 using System;
+using common_proc;
 
 namespace RetomHF64_HAND
 {
@@ -46,24 +47,24 @@ namespace RetomHF64_HAND
 
         public ViewModelAFC_New()
         {
-            var plotModel1 = new OxyPlot.PlotModel(" ", "Спектр сигнала");
-            plotModel1.Axes.Add(new OxyPlot.LinearAxis(AxisPosition.Left) { MinimumPadding = 0.1, MaximumPadding = 0.1, MajorGridlineStyle = LineStyle.Solid, Title = "дБ" });
-            plotModel1.Axes.Add(new OxyPlot.LinearAxis(AxisPosition.Bottom) { MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "Гц" });
+            var plotModel1 = new OxyPlot.PlotModel { Title = " ", Subtitle = "Спектр сигнала" };
+            plotModel1.Axes.Add(new OxyPlot.Axes.LinearAxis { Position = AxisPosition.Left, MinimumPadding = 0.1, MaximumPadding = 0.1, MajorGridlineStyle = LineStyle.Solid, Title = "дБ" });
+            plotModel1.Axes.Add(new OxyPlot.Axes.LinearAxis { Position = AxisPosition.Bottom, MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "Гц" });
 
 
-            var plotModel = new OxyPlot.PlotModel(" ", "График АЧХ");
+            var plotModel = new OxyPlot.PlotModel { Title = " ", Subtitle = "График АЧХ" };
             // Series find their vertical axis by Key "y", so changing this key requires changing
             // YAxisKey on every series.
-            plotModel.Axes.Add(new OxyPlot.LinearAxis(AxisPosition.Left) { MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Key = "y", Title = "ось Y" });
+            plotModel.Axes.Add(new OxyPlot.Axes.LinearAxis { Position = AxisPosition.Left, MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Key = "y", Title = "ось Y" });
             // Minimum = 0 keeps the horizontal axis from showing negative values, so vertical
             // markers start at the left edge.
-            plotModel.Axes.Add(new OxyPlot.LinearAxis(AxisPosition.Bottom) { MinimumPadding = 0.001, MaximumPadding = 0.01, Minimum = 0, MajorGridlineStyle = LineStyle.Solid, Key = "x", Title = "ось Х" });
+            plotModel.Axes.Add(new OxyPlot.Axes.LinearAxis { Position = AxisPosition.Bottom, MinimumPadding = 0.001, MaximumPadding = 0.01, Minimum = 0, MajorGridlineStyle = LineStyle.Solid, Key = "x", Title = "ось Х" });
 
-            var series1 = new LineSeries("") { DataFieldX = "x", DataFieldY = "y", YAxisKey = "y", MarkerType = MarkerType.None };
-            var series2 = new LineSeries("") { DataFieldX = "x", DataFieldY = "y", YAxisKey = "y", MarkerType = MarkerType.None };
+            var series1 = new LineSeries { Title = "", DataFieldX = "x", DataFieldY = "y", YAxisKey = "y", MarkerType = MarkerType.None };
+            var series2 = new LineSeries { Title = "", DataFieldX = "x", DataFieldY = "y", YAxisKey = "y", MarkerType = MarkerType.None };
 
 
-            var series3 = new LineSeries("") { DataFieldX = "x", DataFieldY = "y", YAxisKey = "y", MarkerType = MarkerType.None };
+            var series3 = new LineSeries { Title = "", DataFieldX = "x", DataFieldY = "y", YAxisKey = "y", MarkerType = MarkerType.None };
 
 
             plotModel.Series.Add(series1);
@@ -77,7 +78,7 @@ namespace RetomHF64_HAND
                 Y = 0,
                 Color = OxyColors.Red,
                 TextOrientation = AnnotationTextOrientation.AlongLine,
-                TextPosition = 0
+                TextLinePosition = 0
             };
             vaLaFast.MouseDown += (s, e) =>
             {
@@ -180,7 +181,7 @@ namespace RetomHF64_HAND
                 X = 0,
                 Color = OxyColors.Red,
                 TextOrientation = AnnotationTextOrientation.AlongLine,
-                TextPosition = 0
+                TextLinePosition = 0
             };
             vaLaAverage.MouseDown += (s, e) =>
             {
@@ -223,9 +224,9 @@ namespace RetomHF64_HAND
             };
             plotModel.Annotations.Add(vaLaAverage);
 
-            // TextPosition = 1 puts the label at the far end of the line, while the red markers
+            // TextLinePosition = 1 puts the label at the far end of the line, while the red markers
             // use 0 for the near end.
-            var vaLa11 = new LineAnnotation { Type = LineAnnotationType.Vertical, TextHorizontalAlignment = OxyPlot.HorizontalTextAlign.Right, TextVerticalAlignment = OxyPlot.VerticalTextAlign.Top, X = 0, TextOrientation = AnnotationTextOrientation.AlongLine, TextPosition = 1};
+            var vaLa11 = new LineAnnotation { Type = LineAnnotationType.Vertical, TextHorizontalAlignment = OxyPlot.HorizontalTextAlign.Right, TextVerticalAlignment = OxyPlot.VerticalTextAlign.Top, X = 0, TextOrientation = AnnotationTextOrientation.AlongLine, TextLinePosition = 1};
             vaLa11.MouseDown += (s, e) =>
             {
                 if (e.ChangedButton == OxyPlot.OxyMouseButton.Left && (!(Move_La1 || Move_La2 || Move_La3 || Move_La5)))
@@ -262,7 +263,7 @@ namespace RetomHF64_HAND
             };
             plotModel.Annotations.Add(vaLa11);
 
-            var vaLa12 = new LineAnnotation { Type = LineAnnotationType.Vertical, TextHorizontalAlignment = OxyPlot.HorizontalTextAlign.Right, TextVerticalAlignment = OxyPlot.VerticalTextAlign.Top, X = 0, Color = OxyColors.Indigo, TextOrientation = AnnotationTextOrientation.AlongLine, TextPosition = 1 };
+            var vaLa12 = new LineAnnotation { Type = LineAnnotationType.Vertical, TextHorizontalAlignment = OxyPlot.HorizontalTextAlign.Right, TextVerticalAlignment = OxyPlot.VerticalTextAlign.Top, X = 0, Color = OxyColors.Indigo, TextOrientation = AnnotationTextOrientation.AlongLine, TextLinePosition = 1 };
             vaLa12.MouseDown += (s, e) =>
             {
                 if (e.ChangedButton == OxyPlot.OxyMouseButton.Left && (!(Move_La1 || Move_La2 || Move_La3|| Move_La4)))

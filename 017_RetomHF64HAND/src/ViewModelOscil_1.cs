@@ -1,5 +1,6 @@
 using System;
 using OxyPlot;
+using common_proc;
 
 
 namespace RetomHF64_HAND
@@ -74,32 +75,32 @@ namespace RetomHF64_HAND
         /// </summary>
         public ViewModelOscil_1()
         {
-            PlotModel plotMFFT = new PlotModel(" ", "Спектр сигнала");
-            plotMFFT.Axes.Add(new LinearAxis(AxisPosition.Left) { MinimumPadding = 0.1, MaximumPadding = 0.1, MajorGridlineStyle = LineStyle.Solid, Title = "дБ" });
-            plotMFFT.Axes.Add(new LinearAxis(AxisPosition.Bottom) { MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "Гц" });
+            PlotModel plotMFFT = new PlotModel { Title = " ", Subtitle = "Спектр сигнала" };
+            plotMFFT.Axes.Add(new LinearAxis { Position = AxisPosition.Left, MinimumPadding = 0.1, MaximumPadding = 0.1, MajorGridlineStyle = LineStyle.Solid, Title = "дБ" });
+            plotMFFT.Axes.Add(new LinearAxis { Position = AxisPosition.Bottom, MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "Гц" });
 
             
            
-            var defLS = new LineSeries("спектр")
-            {
+            var defLS = new LineSeries
+            { Title = "спектр",
                 
                 MarkerType = MarkerType.Circle
                 
             };
             // These four empty series go onto the waveform plot, not the spectrum plot, after the
             // ADC input series. They hold series indexes 1 to 4 there.
-            var defLS2 = new LineSeries("");
-            var defLS3 = new LineSeries("");
-            var defLS4 = new LineSeries("");
-            var defLS5 = new LineSeries("");
+            var defLS2 = new LineSeries { Title = "" };
+            var defLS3 = new LineSeries { Title = "" };
+            var defLS4 = new LineSeries { Title = "" };
+            var defLS5 = new LineSeries { Title = "" };
             plotMFFT.Series.Add(defLS);
             ModelFFT = plotMFFT;
 
-            PlotModel plotMOscil = new PlotModel("   ","Входной сигнал");
-            plotMOscil.Axes.Add(new LinearAxis(AxisPosition.Left) { MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "В" });
-            plotMOscil.Axes.Add(new LinearAxis(AxisPosition.Bottom) { MinimumPadding = 0.001, MaximumPadding = 0.01, MajorGridlineStyle = LineStyle.Solid, Title="мс" });
+            PlotModel plotMOscil = new PlotModel { Title = "   ", Subtitle = "Входной сигнал" };
+            plotMOscil.Axes.Add(new LinearAxis { Position = AxisPosition.Left, MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "В" });
+            plotMOscil.Axes.Add(new LinearAxis { Position = AxisPosition.Bottom, MinimumPadding = 0.001, MaximumPadding = 0.01, MajorGridlineStyle = LineStyle.Solid, Title="мс" });
             
-            plotMOscil.Series.Add(new LineSeries("Вход АЦП 1"));
+            plotMOscil.Series.Add(new LineSeries { Title = "Вход АЦП 1" });
 
             plotMOscil.Series.Add(defLS2);
             plotMOscil.Series.Add(defLS3);
@@ -114,7 +115,7 @@ namespace RetomHF64_HAND
                 Y = 0,
                 Color=OxyColors.Red,
                 TextOrientation=AnnotationTextOrientation.AlongLine,
-                TextPosition=0,
+                TextLinePosition=0,
             };
             // A drag starts only with the left button and only while no other cursor is being
             // dragged, so the four Move_La flags allow at most one active drag at a time.
@@ -228,7 +229,7 @@ namespace RetomHF64_HAND
                 X = 0,
                 Color = OxyColors.Red,
                 TextOrientation = AnnotationTextOrientation.AlongLine,
-                TextPosition = 0,
+                TextLinePosition = 0,
             };
             la3.MouseDown += (s, e) =>
             {
@@ -281,7 +282,7 @@ namespace RetomHF64_HAND
                 X = 0,
                
                 TextOrientation = AnnotationTextOrientation.AlongLine,
-                TextPosition = 1,
+                TextLinePosition = 1,
             };
             la4.MouseDown += (s, e) =>
             {

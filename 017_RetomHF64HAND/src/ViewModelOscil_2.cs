@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Threading;
 using OxyPlot;
+using common_proc;
 namespace RetomHF64_HAND
 {
     /// <summary>
@@ -21,9 +22,9 @@ namespace RetomHF64_HAND
             // never added to either plot.
             iDebug = 0;
             #region --- спектр ---
-            var spectrum = new PlotModel(" ", "Спектр сигнала");
+            var spectrum = new PlotModel { Title = " ", Subtitle = "Спектр сигнала" };
                // Left axis in dB with 10% padding, so the spectrum peaks do not touch the frame.
-               spectrum.Axes.Add(new OxyPlot.LinearAxis
+               spectrum.Axes.Add(new OxyPlot.Axes.LinearAxis
             {
                 Position = AxisPosition.Left,
                 MinimumPadding = 0.1,
@@ -31,7 +32,7 @@ namespace RetomHF64_HAND
                 MajorGridlineStyle = OxyPlot.LineStyle.Solid,
                 Title="дБ"
             });
-               spectrum.Axes.Add(new OxyPlot.LinearAxis
+               spectrum.Axes.Add(new OxyPlot.Axes.LinearAxis
                {
                    Position = AxisPosition.Bottom,
                    MinimumPadding = 0.05,
@@ -41,10 +42,10 @@ namespace RetomHF64_HAND
                });
                // The averaged series are always created but used only when iDebug > 0. The same
                // instances would then be added to both models.
-               var series1spectrum = new LineSeries("спектр");
-               var series1spectrumU4 = new LineSeries("усред  4 точки");
-               var series1spectrumU8 = new LineSeries("усред  8 точек");
-               var series1spectrumU16 = new LineSeries("усред  16 точек");
+               var series1spectrum = new LineSeries { Title = "спектр" };
+               var series1spectrumU4 = new LineSeries { Title = "усред  4 точки" };
+               var series1spectrumU8 = new LineSeries { Title = "усред  8 точек" };
+               var series1spectrumU16 = new LineSeries { Title = "усред  16 точек" };
                spectrum.Series.Add(series1spectrum);
                if (iDebug > 0)
                {
@@ -55,9 +56,9 @@ namespace RetomHF64_HAND
                ModelFFT = spectrum;
             #endregion
             #region --- Oscil ---
-            var plotOscil = new PlotModel(" ", "Входной сигнал");
-               var series1s = new LineSeries("Вход АЦП 2");
-               plotOscil.Axes.Add(new OxyPlot.LinearAxis
+            var plotOscil = new PlotModel { Title = " ", Subtitle = "Входной сигнал" };
+               var series1s = new LineSeries { Title = "Вход АЦП 2" };
+               plotOscil.Axes.Add(new OxyPlot.Axes.LinearAxis
                {
                    Position = AxisPosition.Left,
                    MinimumPadding = 0.05,
@@ -67,7 +68,7 @@ namespace RetomHF64_HAND
                });
                // The time axis is pinned at 0 ms on the left. Only the right end gets a small
                // padding.
-               plotOscil.Axes.Add(new OxyPlot.LinearAxis
+               plotOscil.Axes.Add(new OxyPlot.Axes.LinearAxis
                {
                    Position = AxisPosition.Bottom,
                    MinimumPadding = 0.001,

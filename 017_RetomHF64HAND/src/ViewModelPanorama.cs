@@ -1,5 +1,6 @@
 using System;
 using OxyPlot;
+using common_proc;
 
 namespace RetomHF64_HAND
 {
@@ -47,9 +48,9 @@ namespace RetomHF64_HAND
         public ViewModelPanorama()
         {  
 
-            PlotModel plotM = new PlotModel(" ", "Спектр сигнала");
-            plotM.Axes.Add(new LinearAxis(AxisPosition.Left) { MinimumPadding = 0.1, MaximumPadding = 0.1, MajorGridlineStyle = LineStyle.Solid, Key = "y", Title = "В"});
-            plotM.Axes.Add(new LinearAxis(AxisPosition.Bottom) { MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Key = "x", Title = "Гц" });
+            PlotModel plotM = new PlotModel { Title = " ", Subtitle = "Спектр сигнала" };
+            plotM.Axes.Add(new LinearAxis { Position = AxisPosition.Left, MinimumPadding = 0.1, MaximumPadding = 0.1, MajorGridlineStyle = LineStyle.Solid, Key = "y", Title = "В"});
+            plotM.Axes.Add(new LinearAxis { Position = AxisPosition.Bottom, MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Key = "x", Title = "Гц" });
 
             // A two-colour series draws its points in Color above its Limit and in Color2 below
             // it. Limit is read once below for the threshold line.
@@ -62,32 +63,32 @@ namespace RetomHF64_HAND
                 Color2 = OxyColors.Blue,
                 LineStyle = LineStyle.Solid,
                 LineStyle2 = LineStyle.Solid,
-                LineJoin = OxyPenLineJoin.Bevel,
+                LineJoin = LineJoin.Bevel,
                 MarkerType = MarkerType.None
             };
-            var defLS2 = new LineSeries("спектр") 
-            { LineJoin = OxyPenLineJoin.Bevel,
+            var defLS2 = new LineSeries 
+            { Title = "спектр", LineJoin = LineJoin.Bevel,
             MarkerType = MarkerType.None
             };
-            var defLS3 = new LineSeries("спектр с нулями")
-            {
+            var defLS3 = new LineSeries
+            { Title = "спектр с нулями",
                 MarkerType = MarkerType.Square,
-                 LineJoin = OxyPenLineJoin.Miter
+                 LineJoin = LineJoin.Miter
             };
-            var defLS4 = new LineSeries("спектр с доп.")
-            {
+            var defLS4 = new LineSeries
+            { Title = "спектр с доп.",
                 MarkerType = MarkerType.Cross,
-                LineJoin = OxyPenLineJoin.Miter
+                LineJoin = LineJoin.Miter
             };
-            var defLS5 = new LineSeries("идеал с окном B")
-            {
+            var defLS5 = new LineSeries
+            { Title = "идеал с окном B",
                 MarkerType = MarkerType.Cross,
-                LineJoin = OxyPenLineJoin.Miter
+                LineJoin = LineJoin.Miter
             };
-            var defLS6 = new LineSeries("идеал с окном BN")
-            {
+            var defLS6 = new LineSeries
+            { Title = "идеал с окном BN",
                 MarkerType = MarkerType.Cross,
-                LineJoin = OxyPenLineJoin.Miter
+                LineJoin = LineJoin.Miter
             };
             
             // Only the two-colour series is added to the plot.

@@ -2,21 +2,18 @@ using System;
 using System.Windows;
 using OxyPlot;
 using proc_func_const;
+using common_proc;
 
 namespace RetomHF64_HAND
 {
     /// <summary>
     /// Transformer frequency-response chart with two draggable horizontal level cursors.
     /// </summary>
-    public class ViewModel_AFC_T : Observable
+    public partial class ViewModel_AFC_T : Observable
     {
         #region Конструктор - строит часть осей этих графиков и назначает обработчики событий для элементов
 
         private PlotModel model;
-        public double dddd
-        {
-            get; set;
-        }
         private bool SaveToXmlFile()
         {
             return true;
@@ -44,14 +41,14 @@ namespace RetomHF64_HAND
 
         public ViewModel_AFC_T()
         {
-            var model = new PlotModel(" ", "График АЧХ трансформатора");
-            model.Axes.Add(new LinearAxis(AxisPosition.Left, double.NaN, double.NaN, null) { MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "ось Y" });
+            var model = new PlotModel { Title = " ", Subtitle = "График АЧХ трансформатора" };
+            model.Axes.Add(new LinearAxis { Position = AxisPosition.Left, MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "ось Y" });
             // The frequency axis is limited to 10% below the generator minimum and 20% above its
             // maximum; for example limits of 100 and 1000 allow panning from about 90.9 to 1200.
-            model.Axes.Add(new LinearAxis(AxisPosition.Bottom, double.NaN, double.NaN, null) { MinimumPadding = 0.001, MaximumPadding = 0.01, Minimum = 0, AbsoluteMaximum = (proc_func_const.Constants.MAX_FREQ_GEN_1*(1.2)), AbsoluteMinimum=(proc_func_const.Constants.MIN_FREQ_GEN_1/(1.1)), MajorGridlineStyle = LineStyle.Solid, Title = "ось Х" }); ;
-            var series1 = new LineSeries("") { MarkerType = MarkerType.None };
-            var series2 = new LineSeries("") { MarkerType = MarkerType.None };
-            var series3 = new LineSeries("") { MarkerType = MarkerType.None };
+            model.Axes.Add(new LinearAxis { Position = AxisPosition.Bottom, MinimumPadding = 0.001, MaximumPadding = 0.01, Minimum = 0, AbsoluteMaximum = (proc_func_const.Constants.MAX_FREQ_GEN_1*(1.2)), AbsoluteMinimum=(proc_func_const.Constants.MIN_FREQ_GEN_1/(1.1)), MajorGridlineStyle = LineStyle.Solid, Title = "ось Х" }); ;
+            var series1 = new LineSeries { Title = "", MarkerType = MarkerType.None };
+            var series2 = new LineSeries { Title = "", MarkerType = MarkerType.None };
+            var series3 = new LineSeries { Title = "", MarkerType = MarkerType.None };
 
             model.Series.Add(series1);
             model.Series.Add(series2);
@@ -61,7 +58,7 @@ namespace RetomHF64_HAND
 
             // Unlike the spectrum chart, there is no flag to stop two overlapping cursors from
             // being dragged by one click.
-            la1.MouseDown += new EventHandler<OxyMouseEventArgs>((s, e) =>
+            la1.MouseDown += new EventHandler<OxyMouseDownEventArgs>((s, e) =>
             {
                 if (e.ChangedButton != OxyMouseButton.Left) return;
                 // Thickening must be undone by the division by 5 in MouseUp.
@@ -103,7 +100,7 @@ namespace RetomHF64_HAND
 
             var la2 = new LineAnnotation() { Type = LineAnnotationType.Horizontal, Y = 0 };
 
-            la2.MouseDown += new EventHandler<OxyMouseEventArgs>((s, e) =>
+            la2.MouseDown += new EventHandler<OxyMouseDownEventArgs>((s, e) =>
             {
                 if (e.ChangedButton != OxyMouseButton.Left) return;
                 la2.StrokeThickness *= 5;

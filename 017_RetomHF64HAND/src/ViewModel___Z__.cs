@@ -3,9 +3,9 @@ using OxyPlot;
 using DrvRetHF64;
 using System.Windows;
 using Microsoft.Win32;
-using RetomHF64_prog;
 using System.Windows.Forms;
 using System.Windows.Threading;
+using common_proc;
 
 namespace RetomHF64_HAND
 {
@@ -51,13 +51,13 @@ namespace RetomHF64_HAND
         {
             // This model gets axes but is never assigned or returned; only tmpModel is exposed
             // through ModelФП_Zвх.
-            var model = new PlotModel(" ", "Спектр сигнала");
+            var model = new PlotModel { Title = " ", Subtitle = "Спектр сигнала" };
             
             model.Axes.Add(new LinearAxis() { Position = AxisPosition.Left, MinimumPadding = 0.1, MaximumPadding = 0.1, MajorGridlineStyle = LineStyle.Solid, Title = "дБ" });
             model.Axes.Add(new LinearAxis() { Position = AxisPosition.Bottom, MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "Гц" });
 
 
-            var tmpModel = new PlotModel(" ", "График Zвх");
+            var tmpModel = new PlotModel { Title = " ", Subtitle = "График Zвх" };
 
             tmpModel.Axes.Add(new LinearAxis() { Position = AxisPosition.Left, MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "ось Y" });
             // Minimum = 0 keeps the horizontal axis from showing negative values even when padding
@@ -65,9 +65,9 @@ namespace RetomHF64_HAND
             tmpModel.Axes.Add(new LinearAxis() { Position = AxisPosition.Bottom, MinimumPadding = 0.001, MaximumPadding = 0.01, Minimum = 0, MajorGridlineStyle = LineStyle.Solid, Title = "ось Х" });
 
 
-            var line1 = new LineSeries("") { MarkerType = MarkerType.None };
-            var line2 = new LineSeries("") { MarkerType = MarkerType.None };
-            var line3 = new LineSeries("") { MarkerType = MarkerType.None };
+            var line1 = new LineSeries { Title = "", MarkerType = MarkerType.None };
+            var line2 = new LineSeries { Title = "", MarkerType = MarkerType.None };
+            var line3 = new LineSeries { Title = "", MarkerType = MarkerType.None };
 
 
             tmpModel.Series.Add(line1);

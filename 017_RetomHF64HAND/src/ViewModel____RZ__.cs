@@ -77,24 +77,24 @@ namespace RetomHF64_HAND
 
         public ViewModel_ФП_RZвх()
         {
-            PlotModel periodModel = new PlotModel(" ", "Спектр сигнала");
-            periodModel.Axes.Add(new LinearAxis(AxisPosition.Left)
-            {
+            PlotModel periodModel = new PlotModel { Title = " ", Subtitle = "Спектр сигнала" };
+            periodModel.Axes.Add(new LinearAxis
+            { Position = AxisPosition.Left,
                 MinimumPadding = 0.1,
                 MaximumPadding = 0.1,
                 MajorGridlineStyle = LineStyle.Solid,
                 Title = "Ом"
             });
-            periodModel.Axes.Add(new LinearAxis(AxisPosition.Bottom)
-            {
+            periodModel.Axes.Add(new LinearAxis
+            { Position = AxisPosition.Bottom,
                 MinimumPadding = 0.05,
                 MaximumPadding = 0.05,
                 MajorGridlineStyle = LineStyle.Solid,
                 Title = "Гц"
             });
-            PlotModel tmpO = new PlotModel(" ", "ФП |Zвх|");
-            tmpO.Axes.Add(new LinearAxis(AxisPosition.Left)
-            {
+            PlotModel tmpO = new PlotModel { Title = " ", Subtitle = "ФП |Zвх|" };
+            tmpO.Axes.Add(new LinearAxis
+            { Position = AxisPosition.Left,
                 MinimumPadding = 0.05,
                 MaximumPadding = 0.05,
                 MajorGridlineStyle = LineStyle.Solid,
@@ -103,16 +103,16 @@ namespace RetomHF64_HAND
                 StartPosition = 0.001,
                 EndPosition = 1,
             });
-            tmpO.Axes.Add(new LinearAxis(AxisPosition.Bottom)
-            {
+            tmpO.Axes.Add(new LinearAxis
+            { Position = AxisPosition.Bottom,
                 MinimumPadding = 0.001,
                 MaximumPadding = 0.01,
                 Minimum = 0,
                 MajorGridlineStyle = LineStyle.Solid,
                 Title = "f, Гц"
             });
-            tmpO.Axes.Add(new LinearAxis(AxisPosition.Left)
-            {
+            tmpO.Axes.Add(new LinearAxis
+            { Position = AxisPosition.Left,
                 MinimumPadding = 0.05,
                 MaximumPadding = 0.05,
                 MajorGridlineStyle = LineStyle.Solid,
@@ -122,16 +122,16 @@ namespace RetomHF64_HAND
                 EndPosition = 11110.001,
             });
 
-            LineSeries LsR = new LineSeries("R")
-            {
+            LineSeries LsR = new LineSeries
+            { Title = "R",
                 DataFieldX = "F",
                 DataFieldY = "R",
                 YAxisKey = "R",
                 MarkerType = MarkerType.None,
                 Color = OxyColors.Blue,
             };
-            LineSeries LsFi = new LineSeries("φ")
-            {
+            LineSeries LsFi = new LineSeries
+            { Title = "φ",
                 DataFieldX = "F",
                 DataFieldY = "FI",
                 YAxisKey = "FI",
@@ -139,8 +139,8 @@ namespace RetomHF64_HAND
                 Color = OxyColors.Red,
             };
             // Z shares the "R" axis with resistance, so both are drawn on one ohm scale.
-            LineSeries LsZ = new LineSeries("Z")
-            {
+            LineSeries LsZ = new LineSeries
+            { Title = "Z",
                 DataFieldX = "F",
                 DataFieldY = "Z",
                 YAxisKey = "R",

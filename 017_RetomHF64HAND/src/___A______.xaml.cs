@@ -620,10 +620,10 @@ namespace RetomHF64_HAND
 
                     Annotation annotat = oxypGraphФП.mm.Model.Annotations[0];
 
-                    double position = ((OxyPlot.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y;
+                    double position = ((OxyPlot.Annotations.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y;
                     annotat.Text = position.ToString(string.Format("0.00 {0}", oxypGraphФП.mm.Model.Axes[0].Title));
 
-                    ((OxyPlot.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).MouseMove += OnMoveLine;
+                    ((OxyPlot.Annotations.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).MouseMove += OnMoveLine;
                 }
             }
 
@@ -678,8 +678,8 @@ namespace RetomHF64_HAND
                             // The marker is a horizontal line across the whole X range. Each
                             // segment of the series is tested against it; the first and last
                             // crossings give the band edges, and the centre is their mean.
-                            ScreenPoint pos1 = new ScreenPoint(oxypGraphФП.mm.Model.Axes[1].ActualMinimum, ((OxyPlot.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y);
-                            ScreenPoint pos2 = new ScreenPoint(oxypGraphФП.mm.Model.Axes[1].ActualMaximum, ((OxyPlot.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y);
+                            ScreenPoint pos1 = new ScreenPoint(oxypGraphФП.mm.Model.Axes[1].ActualMinimum, ((OxyPlot.Annotations.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y);
+                            ScreenPoint pos2 = new ScreenPoint(oxypGraphФП.mm.Model.Axes[1].ActualMaximum, ((OxyPlot.Annotations.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y);
                             List<ScreenPoint> lstCrossPoint = new List<ScreenPoint>();
                             for (int prev_i = 1; prev_i < userLine.Points.Count; prev_i++)
                             {
@@ -2286,7 +2286,7 @@ namespace RetomHF64_HAND
                 oxypGraphФП.mm.Model.Axes[0].Title = stTitleY ?? string.Empty;
                 if (oxypGraphФП.mm.Model.Annotations != null && oxypGraphФП.mm.Model.Annotations.Count > 0)
                 {
-                    oxypGraphФП.mm.Model.Annotations[0].Text = ((OxyPlot.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y.ToString(string.Format("0.00 {0}", oxypGraphФП.mm.Model.Axes[0].Title));
+                    oxypGraphФП.mm.Model.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y.ToString(string.Format("0.00 {0}", oxypGraphФП.mm.Model.Axes[0].Title));
                 }
             }
             // Changing the axis mode clears all points, except while a file is loading, so loaded
@@ -2329,7 +2329,7 @@ namespace RetomHF64_HAND
         {
             if (oxypGraphФП != null && oxypGraphФП.mm != null && oxypGraphФП.mm.Model != null && oxypGraphФП.mm.Model.Annotations != null && oxypGraphФП.mm.Model.Annotations.Count > 0)
             {
-                OxyPlot.LineAnnotation line = (OxyPlot.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0];
+                OxyPlot.Annotations.LineAnnotation line = (OxyPlot.Annotations.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0];
                 if (line.Y > oxypGraphФП.mm.Model.Axes[0].ActualMaximum || line.Y < oxypGraphФП.mm.Model.Axes[0].ActualMinimum)
                 {
                     // When the axis changes and the marker falls outside the visible range, the
@@ -2350,7 +2350,7 @@ namespace RetomHF64_HAND
                     double dMax = 0.0;
                     double dMin = 0.0;
                     LineSeries userLine = (LineSeries)oxypGraphФП.mm.Model.Series[0];
-                    foreach (OxyPlot.Series ser in oxypGraphФП.mm.Model.Series)
+                    foreach (OxyPlot.Series.Series ser in oxypGraphФП.mm.Model.Series)
                     {
                         userLine = (LineSeries)ser;
                         if (userLine.Points.Count > 0 && userLine.Title != string.Empty)
@@ -2384,8 +2384,8 @@ namespace RetomHF64_HAND
                         {
                             dLevel = dMin + 3.0;
                         }
-                        ((OxyPlot.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y = dLevel;
-                        oxypGraphФП.mm.Model.Annotations[0].Text = ((OxyPlot.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y.ToString(string.Format("0.00 {0}", oxypGraphФП.mm.Model.Axes[0].Title));
+                        ((OxyPlot.Annotations.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y = dLevel;
+                        oxypGraphФП.mm.Model.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y.ToString(string.Format("0.00 {0}", oxypGraphФП.mm.Model.Axes[0].Title));
                         OnAnnotation(null, null);
                         oxypGraphФП.oxypGraph.RefreshPlot(false);
                     }
@@ -2552,7 +2552,7 @@ namespace RetomHF64_HAND
                     try
                     {
                         if (oxypGraphФП.mm.Model.Annotations != null && oxypGraphФП.mm.Model.Annotations.Count > 0)
-                            writer.WriteAttributeString("Marker_Horizontal_1", ((OxyPlot.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y.ToString(Ci));
+                            writer.WriteAttributeString("Marker_Horizontal_1", ((OxyPlot.Annotations.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y.ToString(Ci));
                         writer.WriteAttributeString("Count_Graph", oxypGraphФП.mm.Model.Series.Count.ToString(Ci));
                         for (int i = 0; i < oxypGraphФП.mm.Model.Series.Count; i++)
                         {
@@ -2710,8 +2710,8 @@ namespace RetomHF64_HAND
                                 if (double.TryParse(reader.GetAttribute("Marker_Horizontal_1"), NumberStyles.Number, Ci, out dVal)
                                     && oxypGraphФП.mm != null && oxypGraphФП.mm.Model != null && oxypGraphФП.mm.Model.Annotations != null && oxypGraphФП.mm.Model.Annotations.Count > 0)
                                 {
-                                    ((OxyPlot.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y = dVal;
-                                    oxypGraphФП.mm.Model.Annotations[0].Text = ((OxyPlot.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y.ToString(string.Format("0.00 {0}", oxypGraphФП.mm.Model.Axes[0].Title));
+                                    ((OxyPlot.Annotations.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y = dVal;
+                                    oxypGraphФП.mm.Model.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)oxypGraphФП.mm.Model.Annotations[0]).Y.ToString(string.Format("0.00 {0}", oxypGraphФП.mm.Model.Axes[0].Title));
                                 }
                                 if (int.TryParse(reader.GetAttribute("Count_Graph"), NumberStyles.Integer, Ci, out iVal))
                                     iCountGraph = iVal;

@@ -367,10 +367,10 @@ namespace RetomHF64_HAND
             {
                 try
                 {
-                    var series = oxypGraphФП.mm.Model.Series[0] as OxyPlot.LineSeries;
+                    var series = oxypGraphФП.mm.Model.Series[0] as OxyPlot.Series.LineSeries;
                     for (int ikki = 0; ikki < oxypGraphФП.mm.Model.Series.Count; ikki++)
                     {
-                        series = oxypGraphФП.mm.Model.Series[ikki] as OxyPlot.LineSeries;
+                        series = oxypGraphФП.mm.Model.Series[ikki] as OxyPlot.Series.LineSeries;
                         if ((series.Points.Count > 0) && (series.Title != String.Empty))
                         {
                             break;
@@ -954,7 +954,7 @@ namespace RetomHF64_HAND
         {
             if (AssertGraphФП(0) == true)
             {
-                (oxypGraphФП.mm.Model.Series[0] as OxyPlot.LineSeries).Points.Add(new DataPoint(X, Y));
+                (oxypGraphФП.mm.Model.Series[0] as OxyPlot.Series.LineSeries).Points.Add(new DataPoint(X, Y));
                 return 0;
             }
             return -1;
@@ -964,8 +964,8 @@ namespace RetomHF64_HAND
         {
             if (AssertGraphФП(0) == true)
             {
-                double x = (oxypGraphФП.mm.Model.Series[0] as OxyPlot.LineSeries).Points.Count;
-                (oxypGraphФП.mm.Model.Series[0] as OxyPlot.LineSeries).Points.Add(new DataPoint(x, Y));
+                double x = (oxypGraphФП.mm.Model.Series[0] as OxyPlot.Series.LineSeries).Points.Count;
+                (oxypGraphФП.mm.Model.Series[0] as OxyPlot.Series.LineSeries).Points.Add(new DataPoint(x, Y));
                 return 0;
             }
             return -1;
@@ -979,7 +979,7 @@ namespace RetomHF64_HAND
         {
             if (AssertGraphФП(iNumGraph - 1) == true)
             {
-                (oxypGraphФП.mm.Model.Series[iNumGraph - 1] as OxyPlot.LineSeries).Points.Clear();
+                (oxypGraphФП.mm.Model.Series[iNumGraph - 1] as OxyPlot.Series.LineSeries).Points.Clear();
                 return 0;
             }
             return -1;
@@ -1003,7 +1003,7 @@ namespace RetomHF64_HAND
                     {
                         if (AssertGraphФП(i) == true)
                         {
-                            (oxypGraphФП.mm.Model.Series[i] as OxyPlot.LineSeries).Title = (iNumGraph - 1 == i) ? stTitle : String.Empty;
+                            (oxypGraphФП.mm.Model.Series[i] as OxyPlot.Series.LineSeries).Title = (iNumGraph - 1 == i) ? stTitle : String.Empty;
                         }
                     }
                 }
@@ -1031,7 +1031,7 @@ namespace RetomHF64_HAND
         {
             if (AssertGraphФП(iNumGraph - 1) == true)
             {
-                (oxypGraphФП.mm.Model.Series[iNumGraph - 1] as OxyPlot.LineSeries).Points.Add(new DataPoint(F, A));
+                (oxypGraphФП.mm.Model.Series[iNumGraph - 1] as OxyPlot.Series.LineSeries).Points.Add(new DataPoint(F, A));
                 return 0;
             }
             return -1;
@@ -1969,7 +1969,7 @@ namespace RetomHF64_HAND
         /// When the Y axis range changes and leaves the marker outside it, the marker is re-centred
         /// in the visible range. This keeps the marker draggable and the band search meaningful.
         /// </summary>
-        private void ChangeYAxe(object sender, OxyPlot.AxisChangedEventArgs e)
+        private void ChangeYAxe(object sender, OxyPlot.Axes.AxisChangedEventArgs e)
         {
             if ((oxypGraphФП != null) && (oxypGraphФП.mm != null) && (oxypGraphФП.mm.Model != null) && (oxypGraphФП.mm.Model.Annotations != null) && (oxypGraphФП.mm.Model.Annotations.Count > 0))
             {
@@ -2000,10 +2000,10 @@ namespace RetomHF64_HAND
                     double myMin = 0;
                     double myMax = 0;
 
-                    var series = oxypGraphФП.mm.Model.Series[0] as OxyPlot.LineSeries;
+                    var series = oxypGraphФП.mm.Model.Series[0] as OxyPlot.Series.LineSeries;
                     foreach (var t in oxypGraphФП.mm.Model.Series)
                     {
-                        series = t as OxyPlot.LineSeries;
+                        series = t as OxyPlot.Series.LineSeries;
                         // The same active-series choice as OnAnnotation: the first series with
                         // points and a non-empty title. SetTitleActiveGraph leaves only one series
                         // titled.
@@ -2297,7 +2297,7 @@ namespace RetomHF64_HAND
                             {
                                 tw.WriteComment("Данные " + i.ToString(Ci) + " графика");
                                 tw.WriteStartElement("Data_Graph");
-                                var series = oxypGraphФП.mm.Model.Series[i] as OxyPlot.LineSeries;
+                                var series = oxypGraphФП.mm.Model.Series[i] as OxyPlot.Series.LineSeries;
                                 tw.WriteAttributeString("N", i.ToString(Ci));
                                 // Count_Points and Title are written for every series, even empty
                                 // ones, so the loader can clear and retitle each series.
@@ -2589,7 +2589,7 @@ namespace RetomHF64_HAND
                                         {
                                             break;
                                         }
-                                        var series = oxypGraphФП.mm.Model.Series[iNumGraph] as OxyPlot.LineSeries;
+                                        var series = oxypGraphФП.mm.Model.Series[iNumGraph] as OxyPlot.Series.LineSeries;
                                         series.Title = tr.GetAttribute("Title") ?? string.Empty;
                                         series.Points.Clear();
                                         if (Int32.TryParse(tr.GetAttribute("Count_Points"), NumberStyles.Integer, Ci, out i32))
@@ -2878,7 +2878,7 @@ namespace RetomHF64_HAND
             {
                 if ((oxypGraphФП.mm == null) || (oxypGraphФП.mm.Model == null) || oxypGraphФП.mm.Model.boBusy) return;
                 if ((oxypGraphФП.mm.Model.Series == null)) return;
-                if (oxypGraphФП.mm.Model.Series.Select(t => t as OxyPlot.LineSeries).Select(LS => LS.Points.Count).Sum() == 0)
+                if (oxypGraphФП.mm.Model.Series.Select(t => t as OxyPlot.Series.LineSeries).Select(LS => LS.Points.Count).Sum() == 0)
                 {
                     MessageBoxEx.Show("Нет данных для таблицы", "Внимание !!!", MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK, 10000, false);
                     return;
@@ -2918,7 +2918,7 @@ namespace RetomHF64_HAND
             {
                 if ((oxypGraphФП.mm == null) || (oxypGraphФП.mm.Model == null) || oxypGraphФП.mm.Model.boBusy) return;
                 if ((oxypGraphФП.mm.Model.Series == null)) return;
-                if (oxypGraphФП.mm.Model.Series.Select(t => t as OxyPlot.LineSeries).Select(LS => LS.Points.Count).Sum() == 0)
+                if (oxypGraphФП.mm.Model.Series.Select(t => t as OxyPlot.Series.LineSeries).Select(LS => LS.Points.Count).Sum() == 0)
                 {
                     MessageBoxEx.Show("Нет данных экспорта в Word", "Внимание !!!", MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK, 10000, false);
                     return;
@@ -2952,7 +2952,7 @@ namespace RetomHF64_HAND
             {
                 if ((oxypGraphФП.mm == null) || (oxypGraphФП.mm.Model == null) || oxypGraphФП.mm.Model.boBusy) return;
                 if ((oxypGraphФП.mm.Model.Series == null)) return;
-                if (oxypGraphФП.mm.Model.Series.Select(t => t as OxyPlot.LineSeries).Select(LS => LS.Points.Count).Sum() == 0)
+                if (oxypGraphФП.mm.Model.Series.Select(t => t as OxyPlot.Series.LineSeries).Select(LS => LS.Points.Count).Sum() == 0)
                 {
                     MessageBoxEx.Show("Нет данных для экспорта в Excel", "Внимание !!!", MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK, 10000, false);
                     return;

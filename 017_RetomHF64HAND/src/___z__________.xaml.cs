@@ -348,9 +348,9 @@ public double dFpolosa_Central { get { return _dFpolosa_Central; } set { _dFpolo
                 {
                     // The Y-axis handler keeps the horizontal marker inside the visible range. It
                     // is attached only when the marker annotation exists.
-                    mm.ModelФП_Zвх.Axes[0].AxisChanged += new EventHandler<OxyPlot.AxisChangedEventArgs>(ChangeYAxe);
-                    mm.ModelФП_Zвх.Annotations[0].Text = ((OxyPlot.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelФП_Zвх.Axes[0].Title));
-                    ((OxyPlot.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).MouseMove += new EventHandler<OxyPlot.OxyMouseEventArgs>(OnMoveLine);
+                    mm.ModelФП_Zвх.Axes[0].AxisChanged += new EventHandler<OxyPlot.Axes.AxisChangedEventArgs>(ChangeYAxe);
+                    mm.ModelФП_Zвх.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelФП_Zвх.Axes[0].Title));
+                    ((OxyPlot.Annotations.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).MouseMove += new EventHandler<OxyPlot.OxyMouseEventArgs>(OnMoveLine);
                 }
             }
 
@@ -381,10 +381,10 @@ public double dFpolosa_Central { get { return _dFpolosa_Central; } set { _dFpolo
             {
                 try
                 {
-                    OxyPlot.LineSeries ls = (OxyPlot.LineSeries)mm.ModelФП_Zвх.Series[0];
+                    OxyPlot.Series.LineSeries ls = (OxyPlot.Series.LineSeries)mm.ModelФП_Zвх.Series[0];
                     for (int i = 0; i < mm.ModelФП_Zвх.Series.Count; i++)
                     {
-                        ls = (OxyPlot.LineSeries)mm.ModelФП_Zвх.Series[i];
+                        ls = (OxyPlot.Series.LineSeries)mm.ModelФП_Zвх.Series[i];
                         if (ls.Points.Count > 0 && ls.Title != string.Empty) break;
                     }
 
@@ -396,8 +396,8 @@ public double dFpolosa_Central { get { return _dFpolosa_Central; } set { _dFpolo
                         OxyPlot.ScreenPoint pp1 = new OxyPlot.ScreenPoint(ls.Points[0].X, ls.Points[0].Y);
                         if (mm.ModelФП_Zвх.Annotations != null && mm.ModelФП_Zвх.Annotations.Count > 0)
                         {
-                            OxyPlot.ScreenPoint pp21 = new OxyPlot.ScreenPoint(mm.ModelФП_Zвх.Axes[1].ActualMinimum, ((OxyPlot.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y);
-                            OxyPlot.ScreenPoint pp22 = new OxyPlot.ScreenPoint(mm.ModelФП_Zвх.Axes[1].ActualMaximum, ((OxyPlot.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y);
+                            OxyPlot.ScreenPoint pp21 = new OxyPlot.ScreenPoint(mm.ModelФП_Zвх.Axes[1].ActualMinimum, ((OxyPlot.Annotations.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y);
+                            OxyPlot.ScreenPoint pp22 = new OxyPlot.ScreenPoint(mm.ModelФП_Zвх.Axes[1].ActualMaximum, ((OxyPlot.Annotations.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y);
                             List<OxyPlot.ScreenPoint> ltPoint = new List<OxyPlot.ScreenPoint>();
                             for (int i = 1; i < ls.Points.Count; i++)
                             {
@@ -815,7 +815,7 @@ public double dFpolosa_Central { get { return _dFpolosa_Central; } set { _dFpolo
         {
             if (AssertGraphФП_Zвх_кабель(0))
             {
-                ((OxyPlot.LineSeries)mm.ModelФП_Zвх.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
+                ((OxyPlot.Series.LineSeries)mm.ModelФП_Zвх.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
                 return 0;
             }
             return -1;
@@ -829,8 +829,8 @@ public double dFpolosa_Central { get { return _dFpolosa_Central; } set { _dFpolo
             if (AssertGraphФП_Zвх_кабель(0))
             {
                 // X is the running point index, not a frequency.
-                double X = ((OxyPlot.LineSeries)mm.ModelФП_Zвх.Series[0]).Points.Count;
-                ((OxyPlot.LineSeries)mm.ModelФП_Zвх.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
+                double X = ((OxyPlot.Series.LineSeries)mm.ModelФП_Zвх.Series[0]).Points.Count;
+                ((OxyPlot.Series.LineSeries)mm.ModelФП_Zвх.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
                 return 0;
             }
             return -1;
@@ -843,7 +843,7 @@ public double dFpolosa_Central { get { return _dFpolosa_Central; } set { _dFpolo
         {
             if (AssertGraphФП_Zвх_кабель(iNumGraph - 1))
             {
-                ((OxyPlot.LineSeries)mm.ModelФП_Zвх.Series[iNumGraph - 1]).Points.Clear();
+                ((OxyPlot.Series.LineSeries)mm.ModelФП_Zвх.Series[iNumGraph - 1]).Points.Clear();
                 return 0;
             }
             return -1;
@@ -864,7 +864,7 @@ public double dFpolosa_Central { get { return _dFpolosa_Central; } set { _dFpolo
                     for (int n = 0; n < mm.ModelФП_Zвх.Series.Count; n++)
                     {
                         if (AssertGraphФП_Zвх_кабель(n))
-                            ((OxyPlot.LineSeries)mm.ModelФП_Zвх.Series[n]).Title = (iNumGraph - 1) == n ? stTitle : string.Empty;
+                            ((OxyPlot.Series.LineSeries)mm.ModelФП_Zвх.Series[n]).Title = (iNumGraph - 1) == n ? stTitle : string.Empty;
                     }
                 return 0;
             }
@@ -893,7 +893,7 @@ public double dFpolosa_Central { get { return _dFpolosa_Central; } set { _dFpolo
                 // In the dB display mode the value is converted with code 6 before it is plotted.
                 // The file loader relies on this conversion.
                 if (!cbGraph_dB_V) A = proc_func_const.proc.ConvertVTodB(A, 6, dR1, dU, dR2);
-                ((OxyPlot.LineSeries)mm.ModelФП_Zвх.Series[iNumGraph - 1]).Points.Add(new OxyPlot.DataPoint(F, A));
+                ((OxyPlot.Series.LineSeries)mm.ModelФП_Zвх.Series[iNumGraph - 1]).Points.Add(new OxyPlot.DataPoint(F, A));
                 return 0;
             }
             return -1;
@@ -2101,7 +2101,7 @@ public static double _dA2 { get; set; }
 
                 if (mm.ModelФП_Zвх.Annotations != null && mm.ModelФП_Zвх.Annotations.Count > 0)
                 {
-                    mm.ModelФП_Zвх.Annotations[0].Text = ((OxyPlot.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelФП_Zвх.Axes[0].Title));
+                    mm.ModelФП_Zвх.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelФП_Zвх.Axes[0].Title));
                 }
 
             }
@@ -2145,17 +2145,17 @@ public static double _dA2 { get; set; }
 
         }
 
-        private void ChangeYAxe(object sender, OxyPlot.AxisChangedEventArgs e)
+        private void ChangeYAxe(object sender, OxyPlot.Axes.AxisChangedEventArgs e)
         {
             if (mm != null && mm.ModelФП_Zвх != null && mm.ModelФП_Zвх.Annotations != null && mm.ModelФП_Zвх.Annotations.Count > 0)
             {
                 // When the axis range changes, a marker that falls outside it is moved to the
                 // middle of the visible range.
-                if (((OxyPlot.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y > mm.ModelФП_Zвх.Axes[0].ActualMaximum
-                    || ((OxyPlot.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y < mm.ModelФП_Zвх.Axes[0].ActualMinimum)
+                if (((OxyPlot.Annotations.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y > mm.ModelФП_Zвх.Axes[0].ActualMaximum
+                    || ((OxyPlot.Annotations.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y < mm.ModelФП_Zвх.Axes[0].ActualMinimum)
                 {
-                    ((OxyPlot.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y = (mm.ModelФП_Zвх.Axes[0].ActualMaximum + mm.ModelФП_Zвх.Axes[0].ActualMinimum) / 2;
-                    mm.ModelФП_Zвх.Annotations[0].Text = ((OxyPlot.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelФП_Zвх.Axes[0].Title));
+                    ((OxyPlot.Annotations.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y = (mm.ModelФП_Zвх.Axes[0].ActualMaximum + mm.ModelФП_Zвх.Axes[0].ActualMinimum) / 2;
+                    mm.ModelФП_Zвх.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelФП_Zвх.Axes[0].Title));
                 }
             }
         }
@@ -2171,10 +2171,10 @@ public static double _dA2 { get; set; }
                 {
                     double max = 0;
                     double _min = 0;
-                    OxyPlot.LineSeries ls = (OxyPlot.LineSeries)mm.ModelФП_Zвх.Series[0];
+                    OxyPlot.Series.LineSeries ls = (OxyPlot.Series.LineSeries)mm.ModelФП_Zвх.Series[0];
                     foreach (var t in mm.ModelФП_Zвх.Series)
                     {
-                        ls = (OxyPlot.LineSeries)t;
+                        ls = (OxyPlot.Series.LineSeries)t;
                         if (ls.Points.Count > 0 && ls.Title != string.Empty)
                             break;
                     }
@@ -2222,9 +2222,9 @@ public static double _dA2 { get; set; }
                             }
                         }
 
-                        ((OxyPlot.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y = y;
+                        ((OxyPlot.Annotations.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y = y;
 
-                        mm.ModelФП_Zвх.Annotations[0].Text = ((OxyPlot.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelФП_Zвх.Axes[0].Title));
+                        mm.ModelФП_Zвх.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelФП_Zвх.Axes[0].Title));
                         // The band readouts are recomputed for the new marker position.
                         OnAnnotation(null, null);
                         oxypGraphФП_Zвх_кабель.RefreshPlot(false);
@@ -2461,7 +2461,7 @@ public static double _dA2 { get; set; }
                                 try
                                 {
                                     if (mm.ModelФП_Zвх.Annotations != null && mm.ModelФП_Zвх.Annotations.Count > 0)
-                                        xtw.WriteAttributeString("Marker_Horizontal_1", ((OxyPlot.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y.ToString(Ci));
+                                        xtw.WriteAttributeString("Marker_Horizontal_1", ((OxyPlot.Annotations.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y.ToString(Ci));
 
                                     xtw.WriteAttributeString("Count_Graph", mm.ModelФП_Zвх.Series.Count.ToString(Ci));
 
@@ -2470,7 +2470,7 @@ public static double _dA2 { get; set; }
                                         xtw.WriteComment(@"Данные " + i.ToString(Ci) + @" графика");
                                         xtw.WriteStartElement("Data_Graph");
                                         {
-                                            OxyPlot.LineSeries ls = (OxyPlot.LineSeries)mm.ModelФП_Zвх.Series[i];
+                                            OxyPlot.Series.LineSeries ls = (OxyPlot.Series.LineSeries)mm.ModelФП_Zвх.Series[i];
 
                                             xtw.WriteAttributeString("N", i.ToString(Ci));
                                             xtw.WriteAttributeString("Count_Points", ls.Points.Count.ToString(Ci));
@@ -2657,8 +2657,8 @@ public static double _dA2 { get; set; }
                                     {
                                         if (mm != null && mm.ModelФП_Zвх != null && mm.ModelФП_Zвх.Annotations != null && mm.ModelФП_Zвх.Annotations.Count > 0)
                                         {
-                                            ((OxyPlot.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y = xx;
-                                            mm.ModelФП_Zвх.Annotations[0].Text = ((OxyPlot.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelФП_Zвх.Axes[0].Title));
+                                            ((OxyPlot.Annotations.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y = xx;
+                                            mm.ModelФП_Zвх.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)mm.ModelФП_Zвх.Annotations[0]).Y.ToString(string.Format("0.00 {0}", mm.ModelФП_Zвх.Axes[0].Title));
                                         }
                                     }
 
@@ -2682,7 +2682,7 @@ public static double _dA2 { get; set; }
                                             // A series number beyond the existing series stops
                                             // reading the graph data.
                                             if (mm == null || mm.ModelФП_Zвх == null || mm.ModelФП_Zвх.Series == null || mm.ModelФП_Zвх.Series.Count <= graf) break;
-                                            OxyPlot.LineSeries ls = (OxyPlot.LineSeries)mm.ModelФП_Zвх.Series[graf];
+                                            OxyPlot.Series.LineSeries ls = (OxyPlot.Series.LineSeries)mm.ModelФП_Zвх.Series[graf];
                                             if (xtr.GetAttribute("Title") != null) ls.Title = xtr.GetAttribute("Title");
                                             else ls.Title = string.Empty;
                                             ls.Points.Clear();
@@ -2889,7 +2889,7 @@ public static double _dA2 { get; set; }
             if (mm == null) return;
             if (mm.ModelФП_Zвх == null) return;
             if (mm.ModelФП_Zвх.Series == null) return;
-            if (mm.ModelФП_Zвх.Series.Select(t => (OxyPlot.LineSeries)t).Sum(LS => LS.Points.Count) == 0)
+            if (mm.ModelФП_Zвх.Series.Select(t => (OxyPlot.Series.LineSeries)t).Sum(LS => LS.Points.Count) == 0)
             {
                 proc_func_const.MessageBoxEx.Show("Нет данных для таблицы", "Внимание !!!", MessageBoxButton.OK,
                     MessageBoxImage.Information, MessageBoxResult.OK, 10000, false);
@@ -2930,7 +2930,7 @@ public static double _dA2 { get; set; }
             if (mm == null) return;
             if (mm.ModelФП_Zвх == null) return;
             if (mm.ModelФП_Zвх.Series == null) return;
-            if (mm.ModelФП_Zвх.Series.Select(t => (OxyPlot.LineSeries)t).Sum(LS => LS.Points.Count) == 0)
+            if (mm.ModelФП_Zвх.Series.Select(t => (OxyPlot.Series.LineSeries)t).Sum(LS => LS.Points.Count) == 0)
             {
                 proc_func_const.MessageBoxEx.Show("Нет данных экспорта в Word", "Внимание !!!", MessageBoxButton.OK,
                     MessageBoxImage.Information, MessageBoxResult.OK, 10000, false);
@@ -2962,7 +2962,7 @@ public static double _dA2 { get; set; }
             if (mm == null) return;
             if (mm.ModelФП_Zвх == null) return;
             if (mm.ModelФП_Zвх.Series == null) return;
-            if (mm.ModelФП_Zвх.Series.Select(t => (OxyPlot.LineSeries)t).Sum(LS => LS.Points.Count) == 0)
+            if (mm.ModelФП_Zвх.Series.Select(t => (OxyPlot.Series.LineSeries)t).Sum(LS => LS.Points.Count) == 0)
             {
                 proc_func_const.MessageBoxEx.Show("Нет данных для экспорта в Excel", "Внимание !!!", MessageBoxButton.OK,
                     MessageBoxImage.Information, MessageBoxResult.OK, 10000, false);

@@ -2059,7 +2059,7 @@ namespace RetomHF64_HAND
                 {
                     double dMaxY = 0,dMinY=0;
                     var lineSeries = (LineSeries)oxypGraphAFC_T.Model.Series[0];
-                    foreach (OxyPlot.Series t in oxypGraphAFC_T.Model.Series)
+                    foreach (OxyPlot.Series.Series t in oxypGraphAFC_T.Model.Series)
                     {
                         lineSeries = (LineSeries)t;
                         if (lineSeries.Points.Count > 0 && lineSeries.Title != string.Empty) break;
@@ -2680,7 +2680,7 @@ namespace RetomHF64_HAND
             {
                 Axis oAx = oxypGraphAFC_T.Model.Axes[0];
                 Axis oAy = oxypGraphAFC_T.Model.Axes[1];
-                var x = new OxyPlot.LogarithmicAxis()
+                var x = new OxyPlot.Axes.LogarithmicAxis()
                 {
                     Position = AxisPosition.Bottom,
                     Title=oAy.Title,
@@ -2705,7 +2705,7 @@ namespace RetomHF64_HAND
                 Axis oAy = oxypGraphAFC_T.Model.Axes[1];
                 oxypGraphAFC_T.Model.Axes.Clear();
                 oxypGraphAFC_T.Model.Axes.Add(oAx);
-                var x = new OxyPlot.LinearAxis()
+                var x = new OxyPlot.Axes.LinearAxis()
                 {
                     Title = oAy.Title,
                     Position = AxisPosition.Bottom,

@@ -890,10 +890,10 @@ namespace RetomHF64_HAND
                 try
                 {
                     int jj;
-                    OxyPlot.LineSeries LS = (OxyPlot.LineSeries)(oxypGraphAFC_T_N.Model.Series[0]);
+                    OxyPlot.Series.LineSeries LS = (OxyPlot.Series.LineSeries)(oxypGraphAFC_T_N.Model.Series[0]);
                     for (jj = 0; jj < oxypGraphAFC_T_N.Model.Series.Count; jj++)
                     {
-                        LS = (OxyPlot.LineSeries)(oxypGraphAFC_T_N.Model.Series[jj]);
+                        LS = (OxyPlot.Series.LineSeries)(oxypGraphAFC_T_N.Model.Series[jj]);
                         if (LS.Points.Count > 0 && LS.Title != string.Empty)
                         {
                             break;
@@ -1229,7 +1229,7 @@ namespace RetomHF64_HAND
         {          
             if (AssertGraphAFC_T_N(0))
             {
-                ((OxyPlot.LineSeries)oxypGraphAFC_T_N.Model.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
+                ((OxyPlot.Series.LineSeries)oxypGraphAFC_T_N.Model.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
                 return 0;
             }
             return -1;
@@ -1242,8 +1242,8 @@ namespace RetomHF64_HAND
         {
             if (AssertGraphAFC_T_N(0))
             {
-                double X =((OxyPlot.LineSeries)oxypGraphAFC_T_N.Model.Series[0]).Points.Count;
-                ((OxyPlot.LineSeries)oxypGraphAFC_T_N.Model.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
+                double X =((OxyPlot.Series.LineSeries)oxypGraphAFC_T_N.Model.Series[0]).Points.Count;
+                ((OxyPlot.Series.LineSeries)oxypGraphAFC_T_N.Model.Series[0]).Points.Add(new OxyPlot.DataPoint(X, Y));
                 return 0;
             }
             return -1;
@@ -1253,7 +1253,7 @@ namespace RetomHF64_HAND
         {
             if (AssertGraphAFC_T_N(iNumGraph - 1))
             {
-                ((OxyPlot.LineSeries)oxypGraphAFC_T_N.Model.Series[iNumGraph - 1]).Points.Clear();
+                ((OxyPlot.Series.LineSeries)oxypGraphAFC_T_N.Model.Series[iNumGraph - 1]).Points.Clear();
                 return 0;
             }
             return -1;
@@ -1277,7 +1277,7 @@ namespace RetomHF64_HAND
                     {
                         if (AssertGraphAFC_T_N(i))
                         {
-                            ((OxyPlot.LineSeries)oxypGraphAFC_T_N.Model.Series[i]).Title = (i + 1).ToString();
+                            ((OxyPlot.Series.LineSeries)oxypGraphAFC_T_N.Model.Series[i]).Title = (i + 1).ToString();
                         }
                     }
                 }
@@ -1319,7 +1319,7 @@ namespace RetomHF64_HAND
                         dAtek_dB = double.MinValue;
                 }
 
-                ((OxyPlot.LineSeries)oxypGraphAFC_T_N.Model.Series[iNumGraph - 1]).Points.Add(new OxyPlot.DataPoint(F, A));
+                ((OxyPlot.Series.LineSeries)oxypGraphAFC_T_N.Model.Series[iNumGraph - 1]).Points.Add(new OxyPlot.DataPoint(F, A));
                 return 0;
             }
             return -1;
@@ -2589,8 +2589,8 @@ namespace RetomHF64_HAND
                 try
                 {
                     double Max = 0, Min = 0;
-                    OxyPlot.LineSeries LS = (OxyPlot.LineSeries)(oxypGraphAFC_T_N.Model.Series[0]);
-                    foreach (OxyPlot.LineSeries LS2 in oxypGraphAFC_T_N.Model.Series)
+                    OxyPlot.Series.LineSeries LS = (OxyPlot.Series.LineSeries)(oxypGraphAFC_T_N.Model.Series[0]);
+                    foreach (OxyPlot.Series.LineSeries LS2 in oxypGraphAFC_T_N.Model.Series)
                     {
                         LS = LS2;
                         if (LS.Points.Count > 0 && LS.Title != string.Empty)
@@ -2673,9 +2673,9 @@ namespace RetomHF64_HAND
                 }
             }
             ClearParam();
-            string MyPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Resources.MainDir;
+            string MyPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Properties.Resources.MainDir;
             MyPath = MyPath.Replace("\\\\", "\\");
-            string fn = "RETOM_HF64_graph" + (bGraph == 255 ? "" : bGraph.ToString())+ "." + Resources.strFilter_Ext_AFC_T_N;
+            string fn = "RETOM_HF64_graph" + (bGraph == 255 ? "" : bGraph.ToString())+ "." + Properties.Resources.strFilter_Ext_AFC_T_N;
             string reestrfile = (string)proc.GetReesterData((byte)61, "");
             if (!string.IsNullOrEmpty(reestrfile))
             {
@@ -2691,8 +2691,8 @@ namespace RetomHF64_HAND
                 }
             }
             System.Windows.Forms.OpenFileDialog fOpen_Dialog = new System.Windows.Forms.OpenFileDialog();
-            fOpen_Dialog.DefaultExt = Resources.strFilter_Ext_AFC_T_N;
-            fOpen_Dialog.Filter = (string.Format(Resources.strFilter_AFC, Resources.strFilter_Ext_AFC_T_N));
+            fOpen_Dialog.DefaultExt = Properties.Resources.strFilter_Ext_AFC_T_N;
+            fOpen_Dialog.Filter = (string.Format(Properties.Resources.strFilter_AFC, Properties.Resources.strFilter_Ext_AFC_T_N));
             fOpen_Dialog.FileName = fn;
             fOpen_Dialog.InitialDirectory = MyPath;
             if (fOpen_Dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -2705,21 +2705,21 @@ namespace RetomHF64_HAND
                     int[] iPointDelta = new int[oxypGraphAFC_T_N.Model.Series.Count];
                     for (int i = 0; i < oxypGraphAFC_T_N.Model.Series.Count; i++)
                     {
-                        OxyPlot.LineSeries ls = (OxyPlot.LineSeries)(oxypGraphAFC_T_N.Model.Series[i]);
+                        OxyPlot.Series.LineSeries ls = (OxyPlot.Series.LineSeries)(oxypGraphAFC_T_N.Model.Series[i]);
                         iPointOld[i] = ls.Points.Count;
                     }
                     if (boLoad)
                         ClearPointsGraphAFC_T_N(bGraph);
                     for (int i = 0; i < oxypGraphAFC_T_N.Model.Series.Count; i++)
                     {
-                        OxyPlot.LineSeries ls = (OxyPlot.LineSeries)(oxypGraphAFC_T_N.Model.Series[i]);
+                        OxyPlot.Series.LineSeries ls = (OxyPlot.Series.LineSeries)(oxypGraphAFC_T_N.Model.Series[i]);
                         iPointNew[i] = ls.Points.Count;
                     }
                     LoadXmlFileGraph(fOpen_Dialog.FileName, bGraph);
                     
                     for (int i = 0; i < oxypGraphAFC_T_N.Model.Series.Count; i++)
                     {
-                        OxyPlot.LineSeries ls = (OxyPlot.LineSeries)(oxypGraphAFC_T_N.Model.Series[i]);
+                        OxyPlot.Series.LineSeries ls = (OxyPlot.Series.LineSeries)(oxypGraphAFC_T_N.Model.Series[i]);
                         iPointDelta[i] = ls.Points.Count;
                     }
                     OnAnnotation(null, null);
@@ -2777,7 +2777,7 @@ namespace RetomHF64_HAND
                     bGraph = 3;
                 }
             }
-            string MyPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Resources.MainDir;
+            string MyPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Properties.Resources.MainDir;
             MyPath = MyPath.Replace("\\\\", "\\");
             string reestrfile = (string)proc.GetReesterData((byte)61, "");
             if (!string.IsNullOrEmpty(reestrfile))
@@ -2794,9 +2794,9 @@ namespace RetomHF64_HAND
             int imon = tekST.Month;
             int iday = tekST.Day;
             System.Windows.Forms.SaveFileDialog fsDialog = new System.Windows.Forms.SaveFileDialog();
-            fsDialog.DefaultExt = Resources.strFilter_Ext_AFC_T_N;
-            fsDialog.Filter = (string.Format(Resources.strFilter_AFC, Resources.strFilter_Ext_AFC_T_N));
-            fsDialog.FileName = "RETOM_HF64_graph_" + bGraph.ToString() + "_" + iday.ToString() + "." + imon.ToString() + "." + iyear.ToString() + "." + Resources.strFilter_Ext_AFC_T_N;
+            fsDialog.DefaultExt = Properties.Resources.strFilter_Ext_AFC_T_N;
+            fsDialog.Filter = (string.Format(Properties.Resources.strFilter_AFC, Properties.Resources.strFilter_Ext_AFC_T_N));
+            fsDialog.FileName = "RETOM_HF64_graph_" + bGraph.ToString() + "_" + iday.ToString() + "." + imon.ToString() + "." + iyear.ToString() + "." + Properties.Resources.strFilter_Ext_AFC_T_N;
             fsDialog.InitialDirectory = MyPath;
             if (fsDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
@@ -2901,7 +2901,7 @@ namespace RetomHF64_HAND
                         _xmlTextWriter.WriteStartElement("Data_Graph");
                         if (oxypGraphAFC_T_N.Model.Series.Count > bySaveGraph)
                         {
-                            OxyPlot.LineSeries ls = (OxyPlot.LineSeries)(oxypGraphAFC_T_N.Model.Series[bySaveGraph]);
+                            OxyPlot.Series.LineSeries ls = (OxyPlot.Series.LineSeries)(oxypGraphAFC_T_N.Model.Series[bySaveGraph]);
                             _xmlTextWriter.WriteAttributeString("N", bySaveGraph.ToString(Ci));
                             _xmlTextWriter.WriteAttributeString("Count_Points", ls.Points.Count.ToString(Ci));
                             _xmlTextWriter.WriteAttributeString("Title", ls.Title);
@@ -3149,7 +3149,7 @@ namespace RetomHF64_HAND
 
                                         if (oxypGraphAFC_T_N == null || oxypGraphAFC_T_N.Model == null || oxypGraphAFC_T_N.Model.Series == null || oxypGraphAFC_T_N.Model.Series.Count <= byLoadGraph)
                                             break;
-                                        ((OxyPlot.LineSeries)(oxypGraphAFC_T_N.Model.Series[byLoadGraph])).Points.Clear();
+                                        ((OxyPlot.Series.LineSeries)(oxypGraphAFC_T_N.Model.Series[byLoadGraph])).Points.Clear();
                                         if (int.TryParse(_textRead.GetAttribute("Count_Points"), NumberStyles.Integer, Ci, out ii))
                                         {
                                             iCountRead = ii;
@@ -3214,7 +3214,7 @@ namespace RetomHF64_HAND
                                             }
                                             if (oxypGraphAFC_T_N == null || oxypGraphAFC_T_N.Model == null || oxypGraphAFC_T_N.Model.Series == null || oxypGraphAFC_T_N.Model.Series.Count <= N)
                                                 break;
-                                            ((OxyPlot.LineSeries)(oxypGraphAFC_T_N.Model.Series[N])).Points.Clear();
+                                            ((OxyPlot.Series.LineSeries)(oxypGraphAFC_T_N.Model.Series[N])).Points.Clear();
                                             if (int.TryParse(_textRead.GetAttribute("Count_Points"), NumberStyles.Integer, Ci, out ii))
                                             {
                                                 iCountRead = ii;
@@ -3450,9 +3450,9 @@ namespace RetomHF64_HAND
             {
                 var ax1 = oxypGraphAFC_T_N.Model.Axes[0];
                 var ax2 = oxypGraphAFC_T_N.Model.Axes[1];
-                var axLog = new OxyPlot.LogarithmicAxis
+                var axLog = new OxyPlot.Axes.LogarithmicAxis
                 {
-                    Position = OxyPlot.AxisPosition.Bottom,
+                    Position = OxyPlot.Axes.AxisPosition.Bottom,
                     Title = ax2.Title,
                     MinimumPadding = 0.1, MaximumPadding = 0.1,
                     Minimum = Constants.MIN_FREQ_GEN_1,
@@ -3475,10 +3475,10 @@ namespace RetomHF64_HAND
                 var ax2 = oxypGraphAFC_T_N.Model.Axes[1];
                 oxypGraphAFC_T_N.Model.Axes.Clear();
                 oxypGraphAFC_T_N.Model.Axes.Add(ax1);
-                var axLin = new OxyPlot.LinearAxis
+                var axLin = new OxyPlot.Axes.LinearAxis
                 {
                     Title = ax2.Title,
-                    Position = OxyPlot.AxisPosition.Bottom,
+                    Position = OxyPlot.Axes.AxisPosition.Bottom,
                     Maximum = double.NaN,
                     Minimum = 0,
                     AbsoluteMaximum = Constants.MAX_FREQ_GEN_1 * 1.2,
@@ -3516,7 +3516,7 @@ namespace RetomHF64_HAND
                 {
                     oxypGraphAFC_T_N.Model.Axes[0].AxisChanged += ChangeYAxe;
                     oxypGraphAFC_T_N.Model.Annotations[0].Text = ((LineAnnotation)(oxypGraphAFC_T_N.Model.Annotations[0])).Y.ToString(String.Format("0.00 {0}", oxypGraphAFC_T_N.Model.Axes[0].Title));
-                    ((OxyPlot.UIPlotElement)(LineAnnotation)(oxypGraphAFC_T_N.Model.Annotations[0])).MouseMove += OnMoveLine;
+                    ((OxyPlot.UIElement)(LineAnnotation)(oxypGraphAFC_T_N.Model.Annotations[0])).MouseMove += OnMoveLine;
                 }
             }
             if (cbGraph_dB_V)
@@ -3809,8 +3809,8 @@ namespace RetomHF64_HAND
                 {
                     try
                     {
-                        OxyPlot.LineSeries LS1 = (OxyPlot.LineSeries)(oxypGraphAFC_T_N.Model.Series[i1 - 1]);
-                        OxyPlot.LineSeries LS2 = (OxyPlot.LineSeries)(oxypGraphAFC_T_N.Model.Series[i2 - 1]);
+                        OxyPlot.Series.LineSeries LS1 = (OxyPlot.Series.LineSeries)(oxypGraphAFC_T_N.Model.Series[i1 - 1]);
+                        OxyPlot.Series.LineSeries LS2 = (OxyPlot.Series.LineSeries)(oxypGraphAFC_T_N.Model.Series[i2 - 1]);
 
 
                         if (LS1.Points.Count > 0 && LS2.Points.Count > 0)

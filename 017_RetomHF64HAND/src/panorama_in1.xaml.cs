@@ -1317,7 +1317,7 @@ namespace RetomHF64_HAND
                 // it pulls the marker back into view.
                 mm.ModelPanorama.Axes[1].AxisChanged += ChangeXAxe;
 
-                OxyPlot.Annotation ann = mm.ModelPanorama.Annotations[0];
+                OxyPlot.Annotations.Annotation ann = mm.ModelPanorama.Annotations[0];
 
                 ann.Text = ((LineAnnotation)ann).X.ToString(string.Format("0.00 {0}", mm.ModelPanorama.Axes[1].Title));
 

@@ -2,6 +2,7 @@ namespace common_proc
 {
     using Common.Controls;
     using OxyPlot;
+    using OxyPlot.Series;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
@@ -24,9 +25,9 @@ namespace common_proc
     {
         /// <summary>
         /// Holds the curves handed in as an object; the constructor casts it, so anything other
-        /// than a Collection&lt;Series&gt; throws there.
+        /// than an IList&lt;Series&gt; (a PlotModel's Series) throws there.
         /// </summary>
-        private Collection<Series> Collection;
+        private IList<Series> Collection;
 		private bool FirstActivated = true;		
         public byte TypeDG { get; set; }
         private bool PreviewHeader;
@@ -56,7 +57,7 @@ namespace common_proc
         {
             PathXamlGraphFile_ = string.Empty;
             InitializeComponent();
-            Collection = (Collection<Series>)collection;
+            Collection = (IList<Series>)collection;
             iCurrentIndex = iindex;
             Params = _params;
             PreviewHeader = true;
@@ -137,6 +138,7 @@ namespace common_proc
             {
                 return;
             }
+            boStart = true;
             flowDocument.FontFamily = new FontFamily("Arial");
             flowDocument.PagePadding = new Thickness(24.0);
             // Usable area inside the padding: 793.92 - 24 - 24 = 745.92 wide; likewise 1122.24 -
@@ -229,7 +231,7 @@ namespace common_proc
                             boStart = true;
                             try
                             {
-                                IList<IDataPoint> points = ((DataPointSeries)(LineSeries)s).Points;
+                                IList<DataPoint> points = ((DataPointSeries)(LineSeries)s).Points;
                                 pbProgress.Value = 0;
                                 pbProgress.Maximum = points.Count;
                                 grProgress.Visibility = Visibility.Visible;
@@ -283,8 +285,7 @@ namespace common_proc
 					}
 				}
 			}
-            // Skips the graph when the window is closing; it also returns when the table was off
-            // or had no points, since boStart then keeps its earlier value.
+            // Skips the graph when the window is closing.
             if (boStart == false)
                 return;
             if (PreviewGraph)

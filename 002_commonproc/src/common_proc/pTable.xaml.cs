@@ -1,4 +1,3 @@
-using Microsoft.Windows.Controls.Ribbon;
 using System.Windows.Controls;
 
 namespace common_proc

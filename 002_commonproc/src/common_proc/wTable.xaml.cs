@@ -17,6 +17,7 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using OxyPlot;
 using OxyPlot.Reporting;
+using OxyPlot.Series;
 using OxyPlot.OpenXml;
 
 namespace common_proc
@@ -103,7 +104,7 @@ namespace common_proc
 
                         #region не заполнены
 
-                        Collection<OxyPlot.Series> seriesData = model.Series;
+                        IList<OxyPlot.Series.Series> seriesData = model.Series;
                         if (seriesData == null)
                         {
                             return false;
@@ -248,7 +249,7 @@ namespace common_proc
 
             if (ext == ".txt")
             {
-                using (TextReportWriter writer = new TextReportWriter(fileName))
+                using (TextReportWriter writer = new TextReportWriter(File.Create(fileName)))
                 {
                     report.Write(writer);
                 }
@@ -256,12 +257,13 @@ namespace common_proc
 
             if (ext == ".html")
             {
-                using (HtmlReportWriter writer = new HtmlReportWriter(fileName, null))
+                using (HtmlReportWriter writer = new HtmlReportWriter(File.Create(fileName), null))
                 {
                     writer.WriteReport(report, style);
                 }
             }
 
+#if OXYPLOT_PDF_XPS // writers of the OxyPlot.Pdf/OxyPlot.Xps packages, which are not served here; nothing calls SaveReport
             if (ext == ".pdf")
             {
                 using (OxyPlot.Pdf.PdfReportWriter writer = new OxyPlot.Pdf.PdfReportWriter(fileName))
@@ -296,6 +298,7 @@ namespace common_proc
                     writer.Save(fileName, 816, 1056);
                 }
             }
+#endif
 
             if (ext == ".docx")
             {
@@ -400,9 +403,7 @@ namespace common_proc
                     };
                     IList<TableData> l_td = new List<TableData>();
 
-                    // Array.Length is the total element count of the 2-D array, not the number of
-                    // rows.
-                    if (d_args.Length > i)
+                    if (d_args.GetLength(0) > i)
                     {
                         if (d_args[i, 0] > 0)
                         {
@@ -471,10 +472,12 @@ namespace common_proc
                 pc.Measure(new Size(width, height));
                 pc.Arrange(new Rect(0, 0, width, height));
 
+#if OXYPLOT_WPF // the WPF renderer/exporter of OxyPlot.Wpf (a stand-in here); PreparePrint and CreateReport__ have no callers
                 var rc = new OxyPlot.Wpf.ShapesRenderContext(pc);
-                model.Update(true);
-                model.Render(rc);
+                ((IPlotModel)model).Update(true);
+                ((IPlotModel)model).Render(rc, width, height);
                 pc.UpdateLayout();
+#endif
                 xpsdw.Write(pc);
             }
         }
@@ -583,7 +586,9 @@ namespace common_proc
             section.AddHeader(2, "Image");
             section.AddParagraph("The plot is rendered to a .png file and included in the report as an image.");
             string imageFile = tempPath + "_Plot2.png";
+#if OXYPLOT_WPF // the WPF renderer/exporter of OxyPlot.Wpf (a stand-in here); PreparePrint and CreateReport__ have no callers
             OxyPlot.Wpf.PngExporter.Export(pm_, imageFile, 800, 500, null);
+#endif
             section.AddImage(imageFile, "Plot as image");
 
             // Add a table
@@ -688,7 +693,7 @@ namespace common_proc
                 return;
             }
 
-            Microsoft.Office.Interop.Excel.Application xlsApp = null;
+            dynamic xlsApp = null;
 
             try
             {
@@ -743,7 +748,7 @@ namespace common_proc
 
                     for (int i = 0; i < ls.Points.Count; i++)
                     {
-                        IDataPoint x = ls.Points[i];
+                        DataPoint x = ls.Points[i];
                         // Values are rounded to 3 decimals and written as invariant-culture
                         // strings, so the decimal separator is always a dot.
                         xlsApp.ActiveCell.Value = Convert.ToString(Math.Round(x.X, 3), Ci);
@@ -755,8 +760,8 @@ namespace common_proc
                     // The border spans the header row plus all data rows: B2 to C(Count + 2).
                     xlsApp.Range["B2", "C" + (ls.Points.Count + 2)].BorderAround(Microsoft.Office.Interop.Excel.XlLineStyle.xlContinuous, Microsoft.Office.Interop.Excel.XlBorderWeight.xlMedium,
                     Microsoft.Office.Interop.Excel.XlColorIndex.xlColorIndexAutomatic);
-                    xlsApp.Columns[1].AutoFit();
                     xlsApp.Columns[2].AutoFit();
+                    xlsApp.Columns[3].AutoFit();
                     
                     if (version >= 12)
                     {
@@ -767,8 +772,8 @@ namespace common_proc
                         xlsApp.ActiveChart.ChartType = Microsoft.Office.Interop.Excel.XlChartType.xlXYScatterSmooth;
                         dynamic ss = xlsApp.ActiveChart.SeriesCollection().NewSeries();
                         ss.Name = "ВТХ";
-                        ss.XValues = "='" + d1 + "'!$C$3:$C$" + (ls.Points.Count + 2);
-                        ss.Values = "='" + d1 + "'!$B$3:$B$" + (ls.Points.Count + 2);
+                        ss.XValues = "='" + d1 + "'!$B$3:$B$" + (ls.Points.Count + 2);
+                        ss.Values = "='" + d1 + "'!$C$3:$C$" + (ls.Points.Count + 2);
 
                         xlsApp.ActiveChart.ChartArea.Left = 450;
                         xlsApp.ActiveChart.ChartArea.Top = 50;
@@ -819,7 +824,7 @@ namespace common_proc
                 return;
             }
 
-            Microsoft.Office.Interop.Excel.Application xlsApp = null;
+            dynamic xlsApp = null;
 
             try
             {
@@ -883,7 +888,7 @@ namespace common_proc
                                 #region Данные по каждому из графиков
                                 foreach (var x in ls.Points)
                                 {
-                                    if (x != null)
+                                    if (x.IsDefined())
                                     {
                                         xlsApp.ActiveCell.Value = Convert.ToString(x.X, Ci);
                                         xlsApp.ActiveCell.Offset[0, 1].Select();
@@ -904,8 +909,8 @@ namespace common_proc
 
                                 // The column index follows the same 3*n shift as the table, so
                                 // each table's columns are autofitted separately.
-                                xlsApp.Columns[1 + 3 * n].AutoFit();
                                 xlsApp.Columns[2 + 3 * n].AutoFit();
+                                xlsApp.Columns[3 + 3 * n].AutoFit();
 
                                 // Charts are added only when the parsed Excel version is 12 or
                                 // higher. If the version string does not parse, version stays 0
@@ -922,8 +927,9 @@ namespace common_proc
                                     // single quotes, so separators in it are read as part of the
                                     // name inside the reference. The range runs from row 3 to row
                                     // Count + 2, matching the data block.
-                                    sc.XValues = "='" + d1 + "'!$C$3:$C$" + (ls.Points.Count + 2);
-                                    sc.Values = "='" + d1 + "'!$B$3:$B$" + (ls.Points.Count + 2);
+                                    char cX = (char)('B' + 3 * n), cY = (char)('C' + 3 * n);
+                                    sc.XValues = "='" + d1 + "'!$" + cX + "$3:$" + cX + "$" + (ls.Points.Count + 2);
+                                    sc.Values = "='" + d1 + "'!$" + cY + "$3:$" + cY + "$" + (ls.Points.Count + 2);
 
                                     xlsApp.ActiveChart.ChartArea.Left = 450;
                                     xlsApp.ActiveChart.ChartArea.Top = 50;
@@ -1037,7 +1043,6 @@ namespace common_proc
                     proc_func_const.proc.OpenContainingFolder(stPath);
                     if (!proc_func_const.proc.CheckWordInstalled())
                     {
-                        proc_func_const.proc.OpenContainingFolder(stPath);
                         dlg_wait.Visibility = Visibility.Hidden;
                         dlg_wait.Close();
                         return;

@@ -25,23 +25,23 @@ namespace common_sp.Graph
 
         public ViewModel_Graph()
         {
-            var tmpO = new OxyPlot.PlotModel(" ", "График");
-            var ay = new OxyPlot.LinearAxis(AxisPosition.Left, double.NaN, double.NaN, null) { MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "ось Y" };
+            var tmpO = new OxyPlot.PlotModel { Title = " ", Subtitle = "График" };
+            var ay = new OxyPlot.Axes.LinearAxis { Position = AxisPosition.Left, MinimumPadding = 0.05, MaximumPadding = 0.05, MajorGridlineStyle = LineStyle.Solid, Title = "ось Y" };
             // The Y axis must be added first: every handler below reads Axes[0] as the Y axis.
             tmpO.Axes.Add(ay);
             // The X axis always starts at 0; only its maximum is automatic.
-            var ax = new OxyPlot.LinearAxis(AxisPosition.Bottom, double.NaN, double.NaN, null) { MinimumPadding = 0.001, MaximumPadding = 0.01, Minimum = 0, MajorGridlineStyle = LineStyle.Solid, Title = "ось Х" };
+            var ax = new OxyPlot.Axes.LinearAxis { Position = AxisPosition.Bottom, MinimumPadding = 0.001, MaximumPadding = 0.01, Minimum = 0, MajorGridlineStyle = LineStyle.Solid, Title = "ось Х" };
             tmpO.Axes.Add(ax);
-            OxyPlot.LineSeries series = new OxyPlot.LineSeries("") { MarkerType = MarkerType.None };
-            LineSeries series1 = new OxyPlot.LineSeries("") { MarkerType = MarkerType.None };
-            LineSeries series2 = new OxyPlot.LineSeries("") { MarkerType = MarkerType.None };
+            OxyPlot.Series.LineSeries series = new OxyPlot.Series.LineSeries { Title = "", MarkerType = MarkerType.None };
+            LineSeries series1 = new OxyPlot.Series.LineSeries { Title = "", MarkerType = MarkerType.None };
+            LineSeries series2 = new OxyPlot.Series.LineSeries { Title = "", MarkerType = MarkerType.None };
             tmpO.Series.Add(series);
             tmpO.Series.Add(series1);
             tmpO.Series.Add(series2);
 
             // This marker must stay Annotations[0], which the constructor and ChangeYAxe index
             // directly.
-            var la = new OxyPlot.LineAnnotation() { Type = LineAnnotationType.Horizontal, Y = 0 };
+            var la = new OxyPlot.Annotations.LineAnnotation() { Type = LineAnnotationType.Horizontal, Y = 0 };
 
             // Shared by all three lambdas: true only between a left-button press on the marker and
             // the next release.
@@ -125,8 +125,8 @@ namespace common_sp.Graph
                 if (Model.Annotations.Count > 0)
                 {
                     Model.Axes[0].AxisChanged += ChangeYAxe;
-                    Model.Annotations[0].Text = ((OxyPlot.LineAnnotation) (Model.Annotations[0])).Y.ToString(string.Format("0.00 {0}", Model.Axes[0].Title));
-                    ((OxyPlot.LineAnnotation) (Model.Annotations[0])).MouseMove += OnMoveLine;
+                    Model.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation) (Model.Annotations[0])).Y.ToString(string.Format("0.00 {0}", Model.Axes[0].Title));
+                    ((OxyPlot.Annotations.LineAnnotation) (Model.Annotations[0])).MouseMove += OnMoveLine;
                 }
             }
         }
@@ -167,10 +167,10 @@ namespace common_sp.Graph
                         // When a range change leaves the marker outside the visible Y range, it
                         // jumps to the middle: range 0..10 with Y = 12 gives 5. This raises no
                         // AnnotationChanged and does not refresh the plot.
-                        if (((OxyPlot.LineAnnotation) (Model.Annotations[0])).Y > Model.Axes[0].ActualMaximum || ((OxyPlot.LineAnnotation) (Model.Annotations[0])).Y < Model.Axes[0].ActualMinimum)
+                        if (((OxyPlot.Annotations.LineAnnotation) (Model.Annotations[0])).Y > Model.Axes[0].ActualMaximum || ((OxyPlot.Annotations.LineAnnotation) (Model.Annotations[0])).Y < Model.Axes[0].ActualMinimum)
                         {
-                            ((OxyPlot.LineAnnotation) (Model.Annotations[0])).Y = (Model.Axes[0].ActualMaximum + Model.Axes[0].ActualMinimum) / 2;
-                            Model.Annotations[0].Text = ((OxyPlot.LineAnnotation)(Model.Annotations[0])).Y.ToString(string.Format("0.00 {0}", Model.Axes[0].Title));
+                            ((OxyPlot.Annotations.LineAnnotation) (Model.Annotations[0])).Y = (Model.Axes[0].ActualMaximum + Model.Axes[0].ActualMinimum) / 2;
+                            Model.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)(Model.Annotations[0])).Y.ToString(string.Format("0.00 {0}", Model.Axes[0].Title));
                         }
                     }
                 }

@@ -77,7 +77,7 @@ namespace common_sp.Graph
 				return;
 
 			// если нет данных для таблицы 
-			if (mm.Model.Series.Cast<OxyPlot.LineSeries>().Select(LS => LS.Points.Count).Sum() == 0)
+			if (mm.Model.Series.Cast<OxyPlot.Series.LineSeries>().Select(LS => LS.Points.Count).Sum() == 0)
 			{
                 proc_func_const.MessageBoxEx.Show("Нет данных для таблицы", "Внимание !!!", MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK, 10000, false);
 				return;
@@ -419,7 +419,7 @@ namespace common_sp.Graph
 							{
 								xw.WriteComment("Данные " + k.ToString(Ci) + " графика");
 								xw.WriteStartElement("Data_Graph");
-                                OxyPlot.LineSeries _ls = (OxyPlot.LineSeries)mm.Model.Series[k];
+                                OxyPlot.Series.LineSeries _ls = (OxyPlot.Series.LineSeries)mm.Model.Series[k];
 								xw.WriteAttributeString("N", k.ToString(Ci));
 								xw.WriteAttributeString("Count_Points", _ls.Points.Count.ToString(Ci));
 								xw.WriteAttributeString("Title", _ls.Title);
@@ -606,7 +606,7 @@ namespace common_sp.Graph
 												{
 													break;
 												}
-                                                OxyPlot.LineSeries _ls = (OxyPlot.LineSeries)mm.Model.Series[_igr];
+                                                OxyPlot.Series.LineSeries _ls = (OxyPlot.Series.LineSeries)mm.Model.Series[_igr];
 
                                                 _ls.Title = xr.GetAttribute("Title") ?? String.Empty;
 
@@ -695,7 +695,7 @@ namespace common_sp.Graph
 			// -1 when that series does not exist.
 			if (AssertGraph(iNumGraph - 1))
 			{
-                ((OxyPlot.LineSeries)mm.Model.Series[iNumGraph - 1]).Points.Add(new OxyPlot.DataPoint(F, A));
+                ((OxyPlot.Series.LineSeries)mm.Model.Series[iNumGraph - 1]).Points.Add(new OxyPlot.DataPoint(F, A));
 				return 0;
 			}
 			return -1;
@@ -708,7 +708,7 @@ namespace common_sp.Graph
 		{
 			if (AssertGraph(iNumGraph - 1))
 			{
-                ((OxyPlot.LineSeries)mm.Model.Series[iNumGraph - 1]).Points.Insert(1, new OxyPlot.DataPoint(F, A)); 
+                ((OxyPlot.Series.LineSeries)mm.Model.Series[iNumGraph - 1]).Points.Insert(1, new OxyPlot.DataPoint(F, A)); 
 				return 0;
 			}
 			return -1;
@@ -723,18 +723,18 @@ namespace common_sp.Graph
 			{
 				try
 				{
-					IList<IDataPoint> _pp = ((OxyPlot.LineSeries)mm.Model.Series[iNumGraph - 1]).Points;
+					IList<DataPoint> _pp = ((OxyPlot.Series.LineSeries)mm.Model.Series[iNumGraph - 1]).Points;
 
 					if (_pp.Count == 0)
 					{
-						((OxyPlot.LineSeries)mm.Model.Series[iNumGraph - 1]).Points.Add(new OxyPlot.DataPoint(F, A));
+						((OxyPlot.Series.LineSeries)mm.Model.Series[iNumGraph - 1]).Points.Add(new OxyPlot.DataPoint(F, A));
 					}
 					else
 					{
 						bool bo = false;
 						for (int i = 0; i < _pp.Count; i++)
 						{
-							IDataPoint _X = _pp[i];
+							DataPoint _X = _pp[i];
 
 							// A point whose X lies within deltaF of an existing X replaces that
 							// point instead of adding a neighbour. With points at 100 and 200 and
@@ -758,7 +758,7 @@ namespace common_sp.Graph
 						// F is above every X, so the point goes to the end.
 						if (!bo)
 						{
-							((OxyPlot.LineSeries) mm.Model.Series[iNumGraph - 1]).Points.Add(new OxyPlot.DataPoint(F, A));
+							((OxyPlot.Series.LineSeries) mm.Model.Series[iNumGraph - 1]).Points.Add(new OxyPlot.DataPoint(F, A));
 						}
 					}
 					return 0;
@@ -792,7 +792,7 @@ namespace common_sp.Graph
 		{
 			if (AssertGraph(iNumGraph - 1))
 			{
-				((OxyPlot.LineSeries)mm.Model.Series[iNumGraph - 1]).Points.Clear();
+				((OxyPlot.Series.LineSeries)mm.Model.Series[iNumGraph - 1]).Points.Clear();
 				return 0;
 			}
 			return -1;
@@ -813,7 +813,7 @@ namespace common_sp.Graph
 				{
 					try
 					{
-                        OxyPlot.LineSeries _ls = (OxyPlot.LineSeries)mm.Model.Series[iNumGraph - 1];
+                        OxyPlot.Series.LineSeries _ls = (OxyPlot.Series.LineSeries)mm.Model.Series[iNumGraph - 1];
                         if (_ls.Points.Count > 0 && mm.Model.Axes.Count > 1)
 						{
 							double YYD = Double.MinValue;
@@ -847,7 +847,7 @@ namespace common_sp.Graph
 									{
                                         if (YY >= Uroven)
 										{
-											Fн = (YY - YYD) * (Fmin - XX) / (YY - YYD) + XX;
+											Fн = XX + (Uroven - YY) * (Fmin - XX) / (YYD - YY);
 
 											break;
 										}
@@ -856,7 +856,7 @@ namespace common_sp.Graph
 									{
 										if (YY <= Uroven)
 										{
-											Fн = (YY - YYD) * (Fmin - XX) / (YY - YYD) + XX;
+											Fн = XX + (Uroven - YY) * (Fmin - XX) / (YYD - YY);
 
 											break;
 										}
@@ -893,7 +893,7 @@ namespace common_sp.Graph
 									{
                                         if (YY >= Uroven)
 										{
-											Fв = (YY - YYD) * (Fmin - XX) / (YY - YYD) + XX;
+											Fв = XX + (Uroven - YY) * (Fmin - XX) / (YYD - YY);
 
 											break;
 										}
@@ -902,7 +902,7 @@ namespace common_sp.Graph
 									{
 										if (YY <= Uroven)
 										{
-											Fв = (YY - YYD) * (Fmin - XX) / (YY - YYD) + XX;
+											Fв = XX + (Uroven - YY) * (Fmin - XX) / (YYD - YY);
 
 											break;
 										}
@@ -944,7 +944,7 @@ namespace common_sp.Graph
 					{
 						dbmax = dbmin = 0.0;
 
-                        OxyPlot.LineSeries _ls = (OxyPlot.LineSeries)mm.Model.Series[iNumGraph - 1];
+                        OxyPlot.Series.LineSeries _ls = (OxyPlot.Series.LineSeries)mm.Model.Series[iNumGraph - 1];
                         if (_ls.Points.Count > 0 && mm.Model.Axes.Count > 1)
 						{
 							dbmax = dbmin = _ls.Points[0].Y;
@@ -996,7 +996,7 @@ namespace common_sp.Graph
 		/// <summary>
 		/// графиков
 		/// </summary>
-        public OxyPlot.Series GetSeries(int i)
+        public OxyPlot.Series.Series GetSeries(int i)
 		{
 			if (AssertGraph(i))
 			{

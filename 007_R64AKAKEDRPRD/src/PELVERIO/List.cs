@@ -5,7 +5,7 @@ using System.Windows.Threading;
 using System.Media;
 using System.Xml.Serialization;
 using common_sp;
-namespace PELVERIO
+namespace R64_AKA_KEDR_PRD
 {
     // --------------------------------------------------------------------
     // Параметры и уставки прибора Проверка_20

@@ -1277,11 +1277,6 @@ namespace R64_AKA_KEDR_PRD {
 
 				};
 
-				// The graph control writes its own data to the same file before the window's
-				// elements are written.
-				oxypGraph_AFC.SaveXmlFileGraph(xmlfile);
-				oxypGraph_AFC.SaveXmlFileGraph(writer);
-
 				writer.WriteStartDocument();
 				writer.WriteStartElement("RETOM-HF64");
 

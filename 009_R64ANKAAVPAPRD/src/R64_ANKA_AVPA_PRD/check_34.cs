@@ -13,7 +13,7 @@ using DrvRetHF64;
 using OxyPlot;
 using proc_func_const;
 using common_sp;
-using Axis = OxyPlot.Axis;
+using Axis = OxyPlot.Axes.Axis;
 using Point = System.Windows.Point;
 using MessageBox = System.Windows.MessageBox;
 using OpenFileDialog = System.Windows.Forms.OpenFileDialog;
@@ -2524,7 +2524,7 @@ if (s.Points.Count > 0)
 if (oxypGraph_AFC.AssertAxes())
 {
 ParamPoints = new ObservableCollection<Point>();
-foreach (IDataPoint p in s.Points)
+foreach (DataPoint p in s.Points)
 {
 ParamPoints.Add(new Point(p.X, p.Y));
 }
@@ -2542,7 +2542,7 @@ if (s.Points.Count > 0)
 if (oxypGraph_AFC.AssertAxes())
 {
 ParamPoints2 = new ObservableCollection<Point>();
-foreach (IDataPoint p in s.Points)
+foreach (DataPoint p in s.Points)
 {
 ParamPoints2.Add(new Point(p.X, p.Y));
 }

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 
-using proc_com;
 using proc_func_const;
 using DrvRetHF64;
 

@@ -9,7 +9,6 @@ using DrvRetHF64;
 using RetomHF64_HAND.Properties;
 using common_proc.Controls;
 using proc_func_const;
-using common_structr_f;
 
 namespace RetomHF64_HAND.pribors
 {

@@ -9,7 +9,6 @@ using RetomHF64_HAND.Properties;
 using DrvRetHF64;
 using common_proc.Controls;
 using proc_func_const;
-using RibbonControlsLibrary;
 
 namespace RetomHF64_HAND.pribors
 {

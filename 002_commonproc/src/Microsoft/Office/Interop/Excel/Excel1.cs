@@ -278,4 +278,52 @@ namespace Microsoft.Office.Interop.Excel
         [DispId(0x22e)]
         bool Visible { [DispId(0x22e), LCIDConversion(0), MethodImpl(MethodImplOptions.InternalCall)] get; [DispId(0x22e), LCIDConversion(0), MethodImpl(MethodImplOptions.InternalCall)] [param: In] set; }
     }
+
+    /// <summary>
+    /// The members below complete this local copy: the types its interfaces name and the coclass
+    /// that `new Application()` creates. Calls C# source can't declare (indexed Range/Offset, Value,
+    /// ActiveSheet.Shapes) are made through dynamic on the created object.
+    /// </summary>
+    [ComImport]
+    [Guid("000208DA-0000-0000-C000-000000000046")]
+    [TypeIdentifier]
+    public interface Workbook { }
+
+    [ComImport]
+    [Guid("000208D6-0000-0000-C000-000000000046")]
+    [TypeIdentifier]
+    public interface Chart : _Chart { }
+
+    [ComImport]
+    [Guid("000208CC-0000-0000-C000-000000000046")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [TypeIdentifier]
+    public interface ChartArea
+    {
+        [DispId(0x7f)]
+        double Left { [DispId(0x7f)] get; [DispId(0x7f)] set; }
+        [DispId(0x7e)]
+        double Top { [DispId(0x7e)] get; [DispId(0x7e)] set; }
+    }
+
+    [TypeIdentifier("00020813-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Excel.XlChartType")]
+    public enum XlChartType
+    {
+        xlXYScatterSmooth = 72
+    }
+
+    [TypeIdentifier("00020813-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Excel.XlLineStyle")]
+    public enum XlLineStyle
+    {
+        xlContinuous = 1
+    }
+
+    [ComImport]
+    [Guid("000208D5-0000-0000-C000-000000000046")]
+    [CoClass(typeof(ApplicationClass))]
+    public interface Application : _Application { }
+
+    [ComImport]
+    [Guid("00024500-0000-0000-C000-000000000046")]
+    public class ApplicationClass { }
 }

@@ -1,0 +1,41 @@
+using proc_func_const;
+
+namespace DrvRetHF64
+{
+    public partial class CDrvRetom
+    {
+        /// <summary>
+        /// Рабочий режим (true) или демо (false) для программы iNumber: свидетель программ прибора
+        /// через GetSP, с блоком дат, если прибор его прислал (как в окне "О программе").
+        /// </summary>
+        public bool DriverWorkRegim(int iNumber)
+        {
+            RetomHF64_Parameters par = _RetomHF64_Parameters_;
+            return par != null && par.GetSP(iNumber, (byte)(par.btSP_DATE != null ? 1 : 0));
+        }
+
+        /// <summary>
+        /// Выбранный прибор становится RI: рабочий канал шлёт на его IP адрес.
+        /// </summary>
+        public void AcceptRetom(RetomInformation retomInfo)
+        {
+            if (retomInfo == null)
+                return;
+            RI = retomInfo;
+            SendMsg(10001, 100);
+        }
+
+        /// <summary>
+        /// Отпускаем прибор: null или сам выбранный прибор (тот же IP) сбрасывают RI.
+        /// </summary>
+        public void DeAcceptRetom(RetomInformation retomInfo)
+        {
+            RetomInformation ri = RI;
+            if (ri == null || (retomInfo != null && retomInfo != ri && retomInfo.IPadress != ri.IPadress))
+                return;
+            ri.IsAccept = false;
+            RI = null;
+            SendMsg(10001, 100);
+        }
+    }
+}

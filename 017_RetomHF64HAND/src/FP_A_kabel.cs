@@ -1,0 +1,20 @@
+using proc_func_const;
+
+namespace RetomHF64_HAND
+{
+    /// <summary>
+    /// А ФП со стороны кабеля: the same sweep as ФП_A_линия, with its view and code; only the
+    /// title differs. MainManualWindow creates it with its own index (2) in arrboStart, so it and
+    /// the other ФП windows can't run at the same time.
+    /// </summary>
+    public class ФП_A_кабель : ФП_A_линия
+    {
+        public ФП_A_кабель(GroupMediator Mediator = null, int _iCountФП_ = -1) : base(Mediator, _iCountФП_)
+        {
+            Title = "Анс ФП со стороны кабеля";
+            // Without start type 6 the base builds no view, so there is no graph to name.
+            if (oxypGraphФП != null && oxypGraphФП.mm.Model != null)
+                oxypGraphФП.mm.Model.Subtitle = Title;
+        }
+    }
+}
