@@ -16,12 +16,11 @@ namespace R64_ALVEVEL_P3CK
             // Rows are numbered from 1 to maxel inclusive, so the default adds 32 rows.
             for (byte p = 0x01; p <= maxel; p++)
             {
-                // Frequencies are indexed by command number, so element 0 is never read. An array
-                // of length 33 covers commands 1 to 32, and a shorter or null array leaves the
-                // later rows blank.
-                if (CommandFreq != null && CommandFreq.Length > p && CommandFreq[p] > 0)
+                // Row p shows CommandFreq[p - 1] (index 0 is command 1, as CheckMain fills it); a
+                // shorter or null array leaves the later rows blank.
+                if (CommandFreq != null && CommandFreq.Length >= p && CommandFreq[p - 1] > 0)
                 {
-                    Add(new ListParamProverka_Check_37(p, string.Format("Команда {0}", p), true, CommandFreq[p].ToString(), " ", " "));
+                    Add(new ListParamProverka_Check_37(p, string.Format("Команда {0}", p), true, CommandFreq[p - 1].ToString(), " ", " "));
                 }
                 else
                 {

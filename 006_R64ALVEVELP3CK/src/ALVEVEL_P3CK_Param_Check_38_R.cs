@@ -20,10 +20,10 @@ namespace R64_ALVEVEL_P3CK
         {
             for (byte i = 1; i <= maxel; i++)
             {
-                // Indexing starts at 1, so CommandFreq[0] is never shown; a frequency needs Length
-                // > i, e.g. Length 33 for 32 rows. Zero, negative or null leaves the cell blank.
-                Add(CommandFreq != null && CommandFreq.Length > i && CommandFreq[i] > 0
-                    ? new ListParamProverka_Check_38(i, string.Format("Команда {0}", i), true, CommandFreq[i].ToString(), " ", " ")
+                // Row i shows CommandFreq[i - 1] (index 0 is command 1, as CheckMain fills it).
+                // Zero, negative, missing or null leaves the cell blank.
+                Add(CommandFreq != null && CommandFreq.Length >= i && CommandFreq[i - 1] > 0
+                    ? new ListParamProverka_Check_38(i, string.Format("Команда {0}", i), true, CommandFreq[i - 1].ToString(), " ", " ")
                     : new ListParamProverka_Check_38(i, string.Format("Команда {0}", i), true, " ", " ", " "));
             }
 

@@ -27,8 +27,7 @@ namespace R64_ALVEVEL_P3CK
 
         /// <summary>
         /// Each call appends the default items. Callers that need a fresh set must call Clear
-        /// first, as Load does. The first argument is the check number that Load matches on. Number
-        /// 11 appears twice, with 6 and 10.
+        /// first, as Load does. The first argument is the check number that Load matches on.
         /// </summary>
         public void Init()
         {
@@ -46,7 +45,6 @@ namespace R64_ALVEVEL_P3CK
             this.Add(new ListParamProverka(6, 40, 0));   
             this.Add(new ListParamProverka(9, 40, 2));           
             this.Add(new ListParamProverka(10,15, 0));
-            this.Add(new ListParamProverka(11, 10, 0));
             this.Add(new ListParamProverka(13, 10, 0));     
             this.Add(new ListParamProverka(14, 15, 2));
             this.Add(new ListParamProverka(15, 15, 2));
@@ -304,9 +302,6 @@ namespace R64_ALVEVEL_P3CK
                                             continue;
                                         }
                                         
-                                        // Init adds number 11 twice, so FirstOrDefault always
-                                        // picks the first of them. The second never gets data from
-                                        // a file, even though Save writes both.
                                         ListParamProverka listParamProverka = this.FirstOrDefault(t => t.byNumberProv == ui_N_P);
                                         if (listParamProverka == null)
                                         {

@@ -29,17 +29,17 @@ namespace R64_ALVEVEL_P3CK
         }
 
         /// <summary>
-        /// Index 0 of CommandFreq is never read: row i takes CommandFreq[i], so an array of length
-        /// 33 is needed to fill all 32 rows. A null array, a short array or a value of 0 or less
-        /// leaves the frequency column as a single space.
+        /// Row i takes CommandFreq[i - 1] (index 0 is command 1, as CheckMain fills it). A null
+        /// array, a short array or a value of 0 or less leaves the frequency column as a single
+        /// space.
         /// </summary>
         public void AddElements(int[] CommandFreq, int maxel = 32)
         {
             // The loop counter is a byte, so a maxel of 255 or more would wrap to 0 and never end.
             // The default of 32 adds rows numbered 1 to 32.
             for (byte i = 1; i <= maxel; i++)
-                Add(CommandFreq != null && CommandFreq.Length > i && CommandFreq[i] > 0 ?
-                     new ListParamProverka_Check_49(i, string.Format("Команда {0}", i), true, CommandFreq[i].ToString(), " ", " ") :
+                Add(CommandFreq != null && CommandFreq.Length >= i && CommandFreq[i - 1] > 0 ?
+                     new ListParamProverka_Check_49(i, string.Format("Команда {0}", i), true, CommandFreq[i - 1].ToString(), " ", " ") :
                      new ListParamProverka_Check_49(i, string.Format("Команда {0}", i), true, " ", " ", " "));
 
         }

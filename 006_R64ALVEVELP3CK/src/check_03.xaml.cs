@@ -2,6 +2,7 @@ using System;
 using System.IO.Ports;
 using System.Windows;
 using System.Windows.Controls;
+using proc_func_const;
 
 namespace R64_ALVEVEL_P3CK
 {

@@ -998,7 +998,7 @@ namespace R64_ALVEVEL_P3CK
 					oxypGraphCheck.mm.Model.Axes[1].Maximum = Math.Max(dF1, dF2);
 				}
 				___AutoMashtab__Click(null, null);//Автоматическая установка границ графиков по данным
-				oxypGraphCheck.oxypGraph.RefreshPlot(reset: true);
+				oxypGraphCheck.oxypGraph.RefreshPlot(true);
 
 				// Same centring as the other start routine: the start is F1 − F2 and the step is
 				// 2·F2/20. For example, F1 = 242000 and F2 = 10000 give a start of 232000 Hz and a

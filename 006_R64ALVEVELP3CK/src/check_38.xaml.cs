@@ -359,13 +359,12 @@ namespace R64_ALVEVEL_P3CK
                                 Dispatcher.Invoke(new Action(() =>
                                 {
                                     // The raw tick count is converted to ms with a factor of
-                                    // 0.004. The value is only logged, and the command is marked
-                                    // passed whatever the time.
+                                    // 0.004. The measured delay is the command's result.
                                     double _T_ = proc.GetTimeMS(uiTime, 0.004);
                                     TimeSpan deltaT = DateTime.Now - startTime_Imp;
                                     SendMsg(10001, 1, $"вход {(bStep + 1)}, время {_T_}, {deltaT.TotalMilliseconds}");
 
-                                    SetStr(bStep, "прошла");
+                                    SetStr(bStep, _T_.ToString("F1"));
                                     UpdateLV();
 
                                     boStartCheck = false;
@@ -942,7 +941,7 @@ namespace R64_ALVEVEL_P3CK
                 foreach (var lLPP in vq)
                 {
                     // 2 столбец
-                    lLPP.Col_3 = GetParam(2 + (lLPP.bNum - 1) * 2);
+                    lLPP.Col_3 = GetParam((uint)(2 + (lLPP.bNum - 1) * 2));
                 }
             }
             double _d;

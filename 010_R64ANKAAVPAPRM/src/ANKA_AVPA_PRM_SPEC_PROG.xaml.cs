@@ -417,7 +417,6 @@ namespace R64_ANKA_AVPA_PRM
                     case 305: NabProv = new check_0405(mediator) { drv = drv, NumProverka = 305 }; break; //Проверка выходных напряжений приемника
                     case 4: NabProv = new check_05(mediator) { drv = drv, NumProverka = 4 }; break; //Проверка несущих частот
                     case 5: NabProv = new check_06(mediator) { drv = drv, NumProverka = 5 }; break;
-                    case 9: NabProv = new check_10_new(mediator) { drv = drv, NumProverka = 9 }; break; //Частотная характеристика фильтра Фвх
                     case 11: NabProv = new check_12(mediator) { drv = drv, NumProverka = 11 }; break;//Проверка и регулирование чувствительности и ограничения
                     case 23: NabProv = new check_24(mediator) { drv = drv, NumProverka = 23 }; break;//Проверка совместной работы Ф.ВЫХ с выходными узлами УВ
                     case 24: NabProv = new check_25(mediator) { drv = drv, NumProverka = 24 }; break; //Проверка выходных узлов (УВ) и выходных реле
@@ -430,9 +429,6 @@ namespace R64_ANKA_AVPA_PRM
                     case 33: NabProv = new check_34(mediator) { drv = drv, NumProverka = 33 }; break;//Частотная характеристика фильтра Фвх
                     case 34: NabProv = new check_35(mediator) { drv = drv, NumProverka = 34 }; break;//Частотная характеристика фильтра ПФВЧ-1
                     case 35: NabProv = new check_36(mediator) { drv = drv, NumProverka = 35 }; break;//Частотная характеристика тракта приема
-                    case 14: NabProv = new check_15(mediator) { drv = drv, NumProverka = 14 }; break; //Проверка падения напряжений в переходных сопротивлениях выходных реле
-                    case 16: NabProv = new check_17(mediator) { drv = drv, NumProverka = 16 }; break;    //Проверка задержки ф.родственных команд
-                    case 17: NabProv = new check_18(mediator) { drv = drv, NumProverka = 17 }; break;    //Проверка длительности выходных сигналов
 
                     // These numbers are recognised but have no dialog yet, so nothing is saved and
                     // the page is not refreshed.
@@ -496,8 +492,7 @@ namespace R64_ANKA_AVPA_PRM
 
         /// <summary>
         /// Turns a list position into its command number. A header row returns 5000, and a missing
-        /// list, a missing item or an out-of-range index returns -1. A negative index is not
-        /// guarded against here.
+        /// list, a missing item or an out-of-range index (also -1, nothing selected) returns -1.
         /// </summary>
         private int GetNumberProwerka(int selectedIndex)
         {
@@ -505,7 +500,7 @@ namespace R64_ANKA_AVPA_PRM
             {
 
                 ListBoxItems_ANKA_AVPA_PRM curPosition = lb_Список_проверок.ItemsSource as ListBoxItems_ANKA_AVPA_PRM;
-                if (curPosition != null && curPosition.Count > selectedIndex)
+                if (curPosition != null && selectedIndex >= 0 && curPosition.Count > selectedIndex)
                 {
                     ListBoxItemSP itm = curPosition[selectedIndex];
                     if (itm != null)

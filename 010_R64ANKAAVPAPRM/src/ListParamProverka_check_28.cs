@@ -56,7 +56,7 @@ namespace R64_ANKA_AVPA_PRM
         /// <summary>
         /// Конструктор
         /// </summary>
-        /// <param name="_bNum">Номер строки </param>
+        /// <param name="bNum">Номер строки </param>
         /// <param name="_cbC"> Выбор, введен или нет</param>
         /// <param name="_Col_1">Столбец 1</param>
         /// <param name="_Col_2">                 2</param>
@@ -65,7 +65,7 @@ namespace R64_ANKA_AVPA_PRM
         /// <param name="_Col_5">                 5</param>
         /// <param name="_Col_6">                 6</param>
         /// <param name="_Col_7">                 7</param>
-        public ListParamProverka_check_28(byte _bNum, byte bType_, string _Col_1,
+        public ListParamProverka_check_28(byte bNum, byte bType_, string _Col_1,
             bool _cbC = false,
             string _Col_2 = " ", string _Col_3 = " ", string _Col_4 = " ",
             string _Col_5 = " ", string _Col_6 = " ", string _Col_7 = " ", string _Col_8 = " ",
@@ -78,7 +78,7 @@ namespace R64_ANKA_AVPA_PRM
             Isbinding = false;
             boReadOnly_11 = boReadOnly_10 = boReadOnly_9 = boReadOnly_8 = boReadOnly_7 = boReadOnly_6 = boReadOnly_5 = boReadOnly_4 = boReadOnly_3 = boReadOnly_2 = boReadOnly_1 = true;
 
-            bNum = _bNum;
+            this.bNum = bNum;
 
             // For example, bNum 2 gives true and bNum 3 gives false, so rows 1, 3, 5, ... are left
             // plain.

@@ -32,36 +32,39 @@ namespace R64_ANKA_AVPA_PRM
 
         public ViewModelOscil_ch36()
         {
-            var modelSpectr = new PlotModel(" ", "Спектр сигнала");
-            modelSpectr.Axes.Add(new LinearAxis(AxisPosition.Left, double.NaN, double.NaN)
+            var modelSpectr = new PlotModel { Title = " ", Subtitle = "Спектр сигнала" };
+            modelSpectr.Axes.Add(new LinearAxis
             {
+                Position = AxisPosition.Left,
                 MinimumPadding = 0.1,
                 MaximumPadding = 0.1,
                 MajorGridlineStyle = LineStyle.Solid,
                 Title = "дБ"
             });
-            modelSpectr.Axes.Add(new LinearAxis(AxisPosition.Bottom, double.NaN, double.NaN)
+            modelSpectr.Axes.Add(new LinearAxis
             {
+                Position = AxisPosition.Bottom,
                 MinimumPadding = 0.05,
                 MaximumPadding = 0.05,
                 MajorGridlineStyle = LineStyle.Solid,
                 Title = "Гц"
             });
 
-            var sa = new LineSeries("спектр");
-            var sb = new LineSeries("") { Smooth = true };
-            var s1 = new LineSeries("") { Smooth = true };
-            var s2 = new LineSeries("") { Smooth = true };
-            var s3 = new LineSeries("") { Smooth = true };
+            var sa = new LineSeries { Title = "спектр" };
+            var sb = new LineSeries { Title = "", InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline };
+            var s1 = new LineSeries { Title = "", InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline };
+            var s2 = new LineSeries { Title = "", InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline };
+            var s3 = new LineSeries { Title = "", InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline };
 
-            var tmpO = new PlotModel(@"   ", @"сигнал с Гн3-Гн5 'Огр'");
+            var tmpO = new PlotModel { Title = @"   ", Subtitle = @"сигнал с Гн3-Гн5 'Огр'" };
 
-            var s1_1 = new LineSeries("Вход АЦП 1");
+            var s1_1 = new LineSeries { Title = "Вход АЦП 1" };
 
 
             // The volt axis is fixed to -7…7. The padding set above does not widen a fixed range.
-            tmpO.Axes.Add(new LinearAxis(AxisPosition.Left, double.NaN, double.NaN)
+            tmpO.Axes.Add(new LinearAxis
             {
+                Position = AxisPosition.Left,
                 MinimumPadding = 0.05,
                 MaximumPadding = 0.05,
                 MajorGridlineStyle = LineStyle.Solid,
@@ -70,8 +73,9 @@ namespace R64_ANKA_AVPA_PRM
                 Title = "В"
             });
             // The time axis always starts at 0, and its maximum follows the data.
-            tmpO.Axes.Add(new LinearAxis(AxisPosition.Bottom, double.NaN, double.NaN)
+            tmpO.Axes.Add(new LinearAxis
             {
+                Position = AxisPosition.Bottom,
                 MinimumPadding = 0.001,
                 MaximumPadding = 0.01,
                 MajorGridlineStyle = LineStyle.Solid,
@@ -95,7 +99,7 @@ namespace R64_ANKA_AVPA_PRM
                 Y = 0,
                 Color = OxyColors.Red,
                 TextOrientation = AnnotationTextOrientation.AlongLine,
-                TextPosition = 0
+                TextLinePosition = 0
             };
             la1.MouseDown += (s, e) =>
             {
@@ -202,7 +206,7 @@ namespace R64_ANKA_AVPA_PRM
                 X = 0,
                 Color = OxyColors.Red,
                 TextOrientation = AnnotationTextOrientation.AlongLine,
-                TextPosition = 0
+                TextLinePosition = 0
             };
             la3.MouseDown += (s, e) =>
             {
@@ -254,7 +258,7 @@ namespace R64_ANKA_AVPA_PRM
                 TextVerticalAlignment = OxyPlot.VerticalTextAlign.Top,
                 X = 0,
                 TextOrientation = AnnotationTextOrientation.AlongLine,
-                TextPosition = 1
+                TextLinePosition = 1
             };
             la4.MouseDown += (s, e) =>
             {

@@ -1,4 +1,3 @@
-using Antenna;
 using common_proc;
 using common_sp;
 using proc_func_const;

@@ -18,8 +18,6 @@ using Binding = System.Windows.Data.Binding;
 using Clipboard = System.Windows.Clipboard;
 
 using proc_func_const;
-using Fourier;
-using DplxPic;
 
 namespace R64_ANKA_AVPA_PRM
 {

@@ -127,11 +127,11 @@ namespace R64_ANKA_AVPA_PRM
             this.dU = 4.0;
             if (this.oxypGraph_AFC.AssertAxes())
             {
-                OxyPlot.Axis axis1 = this.oxypGraph_AFC.mm.Model.Axes[0];
+                OxyPlot.Axes.Axis axis1 = this.oxypGraph_AFC.mm.Model.Axes[0];
                 axis1.Title = "дБ";
                 axis1.Maximum = 100.0;
                 axis1.Minimum = 0.0;
-                OxyPlot.Axis axis = this.oxypGraph_AFC.mm.Model.Axes[1];
+                OxyPlot.Axes.Axis axis = this.oxypGraph_AFC.mm.Model.Axes[1];
                 axis.Title = "Гц";
                 axis.Maximum = 1200000.0;
                 axis.Minimum = 0.0;
@@ -605,7 +605,7 @@ namespace R64_ANKA_AVPA_PRM
                     if ((series.Points.Count > 0) && this.oxypGraph_AFC.AssertAxes())
                     {
                         base.ParamPoints = new ObservableCollection<Point>();
-                        foreach (IDataPoint point in series.Points)
+                        foreach (DataPoint point in series.Points)
                         {
                             base.ParamPoints.Add(new Point(point.X, point.Y));
                         }
@@ -760,7 +760,7 @@ namespace R64_ANKA_AVPA_PRM
         /// </summary>
         private void SaveGraphToFile_Click(object sender, RoutedEventArgs e)
         {
-            string myDocumentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Resources.MainDir;
+            string myDocumentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Properties.Resources.MainDir;
             myDocumentsPath = myDocumentsPath.Replace(@"\\", @"\");
             string par1 = (string) proc_func_const.proc.GetReesterData(2, "");
             if (!string.IsNullOrEmpty(par1))
@@ -777,9 +777,9 @@ namespace R64_ANKA_AVPA_PRM
             int month = now.Month;
             int day = now.Day;
             System.Windows.Forms.SaveFileDialog dialog = new System.Windows.Forms.SaveFileDialog {
-                DefaultExt = Resources.strFilter_Ext_Graph,
-                Filter = string.Format(Resources.strFilter_Graph, Resources.strFilter_Ext_Graph),
-                FileName = "RETOM_HF64_graph_" + day.ToString() + "." + month.ToString() + "." + year.ToString() + "." + Resources.strFilter_Ext_Graph,
+                DefaultExt = Properties.Resources.strFilter_Ext_Graph,
+                Filter = string.Format(Properties.Resources.strFilter_Graph, Properties.Resources.strFilter_Ext_Graph),
+                FileName = "RETOM_HF64_graph_" + day.ToString() + "." + month.ToString() + "." + year.ToString() + "." + Properties.Resources.strFilter_Ext_Graph,
                 InitialDirectory = myDocumentsPath
             };
             if ((dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) && (dialog.FileName != ""))
@@ -869,9 +869,9 @@ namespace R64_ANKA_AVPA_PRM
 
         private void LoadGraphFromFile_Click(object sender, RoutedEventArgs e)
         {
-            string myDocumentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Resources.MainDir;
+            string myDocumentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Properties.Resources.MainDir;
             myDocumentsPath = myDocumentsPath.Replace(@"\\", @"\");
-            string strFileName = @"RETOM_HF64_graph." + Resources.strFilter_Ext_Graph;
+            string strFileName = @"RETOM_HF64_graph." + Properties.Resources.strFilter_Ext_Graph;
             string str3 = (string) proc_func_const.proc.GetReesterData(2, "");
             if (!string.IsNullOrEmpty(str3))
             {
@@ -887,8 +887,8 @@ namespace R64_ANKA_AVPA_PRM
                 }
             }
             System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog {
-                DefaultExt = Resources.strFilter_Ext_Graph,
-                Filter = string.Format(Resources.strFilter_Graph, Resources.strFilter_Ext_Graph),
+                DefaultExt = Properties.Resources.strFilter_Ext_Graph,
+                Filter = string.Format(Properties.Resources.strFilter_Graph, Properties.Resources.strFilter_Ext_Graph),
                 FileName = strFileName,
                 InitialDirectory = myDocumentsPath
             };
@@ -1361,6 +1361,11 @@ namespace R64_ANKA_AVPA_PRM
             this.SavePicture();
             this.DialogResult = base.Result = true;
             this.Close();
+        }
+
+        private void onCancel(object sender, RoutedEventArgs e)
+        {
+            Close();
         }
 
         /// <summary>

@@ -10,6 +10,7 @@ using System.Windows.Data;
 using System.Linq;
 using OxyPlot;
 using System.Windows.Media;
+using FontWeights = System.Windows.FontWeights;
 
 namespace R64_ANKA_AVPA_PRM
 {
@@ -224,13 +225,13 @@ namespace R64_ANKA_AVPA_PRM
 
             if (oxypGraphAFC_check24.AssertAxes())
             {
-                OxyPlot.Axis ax0 = oxypGraphAFC_check24.mm.Model.Axes[0];
+                OxyPlot.Axes.Axis ax0 = oxypGraphAFC_check24.mm.Model.Axes[0];
                 ax0.Title = "В";
                 ax0.Maximum = 10;
 
                 ax0.Minimum = 0;
 
-                OxyPlot.Axis ax1 = oxypGraphAFC_check24.mm.Model.Axes[1];
+                OxyPlot.Axes.Axis ax1 = oxypGraphAFC_check24.mm.Model.Axes[1];
                 ax1.Title = "Гц";
                 ax1.Maximum = 1200 * 1000;
                 ax1.Minimum = 0;

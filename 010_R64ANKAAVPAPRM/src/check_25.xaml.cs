@@ -7,10 +7,10 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using WPF_Control;
 using System.Threading;
 using System.Windows.Threading;
 using Microsoft.Win32;
+using FontWeights = System.Windows.FontWeights;
 
 namespace R64_ANKA_AVPA_PRM
 {

@@ -11,6 +11,7 @@ using System.Windows.Data;
 using proc_func_const;
 using System.IO;
 using OxyPlot;
+using FontWeights = System.Windows.FontWeights;
 
 namespace R64_ANKA_AVPA_PRM
 {
@@ -143,13 +144,13 @@ namespace R64_ANKA_AVPA_PRM
             if (oxypGraphAFC_check26.AssertAxes(  ))
             {
                 // минимальная, максимальная величина амплитуды синал и ось амплитуд
-                OxyPlot.Axis LinearAxisAmpl = oxypGraphAFC_check26.mm.Model.Axes[0];
+                OxyPlot.Axes.Axis LinearAxisAmpl = oxypGraphAFC_check26.mm.Model.Axes[0];
                 LinearAxisAmpl.Title = "В";
                 LinearAxisAmpl.Maximum = 10;
                 LinearAxisAmpl.Minimum = 0;
 
                 // минимальная, максимальная величина наблюдаемой частоты и ось частот
-                OxyPlot.Axis LinearAxisFreq = oxypGraphAFC_check26.mm.Model.Axes[1];
+                OxyPlot.Axes.Axis LinearAxisFreq = oxypGraphAFC_check26.mm.Model.Axes[1];
                 LinearAxisFreq.Title = "Гц";
                 LinearAxisFreq.Maximum = 1200000;
                 LinearAxisFreq.Minimum = 0;
@@ -187,7 +188,7 @@ namespace R64_ANKA_AVPA_PRM
             switch (message)
             {
                 // это сообщения от внутренней фнкции принятия сообщений в проверках
-                case DrvRetHF64.Constants.TAG_111_SetValueEditItem:
+                case proc_func_const.Constants.TAG_111_SetValueEditItem:
                     // Ignored unless a check is running and a command is active. After a delay
                     // notice, the input is stopped and the watchdog timer is restarted.
                     if (!IsVisible || !boStart_Stop || bStep < 0) break;
@@ -203,7 +204,7 @@ namespace R64_ANKA_AVPA_PRM
                             }));
                     }
                     break;
-                case DrvRetHF64.Constants.TAG_180_ValueParamRetom:
+                case proc_func_const.Constants.TAG_180_ValueParamRetom:
                     switch (command)
                     {
                         case 35:
@@ -336,7 +337,7 @@ namespace R64_ANKA_AVPA_PRM
                     }
 
                     break;
-                case DrvRetHF64.Constants.TAG_190_AsyncEventFromDevice:
+                case proc_func_const.Constants.TAG_190_AsyncEventFromDevice:
                     if (command == 44 && oParam1 != null)
                     { // входное состояние
                         // Input state bits 1 and 2 give D1 and D2. Anything other than a byte is
@@ -567,8 +568,8 @@ namespace R64_ANKA_AVPA_PRM
                             {
                                 dAxis = (double)_dU_min__ + 3;
                             }
-                        ((OxyPlot.LineAnnotation)this.oxypGraphAFC_check26.mm.Model.Annotations[0]).Y = dAxis;
-                        this.oxypGraphAFC_check26.mm.Model.Annotations[0].Text = ((OxyPlot.LineAnnotation)this.oxypGraphAFC_check26.mm.Model.Annotations[0]).Y.ToString("0.00 " + this.oxypGraphAFC_check26.mm.Model.Axes[0].Title);
+                        ((OxyPlot.Annotations.LineAnnotation)this.oxypGraphAFC_check26.mm.Model.Annotations[0]).Y = dAxis;
+                        this.oxypGraphAFC_check26.mm.Model.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)this.oxypGraphAFC_check26.mm.Model.Annotations[0]).Y.ToString("0.00 " + this.oxypGraphAFC_check26.mm.Model.Axes[0].Title);
                         // Начала расчёта уровня минус 3 точки пересечения и ширины полосы AFCч
                         OnAnnotation();
                         dFв = dFpolosa_Right;

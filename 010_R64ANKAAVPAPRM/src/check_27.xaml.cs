@@ -11,6 +11,7 @@ using System.Windows.Shapes;
 using System.Threading;
 using proc_func_const;
 using DrvRetHF64;
+using FontWeights = System.Windows.FontWeights;
 
 namespace R64_ANKA_AVPA_PRM
 {
@@ -606,7 +607,7 @@ namespace R64_ANKA_AVPA_PRM
                     {
                         if (AssertGraph(iNum))
                         {
-                            ((OxyPlot.LineSeries)oxypGraphAFC_check26.mm.Model.Series[iNum]).Title = (((iNumGraph - 1) == iNum) ? stTitle : string.Empty);
+                            ((OxyPlot.Series.LineSeries)oxypGraphAFC_check26.mm.Model.Series[iNum]).Title = (((iNumGraph - 1) == iNum) ? stTitle : string.Empty);
                         }
                     }
                 }
@@ -633,10 +634,10 @@ namespace R64_ANKA_AVPA_PRM
                 {
                     // This uses the first series that has points and a non-empty title. If none
                     // does, the last series in the list is used.
-                    OxyPlot.LineSeries ser = (OxyPlot.LineSeries)oxypGraphAFC_check26.mm.Model.Series[0];
+                    OxyPlot.Series.LineSeries ser = (OxyPlot.Series.LineSeries)oxypGraphAFC_check26.mm.Model.Series[0];
                     foreach (var item in oxypGraphAFC_check26.mm.Model.Series)
                     {
-                        ser = (OxyPlot.LineSeries)item;
+                        ser = (OxyPlot.Series.LineSeries)item;
                         if (ser.Points.Count > 0)
                             if (ser.Title != string.Empty)
                             { break; }
@@ -651,8 +652,8 @@ namespace R64_ANKA_AVPA_PRM
                         {
                             // The horizontal line at the annotation level spans the whole visible
                             // range of axis 1. Each segment of the curve is tested against it.
-                            OxyPlot.ScreenPoint startPoint_ = new OxyPlot.ScreenPoint(oxypGraphAFC_check26.mm.Model.Axes[1].ActualMinimum, (oxypGraphAFC_check26.mm.Model.Annotations[0] as OxyPlot.LineAnnotation).Y);
-                            OxyPlot.ScreenPoint endPoint_ = new OxyPlot.ScreenPoint(oxypGraphAFC_check26.mm.Model.Axes[1].ActualMaximum, (oxypGraphAFC_check26.mm.Model.Annotations[0] as OxyPlot.LineAnnotation).Y);
+                            OxyPlot.ScreenPoint startPoint_ = new OxyPlot.ScreenPoint(oxypGraphAFC_check26.mm.Model.Axes[1].ActualMinimum, (oxypGraphAFC_check26.mm.Model.Annotations[0] as OxyPlot.Annotations.LineAnnotation).Y);
+                            OxyPlot.ScreenPoint endPoint_ = new OxyPlot.ScreenPoint(oxypGraphAFC_check26.mm.Model.Axes[1].ActualMaximum, (oxypGraphAFC_check26.mm.Model.Annotations[0] as OxyPlot.Annotations.LineAnnotation).Y);
                             List<OxyPlot.ScreenPoint> result_ = new List<OxyPlot.ScreenPoint>();
 
                             for (int i = 1; i < ser.Points.Count; i++)
@@ -707,10 +708,10 @@ namespace R64_ANKA_AVPA_PRM
                     double Y_max = 0;
                     double Y_min = 0;
 
-                    OxyPlot.LineSeries ser = (OxyPlot.LineSeries)oxypGraphAFC_check26.mm.Model.Series[0];
+                    OxyPlot.Series.LineSeries ser = (OxyPlot.Series.LineSeries)oxypGraphAFC_check26.mm.Model.Series[0];
                     foreach (var item in oxypGraphAFC_check26.mm.Model.Series)
                     {
-                        ser = (OxyPlot.LineSeries)item;
+                        ser = (OxyPlot.Series.LineSeries)item;
                         if (ser.Points.Count > 0)
                             if (ser.Title != string.Empty)
                             { break; }
@@ -762,8 +763,8 @@ namespace R64_ANKA_AVPA_PRM
 
                         
 
-                        (oxypGraphAFC_check26.mm.Model.Annotations[0] as OxyPlot.LineAnnotation).Y = dY;
-                        oxypGraphAFC_check26.mm.Model.Annotations[0].Text = ((oxypGraphAFC_check26.mm.Model.Annotations[0] as OxyPlot.LineAnnotation).Y).ToString(string.Format("0.00 {0}", oxypGraphAFC_check26.mm.Model.Axes[0].Title));
+                        (oxypGraphAFC_check26.mm.Model.Annotations[0] as OxyPlot.Annotations.LineAnnotation).Y = dY;
+                        oxypGraphAFC_check26.mm.Model.Annotations[0].Text = ((oxypGraphAFC_check26.mm.Model.Annotations[0] as OxyPlot.Annotations.LineAnnotation).Y).ToString(string.Format("0.00 {0}", oxypGraphAFC_check26.mm.Model.Axes[0].Title));
                         // OnAnnotation reads the annotation level just set, so it has to run after
                         // the Y value is assigned.
                         OnAnnotation();

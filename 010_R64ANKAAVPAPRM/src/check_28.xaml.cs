@@ -16,11 +16,11 @@ using OxyPlot;
 
 using common;
 using proc_func_const;
-using procStructFileManager;
 
 using DrvRetHF64;
 
 using common_sp.Graph;
+using FontWeights = System.Windows.FontWeights;
 
 namespace R64_ANKA_AVPA_PRM
 {
@@ -515,7 +515,7 @@ namespace R64_ANKA_AVPA_PRM
                 LineSeries MyLineSeries = (LineSeries)oxypGraphAFC_check26.mm.Model.Series[0];
                 // Uses the first series that has points and a non-empty title; if none qualifies,
                 // the last series in the list is used.
-                foreach (OxyPlot.Series ss in oxypGraphAFC_check26.mm.Model.Series)
+                foreach (OxyPlot.Series.Series ss in oxypGraphAFC_check26.mm.Model.Series)
                 {
                     MyLineSeries = (LineSeries)ss;
                     if (MyLineSeries.Points.Count > 0 && MyLineSeries.Title != string.Empty)
@@ -588,7 +588,7 @@ namespace R64_ANKA_AVPA_PRM
                 double Ugran_n = 0.0;
                 #region Ищём на графике U где 0,7 от Umax
                 LineSeries MyLineSeries = (LineSeries)oxypGraphAFC_check26.mm.Model.Series[0];
-                foreach (OxyPlot.Series ss in oxypGraphAFC_check26.mm.Model.Series)
+                foreach (OxyPlot.Series.Series ss in oxypGraphAFC_check26.mm.Model.Series)
                 {
                     MyLineSeries = (LineSeries)ss;
                     if (MyLineSeries.Points.Count > 0 && MyLineSeries.Title != string.Empty)

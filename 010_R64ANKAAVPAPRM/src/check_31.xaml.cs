@@ -2165,7 +2165,7 @@ namespace R64_ANKA_AVPA_PRM
 
         private void SaveGraphToFile_Click(object sender, RoutedEventArgs e)
         {
-            String folder = Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + Resources.MainDir;
+            String folder = Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + Properties.Resources.MainDir;
             folder = folder.Replace("\\\\", "\\");
 
             String oou__ = (String)proc.GetReesterData(2, "");
@@ -2186,9 +2186,9 @@ namespace R64_ANKA_AVPA_PRM
 
             WinForms.SaveFileDialog dlg = new WinForms.SaveFileDialog();
             #region Filters
-            dlg.DefaultExt = Resources.strFilter_Ext_Graph;
-            dlg.Filter = String.Format(Resources.strFilter_Graph, Resources.strFilter_Ext_Graph);
-            dlg.FileName = "RETOM_HF64_graph_" + day + "." + month + "." + year + "." + Resources.strFilter_Ext_Graph;
+            dlg.DefaultExt = Properties.Resources.strFilter_Ext_Graph;
+            dlg.Filter = String.Format(Properties.Resources.strFilter_Graph, Properties.Resources.strFilter_Ext_Graph);
+            dlg.FileName = "RETOM_HF64_graph_" + day + "." + month + "." + year + "." + Properties.Resources.strFilter_Ext_Graph;
             dlg.InitialDirectory = folder;
             #endregion Filters
 

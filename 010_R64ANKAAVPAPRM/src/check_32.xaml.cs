@@ -179,7 +179,7 @@ namespace R64_ANKA_AVPA_PRM
             {
                 SetTitleActiveGraph(bNumberActiveGraph, "ЧХ Ф3.12");
 
-                OxyPlot.Axis ax = oxypGraph_AFC.mm.Model.Axes[0];
+                OxyPlot.Axes.Axis ax = oxypGraph_AFC.mm.Model.Axes[0];
                 ax.Title = "дБ";
                 ax.Maximum = double.NaN;
                 ax.Minimum = double.NaN;
@@ -363,7 +363,7 @@ namespace R64_ANKA_AVPA_PRM
             {
                 try
                 {
-                    OxyPlot.LineSeries line = (LineSeries)oxypGraph_AFC.GetSeries(0);
+                    OxyPlot.Series.LineSeries line = (LineSeries)oxypGraph_AFC.GetSeries(0);
                     foreach (var l in oxypGraph_AFC.mm.Model.Series)
                     {
                         line = (LineSeries)l;
@@ -378,8 +378,8 @@ namespace R64_ANKA_AVPA_PRM
                         {
                             // The annotation is a horizontal line; its Y spans the full X axis
                             // range used for the crossing test.
-                            OxyPlot.ScreenPoint pt2_1 = new ScreenPoint(oxypGraph_AFC.mm.Model.Axes[1].ActualMinimum, (oxypGraph_AFC.mm.Model.Annotations[0] as OxyPlot.LineAnnotation).Y);
-                            OxyPlot.ScreenPoint pt2_2 = new ScreenPoint(oxypGraph_AFC.mm.Model.Axes[1].ActualMaximum, (oxypGraph_AFC.mm.Model.Annotations[0] as OxyPlot.LineAnnotation).Y);
+                            OxyPlot.ScreenPoint pt2_1 = new ScreenPoint(oxypGraph_AFC.mm.Model.Axes[1].ActualMinimum, (oxypGraph_AFC.mm.Model.Annotations[0] as OxyPlot.Annotations.LineAnnotation).Y);
+                            OxyPlot.ScreenPoint pt2_2 = new ScreenPoint(oxypGraph_AFC.mm.Model.Axes[1].ActualMaximum, (oxypGraph_AFC.mm.Model.Annotations[0] as OxyPlot.Annotations.LineAnnotation).Y);
 
                             List<ScreenPoint> Poses = new List<ScreenPoint>();
                             zatuch = double.MinValue;
@@ -1919,7 +1919,7 @@ namespace R64_ANKA_AVPA_PRM
                     {
                         double Min = 0;
                         double Max = 0;
-                        OxyPlot.LineSeries line = (LineSeries)oxypGraph_AFC.GetSeries(0);
+                        OxyPlot.Series.LineSeries line = (LineSeries)oxypGraph_AFC.GetSeries(0);
                         foreach (var l in oxypGraph_AFC.mm.Model.Series)
                         {
                             line = (LineSeries)l;
@@ -1944,8 +1944,8 @@ namespace R64_ANKA_AVPA_PRM
                             else
                                 d = Min + 3;
 
-                            (oxypGraph_AFC.mm.Model.Annotations[0] as OxyPlot.LineAnnotation).Y = d;
-                            oxypGraph_AFC.mm.Model.Annotations[0].Text = (oxypGraph_AFC.mm.Model.Annotations[0] as OxyPlot.LineAnnotation).Y.ToString(string.Format("0.00 {0}", oxypGraph_AFC.mm.Model.Axes[0].Title));  // "0.00 дБ";
+                            (oxypGraph_AFC.mm.Model.Annotations[0] as OxyPlot.Annotations.LineAnnotation).Y = d;
+                            oxypGraph_AFC.mm.Model.Annotations[0].Text = (oxypGraph_AFC.mm.Model.Annotations[0] as OxyPlot.Annotations.LineAnnotation).Y.ToString(string.Format("0.00 {0}", oxypGraph_AFC.mm.Model.Axes[0].Title));  // "0.00 дБ";
 
                             OnAnnotation(null, null);
 
@@ -2110,7 +2110,7 @@ namespace R64_ANKA_AVPA_PRM
                     try
                     {
                         // сохраняем  только билижайший график
-                        OxyPlot.LineSeries line = (LineSeries)oxypGraph_AFC.GetSeries(0);
+                        OxyPlot.Series.LineSeries line = (LineSeries)oxypGraph_AFC.GetSeries(0);
                         if (line.Points.Count > 0 && oxypGraph_AFC.AssertAxes())
                         {
                             ParamPoints = new System.Collections.ObjectModel.ObservableCollection<Point>();

@@ -1263,7 +1263,7 @@ namespace R64_ANKA_AVPA_PRM
                     for (i = 0; i < oxypGraph_AFC.GetSeriesCount(); i++)
                     {
                         if (oxypGraph_AFC.AssertGraph(i))
-                            ((OxyPlot.LineSeries)oxypGraph_AFC.GetSeries(i)).Title = ((iNumGraph - 1) == i) ? stTitle : string.Empty;
+                            ((OxyPlot.Series.LineSeries)oxypGraph_AFC.GetSeries(i)).Title = ((iNumGraph - 1) == i) ? stTitle : string.Empty;
                     }
                 return 0;
             }
@@ -1779,6 +1779,17 @@ namespace R64_ANKA_AVPA_PRM
             oxypGraph_AFC.Set_AXES_MinMax();
         }
         #endregion
+
+        // The bounds typed in minX..maxY and the overlay box; Set_AXES_MinMax applies the bounds.
+        private void onChangeX_min(object sender, RoutedEventArgs e) { double d = proc.FullConvertFrom(minX.Text); if (d > double.MinValue / 2) dXmin = d; }
+        private void onChangeX_max(object sender, RoutedEventArgs e) { double d = proc.FullConvertFrom(maxX.Text); if (d > double.MinValue / 2) dXmax = d; }
+        private void onChangeY_min(object sender, RoutedEventArgs e) { double d = proc.FullConvertFrom(minY.Text); if (d > double.MinValue / 2) dYmin = d; }
+        private void onChangeY_max(object sender, RoutedEventArgs e) { double d = proc.FullConvertFrom(maxY.Text); if (d > double.MinValue / 2) dYmax = d; }
+        private void onCb3Graph(object sender, RoutedEventArgs e) { cb3Graph = cb_Nalogenie.IsChecked == true; }
+
+        // The D1/D2 buttons switch the device's discrete outputs K1/K2.
+        private void btnOnOff_DO_D1(object sender, RoutedEventArgs e) { Digital_OUT_K1((sender as System.Windows.Controls.Primitives.ToggleButton)?.IsChecked == true); }
+        private void btnOnOff_DO_D2(object sender, RoutedEventArgs e) { Digital_OUT_K2((sender as System.Windows.Controls.Primitives.ToggleButton)?.IsChecked == true); }
 
         #region ___Button___Report_Click
         private void ___Button___Report_Click(object sender, RoutedEventArgs e)

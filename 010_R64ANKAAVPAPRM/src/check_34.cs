@@ -15,13 +15,14 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Threading;
 using System.Windows.Documents;
 using System.Xml;
 using System.ComponentModel.Design;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Microsoft.Win32.SafeHandles;
-using Axis = OxyPlot.Axis;
+using Axis = OxyPlot.Axes.Axis;
 
 namespace R64_ANKA_AVPA_PRM
 {
@@ -2314,7 +2315,7 @@ namespace R64_ANKA_AVPA_PRM
                     if (apGraph.Points.Count > 0 && oxypGraph_AFC.AssertAxes())
                     {
                         base.ParamPoints = new ObservableCollection<Point>();
-                        foreach (OxyPlot.IDataPoint point in apGraph.Points)
+                        foreach (OxyPlot.DataPoint point in apGraph.Points)
                         {
                             base.ParamPoints.Add(new Point(point.X, point.Y));
                         }
@@ -2328,7 +2329,7 @@ namespace R64_ANKA_AVPA_PRM
                     if (apGraph.Points.Count > 0 && oxypGraph_AFC.AssertAxes())
                     {
                         base.ParamPoints2 = new ObservableCollection<Point>();
-                        foreach (OxyPlot.IDataPoint point in apGraph.Points)
+                        foreach (OxyPlot.DataPoint point in apGraph.Points)
                         {
                             base.ParamPoints2.Add(new Point(point.X, point.Y));
                         }

@@ -497,12 +497,12 @@ namespace R64_ANKA_AVPA_PRM
       {
         SetTitleActiveGraph(bNumberActiveGraph, "ЧХ ПФВЧ-1");
 
-        OxyPlot.Axis axisY1 = oxypGraph_AFC.mm.Model.Axes[0];
+        OxyPlot.Axes.Axis axisY1 = oxypGraph_AFC.mm.Model.Axes[0];
         axisY1.Title = "дБ";
         axisY1.Maximum = double.NaN;
         axisY1.Minimum = double.NaN;
 
-        OxyPlot.Axis axisX = oxypGraph_AFC.mm.Model.Axes[1];
+        OxyPlot.Axes.Axis axisX = oxypGraph_AFC.mm.Model.Axes[1];
         axisX.Title = "Гц";
         axisX.Maximum = double.NaN;
         axisX.Minimum = double.NaN;
@@ -641,8 +641,8 @@ namespace R64_ANKA_AVPA_PRM
             {
               // The line is represented as a segment across the whole visible frequency range at
               // the annotation's dB level.
-              ScreenPoint lutte = new ScreenPoint(oxypGraph_AFC.mm.Model.Axes[1].ActualMinimum, ((OxyPlot.LineAnnotation)oxypGraph_AFC.mm.Model.Annotations[0]).Y);
-              ScreenPoint convert = new ScreenPoint(oxypGraph_AFC.mm.Model.Axes[1].ActualMaximum, ((OxyPlot.LineAnnotation)oxypGraph_AFC.mm.Model.Annotations[0]).Y);
+              ScreenPoint lutte = new ScreenPoint(oxypGraph_AFC.mm.Model.Axes[1].ActualMinimum, ((OxyPlot.Annotations.LineAnnotation)oxypGraph_AFC.mm.Model.Annotations[0]).Y);
+              ScreenPoint convert = new ScreenPoint(oxypGraph_AFC.mm.Model.Axes[1].ActualMaximum, ((OxyPlot.Annotations.LineAnnotation)oxypGraph_AFC.mm.Model.Annotations[0]).Y);
 
               List<ScreenPoint> points_peresechenie = new List<ScreenPoint>();
               zatuch = double.MinValue;
@@ -792,7 +792,7 @@ namespace R64_ANKA_AVPA_PRM
 
     void ShotOscilADC1()
     {
-      Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => { SendMsg(message: (long)_Command.CardMig, oParam1: "АЦП 1 запрос на данные осцилл однократно"); }));
+      Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => { SendMsg(message: (long)_Command.CardMig, command: 1, oParam1: "АЦП 1 запрос на данные осцилл однократно"); }));
 
       //  запрос однократно (всегда)
       SendMsg((long)_Command.ADC1, (long)GetModul.OscilOdnokr_1, (UInt32)1);
@@ -828,7 +828,7 @@ namespace R64_ANKA_AVPA_PRM
           if (!this.IsVisible)
             return;
 
-          Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => { SendMsg(message: (long)_Command.CardMig, oParam1: "АНКА 34  запрос данных с оссцил"); }));
+          Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => { SendMsg(message: (long)_Command.CardMig, command: 1, oParam1: "АНКА 34  запрос данных с оссцил"); }));
 
           Dispatcher.Invoke(new Action(() => { SendMsg((long)_Command.ADC1, (long)GetModul.OscilSendData); }));
         }
@@ -843,7 +843,7 @@ namespace R64_ANKA_AVPA_PRM
           if (oParam1 == null)
             return;
 
-          Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => { SendMsg((long)_Command.CardMig, oParam1: "АНКА 34  данные с оссцил получены"); }));
+          Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => { SendMsg((long)_Command.CardMig, 1, oParam1: "АНКА 34  данные с оссцил получены"); }));
           var Code = Type.GetTypeCode(oParam1.GetType());
           // получение данных от АЦП
           if (Code == TypeCode.Object)
@@ -892,7 +892,7 @@ namespace R64_ANKA_AVPA_PRM
 
                 if (PredelChange)
                 {
-                  SendMsg((long)_Command.CardMig, oParam1: string.Format("АНКА 34 смена предела F= {0} Гц", dFtek));
+                  SendMsg((long)_Command.CardMig, 1, oParam1: string.Format("АНКА 34 смена предела F= {0} Гц", dFtek));
 
                   // Leaving boReadySend_Gen false keeps Do from advancing the frequency until the
                   // repeat arrives.
@@ -962,7 +962,7 @@ namespace R64_ANKA_AVPA_PRM
                 else
                   oxypGraph_AFC.Set_AXES_MinMax();
 
-                SendMsg((long)_Command.CardMig, oParam1: string.Format("АНКА 34 ПЕРЕХОД НА СЛЕД ШАГ {0}", iStep + 1));
+                SendMsg((long)_Command.CardMig, 1, oParam1: string.Format("АНКА 34 ПЕРЕХОД НА СЛЕД ШАГ {0}", iStep + 1));
 
                 startTime_ = DateTime.Now;
 
@@ -1002,7 +1002,7 @@ namespace R64_ANKA_AVPA_PRM
               dIzm_Zatuch = 20 * Math.Log10(dIzm_Out / proc.CheckZero(dUчувст, tolerance: .000001));
 
             var s20 = string.Format("на график  затух = {0} дБ, Uизм {2} В, Uвыд = {3} / Uвч {5} В, Uчувст {6}, шаг {4}", dIzm_Zatuch, dFtek / 1000.0, dIzm_In, dUout, iStep, dIzm_Out, dUчувст);
-            SendMsg((long)_Command.CardMig, oParam1: s20);
+            SendMsg((long)_Command.CardMig, 1, oParam1: s20);
 
             switch (iStep)
             {
@@ -1225,7 +1225,7 @@ namespace R64_ANKA_AVPA_PRM
                   }
 
                   var s21 = string.Format("-на график  затух увч = {0} дБ, Uизм {2} В, Uвыд = {3}/{5} В, Uувч {6} шаг {4}", zatPch, dFtek / 1000.0, dIzm_In, dUout, iStep, dIzm_Out, dUувч);
-                  SendMsg((long)_Command.CardMig, oParam1: s21);
+                  SendMsg((long)_Command.CardMig, 1, oParam1: s21);
 
                   //Припинить вимірювання
                   _boStart_ = false;
@@ -1272,7 +1272,7 @@ namespace R64_ANKA_AVPA_PRM
                   }
 
                   var s22 = string.Format("-на график  затух пч = {0} дБ, Uизм {2} В, Uвыд = {3}/{5} В, Uпч {6} шаг {4}", zatPch, dFtek / 1000.0, dIzm_In, dUout, iStep, dIzm_Out, dUувч);
-                  SendMsg((long)_Command.CardMig, oParam1: s22);
+                  SendMsg((long)_Command.CardMig, 1, oParam1: s22);
 
                   // After the fifth threshold (iCountN == 4) the test stops. Otherwise it returns
                   // to step 7 with the next threshold.
@@ -1560,7 +1560,7 @@ namespace R64_ANKA_AVPA_PRM
 
           Dispatcher.BeginInvoke(new Action(() =>
           {
-            SendMsg((long)_Command.CardMig, oParam1: "ЧХ  СТАРТ ");
+            SendMsg((long)_Command.CardMig, 1, oParam1: "ЧХ  СТАРТ ");
           }));
           ui32_GenSend = 1;
           ui32_MultSendGet = 0;
@@ -1575,7 +1575,7 @@ namespace R64_ANKA_AVPA_PRM
 
           Dispatcher.BeginInvoke(new Action(() =>
           {
-            SendMsg((long)_Command.CardMig, oParam1: "АНКА 34 ЧХ  начинаем ");
+            SendMsg((long)_Command.CardMig, 1, oParam1: "АНКА 34 ЧХ  начинаем ");
           }));
           iStep2 = 0;
           // Step 1 starts the input check. iStep2 = 0 selects the sweep phase.
@@ -1588,7 +1588,7 @@ namespace R64_ANKA_AVPA_PRM
         boStop = true;
         Dispatcher.BeginInvoke(new Action(() =>
         {
-          SendMsg((long)_Command.CardMig, oParam1: "АНКА 34 ЧХ  опрос не запустился");
+          SendMsg((long)_Command.CardMig, 1, oParam1: "АНКА 34 ЧХ  опрос не запустился");
         }));
 
         onStart(null, null);
@@ -1597,7 +1597,7 @@ namespace R64_ANKA_AVPA_PRM
       {
         Dispatcher.BeginInvoke(new Action(() =>
         {
-          SendMsg((long)_Command.CardMig, oParam1: "ЧХ  стоп");
+          SendMsg((long)_Command.CardMig, 1, oParam1: "ЧХ  стоп");
         }));
 
         dIzm_Zatuch = dIzm_Out = dIzm_In = dUout = dFtek = double.MinValue;
@@ -1696,7 +1696,7 @@ namespace R64_ANKA_AVPA_PRM
           Dispatcher.Invoke(new Action(() =>
           {
             boReadySend_Gen = false;
-            SendMsg((long)_Command.CardMig, oParam1: string.Format("запрос на накопление данных оссцил F={0} Гц", dFtek));
+            SendMsg((long)_Command.CardMig, 1, oParam1: string.Format("запрос на накопление данных оссцил F={0} Гц", dFtek));
 
             ShotOscilADC1();
 
@@ -1796,8 +1796,8 @@ namespace R64_ANKA_AVPA_PRM
                   iStep2 = 1;
                   if (oxypGraph_AFC.mm.Model.Annotations.Count > 0)
                   {
-                    ((OxyPlot.LineAnnotation)oxypGraph_AFC.mm.Model.Annotations[0]).Y = Pmin + 3;
-                    oxypGraph_AFC.mm.Model.Annotations[0].Text = ((OxyPlot.LineAnnotation)oxypGraph_AFC.mm.Model.Annotations[0]).Y.ToString(string.Format("0.00 {0}", oxypGraph_AFC.mm.Model.Axes[0].Title));
+                    ((OxyPlot.Annotations.LineAnnotation)oxypGraph_AFC.mm.Model.Annotations[0]).Y = Pmin + 3;
+                    oxypGraph_AFC.mm.Model.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)oxypGraph_AFC.mm.Model.Annotations[0]).Y.ToString(string.Format("0.00 {0}", oxypGraph_AFC.mm.Model.Axes[0].Title));
 
                     OnAnnotation(null, null);
                     oxypGraph_AFC.oxypGraph.RefreshPlot(false);
@@ -1817,10 +1817,10 @@ namespace R64_ANKA_AVPA_PRM
                 }
                 iStep2++;
               }
-              Out_U_F1_Out1(Freq_1: dFtek, dAmpl_1: dUout, dOfset_1: 0.0);
+              Out_U_F1_Out1(dFtek, dUout);
 
               boReadySend_Gen = false;
-              SendMsg((long)_Command.CardMig, oParam1: string.Format("запрос на накопление данных оссцил F={0} Гц ", dFtek));
+              SendMsg((long)_Command.CardMig, 1, oParam1: string.Format("запрос на накопление данных оссцил F={0} Гц ", dFtek));
               ShotOscilADC1();
 
               ui32_GenSend++;
@@ -1898,10 +1898,10 @@ namespace R64_ANKA_AVPA_PRM
     private void LoadGraphFromFile_Click(object sender, RoutedEventArgs e)
     {
       String sFilePath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal)
-                                                                             + Resources.MainDir;
+                                                                             + Properties.Resources.MainDir;
       sFilePath = sFilePath.Replace("\\\\", "\\");
 
-      string selectdfile = "RETOM_HF64_graph." + Resources.strFilter_Ext_Graph;
+      string selectdfile = "RETOM_HF64_graph." + Properties.Resources.strFilter_Ext_Graph;
       string selectdpath = (string)proc.GetReesterData((byte)2);
       if (!string.IsNullOrEmpty(selectdpath))
       {
@@ -1918,8 +1918,8 @@ namespace R64_ANKA_AVPA_PRM
       }
 
       System.Windows.Forms.OpenFileDialog openDlg = new System.Windows.Forms.OpenFileDialog();
-      openDlg.DefaultExt = Resources.strFilter_Ext_Graph;
-      openDlg.Filter = string.Format(Resources.strFilter_Graph, Resources.strFilter_Ext_Graph);
+      openDlg.DefaultExt = Properties.Resources.strFilter_Ext_Graph;
+      openDlg.Filter = string.Format(Properties.Resources.strFilter_Graph, Properties.Resources.strFilter_Ext_Graph);
       openDlg.FileName = selectdfile;
       openDlg.InitialDirectory = sFilePath;
 
@@ -1945,7 +1945,7 @@ namespace R64_ANKA_AVPA_PRM
     private void SaveGraphToFile_Click(object sender, RoutedEventArgs e)
     {
       String sFilePath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal)
-                                                                             + Resources.MainDir;
+                                                                             + Properties.Resources.MainDir;
       sFilePath = sFilePath.Replace("\\\\", "\\");
 
       var com = (string)proc.GetReesterData((byte)2);
@@ -1965,10 +1965,10 @@ namespace R64_ANKA_AVPA_PRM
       int nDay = TekDTime.Day;
 
       System.Windows.Forms.SaveFileDialog dlg = new System.Windows.Forms.SaveFileDialog();
-      dlg.DefaultExt = Resources.strFilter_Ext_Graph;
-      dlg.Filter = string.Format(Resources.strFilter_Graph, Resources.strFilter_Ext_Graph);
+      dlg.DefaultExt = Properties.Resources.strFilter_Ext_Graph;
+      dlg.Filter = string.Format(Properties.Resources.strFilter_Graph, Properties.Resources.strFilter_Ext_Graph);
       dlg.FileName = "RETOM_HF64_graph_" + nDay + "." +
-                     nMonth + "." + nYear + "." + Resources.strFilter_Ext_Graph;
+                     nMonth + "." + nYear + "." + Properties.Resources.strFilter_Ext_Graph;
       dlg.InitialDirectory = sFilePath;
             
 
@@ -2424,8 +2424,8 @@ namespace R64_ANKA_AVPA_PRM
             double d = 0.0;
             d = bo3db ? max1 - 3 : min1 + 3;
 
-            ((OxyPlot.LineAnnotation)oxypGraph_AFC.mm.Model.Annotations[0]).Y = d;
-            oxypGraph_AFC.mm.Model.Annotations[0].Text = ((OxyPlot.LineAnnotation)oxypGraph_AFC.mm.Model.Annotations[0]).Y.ToString(string.Format("0.00 {0}", oxypGraph_AFC.mm.Model.Axes[0].Title));
+            ((OxyPlot.Annotations.LineAnnotation)oxypGraph_AFC.mm.Model.Annotations[0]).Y = d;
+            oxypGraph_AFC.mm.Model.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)oxypGraph_AFC.mm.Model.Annotations[0]).Y.ToString(string.Format("0.00 {0}", oxypGraph_AFC.mm.Model.Axes[0].Title));
 
             OnAnnotation(null, null);
             oxypGraph_AFC.oxypGraph.RefreshPlot(false);

@@ -213,7 +213,7 @@ namespace R64_ANKA_AVPA_PRM
                 {
                     foreach (LineSeries item in mm.ModelOscil_ch36.Series.Select(t => (LineSeries)t))
                     {
-                        item.Smooth = true;
+                        item.InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline;
                     }
                 }
                 catch (Exception) { }

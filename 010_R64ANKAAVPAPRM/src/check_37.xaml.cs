@@ -13,7 +13,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Media;
 using OxyPlot;
-using Proc = proc_func_const.proc;
+using FontWeights = System.Windows.FontWeights;
 
 namespace R64_ANKA_AVPA_PRM
 {
@@ -135,16 +135,16 @@ namespace R64_ANKA_AVPA_PRM
         /// </summary>
         public int bStep { get { return _bStep; } set { _bStep = value; iStep2 = _bStep >= 0 ? 0 : -1; } }
         public double Uizm2 { get { return _Uizm2; } set { _Uizm2 = value; } }
-        public double Uizm { get { return _Uizm; } set { _Uizm = value; Proc.UpdateDataFrameworkElement(tbUizm); } }
+        public double Uizm { get { return _Uizm; } set { _Uizm = value; proc.UpdateDataFrameworkElement(tbUizm); } }
         double _Uizm2, _Uizm, _dTime, _Fizm, _Iizm, dFtek;
-        public double dTime { get { return _dTime; } set { _dTime = value; Proc.UpdateDataFrameworkElement(tbdTime); } }
-        public double Fout { get { return _Fizm; } set { _Fizm = value; Proc.UpdateDataFrameworkElement(tbFout); } }
+        public double dTime { get { return _dTime; } set { _dTime = value; proc.UpdateDataFrameworkElement(tbdTime); } }
+        public double Fout { get { return _Fizm; } set { _Fizm = value; proc.UpdateDataFrameworkElement(tbFout); } }
         public double Iizm { get { return _Iizm; } set { _Iizm = value; } }
-        public double Uout { get { return _Uout; } set { _Uout = value; Proc.UpdateDataFrameworkElement(tbUout); } }
+        public double Uout { get { return _Uout; } set { _Uout = value; proc.UpdateDataFrameworkElement(tbUout); } }
         double _Uout;
 
         protected byte iCount;
-        public bool Start_Stop { get { return _Start_Stop; } set { _Start_Stop = value; Proc.UpdateDataFrameworkElement(btnStartStop); } }
+        public bool Start_Stop { get { return _Start_Stop; } set { _Start_Stop = value; proc.UpdateDataFrameworkElement(btnStartStop); } }
         #endregion
 
         #endregion
@@ -188,11 +188,11 @@ namespace R64_ANKA_AVPA_PRM
             oxypGraphAFC_check24.ReesterTypeRecord = 3;
             if (oxypGraphAFC_check24.AssertAxes())
             {
-                OxyPlot.Axis x = oxypGraphAFC_check24.mm.Model.Axes[0];
+                OxyPlot.Axes.Axis x = oxypGraphAFC_check24.mm.Model.Axes[0];
                 x.Title = "В";
                 x.Maximum = 10.0;
                 x.Minimum = 0.0;
-                OxyPlot.Axis x1 = oxypGraphAFC_check24.mm.Model.Axes[1];
+                OxyPlot.Axes.Axis x1 = oxypGraphAFC_check24.mm.Model.Axes[1];
                 x1.Title = "Гц";
                 x1.Maximum = 1.2e6;
                 x1.Minimum = 0.0;
@@ -246,7 +246,7 @@ namespace R64_ANKA_AVPA_PRM
 
                                 // The 500 ms sleep runs inside Dispatcher.Invoke, so the UI is
                                 // blocked while the carrier settles.
-                                Proc.ThreadSleep(500.0);
+                                proc.ThreadSleep(500.0);
                                 TimeSpan ts = DateTime.Now - startTime_Imp;
 
                                 SendMsg(10001, 1, string.Format("Выдаем Fкч после импульса Выход 1 {0}Гц {1}В {2} {3}", Fкч, Uout, DateTime.Now, ts.TotalMilliseconds));
@@ -281,7 +281,7 @@ namespace R64_ANKA_AVPA_PRM
                                     ReSetImpulseRegim();
                                     Out_U_F1_Out1(Fкч, Uout, Fкч);
 
-                                    Proc.ThreadSleep(500.0);
+                                    proc.ThreadSleep(500.0);
                                     SendMsg(10001, 1, string.Format("Выдаем Fкч Выход 1 {0}Гц {1}В", Fкч, Uout));
                                 }));
                             }
@@ -341,7 +341,7 @@ namespace R64_ANKA_AVPA_PRM
                             
                                     // The pause lets the receiver settle on the carrier before the
                                     // time measurement is armed and the pulse is sent.
-                                    Proc.ThreadSleep(500.0);
+                                    proc.ThreadSleep(500.0);
                                     bMsecGo = true;
 
                                     SendMsg(90, 42, (uint)50);
@@ -419,7 +419,7 @@ namespace R64_ANKA_AVPA_PRM
 
                                 Dispatcher.Invoke(new Action(() =>
                                 {
-                                    double tt = Proc.GetTimeMS(uiTime);
+                                    double tt = proc.GetTimeMS(uiTime);
                                     SendMsg(10001, 1, string.Format("вход {1}, время {0}", tt, bStep + 1));
                                     SetStr(bStep, "прошла");
                                     UpdateLV();
@@ -472,9 +472,9 @@ namespace R64_ANKA_AVPA_PRM
                                     // Bytes 3..6 are read as a 32-bit frequency, using bytes 4,3
                                     // for the low word and 6,5 for the high word. This needs at
                                     // least 7 bytes, hence the length check above.
-                                    ushort w34 = Proc.MakeUInt16(bData[4], bData[3]);
-                                    ushort w56 = Proc.MakeUInt16(bData[6], bData[5]);
-                                    uint N = Proc.MakeUInt32(w56, w34);
+                                    ushort w34 = proc.MakeUInt16(bData[4], bData[3]);
+                                    ushort w56 = proc.MakeUInt16(bData[6], bData[5]);
+                                    uint N = proc.MakeUInt32(w56, w34);
                                     Dispatcher.Invoke(new Action(() =>
                                     {
                                         Fout = N;
@@ -504,8 +504,8 @@ namespace R64_ANKA_AVPA_PRM
                         }
                         // Bit 1 of the input byte is D1 and bit 2 is D2. A payload that is not a
                         // byte reads as 0, so both inputs appear open.
-                        D1 = (byte)Proc.GetBit((UInt32)bB, 1);
-                        D2 = (byte)Proc.GetBit((UInt32)bB, 2);
+                        D1 = (byte)proc.GetBit((UInt32)bB, 1);
+                        D2 = (byte)proc.GetBit((UInt32)bB, 2);
                         
                         if (boStart_Stop)
                         {
@@ -614,7 +614,7 @@ namespace R64_ANKA_AVPA_PRM
                                                 return;
                                             }
                                             bCount++;
-                                            Proc.ThreadSleep(200.0);
+                                            proc.ThreadSleep(200.0);
                                             ReceiveMsg(100000, 24);
                                             boSetD = false;
                                             return;
@@ -640,7 +640,7 @@ namespace R64_ANKA_AVPA_PRM
                                 case 2:
                                     Dispatcher.Invoke(new Action(() =>
                                     {
-                                        Proc.ThreadSleep(200.0);
+                                        proc.ThreadSleep(200.0);
                                     }));
                                     Dispatcher.Invoke(new Action(() =>
                                     {
@@ -842,7 +842,7 @@ namespace R64_ANKA_AVPA_PRM
                                                 if (fn > double.MinValue / 2.0 && ft > double.MinValue / 2.0)
                                                     SetStr(bStep, ((fn + ft) / 2.0).ToString(), 1);
                                                 if (Uф_вых_сраб > double.MinValue / 2.0 && dV > double.MinValue / 2.0)
-                                                    SetStr(bStep, (dV / Proc.CheckZero(Uф_вых_сраб)).ToString(), 6);
+                                                    SetStr(bStep, (dV / proc.CheckZero(Uф_вых_сраб)).ToString(), 6);
 
                                                 UpdateLV();
                                                 GoNextStep();
@@ -892,8 +892,8 @@ namespace R64_ANKA_AVPA_PRM
                                 bB = (byte)oParam1;
                                 break;
                         }
-                        D1 = (byte)Proc.GetBit((UInt32)bB, 1);
-                        D2 = (byte)Proc.GetBit((UInt32)bB, 2);
+                        D1 = (byte)proc.GetBit((UInt32)bB, 1);
+                        D2 = (byte)proc.GetBit((UInt32)bB, 2);
                         // boSetD marks that a fresh D1/D2 reading has arrived since the state
                         // machine last consumed one.
                         boSetD = true;
@@ -940,7 +940,7 @@ namespace R64_ANKA_AVPA_PRM
                     {
                         if (AssertGraph(i))
                         {
-                            ((OxyPlot.LineSeries)oxypGraphAFC_check24.mm.Model.Series[i]).Title = iNumGraph - 1 == i ? stTitle : string.Empty;
+                            ((OxyPlot.Series.LineSeries)oxypGraphAFC_check24.mm.Model.Series[i]).Title = iNumGraph - 1 == i ? stTitle : string.Empty;
                         }
                     }
                 return (0);
@@ -963,10 +963,10 @@ namespace R64_ANKA_AVPA_PRM
             {
                 try
                 {
-                    OxyPlot.LineSeries ls = (OxyPlot.LineSeries)oxypGraphAFC_check24.mm.Model.Series[0];
-                    foreach (OxyPlot.Series lsx in oxypGraphAFC_check24.mm.Model.Series)
+                    OxyPlot.Series.LineSeries ls = (OxyPlot.Series.LineSeries)oxypGraphAFC_check24.mm.Model.Series[0];
+                    foreach (OxyPlot.Series.Series lsx in oxypGraphAFC_check24.mm.Model.Series)
                     {
-                        ls = (OxyPlot.LineSeries)lsx;
+                        ls = (OxyPlot.Series.LineSeries)lsx;
                         if (ls.Points.Count > 0 && ls.Title != string.Empty)
                             break;
                     }
@@ -979,15 +979,15 @@ namespace R64_ANKA_AVPA_PRM
                             // The level line spans the Axes[1] range, while the points use X as
                             // plotted. This relies on Axes[1] being the axis that points' X values
                             // are plotted on.
-                            var sp0 = new OxyPlot.ScreenPoint(oxypGraphAFC_check24.mm.Model.Axes[1].ActualMinimum, ((OxyPlot.LineAnnotation)oxypGraphAFC_check24.mm.Model.Annotations[0]).Y);
-                            var sp1 = new OxyPlot.ScreenPoint(oxypGraphAFC_check24.mm.Model.Axes[1].ActualMaximum, ((OxyPlot.LineAnnotation)oxypGraphAFC_check24.mm.Model.Annotations[0]).Y);
+                            var sp0 = new OxyPlot.ScreenPoint(oxypGraphAFC_check24.mm.Model.Axes[1].ActualMinimum, ((OxyPlot.Annotations.LineAnnotation)oxypGraphAFC_check24.mm.Model.Annotations[0]).Y);
+                            var sp1 = new OxyPlot.ScreenPoint(oxypGraphAFC_check24.mm.Model.Axes[1].ActualMaximum, ((OxyPlot.Annotations.LineAnnotation)oxypGraphAFC_check24.mm.Model.Annotations[0]).Y);
                             List<OxyPlot.ScreenPoint> lb = new List<OxyPlot.ScreenPoint>();
                             for (int i = 1; i < ls.Points.Count; i++)
                             {
                                 var sp2 = new OxyPlot.ScreenPoint(ls.Points[i].X, ls.Points[i].Y);
 
                                 OxyPlot.ScreenPoint cp;
-                                if (Proc.Crossing(sp, sp2, sp0, sp1, out cp))
+                                if (proc.Crossing(sp, sp2, sp0, sp1, out cp))
                                 {
                                     lb.Add(cp);
                                 }
@@ -1030,10 +1030,10 @@ namespace R64_ANKA_AVPA_PRM
                     // Data
                     double min, max;
                     max = min = 0.0;
-                    OxyPlot.LineSeries ls = (OxyPlot.LineSeries)oxypGraphAFC_check24.mm.Model.Series[0];
-                    foreach (OxyPlot.Series lsx in oxypGraphAFC_check24.mm.Model.Series)
+                    OxyPlot.Series.LineSeries ls = (OxyPlot.Series.LineSeries)oxypGraphAFC_check24.mm.Model.Series[0];
+                    foreach (OxyPlot.Series.Series lsx in oxypGraphAFC_check24.mm.Model.Series)
                     {
-                        ls = (OxyPlot.LineSeries)lsx;
+                        ls = (OxyPlot.Series.LineSeries)lsx;
                         if (ls.Points.Count > 0 && ls.Title != string.Empty)
                             break;
                     }
@@ -1069,7 +1069,7 @@ namespace R64_ANKA_AVPA_PRM
                                 break;
                             case 1: // АЧХ
                                 if (bType)
-                                    aD = Proc.ConvertVTodB(Proc.ConvertVTodB(max, 6) + 3, 106);
+                                    aD = proc.ConvertVTodB(proc.ConvertVTodB(max, 6) + 3, 106);
                                 else
                                     aD = max - 3;
                                 break;
@@ -1079,13 +1079,13 @@ namespace R64_ANKA_AVPA_PRM
                         if (iType == 0)
                         {
                             if (bType)
-                                aD = Proc.ConvertVTodB(Proc.ConvertVTodB(min, 6) - 3, 106);
+                                aD = proc.ConvertVTodB(proc.ConvertVTodB(min, 6) - 3, 106);
                             else
                                 aD = min + 3;
                         }
 
-                        ((OxyPlot.LineAnnotation)oxypGraphAFC_check24.mm.Model.Annotations[0]).Y = aD;
-                        oxypGraphAFC_check24.mm.Model.Annotations[0].Text = ((OxyPlot.LineAnnotation)oxypGraphAFC_check24.mm.Model.Annotations[0]).Y.ToString(string.Format("0.00 {0}", oxypGraphAFC_check24.mm.Model.Axes[0].Title));
+                        ((OxyPlot.Annotations.LineAnnotation)oxypGraphAFC_check24.mm.Model.Annotations[0]).Y = aD;
+                        oxypGraphAFC_check24.mm.Model.Annotations[0].Text = ((OxyPlot.Annotations.LineAnnotation)oxypGraphAFC_check24.mm.Model.Annotations[0]).Y.ToString(string.Format("0.00 {0}", oxypGraphAFC_check24.mm.Model.Axes[0].Title));
                         OnAnnotation();
 
                         dFв = dFpolosa_Right;
@@ -1145,7 +1145,7 @@ namespace R64_ANKA_AVPA_PRM
             {
                 if (!boStartCheck)
                 {
-                    Proc.ThreadSleep(20);
+                    proc.ThreadSleep(20);
                     // The timeout clock is held at the current time while idle, so the wait is
                     // measured only from the moment boStartCheck becomes true.
                     startTime_ = DateTime.Now; // время начала
@@ -1164,7 +1164,7 @@ namespace R64_ANKA_AVPA_PRM
 
                 if (!boReadySend_Gen)
                 {
-                    Proc.ThreadSleep(40);
+                    proc.ThreadSleep(40);
                     continue;
                 }
 
@@ -1202,7 +1202,7 @@ namespace R64_ANKA_AVPA_PRM
             {
                 if (!boStartCheck)
                 {
-                    Proc.ThreadSleep(20);
+                    proc.ThreadSleep(20);
                     startTime_ = DateTime.Now; // время начала
                     continue;
                 }
@@ -1217,7 +1217,7 @@ namespace R64_ANKA_AVPA_PRM
 
                 if (!boReadySend_Gen)
                 {
-                    Proc.ThreadSleep(40);
+                    proc.ThreadSleep(40);
                     continue;
                 }
 
@@ -1283,7 +1283,7 @@ namespace R64_ANKA_AVPA_PRM
             SetFout();
             Uф_вых_сраб = double.MinValue;
             Out_U_F1_Out1(Fкч, Uout, 0.0);
-            Proc.ThreadSleep(20);
+            proc.ThreadSleep(20);
         }
 
         /// <summary>
@@ -1440,7 +1440,7 @@ namespace R64_ANKA_AVPA_PRM
                     boStartCheck = false;
 
                     StartOut1(Fout, Uout, 1, Fout, 0);
-                    Proc.ThreadSleep(500.0);
+                    proc.ThreadSleep(500.0);
                     SendMsg(10001, 1, string.Format("Start Выход 1 КЧ {0}Гц {1}В", Fout, Uout));
 
                     bool bo = boStartCheck;
@@ -1468,7 +1468,7 @@ namespace R64_ANKA_AVPA_PRM
                     Out_U_F1_Out1(Fкч, Uout, Fкч);
                     SendMsg(10001, 1, string.Format("Выдаем Fкч Выход 1 {0}Гц {1}В", Fкч, Uout));
 
-                    Proc.ThreadSleep(500.0);
+                    proc.ThreadSleep(500.0);
 
                     SetEnableDisableButton();
 
@@ -1613,7 +1613,7 @@ namespace R64_ANKA_AVPA_PRM
                     SetFout();
                     SetEnableDisableButton();
 
-                    Proc.ThreadSleep(500.0);
+                    proc.ThreadSleep(500.0);
                     StartOut1(Fout, Uout, 1, 0.0, 0);
 
                     // The sweep is armed only after the generator output starts, so the watchdog
@@ -1732,7 +1732,7 @@ namespace R64_ANKA_AVPA_PRM
             double dTime_;
             // When Param70 is absent or does not parse, the command pulse length falls back to 13
             // ms.
-            if (Param70 != null && Proc.DoubleTryParse(Param70, out dTime_, NumberStyles.Number))
+            if (Param70 != null && proc.DoubleTryParse(Param70, out dTime_, NumberStyles.Number))
                 dTime = dTime_;
             else
                 dTime = 13e-3;
@@ -2113,7 +2113,7 @@ namespace R64_ANKA_AVPA_PRM
             tb.FontWeight = tb_fw;
             tb.Background = tb_bg;
             tb.Foreground = tb_fg;
-            Proc.UpdateDataFrameworkElement(tb);
+            proc.UpdateDataFrameworkElement(tb);
         }
 
         private void SetEnableDisableButton()
@@ -2151,7 +2151,7 @@ namespace R64_ANKA_AVPA_PRM
             // Power into 75 Ω from the measured voltage, and its level in dBm. Example: 1 V gives
             // 0.01333 W, which is 10·log10(13.33), about 11.25 dBm.
             Uф_вых_рабос = Uizm * Uizm / 75d;
-            dA_порог = 10 * Math.Log10(1000.0 * Proc.CheckZero(Uф_вых_рабос));
+            dA_порог = 10 * Math.Log10(1000.0 * proc.CheckZero(Uф_вых_рабос));
             switch (bStep)
             {
                 // Row 0 saves nothing; rows 1..3 each write into their own block of six
@@ -2214,11 +2214,11 @@ namespace R64_ANKA_AVPA_PRM
                         if (cb != null)
                         {
                             cb.IsEnabled = Enable;
-                            Proc.UpdateDataFrameworkElement(cb);
+                            proc.UpdateDataFrameworkElement(cb);
                         }
                     }
                 }
-                Proc.UpdateBGDataFrameworkElement(lstw);
+                proc.UpdateBGDataFrameworkElement(lstw);
             }
         }
 
@@ -2237,11 +2237,11 @@ namespace R64_ANKA_AVPA_PRM
                         CheckBox cb = FindByName("cb", lvi, 0) as CheckBox;
                         if (cb != null)
                         {
-                            Proc.UpdateDataFrameworkElement(cb);
+                            proc.UpdateDataFrameworkElement(cb);
                         }
                     }
                 }
-                Proc.UpdateBGDataFrameworkElement(lstw);
+                proc.UpdateBGDataFrameworkElement(lstw);
             }
         }
 

@@ -15,6 +15,7 @@ using OxyPlot.Annotations;
 using Microsoft.Win32;
 using DrvRetHF64;
 using Proc;
+using System.Windows.Threading;
 namespace RetomHF64_HAND
 {
     public partial class AFC: WindowPribor

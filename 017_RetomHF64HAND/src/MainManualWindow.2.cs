@@ -775,7 +775,7 @@ namespace RetomHF64_HAND
                 {
                     if (_RetomHF64_Parameters_.ADC1.ParamADC.bOn.HasValue && _RetomHF64_Parameters_.ADC1.ParamADC.bOn.Value)
                     {
-                        Mult_1_U.ReceiveMsg(20, 70, Mult_1_U);
+                        Mult_1_U.ReceiveMsg(20, 70, Mult_1_U, null);
                     }
                 }
             }
@@ -893,7 +893,7 @@ namespace RetomHF64_HAND
                 {
                     if (_RetomHF64_Parameters_.ADC1.ParamADC.bOn.HasValue && _RetomHF64_Parameters_.ADC1.ParamADC.bOn.Value)
                     {
-                        Mult_1_F.ReceiveMsg(20, 70, Mult_1_F);
+                        Mult_1_F.ReceiveMsg(20, 70, Mult_1_F, null);
                     }
                 }
             }

@@ -562,7 +562,7 @@ namespace RetomHF64_HAND
             {
                 if (!boStartCheckNewVersionProgramm)
                 {
-                    proc.ThreadSleep(100, tmDoEvents: 50, WaitCheckEvents: true);
+                    proc.ThreadSleep(100, 50, true);
                     continue;
                 }
                 else
@@ -583,7 +583,7 @@ namespace RetomHF64_HAND
 
                     for (int i = 0; i < i_check; i++)
                     {
-                        proc.ThreadSleep(500, tmDoEvents: 50, WaitCheckEvents: true);
+                        proc.ThreadSleep(500, 50, true);
                         if (boStopCheckNewVersionProgramm) break;
                     }
 

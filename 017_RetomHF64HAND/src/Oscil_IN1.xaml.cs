@@ -2695,7 +2695,7 @@ namespace RetomHF64_HAND
                     Axis axis = mm.ModelOscil.Axes[i];
 
                     boNoChangeAxisX = true;
-                    oxypGraphOscil.Reset(axis);
+                    axis.Reset();
                     boNoChangeAxisX = false;
 
                     kX = 1;
@@ -2782,7 +2782,7 @@ namespace RetomHF64_HAND
 
 
                     boNoChangeAxisY = true;
-                    oxypGraphOscil.Reset(axis);
+                    axis.Reset();
                     boNoChangeAxisY = false;
 
                     kY = 1;

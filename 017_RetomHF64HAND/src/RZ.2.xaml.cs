@@ -28,12 +28,12 @@ namespace RetomHF64_HAND
 
         DateTime startTime_2;
 
-        const double R1 = 450.0;
-        const double Rk = 150.0;
+        static double R1 = 450.0;
+        static double Rk = 150.0;
 
-        const int countBase = 65536;
-        const int countMaxEl_1 = 2097152;
-        const int countMaxEl_2 = 2 * countMaxEl_1;
+        static int countBase = 65536;
+        static int countMaxEl_1 = 2097152;
+        static int countMaxEl_2 = 2 * countMaxEl_1;
 
         volatile bool boZeroArr;
         DateTime startTime;

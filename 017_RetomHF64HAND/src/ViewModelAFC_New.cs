@@ -45,6 +45,9 @@ namespace RetomHF64_HAND
         bool Move_La4;
         bool Move_La5;
 
+        /// <summary>Index of the level (Y) axis in Axes, and of the H1 marker line on it in Annotations.</summary>
+        public enum Graphics_Axis { Y = 0 }
+
         public ViewModelAFC_New()
         {
             var plotModel1 = new OxyPlot.PlotModel { Title = " ", Subtitle = "Спектр сигнала" };

@@ -20,6 +20,7 @@ using common_proc.Controls;
 using DrvRetHF64;
 using proc_func_const;
 using RetomHF64_HAND.Properties;
+using System.Windows.Threading;
 
 
 namespace RetomHF64_HAND

@@ -13,6 +13,7 @@ using proc_func_const;
 using common_proc;
 using common_sp;
 using DrvRetHF64;
+using System.Windows.Threading;
 
 namespace RetomHF64_HAND
 {
@@ -161,7 +162,7 @@ namespace RetomHF64_HAND
             // into closed or unshown controls.
             if (!IsVisible) return;
 
-            TypeCode tipPara1 = oParam1 == null ? TypeCode.Empty : oParam1.GetType().GetTypeCode();
+            TypeCode tipPara1 = oParam1 == null ? TypeCode.Empty : Type.GetTypeCode(oParam1.GetType());
 
 
             switch (message)
@@ -302,7 +303,7 @@ namespace RetomHF64_HAND
                         case (long)proc.CD1.USO_INDIKATOR:
                             if (oParam1 != null)
                             {
-                                TypeCode tipPara = oParam1.GetType().GetTypeCode();
+                                TypeCode tipPara = Type.GetTypeCode(oParam1.GetType());
                                 byte b1 = 0;
 
                                 // Any type other than Byte is read as 0, and both inputs then show

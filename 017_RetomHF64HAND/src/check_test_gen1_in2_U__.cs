@@ -786,10 +786,10 @@ namespace RetomHF64_HAND
                 {
                     // Row bNum (1-based) owns parameter slots 1..5 starting at (bNum-1)*5. bNum =
                     // 3 maps to slots 11..15. Only the first four are shown here.
-                    pp.Col_2 = GetParam(1 + (pp.bNum - 1) * 5);
-                    pp.Col_3 = GetParam(2 + (pp.bNum - 1) * 5);
-                    pp.Col_4 = GetParam(3 + (pp.bNum - 1) * 5);
-                    pp.Col_5 = GetParam(4 + (pp.bNum - 1) * 5);
+                    pp.Col_2 = GetParam((uint)(1 + (pp.bNum - 1) * 5));
+                    pp.Col_3 = GetParam((uint)(2 + (pp.bNum - 1) * 5));
+                    pp.Col_4 = GetParam((uint)(3 + (pp.bNum - 1) * 5));
+                    pp.Col_5 = GetParam((uint)(4 + (pp.bNum - 1) * 5));
                 }
             }
             UpdateListView();

@@ -19,7 +19,12 @@ namespace OxyPlot
         public const HorizontalAlignment Center = HorizontalAlignment.Center;
         public const HorizontalAlignment Right = HorizontalAlignment.Right;
     }
+}
 
+// The extensions stand in namespace OxyPlot.Annotations, which every part using OxyPlot imports through its csproj
+// (<Using Include="OxyPlot.Annotations" />), so they are found also in files without `using OxyPlot;`.
+namespace OxyPlot.Annotations
+{
     public static class PlotModelCompat
     {
         /// <summary>Old name of PlotModel.InvalidatePlot.</summary>
@@ -51,13 +56,13 @@ namespace OxyPlot
 
     public static class AnnotationCompat
     {
-        extension(OxyPlot.Annotations.Annotation annotation)
+        extension(Annotation annotation)
         {
             /// <summary>Old Annotation.Text: now a member of the text-bearing annotations.</summary>
             public string Text
             {
-                get { return ((OxyPlot.Annotations.TextualAnnotation)annotation).Text; }
-                set { ((OxyPlot.Annotations.TextualAnnotation)annotation).Text = value; }
+                get { return ((TextualAnnotation)annotation).Text; }
+                set { ((TextualAnnotation)annotation).Text = value; }
             }
         }
     }

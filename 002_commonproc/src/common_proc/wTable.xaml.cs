@@ -472,12 +472,10 @@ namespace common_proc
                 pc.Measure(new Size(width, height));
                 pc.Arrange(new Rect(0, 0, width, height));
 
-#if OXYPLOT_WPF // the WPF renderer/exporter of OxyPlot.Wpf (a stand-in here); PreparePrint and CreateReport__ have no callers
                 var rc = new OxyPlot.Wpf.ShapesRenderContext(pc);
                 ((IPlotModel)model).Update(true);
                 ((IPlotModel)model).Render(rc, width, height);
                 pc.UpdateLayout();
-#endif
                 xpsdw.Write(pc);
             }
         }
@@ -586,9 +584,7 @@ namespace common_proc
             section.AddHeader(2, "Image");
             section.AddParagraph("The plot is rendered to a .png file and included in the report as an image.");
             string imageFile = tempPath + "_Plot2.png";
-#if OXYPLOT_WPF // the WPF renderer/exporter of OxyPlot.Wpf (a stand-in here); PreparePrint and CreateReport__ have no callers
             OxyPlot.Wpf.PngExporter.Export(pm_, imageFile, 800, 500, null);
-#endif
             section.AddImage(imageFile, "Plot as image");
 
             // Add a table

@@ -5,7 +5,7 @@ namespace proc_func_const
     /// static fields below are mutable and shared process-wide, so changing one affects every user
     /// at once.
     /// </summary>
-    public struct Constants
+    public partial struct Constants
     { 
         /// <summary>
         /// A threshold for treating a double as zero. Exact comparison with 0.0 is unreliable after

@@ -5,7 +5,7 @@ namespace proc_func_const {
     /// Passes three kinds of messages to every subscribed callback. Each kind keeps its own
     /// subscriber list, so subscribing to one does not receive the others.
     /// </summary>
-    public class GroupMediator {
+    public partial class GroupMediator {
         public delegate void Callback(string message, string from);
         public delegate void CallbackMessage(long message, long lParam1 = 0, long lParam2 = 0, long lParam3 = 0);
         public delegate void CallbackMsg(long message, long command, object oParam1 = null, object oParam2 = null, object oParam3 = null, object oParam4 = null, object oParam5 = null, object oParam6 = null);

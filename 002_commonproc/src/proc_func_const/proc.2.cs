@@ -42,14 +42,27 @@ namespace proc_func_const
             ALVEVELSPEC = 109,
         }
 
+        /// <summary>Measuring-cable sets of the meter windows (017), the cable index of Correct_C_Cable.</summary>
+        public enum Connect { bKV75_Off = 0, bKV75_01 = 1, bKV75_01_KV75_03 = 2, bKV75_03_KV75_03 = 3 }
+
+        /// <summary>Driver commands of the generator check (017 check_gen): 35 RMS and 72 frequency of group 121, 44 inputs of 190, 115 the measured time.</summary>
+        public enum CD1 : long
+        {
+            U1_RMS = 35, SR_FOUT = 72, USO_INDIKATOR = 44, USO_AUTO_SEND_TIME = 115,
+            USO_AUTO_BIT_FOR_TIME_START_1 = 116, USO_AUTO_BIT_FOR_TIME_START_2 = 117, SINTEZATOR = 118, USO_SINTEZ = 119,
+        }
+
+        /// <summary>Registry slot of the last graph file (017 AFC).</summary>
+        public enum reesterTypeData : byte { iGraphFileName = 51 }
+
         #endregion
 
         #region bits and words (little-endian: the first argument of Make* is the low part)
 
         /// <summary>Bit n of val, 1-based (32 is the top bit of a uint): 1 or 0.</summary>
-        public static uint GetBit(long val, int n) { return (uint)((val >> (n - 1)) & 1); }
-        public static uint SetBit(long val, int n) { return (uint)(val | (1L << (n - 1))); }
-        public static uint ClearBit(long val, int n) { return (uint)(val & ~(1L << (n - 1))); }
+        public static uint GetBit(long val, long n) { return (uint)((val >> (int)(n - 1)) & 1); }
+        public static uint SetBit(long val, long n) { return (uint)(val | (1L << (int)(n - 1))); }
+        public static uint ClearBit(long val, long n) { return (uint)(val & ~(1L << (int)(n - 1))); }
 
         public static ushort MakeUInt16(byte lo, byte hi) { return (ushort)(lo | hi << 8); }
         public static uint MakeUInt32(ushort lo, ushort hi) { return (uint)(lo | hi << 16); }
@@ -63,19 +76,20 @@ namespace proc_func_const
         public static ushort LoWord(int v) { return (ushort)(v & 0xFFFF); }
         public static ushort HiWord(int v) { return (ushort)((v >> 16) & 0xFFFF); }
 
-        /// <summary>Sum of the buffer's 16-bit words (byte i low, byte i+1 high), before folding.</summary>
+        /// <summary>Sum of the buffer's 16-bit words in network order (byte i high, byte i+1 low; an odd last byte high), before folding.</summary>
         public static ulong Getsum(byte[] data)
         {
             ulong sum = 0;
             for (int i = 0; i < data.Length; i += 2)
-                sum += (ulong)(data[i] | (i + 1 < data.Length ? data[i + 1] << 8 : 0));
+                sum += (ulong)(data[i] << 8 | (i + 1 < data.Length ? data[i + 1] : 0));
             return sum;
         }
 
         /// <summary>
         /// The packet checksum (16-bit ones'-complement sum of the frame's words, complemented). The driver
-        /// computes it with the two checksum bytes zeroed and writes it low byte first, so that the whole
-        /// frame then sums to 0xFFFF and GetChecksum of it is 0.
+        /// computes it with the two checksum bytes zeroed and writes it low byte first into its odd-length
+        /// frames, which puts each byte where it stands in the word order; the whole frame then sums to
+        /// 0xFFFF and GetChecksum of it is 0.
         /// </summary>
         public static ushort GetChecksum(byte[] data)
         {
@@ -97,10 +111,10 @@ namespace proc_func_const
 
         #region numbers
 
-        /// <summary>v itself, or eps (with v's sign) when |v| is below eps: a safe divisor.</summary>
-        public static double CheckZero(double v, double eps = 1e-12)
+        /// <summary>v itself, or tolerance (with v's sign) when |v| is below it: a safe divisor.</summary>
+        public static double CheckZero(this double v, double tolerance = 1e-12)
         {
-            return Math.Abs(v) >= eps ? v : (v < 0 ? -eps : eps);
+            return Math.Abs(v) >= tolerance ? v : (v < 0 ? -tolerance : tolerance);
         }
 
         /// <summary>True for NaN and for the "no value" marker (&lt;= -8.98e307).</summary>

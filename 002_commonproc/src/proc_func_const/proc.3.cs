@@ -47,9 +47,15 @@ namespace proc_func_const
             }
             catch (Exception e)
             {
-                if (!boQuiet) MessageBox.Show(e.Message, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+                if (!boQuiet) ShowError(e);
                 return false;
             }
+        }
+
+        // Apart, so that FileDelete itself needs no PresentationFramework (it runs in protocol building under Mono).
+        static void ShowError(Exception e)
+        {
+            MessageBox.Show(e.Message, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         public static string GetDirectoryName(string path)

@@ -112,7 +112,7 @@ namespace R64_AKA_KEDR_PRD {
 					// Every series is cast to LineSeries; any other series type makes the whole
 					// smoothing loop quietly stop.
 					foreach(LineSeries ser in oxypGraph_AFC.mm.Model.Series.Select(t => (LineSeries)t)) {
-						ser.Smooth = true;
+						ser.InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline;
 					}
 				}
 				catch(Exception) {
@@ -1190,7 +1190,7 @@ namespace R64_AKA_KEDR_PRD {
 			dir = dir.Replace("\\\\", "\\");
 
 			string ln_file = "RETOM_HF64_graph." + Properties.Resources.strFilter_Ext_Graph;
-			string fo = proc_func_const.proc.GetReesterData((byte)2, string.Empty);
+			string fo = (string)proc_func_const.proc.GetReesterData((byte)2, string.Empty);
 			if (!string.IsNullOrEmpty(fo)) {
 				string ls_str = proc.GetFileName(fo);
 				if(!string.IsNullOrEmpty(ls_str)) {
@@ -1238,7 +1238,7 @@ namespace R64_AKA_KEDR_PRD {
 
 			dir = dir.Replace("\\\\", "\\");
 
-			string fo = proc_func_const.proc.GetReesterData((byte)2, string.Empty);
+			string fo = (string)proc_func_const.proc.GetReesterData((byte)2, string.Empty);
 			if (!string.IsNullOrEmpty(fo)) {
 				string ls_str = proc.GetDirectoryName(fo);
 				if(!string.IsNullOrEmpty(ls_str)) {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace LANNERIA_AVPA_PRD
+namespace R64_ANKA_AVPA_PRD
 {
     public class ANKA_AVPA_PRD_Param_Check_0405 : List<ListParamProverka_Check_0405>
     {

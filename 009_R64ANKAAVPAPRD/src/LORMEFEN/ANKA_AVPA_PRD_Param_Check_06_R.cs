@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace LORMEFEN
+namespace R64_ANKA_AVPA_PRD
 {
     /// <summary>
     /// Row source for the mode check table: AddElements always adds the same two rows, one per

@@ -41,22 +41,22 @@ namespace R64_ANKA_AVPA_PRD
             byte i = 1;
 
             // Добавляем элементы
-            Add(new ListParamProverka_check_28(bNum: i++ /* 1 */, bType_: 1, _Col_1: "176 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 1 */, bType_: 1, _Col_1: "176 В",
                 _cbC: true, _Col_2: "АНКА ВЫКЛ/АВПА ВЫКЛ", _Col_3: "Uпит ", _Col_4: "Iвх  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
             // The block of four rows repeats with bType_ 1, 2, 3, 4: supply voltage and input
             // current, output voltage and load current, the two values named "U зг" and "fзг",
             // then "Uстаб". Code that selects a row by bType only gets an unambiguous result
             // together with Col_1 and Col_2.
-            Add(new ListParamProverka_check_28(bNum: i++ /* 2 */, bType_: 2, _Col_1: "176 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 2 */, bType_: 2, _Col_1: "176 В",
                 _cbC: true, _Col_2: "АНКА ВЫКЛ/АВПА ВЫКЛ", _Col_3: "Uвых ", _Col_4: "Iнагр", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 3 */, bType_: 3, _Col_1: "176 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 3 */, bType_: 3, _Col_1: "176 В",
                 _cbC: true, _Col_2: "АНКА ВЫКЛ/АВПА ВЫКЛ", _Col_3: "U зг ", _Col_4: "fзг  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
             // "Uстаб" has no paired quantity, so Col_4 is the empty string here, while every
             // unused column elsewhere holds a single space.
-            Add(new ListParamProverka_check_28(bNum: i++ /* 4 */, bType_: 4, _Col_1: "176 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 4 */, bType_: 4, _Col_1: "176 В",
                 _cbC: true, _Col_2: "АНКА ВЫКЛ/АВПА ВЫКЛ", _Col_3: "Uстаб", _Col_4: "", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
 
@@ -64,30 +64,30 @@ namespace R64_ANKA_AVPA_PRD
             // The second mode combination at the same supply voltage begins here. Col_2 changes
             // and the four row types repeat. The number of the first row in each block is 1 + 4k
             // (1, 5, 9, ...), so it is odd and that row gets no shading.
-            Add(new ListParamProverka_check_28(bNum: i++ /* 5 */, bType_: 1, _Col_1: "176 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 5 */, bType_: 1, _Col_1: "176 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВЫКЛ", _Col_3: "Uпит ", _Col_4: "Iвх  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 6 */, bType_: 2, _Col_1: "176 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 6 */, bType_: 2, _Col_1: "176 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВЫКЛ", _Col_3: "Uвых ", _Col_4: "Iнагр", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 7 */, bType_: 3, _Col_1: "176 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 7 */, bType_: 3, _Col_1: "176 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВЫКЛ", _Col_3: "U зг ", _Col_4: "fзг  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 8 */, bType_: 4, _Col_1: "176 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 8 */, bType_: 4, _Col_1: "176 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВЫКЛ", _Col_3: "Uстаб", _Col_4: "", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
 
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 9 */, bType_: 1, _Col_1: "176 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 9 */, bType_: 1, _Col_1: "176 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВКЛ", _Col_3: "Uпит ", _Col_4: "Iвх  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 10 */, bType_: 2, _Col_1: "176 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 10 */, bType_: 2, _Col_1: "176 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВКЛ", _Col_3: "Uвых ", _Col_4: "Iнагр", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 11 */, bType_: 3, _Col_1: "176 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 11 */, bType_: 3, _Col_1: "176 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВКЛ", _Col_3: "U зг ", _Col_4: "fзг  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 12 */, bType_: 4, _Col_1: "176 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 12 */, bType_: 4, _Col_1: "176 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВКЛ", _Col_3: "Uстаб", _Col_4: "", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
 
@@ -96,88 +96,88 @@ namespace R64_ANKA_AVPA_PRD
             // same order. There are 3 voltages × 3 modes × 4 types = 36 rows. Row n has voltage
             // index (n-1)/12, mode index ((n-1)/4)%3 and type ((n-1)%4)+1. For example, row 23
             // gives 220 В, "АНКА ВКЛ/АВПА ВКЛ" and type 3.
-            Add(new ListParamProverka_check_28(bNum: i++ /* 13 */, bType_: 1, _Col_1: "220 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 13 */, bType_: 1, _Col_1: "220 В",
                 _cbC: true, _Col_2: "АНКА ВЫКЛ/АВПА ВЫКЛ", _Col_3: "Uпит ", _Col_4: "Iвх  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 14 */, bType_: 2, _Col_1: "220 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 14 */, bType_: 2, _Col_1: "220 В",
                 _cbC: true, _Col_2: "АНКА ВЫКЛ/АВПА ВЫКЛ", _Col_3: "Uвых ", _Col_4: "Iнагр", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 15 */, bType_: 3, _Col_1: "220 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 15 */, bType_: 3, _Col_1: "220 В",
                 _cbC: true, _Col_2: "АНКА ВЫКЛ/АВПА ВЫКЛ", _Col_3: "U зг ", _Col_4: "fзг  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 16 */, bType_: 4, _Col_1: "220 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 16 */, bType_: 4, _Col_1: "220 В",
                 _cbC: true, _Col_2: "АНКА ВЫКЛ/АВПА ВЫКЛ", _Col_3: "Uстаб", _Col_4: "", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
 
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 17 */, bType_: 1, _Col_1: "220 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 17 */, bType_: 1, _Col_1: "220 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВЫКЛ", _Col_3: "Uпит ", _Col_4: "Iвх  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 18 */, bType_: 2, _Col_1: "220 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 18 */, bType_: 2, _Col_1: "220 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВЫКЛ", _Col_3: "Uвых ", _Col_4: "Iнагр", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 19 */, bType_: 3, _Col_1: "220 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 19 */, bType_: 3, _Col_1: "220 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВЫКЛ", _Col_3: "U зг ", _Col_4: "fзг  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 20 */, bType_: 4, _Col_1: "220 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 20 */, bType_: 4, _Col_1: "220 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВЫКЛ", _Col_3: "Uстаб", _Col_4: "", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
 
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 21 */, bType_: 1, _Col_1: "220 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 21 */, bType_: 1, _Col_1: "220 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВКЛ", _Col_3: "Uпит ", _Col_4: "Iвх  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 22 */, bType_: 2, _Col_1: "220 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 22 */, bType_: 2, _Col_1: "220 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВКЛ", _Col_3: "Uвых ", _Col_4: "Iнагр", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 23 */, bType_: 3, _Col_1: "220 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 23 */, bType_: 3, _Col_1: "220 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВКЛ", _Col_3: "U зг ", _Col_4: "fзг  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 24 */, bType_: 4, _Col_1: "220 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 24 */, bType_: 4, _Col_1: "220 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВКЛ", _Col_3: "Uстаб", _Col_4: "", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
 
 
             // The last voltage is 242 В. Rows 25..36 repeat the 176 В and 220 В pattern. cbC is
             // true on every row, so all rows start as selected.
-            Add(new ListParamProverka_check_28(bNum: i++ /* 25 */, bType_: 1, _Col_1: "242 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 25 */, bType_: 1, _Col_1: "242 В",
                 _cbC: true, _Col_2: "АНКА ВЫКЛ/АВПА ВЫКЛ", _Col_3: "Uпит ", _Col_4: "Iвх  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 26 */, bType_: 2, _Col_1: "242 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 26 */, bType_: 2, _Col_1: "242 В",
                 _cbC: true, _Col_2: "АНКА ВЫКЛ/АВПА ВЫКЛ", _Col_3: "Uвых ", _Col_4: "Iнагр", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 27 */, bType_: 3, _Col_1: "242 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 27 */, bType_: 3, _Col_1: "242 В",
                 _cbC: true, _Col_2: "АНКА ВЫКЛ/АВПА ВЫКЛ", _Col_3: "U зг ", _Col_4: "fзг  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 28 */, bType_: 4, _Col_1: "242 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 28 */, bType_: 4, _Col_1: "242 В",
                 _cbC: true, _Col_2: "АНКА ВЫКЛ/АВПА ВЫКЛ", _Col_3: "Uстаб", _Col_4: "", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
 
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 29 */, bType_: 1, _Col_1: "242 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 29 */, bType_: 1, _Col_1: "242 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВЫКЛ", _Col_3: "Uпит ", _Col_4: "Iвх  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 30 */, bType_: 2, _Col_1: "242 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 30 */, bType_: 2, _Col_1: "242 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВЫКЛ", _Col_3: "Uвых ", _Col_4: "Iнагр", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 31 */, bType_: 3, _Col_1: "242 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 31 */, bType_: 3, _Col_1: "242 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВЫКЛ", _Col_3: "U зг ", _Col_4: "fзг  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 32 */, bType_: 4, _Col_1: "242 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 32 */, bType_: 4, _Col_1: "242 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВЫКЛ", _Col_3: "Uстаб", _Col_4: "", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
 
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 33 */, bType_: 1, _Col_1: "242 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 33 */, bType_: 1, _Col_1: "242 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВКЛ", _Col_3: "Uпит ", _Col_4: "Iвх  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 34 */, bType_: 2, _Col_1: "242 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 34 */, bType_: 2, _Col_1: "242 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВКЛ", _Col_3: "Uвых ", _Col_4: "Iнагр", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 35 */, bType_: 3, _Col_1: "242 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 35 */, bType_: 3, _Col_1: "242 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВКЛ", _Col_3: "U зг ", _Col_4: "fзг  ", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
 
-            Add(new ListParamProverka_check_28(bNum: i++ /* 36 */, bType_: 4, _Col_1: "242 В",
+            Add(new ListParamProverka_check_28(_bNum: i++ /* 36 */, bType_: 4, _Col_1: "242 В",
                 _cbC: true, _Col_2: "АНКА ВКЛ/АВПА ВКЛ", _Col_3: "Uстаб", _Col_4: "", _Col_5: " ", _Col_6: " ", _Col_7: " ", _Col_8: " ", _Col_9: " ", _Col_10: " ", _Col_11: " "));
         }
     }

@@ -516,10 +516,6 @@ namespace R64_ANKA_AVPA_PRD
                         cm = new check_28(mediator);
                         cm.NumProverka = 27;
                         break;
-                    case 2: //Проверка жесткости
-                        cm = new check_03(mediator);
-                        cm.NumProverka = 2;
-                        break;
                     case 3: //Проверка напряжения
                         cm = new check_04(mediator);
                         (cm as check_04).drv = drv;
@@ -530,40 +526,10 @@ namespace R64_ANKA_AVPA_PRD
                         (cm as check_0405).drv = drv;
                         cm.NumProverka = 305;
                         break;
-                    case 4: //Проверка передачи сигналов-команд
-                        cm = new check_05(mediator);
-                        (cm as check_05).drv = drv;
-                        cm.NumProverka = 4;
-                        break;
                     case 5: //Проверка несущих частот
                         cm = new check_06(mediator);
                         (cm as check_06).drv = drv;
                         cm.NumProverka = 5;
-                        break;
-                    case 9: //Проверка канала ТС
-                        cm = new check_10_new(mediator);
-                        (cm as check_10_new).drv = drv;
-                        cm.NumProverka = 9;
-                        break;
-                    case 11: //Проверка канала телеизмерения
-                        cm = new check_12(mediator);
-                        (cm as check_12).drv = drv;
-                        cm.NumProverka = 11;
-                        break;
-                    case 14: //Самодиагностика
-                        cm = new check_15(mediator);
-                        (cm as check_15).drv = drv;
-                        cm.NumProverka = 14;
-                        break;
-                    case 16: //Фиксация
-                        cm = new check_17(mediator);
-                        (cm as check_17).drv = drv;
-                        cm.NumProverka = 16;
-                        break;
-                    case 17: //Передатчик
-                        cm = new check_18(mediator);
-                        (cm as check_18).drv = drv;
-                        cm.NumProverka = 17;
                         break;
                     case 18: //Напряжение срабатывания и возврата реле
                         cm = new check_19(mediator);
@@ -648,15 +614,14 @@ namespace R64_ANKA_AVPA_PRD
         }
         /// <summary>
         /// The result is the item's command number, not its list position. It is -1 if the index is
-        /// beyond the list or the item is null. A negative index is not range-checked here, so
-        /// callers must check it first.
+        /// negative (nothing selected), beyond the list, or the item is null.
         /// </summary>
         private int GetNumberProwerka(int selectedIndex)
         {
             if (lb_Список_проверок != null && lb_Список_проверок.ItemsSource != null)
             {
                 ListBoxItems_ANKA_AVPA_PRD lb_check_01 = lb_Список_проверок.ItemsSource as ListBoxItems_ANKA_AVPA_PRD;
-                if (lb_check_01 != null && lb_check_01.Count > selectedIndex)
+                if (lb_check_01 != null && selectedIndex >= 0 && lb_check_01.Count > selectedIndex)
                 {
                     ListBoxItemSP lb = lb_check_01[selectedIndex];
                     if (lb != null)

@@ -97,6 +97,10 @@ namespace R64_ANKA_AVPA_PRD
         public double Fн = double.MinValue, Fв = double.MinValue;
         public bool boE = true;
         public double Fкч = 3120;
+        /// <summary>
+        /// Control voltage of the transmitter; check_25 takes 24 V while it is unset.
+        /// </summary>
+        public double Uупр = double.MinValue;
         public CheckMain()
         {
             // There are fifteen command tones, indexes 0 to 14; 0 to 13 are 120 apart from 1380 to

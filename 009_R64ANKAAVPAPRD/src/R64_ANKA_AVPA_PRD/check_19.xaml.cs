@@ -138,7 +138,7 @@ namespace R64_ANKA_AVPA_PRD
             base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
             if (!IsVisible) return;
 
-            TypeCode tc1 = oParam1 == null ? TypeCode.Empty : oParam1.GetType().GetTypeCode();
+            TypeCode tc1 = oParam1 == null ? TypeCode.Empty : Type.GetTypeCode(oParam1.GetType());
 
 
             switch (message)
@@ -315,7 +315,7 @@ namespace R64_ANKA_AVPA_PRD
                         case 44:// входы
                             if (oParam1 != null)
                             {
-                                TypeCode tc = oParam1.GetType().GetTypeCode();
+                                TypeCode tc = Type.GetTypeCode(oParam1.GetType());
                                 byte b = 0;
                                 if (tc == TypeCode.Byte)
                                     b = (byte)oParam1;
@@ -706,8 +706,8 @@ namespace R64_ANKA_AVPA_PRD
                                 select pp;
                 foreach (ListParamProverka_Check_19 pp in des_query)
                 {
-                    pp.Col_3 = GetParam(1 + (pp.bNum - 1) * 2);
-                    pp.Col_2 = GetParam(2 + (pp.bNum - 1) * 2);
+                    pp.Col_3 = GetParam((uint)(1 + (pp.bNum - 1) * 2));
+                    pp.Col_2 = GetParam((uint)(2 + (pp.bNum - 1) * 2));
                 }
             }
 
@@ -726,8 +726,8 @@ namespace R64_ANKA_AVPA_PRD
                                     select pp;
                     foreach (ListParamProverka_Check_19 pp in des_query)
                     {
-                        pp.Col_3 = GetParam(1 + (pp.bNum - 1) * 2);
-                        pp.Col_2 = GetParam(2 + (pp.bNum - 1) * 2);
+                        pp.Col_3 = GetParam((uint)(1 + (pp.bNum - 1) * 2));
+                        pp.Col_2 = GetParam((uint)(2 + (pp.bNum - 1) * 2));
                     }
                 }
 

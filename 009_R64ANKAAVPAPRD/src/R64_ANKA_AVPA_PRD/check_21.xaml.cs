@@ -768,9 +768,9 @@ namespace R64_ANKA_AVPA_PRD
 					if (lp == null) continue;
 					// Each row owns three consecutive parameter slots, 3·(bNum-1)+1 to +3, holding
 					// U, P in W and P in dBm. bNum is 1-based, so row 1 uses slots 1, 2 and 3.
-					lp.Col_2 = GetParam(1 + (lp.bNum - 1) * 3); // название
-					lp.Col_3 = GetParam(2 + (lp.bNum - 1) * 3); // 3
-					lp.Col_4 = GetParam(3 + (lp.bNum - 1) * 3); // 3
+					lp.Col_2 = GetParam((uint)(1 + (lp.bNum - 1) * 3)); // название
+					lp.Col_3 = GetParam((uint)(2 + (lp.bNum - 1) * 3)); // 3
+					lp.Col_4 = GetParam((uint)(3 + (lp.bNum - 1) * 3)); // 3
 				}
 			}
 			rb_Set();
@@ -825,9 +825,9 @@ namespace R64_ANKA_AVPA_PRD
 				{
 					foreach (var QQ in ll.Where(pp => pp != null))
 					{
-						QQ.Col_2 = GetParam(1 + (QQ.bNum - 1) * 3); // название
-						QQ.Col_3 = GetParam(2 + (QQ.bNum - 1) * 3); // 3
-						QQ.Col_4 = GetParam(3 + (QQ.bNum - 1) * 3); // 3
+						QQ.Col_2 = GetParam((uint)(1 + (QQ.bNum - 1) * 3)); // название
+						QQ.Col_3 = GetParam((uint)(2 + (QQ.bNum - 1) * 3)); // 3
+						QQ.Col_4 = GetParam((uint)(3 + (QQ.bNum - 1) * 3)); // 3
 					}
 				}
 				UpdateListView();

@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Threading;
 using proc_func_const;
-using proc_ecran;
 using DrvRetHF64;
 namespace R64_ANKA_AVPA_PRD
 {
@@ -687,7 +686,7 @@ namespace R64_ANKA_AVPA_PRD
 
                     // The stop is deferred through the dispatcher, so it runs after this onStart
                     // call has returned.
-                    Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
                     {
                         SendMsg(10001, 1, "проверка не запустилась");
                     }));
@@ -695,7 +694,7 @@ namespace R64_ANKA_AVPA_PRD
                     RequestStopAllThread();
 
 
-                    Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
                     {
                         onStart(this, null);
                         bStep = -1; iStep2 = -1;

@@ -14,9 +14,7 @@ using System.Threading;
 
 using OxyPlot;
 
-using common;
 using proc_func_const;
-using procStructFileManager;
 
 using DrvRetHF64;
 
@@ -515,7 +513,7 @@ namespace R64_ANKA_AVPA_PRD
                 LineSeries MyLineSeries = (LineSeries)oxypGraphAFC_check26.mm.Model.Series[0];
                 // Uses the first series that has points and a non-empty title; if none qualifies,
                 // the last series in the list is used.
-                foreach (OxyPlot.Series ss in oxypGraphAFC_check26.mm.Model.Series)
+                foreach (OxyPlot.Series.Series ss in oxypGraphAFC_check26.mm.Model.Series)
                 {
                     MyLineSeries = (LineSeries)ss;
                     if (MyLineSeries.Points.Count > 0 && MyLineSeries.Title != string.Empty)
@@ -588,7 +586,7 @@ namespace R64_ANKA_AVPA_PRD
                 double Ugran_n = 0.0;
                 #region Ищём на графике U где 0,7 от Umax
                 LineSeries MyLineSeries = (LineSeries)oxypGraphAFC_check26.mm.Model.Series[0];
-                foreach (OxyPlot.Series ss in oxypGraphAFC_check26.mm.Model.Series)
+                foreach (OxyPlot.Series.Series ss in oxypGraphAFC_check26.mm.Model.Series)
                 {
                     MyLineSeries = (LineSeries)ss;
                     if (MyLineSeries.Points.Count > 0 && MyLineSeries.Title != string.Empty)
@@ -1356,8 +1354,8 @@ namespace R64_ANKA_AVPA_PRD
                             TextBox tb_U = FindByName("tb", Item, 0) as TextBox;
                             bool Up_ro = true;
                             bool U_ro = true;
-                            Brush Up_bg = Brushes.White; Brush Up_fg = Brushes.Black; FontWeight Up_fw = FontWeights.Normal;
-                            Brush U_bg = Brushes.White; Brush U_fg = Brushes.Black; FontWeight U_fw = FontWeights.Normal;
+                            Brush Up_bg = Brushes.White; Brush Up_fg = Brushes.Black; FontWeight Up_fw = System.Windows.FontWeights.Normal;
+                            Brush U_bg = Brushes.White; Brush U_fg = Brushes.Black; FontWeight U_fw = System.Windows.FontWeights.Normal;
 
                             // Only the current step is highlighted; only an R step lets the
                             // operator type in values.
@@ -1381,9 +1379,9 @@ namespace R64_ANKA_AVPA_PRD
                                 // The later assignments overwrite the first colours, so BG_tb and
                                 // FG_tb are the ones applied.
                                 Up_bg = BG_tb_; Up_fg = FG_tb_; U_bg = BG_tb_; U_fg = FG_tb_;
-                                Up_fw = FontWeights.Bold;
+                                Up_fw = System.Windows.FontWeights.Bold;
                                 Up_bg = BG_tb; Up_fg = FG_tb;
-                                U_fw = FontWeights.Bold;
+                                U_fw = System.Windows.FontWeights.Bold;
                                 U_bg = BG_tb; U_fg = FG_tb;
                             }
 

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 
 using proc_func_const;
+using DrvRetHF64;
 
 namespace RetomHF64_HAND.pribors
 {

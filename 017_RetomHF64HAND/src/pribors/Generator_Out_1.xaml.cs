@@ -24,6 +24,8 @@ namespace RetomHF64_HAND.pribors
   {
     public byte iCheckVdB = 0;
     private Gen dataGen;
+    /// <summary>The driver (WindowPribor.drv) as its type, for the members this window reads from it.</summary>
+    new DrvRetHF64.CDrvRetom drv { get { return base.drv as DrvRetHF64.CDrvRetom; } set { base.drv = value; } }
     private byte _iCheckR;
     public byte iCheckR
     {

@@ -22,6 +22,8 @@ namespace RetomHF64_HAND.pribors
         /// send these values.
         /// </summary>
         Gen dataGen;
+        /// <summary>The driver (WindowPribor.drv) as its type, for the members this window reads from it.</summary>
+        new DrvRetHF64.CDrvRetom drv { get { return base.drv as DrvRetHF64.CDrvRetom; } set { base.drv = value; } }
         /// <summary>
         /// The generator window. Frequency, voltage and output resistance are set on screen and
         /// sent to the device, and switching the output on or off is logged.
@@ -345,14 +347,14 @@ namespace RetomHF64_HAND.pribors
             readResult = CheckMaxMin(readResult, Constants.MIN_FREQ_GEN_2_AC, Constants.MAX_FREQ_GEN_2_AC, hfCircleGauge_F);
 
             var tbP = TextBox.TextProperty;
-            hfCircleGauge hfGauge = null;
+            hfCircleGaugeOM hfGauge = null;
             System.Windows.Data.BindingExpression be = null; 
             if (vv != null)
             {
                 be = vv.GetBindingExpression(tbP);
                 // The dial to update is taken from the binding's source element, not from a field
                 // name.
-                if (be != null) hfGauge = be.DataItem as hfCircleGauge;
+                if (be != null) hfGauge = be.DataItem as hfCircleGaugeOM;
             }
             if (be != null)
             {

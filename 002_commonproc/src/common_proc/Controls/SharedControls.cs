@@ -90,7 +90,7 @@ namespace common_proc.Controls
         public double StepParam { get { return (double)GetValue(StepParamProperty); } set { SetValue(StepParamProperty, value); } }
 
         public double dMinTek = 0, dMaxTek = 100;
-        double dMinStep = 0.001, angle;
+        double dMinStep = 0.001, dMaxStep = 100, angle;
         public string stRazmernost = "";
         public IValueConverter _Converter_;
         /// <summary>The unit mode the owner shows the value in (its own numbering).</summary>
@@ -101,11 +101,12 @@ namespace common_proc.Controls
             Width = Height = 90;
         }
 
-        public void SetMinMaxScale(double min, double max, double minStep)
+        public void SetMinMaxScale(double min, double max, double minStep, double maxStep = double.NaN)
         {
             dMinTek = min;
             dMaxTek = max;
             dMinStep = minStep;
+            dMaxStep = double.IsNaN(maxStep) ? max - min : maxStep;
             SetStepParam(minStep);
         }
 
@@ -123,11 +124,11 @@ namespace common_proc.Controls
             InvalidateVisual();
         }
 
-        /// <summary>Sets the step (double.MinValue keeps the current one) and keeps it within dMinStep..the scale's span.</summary>
+        /// <summary>Sets the step (double.MinValue keeps the current one) and keeps it within dMinStep..dMaxStep.</summary>
         public void SetStepParam(double step)
         {
             if (step > double.MinValue) StepParam = step;
-            StepParam = Math.Max(dMinStep, Math.Min(StepParam, Math.Max(dMinStep, dMaxTek - dMinTek)));
+            StepParam = Math.Max(dMinStep, Math.Min(StepParam, Math.Max(dMinStep, dMaxStep)));
         }
 
         public void IncParam() { SetDefaultScale(dValue + StepParam); }

@@ -1,0 +1,62 @@
+namespace proc_func_const
+{
+    // Codes the manual-mode windows (017) name; issue 4 lists them for 002. Where a window sends to the
+    // driver, the member takes the driver's number (groups 10 generator 1, 20 ADC1, 80 ADC2, 90 digital
+    // in/out; 10001/1 the log line); the rest are distinct.
+
+    /// <summary>Digital in/out window messages: E_DIG_INP the driver's group 90 (42 start automatic state reports with a period, 43 stop, 40 write the outputs), ERR the log.</summary>
+    public enum MSG_PR : long { E_DIG_INP = 90, ERR = 10001, VCH64 = 10050, E_INPUT = 10051 }
+    public enum CMD_DIN : long
+    {
+        E_START_GET_STATUS_50Hz = 42, E_STOP_GET_STATUS_50Hz = 43, E_SET_OUT1OUT2 = 40, E_STATUS = 44, E_ADD_STATUS = 201,
+        E_K3_ONOFF = 202, E_K12_AUTO = 203, E_INV_OUT1_OUT2 = 204, E_OUT1_TP = 205, E_OUT1_TIMP = 206, E_OUT1_NUMBER = 207, E_OUT1OUT2 = 208,
+    }
+    public enum ERR : long { E_INFO = 1 }
+    public enum CMD_VCH64 : long { E_CLOSE_PORT = 1, E_IN_OUT = 2, E_PTH_MAP = 3 }
+
+    /// <summary>The window-to-driver codes of the AFC windows: the driver's groups for the instruments, 35 RMS, 15 the range.</summary>
+    public static class wp
+    {
+        public enum RecipientMessage : long
+        {
+            MESSAGE_FROM_ADC1 = 121, MESSAGE_FROM_ADC2 = 180, MESSAGE_FROM_GEN1 = 111, MESSAGE_FROM_GEN2 = 171,
+            MESSAGE_SEND_PN_ERROR_EVT = 10001, MESSAGE_FROM_PO = 10052, MESSAGE_FROM_FORMPRIBOR = 10053,
+        }
+        public enum ComWP : long { cReadRMS = 35, cSET_ADC_PREDEL = 15, cSET_PRIBOR_ADC_PREDEL = 16, cREAD_ADC = 45, cGETSTATUS1 = 44, cDO_PO = 1, sCout = 2 }
+        public enum Evt : long { Information = 1 }
+    }
+
+    /// <summary>The checked instrument of the AFC windows (iCheckPribor).</summary>
+    public enum attCheckPribor { typeBAZIS = 0, typeOWON = 1, typeRSK_SPU = 2, typeRSD = 3, typeRSA = 4 }
+
+    /// <summary>RZ window: rzm_write/wiOutMessageWindow the log line; enTDPAA the driver's groups, enParamWisibl their commands.</summary>
+    public enum TRDSTransfer : uint { rzm_write = 10001, rzm_read = 10060 }
+    public enum enTDPAA : short { tGen = 10, tUrz = 20, tVch = 80, tRin = 10061 }
+    public enum enParamWisibl : short
+    {
+        wiOutMessageWindow = 1, wiAut = 10062,
+        dbPAuto_1 = 1, dbStart = 1, dbStop = 2, dbPa_1 = 15, dbDa_1 = 21, Departure_F = 22, Departure_U = 24, dbRelaSt_1 = 29, dbRelaSt_2 = 30,
+        ComSampleVCH = 45, ComdBDiv = 53, paResolution_1 = 56, dbLenVectorRMS = 56, dbPAuto_2 = 60, dbGetData = 61, dbInP_1 = 63,
+        dbComChanel = 901, dbComChanelStop = 902,
+    }
+    /// <summary>Axis indexes of the RZ model (value axis first, as the graph control builds it).</summary>
+    public enum TypeAxe { YLeftAxis = 0, XBottomAxis = 1 }
+    public enum CP_RETOMHF64_TYPE { CP_RETOMHF64_U_I = 0, CP_RETOMHF64_U_UВЧ = 1, CP_RETOMHF64_UВЧ_I = 2, CP_RETOMHF64_UВЧ_UВЧСТ = 3, CP_RETOMHF64_RIZM = 4 }
+    /// <summary>IndActionNormal/SendStatusString is the log line; the others the RZ window's own steps.</summary>
+    public enum CommandsEdizm : long { IndActionNormal = 10001, CommandRepeatGetSeriaData = 10063, CommandSetPredel1 = 10064 }
+    public enum CommandTypesPribor : long { SendStatusString = 1, Count = 2 }
+
+    /// <summary>Oscilloscope 2 commands (with GroupMediator.messageWih / messageDRV / messageRBC).</summary>
+    public enum RetomHF64_Command : long
+    {
+        CtCl_Shot = 1, CtCl_CycleShot, CtCl_Reset2, CtCl_Stop_Adc, ChangeStatusDevice, SetTypeTypeMeasureAdc, FrequencyDiscritization,
+        FifoAddrDmaDll, ExtremumMinimumMaximum, InfoExtremumMaximum, InfoExtremumMinimumMaximum, GetDataADC_2, GetDataADC_2_r,
+        OnPeregruzka, SetMapReleyPribor, reArm,
+    }
+
+    /// <summary>Window groups of the generator windows; WND_DEBUG is the log line.</summary>
+    public enum TYPEWND : long { WND_DEBUG = 10001, WND_HAND = 10070, WND_TIMER = 10071, WND_CLASS_ANSWER = 10072, WND_MAIN = 10073 }
+
+    /// <summary>Registry slot of the protocols folder (017 MainWindow).</summary>
+    public enum EnumCommonCommandsInReester : byte { AppPath2Protocols = 52 }
+}

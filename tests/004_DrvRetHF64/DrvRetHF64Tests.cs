@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Xml;
+using DrvRetHF64;
+using proc_func_const;
+using Xunit;
+
+namespace Tests.P004
+{
+    public class DrvRetHF64Tests
+    {
+        // The driver's constructor binds ports and shows message boxes (PresentationFramework) and
+        // ReceiveMsg calls Dispatcher.Invoke(Action), which Mono's WindowsBase lacks: the tests take
+        // the driver without its constructor and give it the mediator the constructor would.
+        sealed class Driver
+        {
+            public readonly CDrvRetom Drv = (CDrvRetom)FormatterServices.GetUninitializedObject(typeof(CDrvRetom));
+            public readonly GroupMediator Mediator = new GroupMediator();
+            public readonly List<long[]> Msgs = new List<long[]>();
+
+            public Driver()
+            {
+                typeof(CDrvRetom).GetField("mediator", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Drv, Mediator);
+                Drv._RetomHF64_Parameters_ = new RetomHF64_Parameters();
+                Mediator.SignOnMsg((m, c, p1, p2, p3, p4, p5, p6) => Msgs.Add(new[] { m, c }));
+            }
+        }
+
+        const string Reply = "RETOM-VCH64/1.0 id:180 ip-assoc:172.28.47.58 mac-assoc:00:16:E6:47:89:B0 ip-your:192.168.137.58 " +
+                             "no-data ret-type:64 fw:1.0.0 ip:192.168.1.85 sm:255.255.0.0 gw:192.168.1.1 state:normal\r\n";
+
+        [Fact]
+        public void FindReplyIsParsedAndAReplyWithoutTheMarkerIsRejected()
+        {
+            var d = new Driver();
+            d.Mediator.NeedVersionRetom = new Version(1, 0, 0);
+
+            RetomInformation ri = d.Drv.GetRIFromString(Reply);
+            Assert.Equal(180, ri.Number);
+            Assert.Equal("192.168.1.85", ri.IPadress);
+            Assert.Equal("255.255.0.0", ri.Mask);
+            Assert.Equal("192.168.1.1", ri.Gateway);
+            Assert.Equal("192.168.137.58", ri.myIPadress);
+            Assert.Equal("00:16:e6:47:89:b0", ri.PCMAC);
+            Assert.Equal("1.0.0", ri.Ver);
+            Assert.Equal("normal", ri.State);
+            Assert.Equal(string.Empty, ri.Additional);
+            Assert.False(ri.IsVerForChangeIP);
+
+            Assert.Null(d.Drv.GetRIFromString("HELLO/1.0 id:180 ip:192.168.1.85"));
+        }
+
+        [Fact]
+        public void ProgramWitnessDecidesWorkOrDemo()
+        {
+            var d = new Driver();
+            // Без прибора работает только программа 0
+            Assert.True(d.Drv.DriverWorkRegim(0));
+            Assert.False(d.Drv.DriverWorkRegim(1));
+
+            // Выбранный прибор (адрес этой машины) без свидетеля программ - демо
+            d.Drv.AcceptRetom(new RetomInformation { IPadress = "127.0.0.1" });
+            Assert.Equal("127.0.0.1", d.Drv.GetRI().IPadress);
+            Assert.Contains(d.Msgs, m => m[0] == 10001 && m[1] == 100);
+            Assert.False(d.Drv.DriverWorkRegim(0));
+
+            d.Drv.DeAcceptRetom(null);
+            Assert.Null(d.Drv.GetRI());
+            Assert.True(d.Drv.DriverWorkRegim(0));
+        }
+
+        [Fact]
+        public void CoefficientBlockIsReadAndADamagedBlockReported()
+        {
+            var p = new RetomHF64_Parameters();
+            var k = new CalibrKoef();
+            Assert.False(p.LoadXmlFileCoefBlockKoef(Reader("<Koef Amin='1.5' Amax='10' Kmin='2' Kmax='1000'/>"), ref k));
+            Assert.Equal(new[] { 1.5, 10, 2, 1000 }, new[] { k.Amin, k.Amax, k.dKmin, k.dKmax });
+
+            Assert.True(p.LoadXmlFileCoefBlockKoef(Reader("<Koef Amin='1.5' Amax='x' Kmin='2'/>"), ref k));
+        }
+
+        static XmlTextReader Reader(string xml)
+        {
+            var r = new XmlTextReader(new StringReader(xml));
+            r.Read();
+            return r;
+        }
+
+        [Fact]
+        public void Adc1CorrectionPicksTheSegmentOfTheRawValue()
+        {
+            var adc = new _ADC1_();
+            adc.Koef.Predel_Hi = new[]
+            {
+                new CalibrKoef { Amin = 0, Amax = 50, dKmin = 0, dKmax = 512 },
+                new CalibrKoef { Amin = 50, Amax = 110, dKmin = 512, dKmax = 1024 },
+            };
+            double u = 256;
+            Assert.Equal(25, adc.CorrectU(ref u), 9);
+            u = 768;
+            Assert.Equal(80, adc.CorrectU(ref u), 9);
+            Assert.Equal(80, u, 9);
+            u = -100;
+            Assert.Equal(0, adc.CorrectU(ref u));
+
+            adc.Koef.Predel_Hi = new[] { new CalibrKoef { Amin = 0, Amax = 1, dKmin = 5, dKmax = 5 } };
+            u = 3;
+            Assert.Equal(Constants.ERROR_CORRECT, adc.CorrectU(ref u));
+        }
+
+        [Fact]
+        public void Generator1FrequencyMapsTheRequestOntoTheCalibration()
+        {
+            var gen = new _Generator1_();
+            gen.Koef.koefF1 = new CalibrKoef { Amin = 100, Amax = 1100, dKmin = 0, dKmax = 1000 };
+            double f = 500;
+            Assert.True(gen.CorrectF1(ref f));
+            Assert.Equal(600, f, 9);
+        }
+
+        [Fact]
+        public void Adc2CorrectionUsesTheTableOfTheInstrument()
+        {
+            var adc = new _ADC2_();
+            adc.Koef.Koef_ADC2_I_HF.Predel_Hi = new[] { new CalibrKoef { Amin = 0, Amax = 1, dKmin = 0, dKmax = 1000 } };
+            adc.Koef.Koef_ADC2_U_HF.Predel_Hi = new[] { new CalibrKoef { Amin = 0, Amax = 100, dKmin = 0, dKmax = 1000 } };
+            double i = 500, u = 500;
+            Assert.Equal(0.5, adc.CorrectParametr(ref i, (byte)syrefen_const.ConstSost.sIinput, (byte)syrefen_const.diap.Diap_hi), 9);
+            Assert.Equal(50, adc.CorrectParametr(ref u, (byte)syrefen_const.ConstSost.sUefCurInput, (byte)syrefen_const.diap.Diap_hi), 9);
+        }
+
+        [Theory]
+        [InlineData(1, 1.5, 2, true)]    // выше 1.3 на нижнем пределе - вверх
+        [InlineData(2, 1.0, 1, true)]    // ниже 1.2 на верхнем - вниз
+        [InlineData(2, 1.25, 2, false)]  // между порогами - остаётся
+        public void Adc1RangeIsChosenUpAndDownWithHysteresis(byte predel, double ampl, byte expected, bool changed)
+        {
+            Assert.Equal(changed, CorrectParam.CalcPredelAuto(20, ampl, ref predel, 4, null));
+            Assert.Equal(expected, predel);
+        }
+    }
+}

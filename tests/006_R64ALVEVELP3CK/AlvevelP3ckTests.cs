@@ -1,0 +1,43 @@
+using System.Linq;
+using R64_ALVEVEL_P3CK;
+using Xunit;
+
+namespace Tests.P006
+{
+    // Save and Load of ALVEVEL_P3CK_Param_and_Result name PresentationFramework types (MessageBox, MessageBoxEx) and
+    // don't run under Mono; what the panel rests on beneath them is tested here.
+    public class AlvevelP3ckTests
+    {
+        // The panel opens a check for a row's command number and the check keeps its results in the record of that
+        // number (CheckMain.SetParam/GetParam, proc_sp's <%Pn-m%> tags): each row needs exactly one record
+        // (Load matches records by number, so a second record of a number would overwrite the first on reload).
+        [Fact]
+        public void EveryRowOfTheListHasItsRecordInTheProtocol()
+        {
+            var data = new ALVEVEL_P3CK_Param_and_Result();
+            foreach (uint command in new uint[] { 0, 1, 2, 0xE6, 9, 11, 48, 36, 37, 16, 18 })   // the rows of ListBoxItems_ALVEVEL_P3CK (ListBoxItemSP needs PresentationCore)
+                Assert.Equal(1, data.Count(t => t.byNumberProv == command));
+        }
+
+        // The command tables of checks 19, 37, 38 and 49 take command n's frequency from CommandFreq[n - 1], as CheckMain fills it.
+        [Fact]
+        public void CommandTablesShowEachCommandsFrequency()
+        {
+            int[] freq = { 1140, 1260, 1380, 1500, 1620 };
+            var t49 = new ALVEVEL_P3CK_Param_Check_49_R();
+            t49.AddElements(freq, 5);
+            var t37 = new ALVEVEL_P3CK_Param_Check_37_R();
+            t37.AddElements(freq, freq, 0, 6);
+            var t38 = new ALVEVEL_P3CK_Param_Check_38_R();
+            t38.AddElements(freq, freq, 0, 5);
+            var t19 = new ALVEVEL_P3CK_Param_Check_19_R();
+            t19.AddElements(freq, 5);
+
+            Assert.Equal(new[] { "1140", "1260", "1380", "1500", "1620" }, t49.Select(r => r.Col_2).ToArray());
+            Assert.Equal(new[] { "1140", "1620", " " }, new[] { t37[0].Col_2, t37[4].Col_2, t37[5].Col_2 });
+            Assert.Equal("Команда 6", t37[5].Col_1);
+            Assert.Equal(new[] { "1140", "1620" }, new[] { t38[0].Col_2, t38[4].Col_2 });
+            Assert.Equal(new[] { "1140", "1620" }, new[] { t19[0].Col_2, t19[4].Col_2 });
+        }
+    }
+}

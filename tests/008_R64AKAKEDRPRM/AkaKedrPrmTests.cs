@@ -1,0 +1,52 @@
+using System.Linq;
+using R64_AKA_KEDR_PRM;
+using Xunit;
+
+namespace Tests.P008
+{
+    // Save and Load of AKA_KEDR_PRM_Param_and_Result name PresentationFramework types (MessageBox, MessageBoxEx) and
+    // don't run under Mono; what the panel rests on beneath them is tested here.
+    public class AkaKedrPrmTests
+    {
+        // The command frequencies as CheckMain fills them: 16 commands, then 16 more, then 3000, 2880, 3060, 3180.
+        static readonly int[] CommandFreq =
+            Enumerable.Range(0, 16).Select(i => 1140 + 120 * i)
+            .Concat(Enumerable.Range(0, 14).Select(i => 1200 + 120 * i))
+            .Concat(new[] { 3000, 2880, 3060, 3180 }).ToArray();
+
+        // The panel opens a check for a row's command number and the check keeps its results in the record of that
+        // number (CheckMain.SetParam/GetParam, proc_sp's <%Pn-m%> tags): each row needs exactly one record.
+        [Fact]
+        public void EveryRowOfTheListHasItsRecordInTheProtocol()
+        {
+            var data = new AKA_KEDR_PRM_Param_and_Result();
+            // ListBoxItems_AKA_KEDR_PRM's commands (its items hold a PresentationCore image, so they are written out).
+            foreach (uint n in new uint[] { 0, 2, 3, 9, 4, 16, 11, 17, 12, 15, 36 })
+                Assert.Equal(1, data.Count(t => t.byNumberProv == n));
+        }
+
+        // check_17 and check_37 list one row per command with its frequency (check_17: "---" for none); check_18 adds
+        // КЧ1/КЧ2 as rows 33 and 34.
+        [Fact]
+        public void CommandTablesShowEachCommandsFrequency()
+        {
+            var t17 = new AKA_KEDR_PRM_Param_Check_17_R();
+            t17.AddElements(CommandFreq, 16);
+            var t37 = new AKA_KEDR_PRM_Param_Check_37_R();
+            t37.AddElements(CommandFreq.Take(2).ToArray(), 3);
+            var t18 = new AKA_KEDR_PRM_Param_Check_18_R();
+            t18.AddElements(CommandFreq, 16);
+
+            Assert.Equal(new[] { "1140", "2940" }, new[] { t17[0].Col_2, t17[15].Col_2 });
+            Assert.Equal(16, t17.Count);
+            var t17Zero = new AKA_KEDR_PRM_Param_Check_17_R();
+            t17Zero.AddElements(new[] { 1140, 0 }, 2);
+            Assert.Equal("---", t17Zero[1].Col_2);
+            Assert.Equal(new[] { "ПА1", "ПА3" }, new[] { t37[0].Col_1, t37[2].Col_1 });
+            Assert.Equal(new[] { "1140", "1260", " " }, t37.Select(r => r.Col_2).ToArray());
+            Assert.Equal(18, t18.Count);
+            Assert.Equal(new byte[] { 16, 33, 34 }, t18.Skip(15).Select(r => r.bNum).ToArray());
+            Assert.Equal(new[] { "КЧ1", "3060", "КЧ2", "3180" }, new[] { t18[16].Col_1, t18[16].Col_2, t18[17].Col_1, t18[17].Col_2 });
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System.Linq;
+using R64_ANKA_AVPA_PRM;
+using Xunit;
+
+namespace Tests.P010
+{
+    // Save and Load of ANKA_AVPA_PRM_Param_and_Result name PresentationFramework types (MessageBox, MessageBoxEx) and
+    // don't run under Mono; what the panel rests on beneath them is tested here.
+    public class AnkaAvpaPrmTests
+    {
+        // The panel opens a check for a row's command number and the check keeps its results in the record of that
+        // number (CheckMain.SetParam/GetParam, proc_sp's <%Pn-m%> tags): each row needs exactly one record, large
+        // enough for the slots its check writes (check_37 keeps the pulse length in Param70).
+        [Fact]
+        public void EveryRowOfTheListHasItsRecordInTheProtocol()
+        {
+            var data = new ANKA_AVPA_PRM_Param_and_Result();
+            // the rows of ListBoxItems_ANKA_AVPA_PRM (ListBoxItemSP needs PresentationCore)
+            foreach (uint command in new uint[] { 0, 300, 27, 301, 3, 11, 23, 24, 25, 31, 32, 26, 36, 302, 305, 5, 30, 33, 34, 35 })
+                Assert.Equal(1, data.Count(t => t.byNumberProv == command));
+            var debounce = data.Single(t => t.byNumberProv == 36);
+            debounce.CheckColl();
+            Assert.True(debounce.CollectionParam.Count >= 70);
+        }
+
+        [Fact]
+        public void InverterTableRepeatsTheFourRowKindsAndKeysTwoSlotsPerRow()
+        {
+            var rows = new ANKA_AVPA_PRM_Param_check_28_R();
+            rows.AddElements(null);
+            Assert.Equal(36, rows.Count);
+            Assert.Equal(Enumerable.Range(1, 36).Select(i => (byte)i), rows.Select(r => r.bNum));
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 1 }, rows.Take(5).Select(r => r.bType));
+            Assert.Equal(new[] { "Uпит ", "Uвых ", "U зг ", "Uстаб" }, rows.Take(4).Select(r => r.Col_3));
+            Assert.Equal((int)common.BTypeMetod.Fгар_LF, rows[3].bType);
+        }
+
+        [Fact]
+        public void CommandTablesTakeTheirFrequencies()
+        {
+            int[] freq = Enumerable.Range(0, 15).Select(i => i == 14 ? 3120 : 1380 + 120 * i).ToArray();
+            var uv = new ANKA_AVPA_PRM_Param_Check_24_R();
+            uv.AddElements(freq, 15);
+            Assert.Equal(15, uv.Count);
+            Assert.Equal(new[] { "1", "к" }, new[] { uv[0].Col_1, uv[14].Col_1 });
+            Assert.Equal("3120", uv[14].Col_2);
+
+            var debounce = new ANKA_AVPA_PRM_Param_Check_37_R();
+            debounce.AddElements(freq.Take(3).ToArray(), 14);
+            Assert.Equal(new[] { "1380", "1500", "1620" }, debounce.Select(r => r.Col_2));
+            Assert.True(debounce.All(r => r.cbC));
+
+            var carriers = new ANKA_AVPA_PRM_Param_Check_06_R();
+            carriers.AddElements(null);
+            Assert.Equal(new[] { "3-4", "6-7" }, carriers.Select(r => r.Col_1));
+        }
+    }
+}

@@ -1,0 +1,89 @@
+using System;
+using Proc;
+using Xunit;
+
+namespace Tests.P017
+{
+    /// <summary>Proc.Fourier / Proc.Complex as the instrument windows use them (spectrum, band filter, RZ impedance).</summary>
+    public class ProcFourierTests
+    {
+        const int N = 1024;
+
+        static double[] Tone(int bin, double ampl)
+        {
+            double[] x = new double[N];
+            for (int i = 0; i < N; i++)
+                x[i] = ampl * Math.Sin(2 * Math.PI * bin * i / N) + 0.5;
+            return x;
+        }
+
+        [Fact]
+        public void Tone_PeaksInItsBin_WithItsAmplitude()
+        {
+            // As panorama reads a bin: 2*|X[j]|/N is the tone's peak amplitude.
+            Complex[] s = Fourier.FFT(Tone(37, 2.0));
+            int iMax = 1;
+            for (int j = 1; j < N / 2; j++)
+                if (s[j].Abs > s[iMax].Abs) iMax = j;
+            Assert.Equal(37, iMax);
+            Assert.Equal(2.0, 2 * s[iMax].Abs / N, 6);
+            Assert.Equal(0.5, s[0].Re / N, 6);
+        }
+
+        [Fact]
+        public void InverseOfForward_GivesTheInputBack()
+        {
+            // MainManualWindow's smoothing mode 2 writes IFFT(FFT(x)).Re back over x.
+            double[] x = Tone(5, 1.0);
+            for (int i = 0; i < N; i++) x[i] += (i % 7) * 0.01;
+            Complex[] y = Fourier.IFFT(Fourier.FFT(x));
+            Assert.Equal(N, y.Length);
+            for (int i = 0; i < N; i++)
+            {
+                Assert.Equal(x[i], y[i].Re, 9);
+                Assert.Equal(0, y[i].Im, 9);
+            }
+        }
+
+        [Fact]
+        public void BandFilter_KeepsOnlyTheBinsLeftInTheSpectrum()
+        {
+            // check_23 / Ocsil: zero all bins but a band, inverse, and read the time signal of that band alone.
+            double[] x = new double[N];
+            for (int i = 0; i < N; i++)
+                x[i] = Math.Sin(2 * Math.PI * 10 * i / N) + Math.Sin(2 * Math.PI * 100 * i / N);
+            Complex[] s = Fourier.FFT(x);
+            Complex[] f = new Complex[N];
+            f[10] = s[10];
+            f[N - 10] = s[N - 10];
+            Complex[] y = Fourier.IFFT(f);
+            for (int i = 0; i < N; i++)
+                Assert.Equal(Math.Sin(2 * Math.PI * 10 * i / N), y[i].Re, 9);
+        }
+
+        [Fact]
+        public void Window_NormK_KeepsTheToneLevel()
+        {
+            // panorama divides each windowed bin by normKFFT, so the level reads as without a window.
+            double[] x = Tone(64, 1.0);
+            for (int i = 0; i < N; i++) x[i] -= 0.5;
+            double normK;
+            Complex[] s = Fourier.FFT(Fourier.Window(x, 1, out normK));
+            Assert.Equal(Fourier.koefWindow(1), normK, 2);
+            Assert.Equal(1.0, 2 * s[64].Abs / N / normK, 2);
+            Fourier.Window(x, 0, out normK);
+            Assert.Equal(1.0, normK);
+        }
+
+        [Fact]
+        public void Complex_RZ_Impedance()
+        {
+            // RZ: Z = R1 / ((U2/U1) * e^(j*phi) - 1); U2/U1 = 2 at 90 degrees gives R1 * (-1 - 2j) / 5.
+            Complex e = new Complex(Math.Cos(Math.PI / 2), Math.Sin(Math.PI / 2));
+            Complex z = 75 / ((2.0 * e) - 1) * 1.0;
+            Assert.Equal(-15, z.Re, 9);
+            Assert.Equal(-30, z.Im, 9);
+            Assert.Equal(75 / Math.Sqrt(5), z.Abs, 9);
+        }
+    }
+}
