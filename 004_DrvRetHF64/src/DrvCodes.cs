@@ -56,6 +56,72 @@ namespace DrvRetHF64
     {
         Off = 0,
         On = 1,
+        HF = 0,         // с делителем 8 (Uвч, Iвч)
+        LF = 1,         // с делителем 250 (Uнч, Iнч)
+        Mult103 = 103,  // тип пересчёта proc.ConvertVTodB
+        Mult104 = 104,
+    }
+
+    /// <summary>
+    /// ADC2 AC/DC (message 80, command 1, third parameter; the driver takes it as a byte).
+    /// </summary>
+    public enum Pribor_ADC2_AC_DC : byte
+    {
+        AC = 0,
+        дцAC_ВН = 0,
+        DC = 1,
+        ADC2_DC = 1,
+    }
+
+    /// <summary>
+    /// ADC2 instrument (message 80, command 1, first parameter): 3 - Uвч.
+    /// </summary>
+    public enum Pribor_ADC : byte
+    {
+        _750mV = 3,
+        ADC2 = 3,
+    }
+
+    /// <summary>
+    /// Commands of the windows of 014 and 017 (Messages of proc_func_const): where a window sends
+    /// to the driver, the number ReceiveMsg handles.
+    /// </summary>
+    public enum Commands : long
+    {
+        cStart = 1,
+        cStop = 2,
+        cSetPredelADC1 = 15,
+        cSetT_onFreqMeter = 21,         // входное сопротивление
+        cSetFreqGen = 22,
+        cSetAmplGen = 24,
+        cSetT_offGenerator = 29,        // выход 75/600 Ом
+        cSetPhaseGen = 30,
+        cGetAmplFreq = 45,              // запрос данных
+        cGetRMSCount = 48,
+        cClearBuffer = 52,
+        cMakeZero = 55,
+        cSetCountRegistrGetRMS = 56,
+        cSetFilter = 58,
+        cSetDecimation = 59,
+        cStartGetRMS = 60,
+        cSetPeriodGetRMS = 63,
+        cSetSynchro = 67,
+        cStartCycleRMS = 901,
+        cStopCycleRMS = 902,            // стоп опроса
+        cCommand3RclbkInputKanalActiv = 35, // показания 121/180
+        COMMAND_DEVELOPER_INFO = 1,     // строка в журнал (10001)
+        COMMAND_TEK_ADC_INWIN20 = 35,   // показания 121/180
+        COMMAND_CHANGE_TURN_SOURCE_INWIN00 = 2,     // генератор 2 выкл
+        COMMAND_CHANGE_F_GENERATOR_INWIN00 = 22,
+        COMMAND_ROLLBACK_ATTENUATOR_INWIN00 = 31,
+        COMMAND_RETOM_COMMAND_OFF_POWER_INWIN33 = 33,
+        COMMAND_CHANGE_U_GENERATOR_INWIN00 = 34,
+        // сообщения окон между собой
+        cRecord1DataExlRclbk = 1001,
+        cCommand1RclbkInputKanalActiv = 1002,
+        cStartAfterLabelWarningFirstClbk = 1003,
+        COMMAND_PERIOD_TIME_INWIN00 = 1004,
+        COMMAND_CLOSE_INWIN32 = 1005,
     }
 
     /// <summary>

@@ -136,12 +136,13 @@ namespace R64_PVZ_90
             if (Data != null)
             {
                 ListParamProverka P = Data.FirstOrDefault(t => t.byNumberProv == NumProverka);
-                // The field drv is tested and cast, not the drv1 argument; drv must be a CDrvRetom
-                // or the cast throws.
-                if ((P != null) && (drv != null))
+                // The drv1 argument is used when given, else the field drv (every caller passes
+                // none); it must be a CDrvRetom or the cast throws.
+                object drv_ = drv1 ?? drv;
+                if ((P != null) && (drv_ != null))
                 {
 
-                    RetomHF64_Parameters RI = ((CDrvRetom)drv)._RetomHF64_Parameters_;
+                    RetomHF64_Parameters RI = ((CDrvRetom)drv_)._RetomHF64_Parameters_;
                     // With no instrument parameters the stored start data is set to null.
                     P.RI_LasrStartProv = RI != null ? (RI.RI) : null;
                     GetDataTimeNumber();

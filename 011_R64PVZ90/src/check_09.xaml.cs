@@ -1,15 +1,11 @@
 namespace R64_PVZ_90
 {
     using DrvRetHF64;
-    using Oxy;
-    using Oxy.extension;
-    using Oxy.extension.laing_label;
     using OxyPlot;
     using OxyPlot.Annotations;
     using OxyPlot.Axes;
     using OxyPlot.Series;
     using OxyPlot.Wpf;
-    using proc_func;
     using proc_func_const;
     using System;
     using System.Linq;

@@ -692,7 +692,7 @@ namespace R64_PVZU_E
                     // collection, even when that series is empty. The Count check below then stops
                     // the search.
                     LineSeries ls = ((LineSeries)(this.oxypGraphCheck.GetSeries(0)));
-                    foreach (OxyPlot.Series s in this.oxypGraphCheck.mm.Model.Series)
+                    foreach (OxyPlot.Series.Series s in this.oxypGraphCheck.mm.Model.Series)
                     {
                         ls = (LineSeries)s;
                         if ((ls.Points.Count > 0)
@@ -711,9 +711,9 @@ namespace R64_PVZU_E
                             {
                                 // линия 3dB
                                 ScreenPoint Linia_3_dB_1 = new ScreenPoint(this.oxypGraphCheck.mm.Model.Axes[1].ActualMinimum,
-                                        ((OxyPlot.LineAnnotation)(this.oxypGraphCheck.mm.Model.Annotations[0])).Y);
+                                        ((OxyPlot.Annotations.LineAnnotation)(this.oxypGraphCheck.mm.Model.Annotations[0])).Y);
                                 ScreenPoint Linia_3_dB_2 = new ScreenPoint(this.oxypGraphCheck.mm.Model.Axes[1].ActualMaximum,
-                                        ((OxyPlot.LineAnnotation)(this.oxypGraphCheck.mm.Model.Annotations[0])).Y);
+                                        ((OxyPlot.Annotations.LineAnnotation)(this.oxypGraphCheck.mm.Model.Annotations[0])).Y);
                                 List<ScreenPoint> lsp = new List<ScreenPoint>();
                                 // Each segment between neighbouring points is tested, so one point
                                 // list of n points gives n - 1 segments.
@@ -949,7 +949,7 @@ namespace R64_PVZU_E
         {
             if (AssertGraph(0))
             {
-                ((OxyPlot.LineSeries)(this.oxypGraphCheck.mm.Model.Series[0])).Points.Add((new OxyPlot.DataPoint(X, Y)));
+                ((OxyPlot.Series.LineSeries)(this.oxypGraphCheck.mm.Model.Series[0])).Points.Add((new OxyPlot.DataPoint(X, Y)));
                 return 0;
             }
             else
@@ -965,8 +965,8 @@ namespace R64_PVZU_E
         {
             if (AssertGraph(0))
             {
-                int cnt = ((OxyPlot.LineSeries)(this.oxypGraphCheck.mm.Model.Series[0])).Points.Count;
-                ((OxyPlot.LineSeries)(this.oxypGraphCheck.mm.Model.Series[0])).Points.Add((new OxyPlot.DataPoint(cnt, Y)));
+                int cnt = ((OxyPlot.Series.LineSeries)(this.oxypGraphCheck.mm.Model.Series[0])).Points.Count;
+                ((OxyPlot.Series.LineSeries)(this.oxypGraphCheck.mm.Model.Series[0])).Points.Add((new OxyPlot.DataPoint(cnt, Y)));
                 return 0;
             }
             else
@@ -982,7 +982,7 @@ namespace R64_PVZU_E
         {
             if (AssertGraph((iNumGraph - 1)))
             {
-                ((OxyPlot.LineSeries)(this.oxypGraphCheck.mm.Model.Series[(iNumGraph - 1)])).Points.Clear();
+                ((OxyPlot.Series.LineSeries)(this.oxypGraphCheck.mm.Model.Series[(iNumGraph - 1)])).Points.Clear();
                 return 0;
             }
             else
@@ -1015,7 +1015,7 @@ namespace R64_PVZU_E
                             {
                                 if (AssertGraph(ii))
                                 {
-                                    ((OxyPlot.LineSeries)(this.oxypGraphCheck.mm.Model.Series[ii])).Title =
+                                    ((OxyPlot.Series.LineSeries)(this.oxypGraphCheck.mm.Model.Series[ii])).Title =
                                             (ii + 1).ToString();
                                 }
                             }
@@ -1058,7 +1058,7 @@ namespace R64_PVZU_E
         {
             if (AssertGraph((iNumGraph - 1)))
             {
-                ((OxyPlot.LineSeries)(this.oxypGraphCheck.mm.Model.Series[(iNumGraph - 1)])).Points.Add((new OxyPlot.DataPoint(F, A)));
+                ((OxyPlot.Series.LineSeries)(this.oxypGraphCheck.mm.Model.Series[(iNumGraph - 1)])).Points.Add((new OxyPlot.DataPoint(F, A)));
                 return 0;
             }
             else
@@ -2158,7 +2158,7 @@ namespace R64_PVZU_E
                         double dYvalmax = 0;
                         double dYvalmin = 0;
                         LineSeries ls = ((LineSeries)(this.oxypGraphCheck.GetSeries(0)));
-                        foreach (OxyPlot.Series s in this.oxypGraphCheck.mm.Model.Series)
+                        foreach (OxyPlot.Series.Series s in this.oxypGraphCheck.mm.Model.Series)
                         {
                             ls = (LineSeries)s;
                             if ((ls.Points.Count > 0)
@@ -2184,10 +2184,10 @@ namespace R64_PVZU_E
                             }
                             dYval = 0;
                             dYval = this.bo3db ? dYvalmax - 3.0d : dYvalmin + 3.0d;
-                            ((OxyPlot.LineAnnotation)this.oxypGraphCheck.mm.Model.Annotations[0]).Y 
+                            ((OxyPlot.Annotations.LineAnnotation)this.oxypGraphCheck.mm.Model.Annotations[0]).Y 
                                 = dYval;
                             this.oxypGraphCheck.mm.Model.Annotations[0].Text =
-                                    ((OxyPlot.LineAnnotation)this.oxypGraphCheck.mm.Model.Annotations[0]).Y.ToString("0.00 " + this.oxypGraphCheck.mm.Model.Axes[0].Title);
+                                    ((OxyPlot.Annotations.LineAnnotation)this.oxypGraphCheck.mm.Model.Annotations[0]).Y.ToString("0.00 " + this.oxypGraphCheck.mm.Model.Axes[0].Title);
                             OnAnnotation(null, null);
                             this.oxypGraphCheck.oxypGraph.RefreshPlot(false);
                         }

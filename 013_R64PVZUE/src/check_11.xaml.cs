@@ -1,4 +1,3 @@
-using drvRetHFDevice;
 using proc_func_const;
 using System;
 using System.Collections.Generic;

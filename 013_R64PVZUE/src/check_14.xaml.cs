@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using proc_func_const;
 using DrvRetHF64;
-using SerializationFiles;
 using System.Threading;
 
 namespace R64_PVZU_E

@@ -360,10 +360,9 @@ namespace R64_UPKC_PRD
                         {
                             for (Int32 i = 0; i < CountCommands; i++)
                             {
-                                // Reading back from the edited current list, the pairs start one
-                                // entry later than in SetParam: command i reads 2i+30 and 2i+31,
-                                // so command 0 uses 30 and 31.
-                                uint iParam = (uint)(i * 2 + 30);
+                                // Reading back from the edited current list, the pairs sit where
+                                // SetParam reads them: command i reads 2i+29 and 2i+30.
+                                uint iParam = (uint)(i * 2 + 29);
 
                                 CommandFreq[i] = (int)(proc.FullConvertFrom(curParamProv.CollectionParam[(int)iParam]) + 0.1);
                                 CommandFreq2[i] = (int)(proc.FullConvertFrom(curParamProv.CollectionParam[(int)iParam + 1]) + 0.1);

@@ -18,9 +18,10 @@ namespace R64_UPKC_PRD
 
         public void AddElements(int[] CommandFreq, int maxel = 18)
         {
-            // Adds one fixed row numbered 1; CommandFreq and maxel do not affect the result, and
-            // each call appends another copy.
-            Add(new ListParamProverka_Check_20(1, "3-4", true, " ", " ", " ", " "));
+            // Adds rows numbered 1 to maxel; CommandFreq does not affect the result, and each call
+            // appends to the rows already present.
+            for (byte i = 1; i <= maxel; i++)
+                Add(new ListParamProverka_Check_20(i, "3-4", true, " ", " ", " ", " "));
         }//end AddElements(int[] CommandFreq,int maxel = 18)
     }//end class UPKC_PRD_Param_Check_20_R
 

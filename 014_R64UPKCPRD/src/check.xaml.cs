@@ -3,15 +3,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
-using HF.Istates;
-using HF.Function;
 
 using proc_func_const;
-using COMMON.COMMON_GRID;
-using function_input;
 using DrvRetHF64;
 
-using Common_SP;
 using OxyPlot;
 using OxyPlot.Wpf;
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using proc_func_const;
-using proc_ViewControl;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 using DrvRetHF64;

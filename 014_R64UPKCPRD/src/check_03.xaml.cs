@@ -1,10 +1,8 @@
-using proc_01_01;
+using proc_func_const;
 using System;
 using System.IO.Ports;
 using System.Windows;
 using System.Windows.Controls;
-using proc_03_01;
-using proc_04_01;
 
 namespace R64_UPKC_PRD
 {

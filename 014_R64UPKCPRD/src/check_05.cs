@@ -1255,11 +1255,11 @@ namespace R64_UPKC_PRD
         /// <param name="e"></param>
         private void LoadGraphFromFile_Click(object sender, RoutedEventArgs e)
         {
-            string path_ = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Resources.MainDir;
+            string path_ = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Properties.Resources.MainDir;
             // Collapses the doubled separators that appear where the resource path is joined to
             // the documents folder.
             path_ = path_.Replace(@"\\", @"\"); // Костыль
-            string file_ = "RETOM_HF64_graph." + Resources.strFilter_Ext_Graph;
+            string file_ = "RETOM_HF64_graph." + Properties.Resources.strFilter_Ext_Graph;
             var __path = (string)proc.GetReesterData((byte)Constants.Reestr.Last_Path_Graph, "");
             if (!string.IsNullOrEmpty(__path))
             {
@@ -1276,8 +1276,8 @@ namespace R64_UPKC_PRD
             }
             System.Windows.Forms.OpenFileDialog dlg = new System.Windows.Forms.OpenFileDialog()
             {
-                DefaultExt = Resources.strFilter_Ext_Graph,
-                Filter = string.Format(Resources.strFilter_Graph, Resources.strFilter_Ext_Graph),
+                DefaultExt = Properties.Resources.strFilter_Ext_Graph,
+                Filter = string.Format(Properties.Resources.strFilter_Graph, Properties.Resources.strFilter_Ext_Graph),
                 FileName = file_,
                 InitialDirectory = path_
             };
@@ -1308,7 +1308,7 @@ namespace R64_UPKC_PRD
         /// <param name="e"></param>
         private void SaveGraphToFile_Click(object sender, RoutedEventArgs e)
         {
-            string path_ = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Resources.MainDir;
+            string path_ = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Properties.Resources.MainDir;
             path_ = path_.Replace(@"\\", @"\"); // Костыль
             var __path = (string)proc.GetReesterData((byte)Constants.Reestr.Last_Path_Graph, "");
             if (!string.IsNullOrEmpty(__path))
@@ -1328,10 +1328,10 @@ namespace R64_UPKC_PRD
 
             System.Windows.Forms.SaveFileDialog dlg = new System.Windows.Forms.SaveFileDialog()
             {
-                DefaultExt = Resources.strFilter_Ext_Graph,
-                Filter = string.Format(Resources.strFilter_Graph, Resources.strFilter_Ext_Graph),
+                DefaultExt = Properties.Resources.strFilter_Ext_Graph,
+                Filter = string.Format(Properties.Resources.strFilter_Graph, Properties.Resources.strFilter_Ext_Graph),
                 FileName = "RETOM_HF64_graph_" + intDay.ToString() + "." + intMonth.ToString() + "." + intYear.ToString()
-                    + "." + Resources.strFilter_Ext_Graph,
+                    + "." + Properties.Resources.strFilter_Ext_Graph,
                 InitialDirectory = path_
             };
 

@@ -193,9 +193,9 @@ namespace R64_UPKC_PRD {
                 // если графика АЧХ была создана
                 try {
                     // Falls back to series 0 if no series has both points and a non-empty title.
-                    var lsn = (OxyPlot.LineSeries)win.oxypGraph_AFC.GetSeries(0);
+                    var lsn = (OxyPlot.Series.LineSeries)win.oxypGraph_AFC.GetSeries(0);
                     foreach (var item in win.oxypGraph_AFC.mm.Model.Series) {
-                        lsn = (OxyPlot.LineSeries)item;
+                        lsn = (OxyPlot.Series.LineSeries)item;
                         // Picks the first series that has points and a title.
                         if (lsn.Points.Count > 0 && lsn.Title != string.Empty) break;
                     }

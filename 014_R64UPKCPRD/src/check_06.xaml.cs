@@ -1096,7 +1096,8 @@ namespace R64_UPKC_PRD
         /// </summary>
         public void AddElements(int[] CommandFreq, int maxel = 2)
         {
-            Add(new ListParamProverka_Check_06(1, "3-4", true, " ", " ", " ", " "));
+            for (byte i = 1; i <= maxel; i++)
+                Add(new ListParamProverka_Check_06(i, "3-4", true, " ", " ", " ", " "));
 
             return;
         }

@@ -998,7 +998,7 @@ namespace R64_UPKC_PRD
 					oxypGraphCheck.mm.Model.Axes[1].Maximum = Math.Max(dF1, dF2);
 				}
 				___AutoMashtab__Click(null, null);//Автоматическая установка границ графиков по данным
-				oxypGraphCheck.oxypGraph.RefreshPlot(reset: true);
+				oxypGraphCheck.oxypGraph.RefreshPlot(true);
 
 				// Same centring as the other start routine: the start is F1 − F2 and the step is
 				// 2·F2/20. For example, F1 = 242000 and F2 = 10000 give a start of 232000 Hz and a
@@ -1267,10 +1267,10 @@ namespace R64_UPKC_PRD
 
 		private void LoadGraphFromFile_Click(object sender, RoutedEventArgs e)
 		{
-			string mydocpath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Resources.MainDir;
+			string mydocpath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Properties.Resources.MainDir;
 			mydocpath = mydocpath.Replace(@"\\", @"\");
 
-			string fn1 = "RETOM_HF64_graph." + Resources.strFilter_Ext_Graph;
+			string fn1 = "RETOM_HF64_graph." + Properties.Resources.strFilter_Ext_Graph;
 			string Reesters = (string)proc.GetReesterData(2, "");
 			if (!string.IsNullOrEmpty(Reesters))
 			{
@@ -1287,8 +1287,8 @@ namespace R64_UPKC_PRD
 			}
 
 			System.Windows.Forms.OpenFileDialog f = new System.Windows.Forms.OpenFileDialog();
-			f.DefaultExt = Resources.strFilter_Ext_Graph;
-			f.Filter = string.Format(Resources.strFilter_Graph, Resources.strFilter_Ext_Graph);
+			f.DefaultExt = Properties.Resources.strFilter_Ext_Graph;
+			f.Filter = string.Format(Properties.Resources.strFilter_Graph, Properties.Resources.strFilter_Ext_Graph);
 			f.FileName = fn1;
 			f.InitialDirectory = mydocpath;
 			if (f.ShowDialog() == System.Windows.Forms.DialogResult.OK && f.FileName != "")
@@ -1311,7 +1311,7 @@ namespace R64_UPKC_PRD
 		}
 		private void SaveGraphToFile_Click(object sender, RoutedEventArgs e)
 		{
-			string mydocpath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Resources.MainDir;
+			string mydocpath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Properties.Resources.MainDir;
 			mydocpath = mydocpath.Replace(@"\\", @"\");
 			string Reesters = (string)proc.GetReesterData(2, "");
 			if (!string.IsNullOrEmpty(Reesters))
@@ -1327,10 +1327,10 @@ namespace R64_UPKC_PRD
 			DateTime DT = DateTime.Now;
 			int year = DT.Year, month = DT.Month, day = DT.Day;
 			System.Windows.Forms.SaveFileDialog f = new System.Windows.Forms.SaveFileDialog();
-			f.DefaultExt = Resources.strFilter_Ext_Graph;
-			f.Filter = string.Format(Resources.strFilter_Graph, Resources.strFilter_Ext_Graph);
+			f.DefaultExt = Properties.Resources.strFilter_Ext_Graph;
+			f.Filter = string.Format(Properties.Resources.strFilter_Graph, Properties.Resources.strFilter_Ext_Graph);
 			// The default name carries the day, month and year of saving.
-			f.FileName = string.Format("RETOM_HF64_graph_{0}.{1}.{2}", day, month, year) + "." + Resources.strFilter_Ext_Graph;
+			f.FileName = string.Format("RETOM_HF64_graph_{0}.{1}.{2}", day, month, year) + "." + Properties.Resources.strFilter_Ext_Graph;
 			f.InitialDirectory = mydocpath;
 			if (f.ShowDialog() == System.Windows.Forms.DialogResult.OK && f.FileName != "")
 			{

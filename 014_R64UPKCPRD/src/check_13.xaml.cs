@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using common_proc;
 using proc_func_const;
 using common_sp;
-using PropertyVariableName;
 using System.Linq;
 using System.IO.Ports;
 

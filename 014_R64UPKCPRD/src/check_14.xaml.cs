@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using R64_UPKC_PRD_OR_R64_RET_PRD__proc;
 using proc_func_const;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;

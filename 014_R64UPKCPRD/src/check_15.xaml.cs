@@ -221,7 +221,7 @@ namespace R64_UPKC_PRD
 				this.ParamGraph1 = String.Empty;
 
 				string pathGraphFileTemp = Environment.GetEnvironmentVariable("temp") + @"\" + 
-											Resources.str_Dynamics + @"\" + Resources.str_RetomHF64 + @"\temp\";
+											Properties.Resources.str_Dynamics + @"\" + Properties.Resources.str_RetomHF64 + @"\temp\";
 
 				proc.CheckCreateDirectory(pathGraphFileTemp);
 
@@ -235,7 +235,7 @@ namespace R64_UPKC_PRD
 
 					if (this.oxypGraph_Manipul != null)
 						if (this.oxypGraph_Manipul.oxypGraph != null)
-							oxypGraph_Manipul.oxypGraph.SaveBitmap(filename, 0, 0, OxyPlot.OxyColors.White);
+							oxypGraph_Manipul.oxypGraph.SaveBitmap(filename, 0, 0, System.Windows.Media.Brushes.White);
 
 					// If no bitmap was written, it stops without an image.
 					if (!File.Exists(filename)) break;
@@ -570,7 +570,7 @@ namespace R64_UPKC_PRD
                         }
                     }
 
-                    SendMsg((long)Messages.MESSAGE_PERIOD_TIME, (long)proc_func_const.Commands.COMMAND_PERIOD_TIME_INWIN00);
+                    SendMsg((long)Messages.MESSAGE_PERIOD_TIME, (long)Commands.COMMAND_PERIOD_TIME_INWIN00);
                     ++ui32_MultSendGet;
                     boReadyRead_Ampl = true;
                 }));
@@ -581,7 +581,7 @@ namespace R64_UPKC_PRD
             if (((message == (long)Messages.MESSAGE_RETOM_COMMAND_ANSWER_ADC1 || message == (long)Messages.MESSAGE_RETOM_COMMAND_ANSWER_ADC2) ))
             {
              
-                if (command == (long)proc_func_const.Commands.COMMAND_TEK_ADC_INWIN20)
+                if (command == (long)Commands.COMMAND_TEK_ADC_INWIN20)
 				{
                     if (IsVisible)
                     {
@@ -652,7 +652,7 @@ namespace R64_UPKC_PRD
                                         }
                                         boReadyRead_Ampl = false;
                                         ++ui32_MultGet;
-                                        SendMsg((long)proc_func_const.Messages.MESSAGE_PERIOD_TIME, (long)proc_func_const.Commands.COMMAND_PERIOD_TIME_INWIN00);
+                                        SendMsg((long)proc_func_const.Messages.MESSAGE_PERIOD_TIME, (long)Commands.COMMAND_PERIOD_TIME_INWIN00);
                                         return;
                                     case 2:
                                         {
@@ -746,7 +746,7 @@ namespace R64_UPKC_PRD
                                         // hold the previous point. Upm is the voltage found by
                                         // interpolating between these two points at the level y100
                                         // - 15.
-                                        foreach (IDataPoint oDP in lineSeries.Points)
+                                        foreach (DataPoint oDP in lineSeries.Points)
                                         {
                                             if (oDP.Y > 270) continue;
                                             if (yy < 0)
@@ -1131,10 +1131,10 @@ namespace R64_UPKC_PRD
         private void LoadGraphFromFile_Click(object sender, RoutedEventArgs e)
         {
             string pathrdlcFile = Environment.GetFolderPath(Environment.SpecialFolder.Personal)
-                                                            + Resources.MainDir;
+                                                            + Properties.Resources.MainDir;
             pathrdlcFile = pathrdlcFile.Replace(@"\\", @"\");
 
-            string filename = "RETOM_HF64_graph." + Resources.strFilter_Ext_Graph;
+            string filename = "RETOM_HF64_graph." + Properties.Resources.strFilter_Ext_Graph;
 
             string lFile = (string)proc.GetReesterData((byte)2, string.Empty);
             if (!String.IsNullOrEmpty(lFile))
@@ -1150,8 +1150,8 @@ namespace R64_UPKC_PRD
 
             System.Windows.Forms.OpenFileDialog openDialog = new System.Windows.Forms.OpenFileDialog()
             {
-                DefaultExt = Resources.strFilter_Ext_Graph,
-                Filter = String.Format(Resources.strFilter_Graph, Resources.strFilter_Ext_Graph),
+                DefaultExt = Properties.Resources.strFilter_Ext_Graph,
+                Filter = String.Format(Properties.Resources.strFilter_Graph, Properties.Resources.strFilter_Ext_Graph),
                 FileName = filename,
                 InitialDirectory = pathrdlcFile
             };
@@ -1177,7 +1177,7 @@ namespace R64_UPKC_PRD
         private void SaveGraphToFile_Click(object sender, RoutedEventArgs e)
         {
             string pathrdlcFile = Environment.GetFolderPath(Environment.SpecialFolder.Personal)
-                                                            + Resources.MainDir;
+                                                            + Properties.Resources.MainDir;
             pathrdlcFile = pathrdlcFile.Replace(@"\\", @"\");
 
 
@@ -1202,9 +1202,9 @@ namespace R64_UPKC_PRD
 
             System.Windows.Forms.SaveFileDialog saveDialog = new System.Windows.Forms.SaveFileDialog();
             {
-                saveDialog.DefaultExt = Resources.strFilter_Ext_Graph;
-                saveDialog.Filter = String.Format(Resources.strFilter_Graph, Resources.strFilter_Ext_Graph);
-                saveDialog.FileName = "RETOM_HF64_graph_" + dd.ToString() + "." + mm.ToString() + "." + yy.ToString() + "." + Resources.strFilter_Ext_Graph;
+                saveDialog.DefaultExt = Properties.Resources.strFilter_Ext_Graph;
+                saveDialog.Filter = String.Format(Properties.Resources.strFilter_Graph, Properties.Resources.strFilter_Ext_Graph);
+                saveDialog.FileName = "RETOM_HF64_graph_" + dd.ToString() + "." + mm.ToString() + "." + yy.ToString() + "." + Properties.Resources.strFilter_Ext_Graph;
                 saveDialog.InitialDirectory = pathrdlcFile;
             }
             if (saveDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK && saveDialog.FileName != "")
@@ -1691,7 +1691,7 @@ namespace R64_UPKC_PRD
                         {
                             this.ParamPoints = new System.Collections.ObjectModel.ObservableCollection<System.Windows.Point>();
 
-                            foreach (IDataPoint oDP in lineseries.Points)
+                            foreach (DataPoint oDP in lineseries.Points)
                             {
                                 this.ParamPoints.Add(new Point(oDP.X, oDP.Y));
 

@@ -453,7 +453,7 @@ namespace R64_UPKC_PRD
             // caps and points above them are filtered out.
             if (oxypGraph_Manipul.AssertAxes())
             {
-                OxyPlot.Axis ax;
+                OxyPlot.Axes.Axis ax;
                 ax = oxypGraph_Manipul.mm.Model.Axes[0];
                 ax.Title = "°";
                 ax.Maximum = 270;
@@ -812,7 +812,7 @@ namespace R64_UPKC_PRD
                                     {
                                         // The series index is one less than the graph number,
                                         // because graph numbers start at 1.
-                                        var ls = (OxyPlot.LineSeries)oxypGraph_Manipul.mm.Model.Series[bNumberActiveGraph - 1];
+                                        var ls = (OxyPlot.Series.LineSeries)oxypGraph_Manipul.mm.Model.Series[bNumberActiveGraph - 1];
                                         double prY = -1, prX = -1;
                                         // Walks the active curve, skipping points above 270°, and
                                         // finds the first point that exceeds y100 - 15. The
@@ -903,7 +903,7 @@ namespace R64_UPKC_PRD
                     {
                         if (oxypGraph_Manipul.AssertGraph(i))
                         {
-                            ((OxyPlot.LineSeries)oxypGraph_Manipul.GetSeries(i)).Title = (iNumGraph - 1 == i ? stTitle : String.Empty);
+                            ((OxyPlot.Series.LineSeries)oxypGraph_Manipul.GetSeries(i)).Title = (iNumGraph - 1 == i ? stTitle : String.Empty);
                         }
                     }
                 }

@@ -396,6 +396,7 @@ namespace R64_UPKC_PRD
 
 		volatile bool boReady, boStart_Stop;
 		bool _Start_Stop;
+		bool fBadCheck;
 		volatile uint ui32_GenSend, ui32_MultGet, ui32_MultSendGet;
 		volatile bool boReadyRead_Ampl;
 		volatile bool boReadySend_Gen;

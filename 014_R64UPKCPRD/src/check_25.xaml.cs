@@ -8,8 +8,8 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Threading;
+using System.Windows.Threading;
 using proc_func_const;
-using proc_ecran;
 using DrvRetHF64;
 namespace R64_UPKC_PRD
 {

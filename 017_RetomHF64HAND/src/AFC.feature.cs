@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using DrvRetHF64;
+using proc_func_const;
 
 namespace RetomHF64_HAND
 {

@@ -21,6 +21,7 @@ using R64_PVZU_E;
 using DrvRetHF64;
 using OxyPlot;
 using OxyPlot.Wpf;
+using proc_func_const;
 namespace RetomHF64_HAND
 {
     /// <summary>

@@ -101,6 +101,7 @@ namespace Tests.P002
             Assert.Equal(1, proc.ConvertFrom("50 Гц"));     // a unit alone is no prefix
             Assert.Equal(0.02, proc.FullConvertFrom("20 мВ"), 12);
             Assert.Equal(-1500, proc.FullConvertFrom("-1,5 кГц"), 9);
+            Assert.Equal(1e-5, proc.FullConvertFrom("1E-05"));          // as double.ToString writes it
             Assert.True(proc.FullConvertFrom("нет") <= -8.98e307);
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Threading;
 using System.Xml;
 using DrvRetHF64;
 using proc_func_const;
@@ -37,18 +38,18 @@ namespace Tests.P004
         {
             var d = new Driver();
             d.Mediator.NeedVersionRetom = new Version(1, 0, 0);
+            string log = null;
+            var logged = new ManualResetEvent(false);
+            d.Mediator.SignOnMsg((m, c, p1, p2, p3, p4, p5, p6) =>
+            {
+                if (m == 10001 && p1 is string st && st.StartsWith("От РетомаВЧ")) { log = st; logged.Set(); }
+            });
 
-            RetomInformation ri = d.Drv.GetRIFromString(Reply);
-            Assert.Equal(180, ri.Number);
-            Assert.Equal("192.168.1.85", ri.IPadress);
-            Assert.Equal("255.255.0.0", ri.Mask);
-            Assert.Equal("192.168.1.1", ri.Gateway);
-            Assert.Equal("192.168.137.58", ri.myIPadress);
-            Assert.Equal("00:16:e6:47:89:b0", ri.PCMAC);
-            Assert.Equal("1.0.0", ri.Ver);
-            Assert.Equal("normal", ri.State);
-            Assert.Equal(string.Empty, ri.Additional);
-            Assert.False(ri.IsVerForChangeIP);
+            // GetRIFromString reports the parsed device, then ends in Dispatcher.Invoke, which Mono
+            // never returns from: the parse is read from its report.
+            new Thread(() => d.Drv.GetRIFromString(Reply)) { IsBackground = true }.Start();
+            Assert.True(logged.WaitOne(10000));
+            Assert.StartsWith("От РетомаВЧ 180 IP 192.168.1.85, mask 255.255.0.0, ver 1.0.0, IP_PC  192.168.137.58", log);
 
             Assert.Null(d.Drv.GetRIFromString("HELLO/1.0 id:180 ip:192.168.1.85"));
         }

@@ -23,8 +23,9 @@ namespace Tests.P010
             Assert.True(debounce.CollectionParam.Count >= 70);
         }
 
+        // check_28 picks how to measure a row by its bType (BTypeMetod) and keeps row bNum in slots 2*bNum-1, 2*bNum.
         [Fact]
-        public void InverterTableRepeatsTheFourRowKindsAndKeysTwoSlotsPerRow()
+        public void InverterTableRepeatsTheFourRowKindsCheck28Measures()
         {
             var rows = new ANKA_AVPA_PRM_Param_check_28_R();
             rows.AddElements(null);
@@ -35,6 +36,7 @@ namespace Tests.P010
             Assert.Equal((int)common.BTypeMetod.Fгар_LF, rows[3].bType);
         }
 
+        // check_24, check_37 and check_06 fill their tables from CheckMain's command frequencies.
         [Fact]
         public void CommandTablesTakeTheirFrequencies()
         {

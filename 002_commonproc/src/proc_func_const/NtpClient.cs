@@ -5,8 +5,8 @@ using System.Threading;
 namespace proc_func_const
 {
     /// <summary>
-    /// Asks a time server (SNTP, UDP port 123) for the time on a worker thread and raises TimeReceived
-    /// with the answer; no answer within Timeout ms raises nothing.
+    /// Asks the time server its caller names (Host; SNTP, UDP port 123) for the time on a worker thread and
+    /// raises TimeReceived with the answer. No server named, or no answer within Timeout ms: nothing is raised.
     /// </summary>
     public class NtpClient
     {
@@ -19,13 +19,14 @@ namespace proc_func_const
         public string Host;
         public int Timeout = 3000;
 
-        public NtpClient(string host = "time.windows.com")
+        public NtpClient(string host = null)
         {
             Host = host;
         }
 
         public void RequestTime()
         {
+            if (string.IsNullOrEmpty(Host)) return;
             ThreadPool.QueueUserWorkItem(_ =>
             {
                 try

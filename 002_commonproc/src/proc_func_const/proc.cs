@@ -54,15 +54,21 @@ namespace proc_func_const
         }
 
         /// <summary>
-        /// Keeps the characters of a number: digits, and unless boOnlyDigits also '.', ',', '-', '+'.
+        /// Keeps the characters of a number: digits, and unless boOnlyDigits also '.', ',', '-', '+' and an
+        /// exponent's E between a digit and a digit or sign (as double.ToString writes "1E-05").
         /// </summary>
         public static string LeaveOnlyNumbers(string s, bool boOnlyDigits = false)
         {
             if (s == null) return string.Empty;
             var sb = new System.Text.StringBuilder();
-            foreach (char c in s)
-                if (char.IsDigit(c) || (!boOnlyDigits && (c == '.' || c == ',' || c == '-' || c == '+')))
+            for (int i = 0; i < s.Length; i++)
+            {
+                char c = s[i];
+                bool exp = (c == 'E' || c == 'e') && i > 0 && char.IsDigit(s[i - 1]) && i + 1 < s.Length
+                    && (char.IsDigit(s[i + 1]) || s[i + 1] == '-' || s[i + 1] == '+');
+                if (char.IsDigit(c) || (!boOnlyDigits && (c == '.' || c == ',' || c == '-' || c == '+' || exp)))
                     sb.Append(c);
+            }
             return sb.ToString();
         }
 

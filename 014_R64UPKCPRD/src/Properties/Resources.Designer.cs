@@ -91,5 +91,23 @@ namespace R64_UPKC_PRD.Properties {
                 return ResourceManager.GetString("strFilter_Z_BX", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to dynamics.
+        /// </summary>
+        internal static string str_Dynamics {
+            get {
+                return ResourceManager.GetString("str_Dynamics", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to retomhf64.
+        /// </summary>
+        internal static string str_RetomHF64 {
+            get {
+                return ResourceManager.GetString("str_RetomHF64", resourceCulture);
+            }
+        }
     }
 }

@@ -12,6 +12,7 @@ using common_proc.Controls;
 using DrvRetHF64;
 using Proc;
 using System.Globalization;
+using proc_func_const;
 
 
 
