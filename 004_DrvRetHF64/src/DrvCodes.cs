@@ -60,6 +60,16 @@ namespace DrvRetHF64
         LF = 1,         // с делителем 250 (Uнч, Iнч)
         Mult103 = 103,  // тип пересчёта proc.ConvertVTodB
         Mult104 = 104,
+        FILTER_ACDC = 0,
+        FILTER_AC = 1,
+    }
+
+    /// <summary>
+    /// ADC readings the driver sends (121 ADC1, 180 ADC2): command 35 carries the RMS value.
+    /// </summary>
+    public enum RetomHF64_ADC_ReadData : long
+    {
+        SD32_MTD_RETOM_HF64_ADC_READ_SAMPLES = 35,
     }
 
     /// <summary>

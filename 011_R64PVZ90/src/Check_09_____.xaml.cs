@@ -448,7 +448,7 @@ namespace R64_PVZ_90
                     //Перехед из фонового потока в поток пользовательского интерфейса
                     Dispatcher.CurrentDispatcher.BeginInvoke((Action)delegate()
                     {
-                        base.SendMsg(Messages.CDrvPribor_error, 1, "проверка не запустилась");
+                        base.SendMsg((long)Messages.CDrvPribor_error, 1, "проверка не запустилась");
                     });
                     onStart(null, null);
                 }

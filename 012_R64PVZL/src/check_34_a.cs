@@ -14,7 +14,7 @@ namespace R64_PVZL
     using proc_func_const;
     using DrvRetHF64;
 
-    public class check_34_a : CheckMain
+    public partial class check_34_a : CheckMain
     {
         private CheckMain _win1;
         private CheckMain _win2;
@@ -229,39 +229,6 @@ namespace R64_PVZL
         private void win_check_34_a_Loaded(object sender, RoutedEventArgs e)
         {
 
-        }
-
-        internal check_34_a win_Check_34_a;
-        internal TabControl tc4;
-        internal TabItem WIN1;
-        internal ScrollViewer sv1;
-        internal TabItem WIN2;
-        internal ScrollViewer sv2;
-        internal StackPanel spButton;
-        internal System.Windows.Controls.Primitives.ToggleButton btnStartStop;
-        internal Button btnOk;
-        internal Button btnCancel;
-        internal TextBlock textBlock1;
-        private bool _contentLoaded;
-
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (this._contentLoaded)
-            {
-                return;
-            }
-            this._contentLoaded = true;
-            Uri resourceLocator = new Uri("/R64_PVZL;component/check_34_a.xaml", UriKind.Relative);
-            Application.LoadComponent(this, resourceLocator);
-        }
-
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        internal Delegate _CreateDelegate(Type delegateType, string handler)
-        {
-            return Delegate.CreateDelegate(delegateType, this, handler);
         }
     }
 }

@@ -156,17 +156,17 @@ namespace proc_func_const
         wm_OutDataFrameworkElement2 = 10033, wm_AnalizSignalValueChange = 10034, wm_AnalizSignalValueChangeADC2 = 10035,
     }
 
-    /// <summary>Message groups named by 011 (______4_1) and 017 (MainManualWindow.3): 108 the driver, 121/180 readings, 190 digital inputs, 10009 a check's state, 10001 the status line.</summary>
+    /// <summary>Message groups named by 011 (______4_1) and 017 (MainManualWindow.3): 108 the driver, 121/180 readings, 190 digital inputs, 10004 the start/stop report of check_04's tabs, 10001 the status line.</summary>
     public enum Message : uint
     {
         MessageDriver = 108, REQUEST_ADC1_RMS = 121, REQUEST_ADC2_RMS = 180, ReceiveDIB = 190, ADC2_FIFO = 80,
-        SendCommand = 10009, StatusBar = 10001,
+        SendCommand = 10004, StatusBar = 10001,
     }
 
-    /// <summary>Commands with Message: 108/5 opens the link to the device given by a RetomInformation; 10001/10001 shows a status text.</summary>
+    /// <summary>Commands with Message: 108/1 connects to the device given by a RetomInformation (the driver's AcceptRetom); 10001/10001 shows a status text.</summary>
     public enum Command : uint
     {
-        OpenPort = 5, Visibile = 10001,
+        OpenPort = 1, Visibile = 10001,
     }
 
     /// <summary>Registry slots and window numbers named by 017.</summary>

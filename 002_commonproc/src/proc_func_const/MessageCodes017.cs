@@ -22,7 +22,7 @@ namespace proc_func_const
             MESSAGE_FROM_ADC1 = 121, MESSAGE_FROM_ADC2 = 180, MESSAGE_FROM_GEN1 = 111, MESSAGE_FROM_GEN2 = 171,
             MESSAGE_SEND_PN_ERROR_EVT = 10001, MESSAGE_FROM_PO = 10052, MESSAGE_FROM_FORMPRIBOR = 10053,
         }
-        public enum ComWP : long { cReadRMS = 35, cSET_ADC_PREDEL = 15, cSET_PRIBOR_ADC_PREDEL = 16, cREAD_ADC = 45, cGETSTATUS1 = 44, cDO_PO = 1, sCout = 2 }
+        public enum ComWP : long { cReadRMS = 35, cSET_ADC_PREDEL = 15, cSET_PRIBOR_ADC_PREDEL = 1, cREAD_ADC = 45, cGETSTATUS1 = 44, cDO_PO = 1, sCout = 2 }
         public enum Evt : long { Information = 1 }
     }
 
