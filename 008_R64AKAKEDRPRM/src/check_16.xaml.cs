@@ -1394,13 +1394,8 @@ namespace R64_AKA_KEDR_PRM
             bool ret = true;
             try
             {
-                // The writer is created before the graph control writes to the same path, so that
-                // file name is in use twice in a row; the control's call with the writer puts its
-                // data before WriteStartDocument.
                 XmlTextWriter toFile = new XmlTextWriter(xmlfile, Encoding.UTF8);
                 toFile.Formatting = Formatting.Indented;
-                oxypGraph_AFC.SaveXmlFileGraph(xmlfile);
-                oxypGraph_AFC.SaveXmlFileGraph(toFile);
                 toFile.WriteStartDocument();
                 toFile.WriteStartElement("RETOM-HF64");
                 toFile.WriteStartElement("Info");

@@ -462,11 +462,6 @@ namespace R64_UPKC_PRM
                         CurrentTest.drv = this.drv;
                         CurrentTest.NumProverka = 4;
                         break; }
-                    case 5: {
-                        CurrentTest = new check_06(mediator);
-                        CurrentTest.drv = this.drv;
-                        CurrentTest.NumProverka = 5;
-                        break; }
                     // 3.	Измерение входного сопротивления приемника
                     case 9: { 
                         CurrentTest = new check_10_new(mediator);
@@ -485,20 +480,13 @@ namespace R64_UPKC_PRM
                         CurrentTest.drv = this.drv;
                         CurrentTest.NumProverka = 11;
                         break; }
-                    case 14: {
-                        CurrentTest = new check_15(mediator);
-                        CurrentTest.drv = this.drv;
-                        CurrentTest.NumProverka = 14; 
-                        break; }
                     case 25: {
                         CurrentTest = new check_26(mediator);
                         CurrentTest.drv = this.drv;
                         CurrentTest.NumProverka = 25;
                         break; }
                     case 15: {
-                        // check_16 also takes its number and driver in the constructor; they are
-                        // set again below.
-                        CurrentTest = new check_16(mediator, 15, drv);               
+                        CurrentTest = new check_16_канал(mediator);
                         CurrentTest.drv = this.drv;
                         CurrentTest.NumProverka = 15;
                         break; }
@@ -506,11 +494,6 @@ namespace R64_UPKC_PRM
                         CurrentTest = new check_17(mediator);
                         CurrentTest.drv = this.drv;
                         CurrentTest.NumProverka = 16;
-                        break; }
-                    case 17: {
-                        CurrentTest = new check_18(mediator);
-                        CurrentTest.drv = this.drv;
-                        CurrentTest.NumProverka = 17;
                         break; }
                     //40.	Проверка времени антидребезга команд
                     case 36: {

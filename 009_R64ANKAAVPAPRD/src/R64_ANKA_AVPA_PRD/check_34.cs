@@ -1973,8 +1973,6 @@ try
 // load.
 XmlTextWriter xmlW = new XmlTextWriter(xmlfile, Encoding.UTF8) { Formatting = System.Xml.Formatting.Indented };
 
-oxypGraph_AFC.SaveXmlFileGraph(xmlfile);
-oxypGraph_AFC.SaveXmlFileGraph(xmlW);
 
 xmlW.WriteStartDocument();
 xmlW.WriteStartElement("RETOM-HF64");
