@@ -180,7 +180,7 @@ namespace R64_PVZU_E
                         break;
                     case 6: ch = new check_07(mediator) { drv = this.drv, NumProverka = 6 };
                         break;
-                    case 7: ch = new check_08(mediator) { drv = this.drv, NumProverka = 7 };
+                    case 7: ch = new check_08_NO_SEL(mediator) { drv = this.drv, NumProverka = 7 };
                         break;
                     case 8: ch = new check_09(mediator, 8, drv) { drv = this.drv, NumProverka = 8 };
                         break;
@@ -195,8 +195,6 @@ namespace R64_PVZU_E
                     case 13: ch = new check_14(mediator) { drv = this.drv, NumProverka = 13 };
                         break;
                     case 14: ch = new check_15(mediator) { drv = this.drv, NumProverka = 14 };
-                        break;
-                    case 15: ch = new check_15_2(mediator) { drv = this.drv, NumProverka = 15 };
                         break;
                 }
                 if (ch != null)

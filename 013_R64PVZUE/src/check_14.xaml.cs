@@ -698,7 +698,7 @@ namespace R64_PVZU_E
                 {
                     boStartCheck = false;
                     boStopCheck = true;
-                    Dispatcher.CurrentDispatcher.BeginInvoke(new Action(delegate
+                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new Action(delegate
                     {
                         SendMsg(10001, 1, "проверка не запустилась");
                     }));
