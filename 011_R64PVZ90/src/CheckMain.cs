@@ -37,6 +37,12 @@ namespace R64_PVZ_90
         /// </summary>
         public double Fprd = double.MinValue;
         public double Fprm = double.MinValue;
+        /// <summary>
+        /// The receive band edges check_05 and check_10_new (brought from 014) read; this device's passport
+        /// holds none, so Fн stays unset (double.MinValue) and Fв open: check_05 takes its extremes over the
+        /// whole curve and check_10_new keeps its own start frequency.
+        /// </summary>
+        public double Fн = double.MinValue, Fв = double.MaxValue;
 
         public bool boE = true;
 

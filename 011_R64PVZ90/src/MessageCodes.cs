@@ -56,3 +56,16 @@ namespace R64_PVZ_90
         public enum Data_PribXX_XCode : long { CodeXX62_Data1_FrqTr1N = 35 }
     }
 }
+
+namespace R64_PVZ_90
+{
+    /// <summary>
+    /// Messages check_05_a (brought from 014) listens to: its check_05 tabs report a start/stop as
+    /// SendMsg(10005, 901/902, NumProverka) (check_05.cs), so CONSOLE/THREAD_START/THREAD_STOP take those
+    /// numbers; the device's presence change is distinct (as in 014).
+    /// </summary>
+    public enum MsgType : long { CONSOLE = 10005 }
+    public enum MsgCmd : long { THREAD_START = 901, THREAD_STOP = 902 }
+    public enum MsgCmdRetomBin : long { DRV_RET_HF64_PRESENT_CHANGE = 10150 }
+    public enum MsgCmdRetomKv : long { DRV_RET_HF64_PRESENT_CHANGE = 10151 }
+}

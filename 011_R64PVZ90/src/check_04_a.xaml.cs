@@ -1,11 +1,8 @@
 namespace R64_PVZ_90
 {
     using System;
-    using System.CodeDom.Compiler;
-    using System.Diagnostics;
     using System.Windows;
     using System.Windows.Controls;
-    using System.Windows.Markup;
     using System.ComponentModel;
     using System.Linq;
 
@@ -14,11 +11,15 @@ namespace R64_PVZ_90
     using proc_func_const;
     using DrvRetHF64;
 
+    /// <summary>
+    /// Проверка блока питания: two tabs over check_04_1 (Поиск канала НЧ, record 3) and check_04_2 (пороги
+    /// отключения и включения, record 103), in the pattern of check_09 here and 012's check_34_a. Both tabs report
+    /// a start/stop as 10004 with 901/902 and their check number; the other tab and OK/Cancel are locked meanwhile.
+    /// </summary>
     public partial class check_04_a : CheckMain
     {
         private CheckMain _win1;
         private CheckMain _win2;
-        private CheckMain _win3;
 
         public object win1Content { get; set; }
         public object win2Content { get; set; }
@@ -31,11 +32,6 @@ namespace R64_PVZ_90
         {
             get { return _win2; }
             set { _win2 = value; }
-        }
-        public CheckMain win3
-        {
-            get { return _win3; }
-            set { _win3 = value; }
         }
 
         public check_04_a()
@@ -111,7 +107,6 @@ namespace R64_PVZ_90
             base.SetParam(Data_);
             if (win1 != null) win1.SetParam(Data_);
             if (win2 != null) win2.SetParam(Data_);
-            if (win3 != null) win3.SetParam(Data_);
         }
 
         private void GetParam(ref ListParamProverka lpp, CheckMain win)
@@ -171,11 +166,6 @@ namespace R64_PVZ_90
                 ListParamProverka lpp = Data.FirstOrDefault(t => t.byNumberProv == win2.NumProverka);
                 GetParam(ref lpp, win2);
             }
-            if (win3 != null)
-            {
-                ListParamProverka lpp = Data.FirstOrDefault(t => t.byNumberProv == win3.NumProverka);
-                GetParam(ref lpp, win3);
-            }
             return Data;
         }
 
@@ -196,12 +186,6 @@ namespace R64_PVZ_90
                 win2.Cancel = false;
                 win2.Close();
             }
-            if (win3 != null)
-            {
-                win3.RequestStopAllThread();
-                win3.Cancel = false;
-                win3.Close();
-            }
         }
         private void win_check_04_a_Closing(object sender, CancelEventArgs e)
         {
@@ -218,7 +202,6 @@ namespace R64_PVZ_90
                 int si = tc4.SelectedIndex;
                 if (win1 != null) win1.boE = (si == 0);
                 if (win2 != null) win2.boE = (si == 1);
-                if (win3 != null) win3.boE = (si == 2);
             }
         }
         private void tc4_Loaded(object sender, RoutedEventArgs e)

@@ -39,9 +39,10 @@ namespace R64_PVZ_90 {
         /// number plus 0, 100 or 200, so results are matched back to separate records.
         /// </summary>
         public check_05_a(proc_func_const.GroupMediator Mediator,
-            UInt32 NumProverka_ = 0) {
+            UInt32 NumProverka_ = 0, object drv_ = null) {
             NumProverka = NumProverka_;
             SetMediator(Mediator);
+            drv = drv_;
 
             _win1 = new check_05(Mediator) { NumProverka = NumProverka_, drv = drv, uiTypeProv = 0 };
             _win2 = new check_05(Mediator) { NumProverka = NumProverka_ + 100, drv = drv, uiTypeProv = 1 };

@@ -11,6 +11,9 @@ namespace R64_PVZ_90
 {
     public partial class check_34_2 : CheckMain
     {
+        /// <summary>The wait step of proc.ThreadSleep in this check (ms; other checks pass 50 there).</summary>
+        private const int ThreadCm = 50;
+
         #region Значения для проверки
 
         // Шаг изменения уровня
@@ -266,7 +269,7 @@ namespace R64_PVZ_90
                                                 // Перезапустим второй АЦП -> обновление напряжения, после выставления предела
                                                 SendMsg(
                                                     proc_func_const.Constants.C_paramADC_2,
-                                                    common_proc.Constants.C_START);
+                                                    proc_func_const.Constants.C_START);
                                             }
                                         }
                                     }
@@ -516,7 +519,7 @@ namespace R64_PVZ_90
             boStart_Stop = !boStart_Stop;
 
             SendMsg(
-                common_proc.Constants.C_PLATA_3, boStart_Stop ? common_proc.Constants.C_START : common_proc.Constants.C_STOP,
+                proc_func_const.Constants.C_PLATA_3, boStart_Stop ? proc_func_const.Constants.C_START : proc_func_const.Constants.C_STOP,
                 NumProverka);
 
             // Режим проверки - нельзя закрывать и выходить по Ok
@@ -582,7 +585,7 @@ namespace R64_PVZ_90
                 // Включить ФКИП на значении = 1
                 StartIn1_U((byte)1, (byte)0, 3);
 
-                SendMsg(proc_func_const.Constants.C_paramADC, common_proc.Constants.C_START);
+                SendMsg(proc_func_const.Constants.C_paramADC, proc_func_const.Constants.C_START);
 
                 // iStep is raised to 1 only after the ADC has been started, so that readings
                 // arriving earlier are ignored, since the handlers require iStep > 0.

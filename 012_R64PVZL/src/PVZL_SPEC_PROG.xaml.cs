@@ -396,9 +396,6 @@ namespace R64_PVZL
           case 6: //"Выходная мощность передатчика"
             ch = new check_07(mediator) { drv = this.drv, NumProverka = 6 };
             break;
-          case 9:
-            ch = new check_10_new(mediator) { NumProverka = 9 };
-            break;
           case 11:
             ch = new check_12(mediator) { drv = this.drv, NumProverka = 11 };
             break;

@@ -154,12 +154,12 @@ namespace R64_PVZL
             }
             if (this.oxypGraph_AFC.AssertAxes())
             {
-                OxyPlot.Axis X = this.oxypGraph_AFC.mm.Model.Axes[0];
+                OxyPlot.Axes.Axis X = this.oxypGraph_AFC.mm.Model.Axes[0];
                 X.Title = "В";
                 X.Maximum = 1;
                 X.Minimum = 0;
 
-                OxyPlot.Axis Y = this.oxypGraph_AFC.mm.Model.Axes[1];
+                OxyPlot.Axes.Axis Y = this.oxypGraph_AFC.mm.Model.Axes[1];
                 Y.Title = "Гц";
                 Y.Maximum = 1.2e+6;
                 Y.Minimum = 0;

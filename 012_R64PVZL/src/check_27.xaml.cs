@@ -24,6 +24,8 @@ namespace R64_PVZL
 	/// </summary>
 	public partial class check_27 : CheckMain
 	{
+		/// <summary>The ADC1 reading message (with 35, the RMS value), as 121 in the other checks.</summary>
+		private const long MessagesSingleADC1 = 121;
 		System.DateTime startTime_GetRMS_Tek = System.DateTime.Now;
 		System.DateTime startTime_GetRMS = System.DateTime.Now;
 		///    Номер графика в котором рисуется текущая зависимость
@@ -815,7 +817,7 @@ namespace R64_PVZL
 					boReadySend_Gen = false;
 					ui32_GenSend = 0; ui32_MultGet = 0; ui32_MultSendGet = 0;
 
-					StartOut1(dFtek, dU, byCanal: 1, byStart: 0);
+					StartOut1(dFtek, dU, iRout: 1, bRegim: 0);
 
 					Dispatcher.BeginInvoke(new System.Action(() =>
 					{
@@ -1484,7 +1486,7 @@ namespace R64_PVZL
 					{
 						ParamPoints = new ObservableCollection<System.Windows.Point>();
 
-						foreach (IDataPoint _id in _LineSeries_.Points)
+						foreach (DataPoint _id in _LineSeries_.Points)
 						{
 							ParamPoints.Add(new System.Windows.Point(_id.X, _id.Y));
 						}

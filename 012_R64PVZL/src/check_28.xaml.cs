@@ -862,7 +862,7 @@ namespace R64_PVZL
                     // 9.0 stop at 9.5 and give Uч as the X of the 10.2 point.
                     for (int kp = 0; kp < ls.Points.Count; kp++)
                     {
-                        IDataPoint point = ls.Points[kp];
+                        DataPoint point = ls.Points[kp];
                         x1 = point.X;
                         y1 = point.Y;
                         SendMsg(10001, 1, String.Format("ch28 3 Uч  p1={0}, p2={1}  {2}", x1, y1, DateTime.Now));
@@ -912,7 +912,7 @@ namespace R64_PVZL
                     // threshold is 1 mA.
                     for (int kp = ls.Points.Count - 1; kp >= 0; kp--)
                     {
-                        IDataPoint point = ls.Points[kp];
+                        DataPoint point = ls.Points[kp];
                         x1 = point.X;
                         y1 = point.Y;
                         SendMsg(10001, 1, String.Format("ch28 3 Uз  p1={0}, p2={1}  {2}", x1, y1, DateTime.Now));
@@ -1716,7 +1716,7 @@ namespace R64_PVZL
                         // qualifies, ls ends on the last series enumerated. Exceptions leave
                         // ParamPoints empty.
                         LineSeries ls = (LineSeries)oxypGraph.GetSeries(0);
-                        foreach (OxyPlot.Series orls in oxypGraph.mm.Model.Series)
+                        foreach (OxyPlot.Series.Series orls in oxypGraph.mm.Model.Series)
                         {
                             ls = (LineSeries)orls;
                             if (ls.Points.Count > 0 && ls.Title != String.Empty)
@@ -1725,7 +1725,7 @@ namespace R64_PVZL
                         if (ls.Points.Count > 0 && oxypGraph.AssertAxes())
                         {
                             ParamPoints = new ObservableCollection<System.Windows.Point>();
-                            foreach (IDataPoint point in ls.Points)
+                            foreach (DataPoint point in ls.Points)
                             {
                                 ParamPoints.Add(new System.Windows.Point(point.X, point.Y));
                             }

@@ -1165,9 +1165,9 @@ namespace R64_PVZL {
         }
 
         private void LoadGraphFromFile_Click(object sender, RoutedEventArgs e) {
-            string dir = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Resources.MainDir;
+            string dir = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Properties.Resources.MainDir;
             dir = dir.Replace("\\\\", "\\");
-            string fileName = "RETOM_HF64_graph." + Resources.strFilter_Ext_Graph;
+            string fileName = "RETOM_HF64_graph." + Properties.Resources.strFilter_Ext_Graph;
             string oldName = (string)(proc.GetReesterData(2, ""));
             if (!String.IsNullOrEmpty(oldName)) {
                 string fName = proc.GetFileName(oldName);
@@ -1180,8 +1180,8 @@ namespace R64_PVZL {
                 }
             }
             System.Windows.Forms.OpenFileDialog dlg = new System.Windows.Forms.OpenFileDialog();
-            dlg.DefaultExt = Resources.strFilter_Ext_Graph;
-            dlg.Filter = String.Format(Resources.strFilter_Graph, Resources.strFilter_Ext_Graph);
+            dlg.DefaultExt = Properties.Resources.strFilter_Ext_Graph;
+            dlg.Filter = String.Format(Properties.Resources.strFilter_Graph, Properties.Resources.strFilter_Ext_Graph);
             dlg.FileName = fileName;
             dlg.InitialDirectory = dir;
             if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
@@ -1200,7 +1200,7 @@ namespace R64_PVZL {
         }
 
         private void SaveGraphToFile_Click(object sender, RoutedEventArgs e) {
-            string dir = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Resources.MainDir;
+            string dir = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Properties.Resources.MainDir;
             dir = dir.Replace("\\\\", "\\");
             string oldName = (string)(proc.GetReesterData(2, ""));
             if (!String.IsNullOrEmpty(oldName)) {
@@ -1215,9 +1215,9 @@ namespace R64_PVZL {
             int month = dt.Month;
             int day = dt.Day;
             System.Windows.Forms.SaveFileDialog dlg = new System.Windows.Forms.SaveFileDialog();
-            dlg.DefaultExt = Resources.strFilter_Ext_Graph;
-            dlg.Filter = String.Format(Resources.strFilter_Graph, Resources.strFilter_Ext_Graph);
-            dlg.FileName = "RETOM_HF64_graph_" + day + "." + month + "." + year + "." + Resources.strFilter_Ext_Graph;
+            dlg.DefaultExt = Properties.Resources.strFilter_Ext_Graph;
+            dlg.Filter = String.Format(Properties.Resources.strFilter_Graph, Properties.Resources.strFilter_Ext_Graph);
+            dlg.FileName = "RETOM_HF64_graph_" + day + "." + month + "." + year + "." + Properties.Resources.strFilter_Ext_Graph;
             dlg.InitialDirectory = dir;
             if (dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK || dlg.FileName == "") {
                 return;
@@ -1675,7 +1675,7 @@ namespace R64_PVZL {
                         if (series.Points.Count > 0) {
                             if (oxypGraph_AFC.AssertAxes()) {
                                 this.ParamPoints = new ObservableCollection<Point>();
-                                foreach (IDataPoint xy in series.Points) {
+                                foreach (DataPoint xy in series.Points) {
                                     this.ParamPoints.Add(new Point(xy.X, xy.Y));
                                 }
                             }
@@ -1690,7 +1690,7 @@ namespace R64_PVZL {
                     if (series.Points.Count > 0) {
                         if (oxypGraph_AFC.AssertAxes()) {
                             this.ParamPoints2 = new ObservableCollection<Point>();
-                            foreach (IDataPoint xy in series.Points) {
+                            foreach (DataPoint xy in series.Points) {
                                 this.ParamPoints2.Add(new Point(xy.X, xy.Y));
                             }
                         }

@@ -18,6 +18,20 @@ namespace R64_PVZU_E
         public const long MS_09_BYTE_TO_BYTE = 10009;
     }
 
+    /// <summary>
+    /// Message codes of check_09_пуск (brought from 011 with it; 011 writes them so): 171/76 the recorder started,
+    /// 80/45 ADC2 restart, 121 the ADC1 reading, 80 ADC2 (CalcPredelAuto's instrument), 70/34 the generator 2
+    /// level, 10009 with 901/902 a step started/stopped.
+    /// </summary>
+    public static class Msgs
+    {
+        public const int CDrvRetom_CallBack = 171, CDrvRetom_CallBack_OnChange_StartReg = 76;
+        public const int _Const_Stateside = 80, _Modbus_Retom_StartAll = 45;
+        public const int CDrvRetom_ADC1 = 121, CDrvRetom_ADC2 = 80;
+        public const int _Const_ASDU20 = 70, CDrvRetom_STATE_OUT1 = 34;
+        public const int _Const_WriteLog = 10009, DO_START = 901, DO_STOP = 902;
+    }
+
     /// <summary>Commands of check_09_возврат: 160 with 114 time measured, 115 the counter, 902 (011 ignores it); 171 with 76.</summary>
     public static class Command
     {

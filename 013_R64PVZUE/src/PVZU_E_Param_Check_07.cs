@@ -8,6 +8,8 @@ namespace R64_PVZU_E
     /// </summary>
     public class PVZU_E_Param_Check_07: List<ListParamProverka_Check_07>
     {
+        public bool Isbinding { get; set; }
+
         public PVZU_E_Param_Check_07()
         {
             Add(new ListParamProverka_Check_07(4, "Uвых, В", " ", " ", " "));
@@ -16,8 +18,29 @@ namespace R64_PVZU_E
         }
     }
 
+    /// <summary>
+    /// Rows of check_07's table "На Rэкв", numbered 1 to 6 as check_07 fills them (1 frequency, 2-3 currents
+    /// typed by the operator, 4 voltage, 5 power in W, 6 power in dBm).
+    /// </summary>
+    public class PVZU_E_Param_Check_07_R : List<ListParamProverka_Check_07>
+    {
+        public bool Isbinding { get; set; }
+
+        public PVZU_E_Param_Check_07_R()
+        {
+            Add(new ListParamProverka_Check_07(1, "Fвых, Гц"));
+            Add(new ListParamProverka_Check_07(2, "Iпотр ПП, А"));
+            Add(new ListParamProverka_Check_07(3, "Iпотр ПК, А"));
+            Add(new ListParamProverka_Check_07(4, "Uвых, В"));
+            Add(new ListParamProverka_Check_07(5, "Pвых, Вт"));
+            Add(new ListParamProverka_Check_07(6, "Pвых, дБм"));
+        }
+    }
+
     public class ListParamProverka_Check_07
     {
+        public bool Isbinding { get; set; }
+
         public byte bNum { set; get; }
 
         public string Col1 { set; get; }

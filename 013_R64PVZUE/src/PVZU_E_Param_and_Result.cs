@@ -46,7 +46,7 @@ namespace R64_PVZU_E
             this.Add(new ListParamProverka((uint)3, 20));
             this.Add(new ListParamProverka((uint)4, 20, 2));
             this.Add(new ListParamProverka((uint)5, 5, 2));
-            this.Add(new ListParamProverka((uint)6, 20));
+            this.Add(new ListParamProverka((uint)6, 36)); // check_07 fills Param1..36 (two tables of 6 rows x 3 columns)
             this.Add(new ListParamProverka((uint)7, 2));
             this.Add(new ListParamProverka((uint)8, 4));
             // Item number 108 is placed between 8 and 9, so the list order is not the same as the

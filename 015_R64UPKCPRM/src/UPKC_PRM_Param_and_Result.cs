@@ -36,7 +36,7 @@ namespace R64_UPKC_PRM
       Add(new ListParamProverka(0, 250, 0));
       Add(new ListParamProverka(1, 4, 0));
       Add(new ListParamProverka(2, 5, 0));
-      Add(new ListParamProverka(9, 40, 2));
+      Add(new ListParamProverka(9, 50, 2));
       Add(new ListParamProverka(10, 20, 0));
       Add(new ListParamProverka(25, 100, 0));
       Add(new ListParamProverka(11, 8, 0));

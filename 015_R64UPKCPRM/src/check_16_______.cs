@@ -14,7 +14,6 @@ using System.Windows.Threading;
 using System.Xml;
 using common_proc;
 using common_proc.Controls;
-using common_proc.Graph;
 using static common_proc.signal;
 using common_sp;
 using DrvRetHF64;
@@ -903,7 +902,7 @@ namespace R64_UPKC_PRM
 		    // before it is compared and written.
 		    if (((LineSeries)oxypGraph_AFC.mm.Model.Series[0]).Points[iNextMax].Y < iMaxRis * 1000.0)
 		    {
-		        ((LineSeries)oxypGraph_AFC.mm.Model.Series[0]).Points[iNextMax].Y = iMaxRis * 1000.0;
+		        ((LineSeries)oxypGraph_AFC.mm.Model.Series[0]).Points[iNextMax] = new DataPoint(((LineSeries)oxypGraph_AFC.mm.Model.Series[0]).Points[iNextMax].X, iMaxRis * 1000.0);
 		        // Вывод
 		        string sst = string.Format("макс  стал {0:0.000} на частоте {1:0.000} кГц", iMaxRis, fOld / 1000);
 		        Dispatcher.BeginInvoke(new Action(() => { base.SendMsg(10001, 1, sst); }));

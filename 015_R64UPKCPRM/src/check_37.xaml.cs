@@ -942,7 +942,7 @@ namespace R64_UPKC_PRM
                 foreach (var lLPP in vq)
                 {
                     // 2 столбец
-                    lLPP.Col_3 = GetParam(2 + (lLPP.bNum - 1) * 2);
+                    lLPP.Col_3 = GetParam((uint)(2 + (lLPP.bNum - 1) * 2));
                 }
             }
             double _d;

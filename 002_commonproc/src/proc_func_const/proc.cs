@@ -105,10 +105,10 @@ namespace proc_func_const
         }
 
         /// <summary>
-        /// Sleeps ms milliseconds in slices of step ms; with doEvents the dispatcher is pumped between slices
-        /// so the window stays live.
+        /// Sleeps ms milliseconds in slices of step ms; with isHand (a wait on the window's thread) the
+        /// dispatcher is pumped between slices so the window stays live.
         /// </summary>
-        public static void ThreadSleep(double ms, int step = 50, bool doEvents = true)
+        public static void ThreadSleep(double ms, int step = 50, bool isHand = true)
         {
             var end = DateTime.Now.AddMilliseconds(ms);
             if (step <= 0) step = 1;
@@ -117,7 +117,7 @@ namespace proc_func_const
                 double left = (end - DateTime.Now).TotalMilliseconds;
                 if (left <= 0) break;
                 Thread.Sleep((int)Math.Min(step, Math.Ceiling(left)));
-                if (doEvents) DoEvents();
+                if (isHand) DoEvents();
             }
         }
 

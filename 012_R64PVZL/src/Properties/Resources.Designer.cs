@@ -91,5 +91,23 @@ namespace R64_PVZL.Properties {
                 return ResourceManager.GetString("strFilter_Z_BX", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to dynamics (check_15's temp folder).
+        /// </summary>
+        internal static string str_Dynamics {
+            get {
+                return ResourceManager.GetString("str_Dynamics", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to retomhf64 (check_15's temp folder).
+        /// </summary>
+        internal static string str_RetomHF64 {
+            get {
+                return ResourceManager.GetString("str_RetomHF64", resourceCulture);
+            }
+        }
     }
 }

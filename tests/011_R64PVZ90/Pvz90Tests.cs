@@ -1,0 +1,59 @@
+using System.Linq;
+using R64_PVZ_90;
+using Xunit;
+
+namespace Tests.P011
+{
+    // Save and Load of PVZ_90_Param_and_Result name PresentationFramework types (MessageBox) and don't run under
+    // Mono; the check windows need PresentationFramework too. What the panel and the checks rest on is tested here.
+    public class Pvz90Tests
+    {
+        // The panel opens a check for a row's command number; the check (and each tab of a wrapper: +100, +200)
+        // keeps its results in the record of that number, and proc_sp fills <%Pn-m%> from it: each row needs its
+        // record, large enough for the slots its check writes (check_07 Param36, check_10_new Param50, check_30 Param9).
+        [Fact]
+        public void EveryRowAndTabHasItsRecordInTheProtocol()
+        {
+            var data = new PVZ_90_Param_and_Result();
+            // the rows of ListBoxItems_PVZ_90 (ListBoxItemSP needs PresentationCore) and the wrappers' tabs
+            uint[] rows = { 0, 1, 2, 3, 5, 9, 28, 6, 4, 29, 30, 8, 7, 14, 11, 31, 32, 33 };
+            uint[] tabs = { 103, 104, 204, 108, 208, 133 };
+            foreach (uint n in rows.Concat(tabs))
+                Assert.Equal(1, data.Count(t => t.byNumberProv == n));
+            foreach (var (n, slots) in new (uint, int)[] { (6, 36), (9, 50), (29, 9), (3, 15), (103, 3) })
+            {
+                var record = data.Single(t => t.byNumberProv == n);
+                record.CheckColl();
+                Assert.True(record.CollectionParam.Count >= slots, $"record {n}");
+            }
+        }
+
+        // check_30 is a form over this table: row k keeps its mark and values in Param(3k+1..3k+3) and shows the norm.
+        [Fact]
+        public void GainDistributionTableHoldsTheThreeStagesWithTheirNorms()
+        {
+            var rows = new PVZ_90_Param_check_30_R();
+            rows.AddElements(null);
+            Assert.Equal(new byte[] { 4, 5, 6 }, rows.Select(r => r.bNum));
+            Assert.Equal(new[] { "ЛФ", "'УВЧ' ПРМ-1", "'ПЧ' ПРМ-1" }, rows.Select(r => r.Col_1));
+            Assert.Equal(new[] { "80-300", "90-150", "200-280" }, rows.Select(r => r.Col_4));
+            Assert.Equal(new[] { true, false, true }, rows.Select(r => r.bg));
+            Assert.True(rows.All(r => r.cbC && !r.Isbinding));
+        }
+
+        // check_07 (brought from 012) fills both tables by bNum 1..6 (Param1..18 on Rэкв, Param19..36 on the cable)
+        // and binds each row's formats once, guarded by Isbinding; check_04_1 and check_06 switch on bNum the same way.
+        [Fact]
+        public void CheckTablesNumberTheirRowsAsTheChecksSwitchOnThem()
+        {
+            foreach (var table in new System.Collections.Generic.List<ListParamProverka_Check_07>[] { new PVZ_90_Param_Check_07(), new PVZ_90_Param_Check_07_R() })
+            {
+                Assert.Equal(Enumerable.Range(1, 6).Select(i => (byte)i), table.Select(r => r.bNum));
+                Assert.True(table.All(r => !r.Isbinding && r.Col_0_8 == " "));
+            }
+            Assert.Equal(Enumerable.Range(1, 5).Select(i => (byte)i), new PVZ_90_Param_check_04_1().Select(r => r.bNum));
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, new PVZ_90_Param_Check_06().Select(r => r.bNum));
+            Assert.Equal(new byte[] { 1, 2, 3 }, new PVZ_90_Param_Check_06_ГСЧ().Select(r => r.bNum));
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System.Linq;
+using R64_PVZL;
+using Xunit;
+
+namespace Tests.P012
+{
+    // Save and Load of PVZL_Param_and_Result name PresentationFramework types (MessageBox) and don't run under Mono;
+    // neither do the check windows nor check_27's bandwidth (oxypGraph_Control.GetParam lives in a WPF UserControl).
+    // What the panel and the checks rest on is tested here.
+    public class PvzlTests
+    {
+        // The panel opens a check for a row's command number; the check keeps its results in the record of that
+        // number (check_34_a's second tab in 133) and proc_sp fills <%Pn-m%> from it: each row needs its record,
+        // large enough for the slots its check writes (check_07 Param36, check_20 Param5, check_27 Param14).
+        [Fact]
+        public void EveryRowAndTabHasItsRecordInTheProtocol()
+        {
+            var data = new PVZL_Param_and_Result();
+            uint[] rows = { 0, 1, 2, 4, 3, 20, 6, 26, 27, 14, 31, 32, 33, 133 };
+            foreach (uint n in rows)
+                Assert.Equal(1, data.Count(t => t.byNumberProv == n));
+            foreach (var (n, slots) in new (uint, int)[] { (6, 36), (20, 5), (26, 14), (27, 13), (3, 20) })
+            {
+                var record = data.Single(t => t.byNumberProv == n);
+                record.CheckColl();
+                Assert.True(record.CollectionParam.Count >= slots, $"record {n}");
+            }
+        }
+
+        // check_20 is a form over this table: its one row "3-4" keeps its mark in Param1 and values in Param2..5;
+        // each AddElements call appends the row again, so the form adds it only to an empty table.
+        [Fact]
+        public void TransmitterFrequencyTableHoldsOneMarkedRow()
+        {
+            var rows = new PVZL_Param_Check_20_R();
+            rows.AddElements(null);
+            Assert.Single(rows);
+            Assert.Equal(("3-4", (byte)1, true, false), (rows[0].Col_1, rows[0].bNum, rows[0].cbC, rows[0].bg));
+            rows.AddElements(null);
+            Assert.Equal(2, rows.Count);
+        }
+
+        // check_07 fills both tables by bNum 1..6 (Param1..18 on Rэкв, Param19..36 on the cable) and binds each
+        // row's formats once (Isbinding); check_04 and check_06 switch on their rows' bNum the same way.
+        [Fact]
+        public void CheckTablesNumberTheirRowsAsTheChecksSwitchOnThem()
+        {
+            foreach (var table in new System.Collections.Generic.List<ListParamProverka_Check_07>[] { new PVZL_Param_Check_07(), new PVZL_Param_Check_07_R() })
+            {
+                Assert.Equal(Enumerable.Range(1, 6).Select(i => (byte)i), table.Select(r => r.bNum));
+                Assert.True(table.All(r => !r.Isbinding && r.Col_0_8 == " " && r.Name.Length > 0));
+            }
+            Assert.Equal(Enumerable.Range(1, 7).Select(i => (byte)i), new PVZL_Param_Check_04().Select(r => r.bNum));
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, new PVZL_Param_Check_06().Select(r => r.bNum));
+            Assert.Equal(new byte[] { 1, 2, 3 }, new PVZL_Param_Check_06_ГСЧ().Select(r => r.bNum));
+        }
+    }
+}

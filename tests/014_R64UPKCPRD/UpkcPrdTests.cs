@@ -1,0 +1,55 @@
+using System.Linq;
+using R64_UPKC_PRD;
+using Xunit;
+
+namespace Tests.P014
+{
+    // Save and Load of UPKC_PRD_Param_and_Result, and CheckMain (a Window), name PresentationFramework types and
+    // don't run under Mono; what the panel rests on beneath them is tested here.
+    public class UpkcPrdTests
+    {
+        // The panel opens a check for a row's command number and the check keeps its results in the record of that
+        // number (CheckMain.SetParam/GetParam, proc_sp's <%Pn-m%> tags): each row needs exactly one record.
+        [Fact]
+        public void EveryRowOfTheListHasItsRecordInTheProtocol()
+        {
+            var data = new UPKC_PRD_Param_and_Result();
+            // ListBoxItems_UPKC_PRD's commands (its items hold a PresentationCore image, so they are written out).
+            foreach (uint n in new uint[] { 0, 1, 2, 4, 19, 5, 24, 20 })
+                Assert.Equal(1, data.Count(t => t.byNumberProv == n));
+        }
+
+        // check_20 (and check_06) build their table with AddElements(CommandFreq, CountCommands + 4) and address
+        // row n's slots by bNum: one row per number 1..maxel.
+        [Fact]
+        public void ControlSignalTablesHaveOneRowPerNumber()
+        {
+            var t20 = new UPKC_PRD_Param_Check_20_R();
+            t20.AddElements(null, 36);
+            var t06 = new UPKC_PRD_Param_Check_06_R();
+            t06.AddElements(null, 5);
+
+            Assert.Equal(Enumerable.Range(1, 36).Select(i => (byte)i), t20.Select(r => r.bNum));
+            Assert.Equal(Enumerable.Range(1, 5).Select(i => (byte)i), t06.Select(r => r.bNum));
+        }
+
+        // check_21 (output power into 75 Ohm) lists the control signal first as row 33, then the commands 1..maxel.
+        [Fact]
+        public void OutputPowerTableStartsWithTheControlSignal()
+        {
+            var t21 = new UPKC_PRD_Param_Check_21_R();
+            t21.AddElements(null, 3);
+            Assert.Equal(new byte[] { 33, 1, 2, 3 }, t21.Select(r => r.bNum).ToArray());
+            Assert.Equal(new[] { "КC", "1", "2", "3" }, t21.Select(r => r.Col_1).ToArray());
+        }
+
+        // check_25 (command delay) gives row n the frequency CommandFreq[n - 1]; rows past the array stay blank.
+        [Fact]
+        public void DelayTableTakesTheCommandFrequencies()
+        {
+            var t25 = new UPKC_PRD_Param_Check_25_R();
+            t25.AddElements(new[] { 1140, 1260 }, 3);
+            Assert.Equal(new[] { "1140", "1260", " " }, t25.Select(r => r.Col_2).ToArray());
+        }
+    }
+}

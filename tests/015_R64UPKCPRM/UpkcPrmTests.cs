@@ -1,0 +1,43 @@
+using System.Linq;
+using R64_UPKC_PRM;
+using Xunit;
+
+namespace Tests.P015
+{
+    // Save and Load of UPKC_PRM_Param_and_Result, and CheckMain (a Window), name PresentationFramework types and
+    // don't run under Mono; what the panel rests on beneath them is tested here.
+    public class UpkcPrmTests
+    {
+        // The panel opens a check for a row's command number and the check keeps its results in the record of that
+        // number (CheckMain.SetParam/GetParam, proc_sp's <%Pn-m%> tags): each row needs exactly one record.
+        [Fact]
+        public void EveryRowOfTheListHasItsRecordInTheProtocol()
+        {
+            var data = new UPKC_PRM_Param_and_Result();
+            // ListBoxItems_UPKC_PRM's commands (its items hold a PresentationCore image, so they are written out).
+            foreach (uint n in new uint[] { 0, 1, 2, 9, 10, 25, 11, 15, 4, 16, 36 })
+                Assert.Equal(1, data.Count(t => t.byNumberProv == n));
+        }
+
+        // check_17, check_26 and check_37 list one row per command: post types 0..3 (two-frequency commands) show
+        // "f1/f2", the others f1 only; a missing frequency is "---", which check_26's table reports as not ready.
+        [Fact]
+        public void CommandTablesShowBothFrequenciesOnlyForTwoFrequencyPosts()
+        {
+            int[] f1 = { 500, 0 }, f2 = { 1450, 1550 };
+            var t17 = new UPKC_PRM_Param_Check_17_R();
+            t17.AddElements(f1, f2, 0, 2);
+            var t26 = new UPKC_PRM_Param_Check_26_R();
+            bool ready = t26.AddElements(f1, f2, 4, 2);
+            var t37 = new UPKC_PRM_Param_Check_37_R();
+            t37.AddElements(f1, f2, 3, 1);
+
+            Assert.Equal(new[] { "500/1450", "---/1550" }, t17.Select(r => r.Col_2).ToArray());
+            Assert.Equal(new[] { "500", "---" }, t26.Select(r => r.Col_2).ToArray());
+            Assert.False(ready);
+            Assert.Equal(new byte[] { 1, 2 }, t26.Select(r => r.bNum).ToArray());
+            Assert.Equal("500/1450", t37.Single().Col_2);
+            Assert.True(new UPKC_PRM_Param_Check_26_R().AddElements(f2, f1, 4, 2));
+        }
+    }
+}
