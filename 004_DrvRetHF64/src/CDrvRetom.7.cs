@@ -5,6 +5,22 @@ namespace DrvRetHF64
     public partial class CDrvRetom
     {
         /// <summary>
+        /// Прибор АЦП2 (второй параметр StartIn2): 2 - Iвч.
+        /// </summary>
+        public enum Id_Input2 : byte
+        {
+            RETOM_IN2_IWCH = 2,
+        }
+
+        /// <summary>
+        /// Количество измерений АЦП1 (20/56), как iTizm 3 в StartIn1_U.
+        /// </summary>
+        public enum Id_Start_Mode : uint
+        {
+            RETOM_UCH_IN11 = 48,
+        }
+
+        /// <summary>
         /// Рабочий режим (true) или демо (false) для программы iNumber: свидетель программ прибора
         /// через GetSP, с блоком дат, если прибор его прислал (как в окне "О программе").
         /// </summary>

@@ -1102,7 +1102,7 @@ namespace DrvRetHF64
         /// 
         /// </summary>
         /// <returns></returns>
-        public bool StartIn1_U(byte iPredelU, byte iRin = 1, int iTizm = 3)
+        public bool StartIn1_U(byte iPredelU = 1, byte iRin = 1, int iTizm = 3)
         {
             //---
             bool boStartIn = true;

@@ -701,6 +701,10 @@ namespace R64_UPKC_PRM
             DialogResult = Result = true;
             Close();
         }
+        private void onCloseExit(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
         private double _Uizm;
         private double _dTime;
         private double _Fizm;

@@ -19,6 +19,30 @@ namespace Tests.P009
                 Assert.Equal(1, data.Count(t => t.byNumberProv == n));
         }
 
+        // A check keeps row bNum of its table in slots k*(bNum-1)+1..k*bNum of its record, and GetParamProverka writes only
+        // the slots the record holds: a row past the record's count loses its results.
+        [Fact]
+        public void EveryTableRowFitsTheRecordOfItsCheck()
+        {
+            var data = new ANKA_AVPA_PRD_Param_and_Result();
+            int[] freq = Enumerable.Range(0, 19).Select(i => 1140 + 120 * i).ToArray();
+            var t19 = new ANKA_AVPA_PRD_Param_Check_19_R(); t19.AddElements(freq, 14);
+            var t20 = new ANKA_AVPA_PRD_Param_Check_20_R(); t20.AddElements(freq, 18);
+            var t21 = new ANKA_AVPA_PRD_Param_Check_21_R(); t21.AddElements(freq, 18);
+            var t25 = new ANKA_AVPA_PRD_Param_Check_25_R(); t25.AddElements(freq, 14);
+            var t28 = new ANKA_AVPA_PRD_Param_check_28_R(); t28.AddElements(freq);
+            var t06 = new ANKA_AVPA_PRD_Param_Check_06_R(); t06.AddElements(freq);
+            var used = new (uint n, int k, int rows)[]
+            {
+                (18, 2, t19.Max(r => r.bNum)), (19, 2, t20.Max(r => r.bNum)), (20, 3, t21.Max(r => r.bNum)),
+                (24, 3, t25.Max(r => r.bNum)), (27, 2, t28.Max(r => r.bNum)), (5, 3, t06.Max(r => r.bNum)),
+                (3, 4, new ANKA_AVPA_PRD_Param_Check_04().Max(r => r.bNum)),
+                (305, 4, new ANKA_AVPA_PRD_Param_Check_0405().Max(r => r.bNum)),
+            };
+            foreach (var (n, k, rows) in used)
+                Assert.True(k * rows <= data.Single(t => t.byNumberProv == n).CollectionParam.Count, "check " + n);
+        }
+
         // check_20 and check_21 list the slots of CommandFreq: 2..15 as commands 1..14, slot 16 as "к";
         // check_21 also keeps slots 0, 1, 17 and 18 without a number.
         [Fact]

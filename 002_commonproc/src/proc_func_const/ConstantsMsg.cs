@@ -5,7 +5,7 @@ namespace proc_func_const
     /// Where a file elsewhere writes the same message as a literal, the member has that number
     /// (the driver's groups: 20 ADC1, 80 ADC2, 70 generator 2, 121/180 ADC readings with 35 RMS and
     /// 72 frequency, 190 digital inputs with 44, 111/77 "generator settings sent", 10001/1 the log,
-    /// 10005 with 901/902 a check started/stopped, 20/55 zero calibration); the rest are distinct.
+    /// a check tab's 901/902 started/stopped report to its wrapper (10003, 10005), 20/55 zero calibration); the rest are distinct.
     /// </summary>
     public partial struct Constants
     {
@@ -37,7 +37,7 @@ namespace proc_func_const
         #region 012 (check_33, check_34_2)
         public const long ADC1 = 20, ADC2 = 80, C_paramADC = 20, C_paramADC_2 = 80;
         public const long C_PLATA_21 = 121, C_PLATA_42 = 180, ADC_RMS_ID = 35, C_paramADC_GMP = 35;
-        public const long ADC_START_ID = 901, C_START = 901, C_STOP = 902, C_PLATA_3 = 10005;
+        public const long ADC_START_ID = 901, C_START = 901, C_STOP = 902, C_PLATA_3 = 10003;
         public const long ADC_SET_PREDEL_ID = 15, C_setPredel = 15, C_ReStart_one = 56;
         /// <summary>CalcPredelAuto's wParam: 4 the ADC1 voltage, 2 the ADC2 current.</summary>
         public const long ADC2_SET_PREDEL = 4, UPR_COMMON = 4, ADC1_SET_PREDEL = 2, UPR_ADC2 = 2;

@@ -103,25 +103,13 @@ namespace R64_ANKA_AVPA_PRD
         public double Uупр = double.MinValue;
         public CheckMain()
         {
-            // There are fifteen command tones, indexes 0 to 14; 0 to 13 are 120 apart from 1380 to
-            // 2940, and index 14 is 3120, the same as Fкч.
+            // check_20 and check_21 list the tones 0..CountCommands + 4, 120 Hz apart from 1140: indexes 2 to 15 are
+            // commands 1 to 14 (1380 to 2940), index 16 is the control tone "к" (3060, check_20's Fкч = Fн + 3060),
+            // and 0, 1, 17 and 18 are the tones beside them.
             CountCommands = 14;
-            CommandFreq = new int[CountCommands + 1];
-            CommandFreq[0] = 1380;
-            CommandFreq[1] = 1500;
-            CommandFreq[2] = 1620;
-            CommandFreq[3] = 1740;
-            CommandFreq[4] = 1860;
-            CommandFreq[5] = 1980;
-            CommandFreq[6] = 2100;
-            CommandFreq[7] = 2220;
-            CommandFreq[8] = 2340;
-            CommandFreq[9] = 2460;
-            CommandFreq[10] = 2580;
-            CommandFreq[11] = 2700;
-            CommandFreq[12] = 2820;
-            CommandFreq[13] = 2940;
-            CommandFreq[14] = 3120;
+            CommandFreq = new int[CountCommands + 5];
+            for (int i = 0; i < CommandFreq.Length; i++)
+                CommandFreq[i] = 1140 + 120 * i;
             this.MouseLeftButtonDown += CheckMain_MouseLeftButtonDown;
             base.Result = false;
 
