@@ -156,8 +156,8 @@ namespace DrvRetHF64
         {
             GetSync_DistanceToTheSpotTarget = 1,
             GetStatusNS6 = 2,
-            SendEventBadCommunicationWithRET = 106,
-            SendEventOKCommunicationWithRET = 107,
+            SendEventBadCommunicationWithRET = 101,     // связь потеряна (10001/101 главного окна)
+            SendEventOKCommunicationWithRET = 100,      // связь есть (10001/100)
             COUNTER_DATAADC1 = 994,
         }
     }

@@ -432,7 +432,7 @@ namespace DrvRetHF64
             }
             // Filters on WinRetHF64's local-command channel. Command 100 clears the no-link flag,
             // 101 sets it, and any other command is ignored.
-            if (message == WindowPribor.WM_LOCAL_COMAND)
+            if (message == WM.TOMAIN_WIN)
             {
                 if (command == 100)
                 {
@@ -664,7 +664,7 @@ namespace DrvRetHF64
         private void win_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Fires on both show and hide, passing the window as parameter.
-            SendMsg(WindowPribor.WM_LOCAL_COMAND, 106, sender);
+            SendMsg(WM.TOMAIN_WIN, 106, sender);
         }
 
         #endregion Повторная проверка Ретома
@@ -1129,7 +1129,7 @@ namespace DrvRetHF64
                     // BeginInvoke on Dispatcher.CurrentDispatcher queues the log on the calling
                     // thread's dispatcher. It is sent only after this method returns, and only if
                     // that thread runs a dispatcher loop.
-                    SendMsg(WindowPribor.WM_LOCAL_COMAND, 1, "СТАРТ измерителя");
+                    SendMsg(WM.TOMAIN_WIN, 1, "СТАРТ измерителя");
                 }));
             //---
             UInt32 timeCollection = 4;
@@ -1343,7 +1343,7 @@ namespace DrvRetHF64
                         // thread.
                         Dispatcher.CurrentDispatcher.Invoke(new Action(() =>
                         {
-                            SendMsg(WindowPribor.WM_LOCAL_COMAND, 1, String.Format("АЦП1 INIT был {0} установливаем предел {1}", stPredel_Old, stPredel));
+                            SendMsg(WM.TOMAIN_WIN, 1, String.Format("АЦП1 INIT был {0} установливаем предел {1}", stPredel_Old, stPredel));
                         }));
                     }
                 }
@@ -1663,7 +1663,7 @@ namespace DrvRetHF64
                         string stPibor = ip.ADC2.ParamADC.GetNamePribor();
                         Dispatcher.CurrentDispatcher.Invoke(new Action(() =>
                         {
-                            SendMsg(WindowPribor.WM_LOCAL_COMAND, 1, String.Format("АЦП2 INIT {2} был {0} установливаем предел {1}", stPredel_Old, stPredel, stPibor));
+                            SendMsg(WM.TOMAIN_WIN, 1, String.Format("АЦП2 INIT {2} был {0} установливаем предел {1}", stPredel_Old, stPredel, stPibor));
                         }));
                     }
                 }
@@ -1708,7 +1708,7 @@ namespace DrvRetHF64
                         else
                             bSost = (byte)proc.ClearBit(bSost, RT_BIT.BIT_1);
                         SendMsg(ReceiveData.T4_OUT, (Int64)Proc86dllLib.COM4.SET_K, bSost);
-                        SendMsg(WindowPribor.WM_LOCAL_COMAND, 1, String.Format("K1 {0} {1} p{2}", boOn, bSost, bSost_Old));
+                        SendMsg(WM.TOMAIN_WIN, 1, String.Format("K1 {0} {1} p{2}", boOn, bSost, bSost_Old));
                         boTriggerIn = true;
                     }
                 }
@@ -1757,7 +1757,7 @@ namespace DrvRetHF64
             {
                 Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
                 {
-                    SendMsg(WindowPribor.WM_LOCAL_COMAND, 1, "СТАРТ опроса цифр вх СП");
+                    SendMsg(WM.TOMAIN_WIN, 1, "СТАРТ опроса цифр вх СП");
                 }));
                 // Passes 200 as a UInt32. The start log is queued before the command, and the stop
                 // log after it.
@@ -1768,7 +1768,7 @@ namespace DrvRetHF64
                 SendMsg(ReceiveData.T4_IN, (Int64)Proc86dllLib.COM4.STOP_AUTO_READ);
                 Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
                 {
-                    SendMsg(WindowPribor.WM_LOCAL_COMAND, 1, "СТОП  опроса цифр вх СП");
+                    SendMsg(WM.TOMAIN_WIN, 1, "СТОП  опроса цифр вх СП");
                 }));
             }
         }

@@ -1,13 +1,36 @@
+using System.IO;
 using System.Linq;
 using R64_AKA_KEDR_PRD;
 using Xunit;
 
 namespace Tests.P007
 {
-    // Save and Load of AKA_KEDR_PRD_Param_and_Result name PresentationFramework types (MessageBox, MessageBoxEx) and
-    // don't run under Mono; what the panel rests on beneath them is tested here.
     public class AkaKedrPrdTests
     {
+        // The panel saves Data after each check and 017 loads it back: check_23's levels, graph and points come back
+        // into record 22 (a file older than 1.2.10 asks the user first, which needs WPF and isn't run here).
+        [Fact]
+        public void SavedProtocolLoadsBack()
+        {
+            string file = Path.GetTempFileName();
+            var data = new AKA_KEDR_PRD_Param_and_Result();
+            var rec = data.First(t => t.byNumberProv == 22);
+            rec.CollectionParam[3] = "-10.2";
+            rec.CollectionGraph[0] = "iVBORw0";
+            rec.CollectionPoints.Add(new System.Windows.Point(2000, -10.2));
+            Assert.True(data.Save(file));
+
+            var loaded = new AKA_KEDR_PRD_Param_and_Result();
+            Assert.True(loaded.Load(file));
+            File.Delete(file);
+
+            var back = loaded.First(t => t.byNumberProv == 22);
+            Assert.Equal("-10.2", back.CollectionParam[3]);
+            Assert.Equal("iVBORw0", back.CollectionGraph[0]);
+            Assert.Equal(new System.Windows.Point(2000, -10.2), back.CollectionPoints.Single());
+            Assert.Equal(data.Count, loaded.Count);
+        }
+
         // The panel opens a check for a row's command number and the check keeps its results in the record of that
         // number (CheckMain.SetParam/GetParam, proc_sp's <%Pn-m%> tags): each row needs exactly one record.
         [Fact]

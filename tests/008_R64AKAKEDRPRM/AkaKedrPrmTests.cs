@@ -1,13 +1,37 @@
+using System.IO;
 using System.Linq;
 using R64_AKA_KEDR_PRM;
 using Xunit;
 
 namespace Tests.P008
 {
-    // Save and Load of AKA_KEDR_PRM_Param_and_Result name PresentationFramework types (MessageBox, MessageBoxEx) and
-    // don't run under Mono; what the panel rests on beneath them is tested here.
     public class AkaKedrPrmTests
     {
+        // The panel saves Data after each check and 017 loads it back: values, graphs and points come back into the
+        // records of their check numbers (a file older than 1.2.10 asks the user first, which needs WPF and isn't
+        // run here).
+        [Fact]
+        public void SavedProtocolLoadsBack()
+        {
+            string file = Path.GetTempFileName();
+            var data = new AKA_KEDR_PRM_Param_and_Result();
+            var rec = data.First(t => t.byNumberProv == 15);
+            rec.CollectionParam[39] = "0.75";
+            rec.CollectionGraph[1] = "iVBORw0";
+            rec.CollectionPoints.Add(new System.Windows.Point(0.5, 12));
+            Assert.True(data.Save(file));
+
+            var loaded = new AKA_KEDR_PRM_Param_and_Result();
+            Assert.True(loaded.Load(file));
+            File.Delete(file);
+
+            var back = loaded.First(t => t.byNumberProv == 15);
+            Assert.Equal("0.75", back.CollectionParam[39]);
+            Assert.Equal("iVBORw0", back.CollectionGraph[1]);
+            Assert.Equal(new System.Windows.Point(0.5, 12), back.CollectionPoints.Single());
+            Assert.Equal(data.Count, loaded.Count);
+        }
+
         // The command frequencies as CheckMain fills them: 16 commands, then 16 more, then 3000, 2880, 3060, 3180.
         static readonly int[] CommandFreq =
             Enumerable.Range(0, 16).Select(i => 1140 + 120 * i)

@@ -23,6 +23,32 @@ namespace Tests.P010
             Assert.True(debounce.CollectionParam.Count >= 70);
         }
 
+        // A check keeps row bNum of its table in slots k*(bNum-1)+1..k*bNum of its record, and GetParamProverka writes only
+        // the slots the record holds: a row past the record's count loses its results.
+        [Fact]
+        public void EveryTableRowFitsTheRecordOfItsCheck()
+        {
+            var data = new ANKA_AVPA_PRM_Param_and_Result();
+            // CheckMain's 15 tones (CountCommands 14); check_24 lists CountCommands + 1 of them, the others CountCommands.
+            int[] freq = Enumerable.Range(0, 15).Select(i => i == 14 ? 3120 : 1380 + 120 * i).ToArray();
+            var t24 = new ANKA_AVPA_PRM_Param_Check_24_R(); t24.AddElements(freq, 15);
+            var t25 = new ANKA_AVPA_PRM_Param_Check_25_R(); t25.AddElements(freq, 14);
+            var t26 = new ANKA_AVPA_PRM_Param_check_26_R(); t26.AddElements(freq, 14);
+            var t27 = new ANKA_AVPA_PRM_Param_check_27_R(); t27.AddElements(freq, 14);
+            var t28 = new ANKA_AVPA_PRM_Param_check_28_R(); t28.AddElements(freq, 14);
+            var t37 = new ANKA_AVPA_PRM_Param_Check_37_R(); t37.AddElements(freq, 14);
+            var t06 = new ANKA_AVPA_PRM_Param_Check_06_R(); t06.AddElements(freq);
+            var used = new (uint n, int k, int rows)[]
+            {
+                (23, 8, t24.Max(r => r.bNum)), (24, 5, t25.Max(r => r.bNum)), (25, 9, t26.Max(r => r.bNum)),
+                (26, 2, t27.Max(r => r.bNum)), (27, 2, t28.Max(r => r.bNum)), (36, 5, t37.Max(r => r.bNum)),
+                (5, 3, t06.Max(r => r.bNum)), (3, 4, new ANKA_AVPA_PRM_Param_Check_04().Max(r => r.bNum)),
+                (305, 4, new ANKA_AVPA_PRM_Param_Check_0405().Max(r => r.bNum)),
+            };
+            foreach (var (n, k, rows) in used)
+                Assert.True(k * rows <= data.Single(t => t.byNumberProv == n).CollectionParam.Count, "check " + n);
+        }
+
         // check_28 picks how to measure a row by its bType (BTypeMetod) and keeps row bNum in slots 2*bNum-1, 2*bNum.
         [Fact]
         public void InverterTableRepeatsTheFourRowKindsCheck28Measures()

@@ -1,13 +1,39 @@
+using System.IO;
 using System.Linq;
 using R64_PVZ_90;
 using Xunit;
 
 namespace Tests.P011
 {
-    // Save and Load of PVZ_90_Param_and_Result name PresentationFramework types (MessageBox) and don't run under
-    // Mono; the check windows need PresentationFramework too. What the panel and the checks rest on is tested here.
+    // The check windows need PresentationFramework; what the panel and the checks rest on is tested here.
     public class Pvz90Tests
     {
+        // The panel saves Data after each check and 017 loads it back (LAST.PVZ_90, or a file the user picks): values,
+        // graphs and points come back into the records of their check numbers, the tabs' records (+100/+200) apart; a
+        // file of an older version (< 1.2.10) asks the user first (MessageBoxEx), which needs WPF and isn't run here.
+        [Fact]
+        public void SavedProtocolLoadsBack()
+        {
+            string file = Path.GetTempFileName();
+            var data = new PVZ_90_Param_and_Result();
+            var rec = data.First(t => t.byNumberProv == 204);
+            rec.CollectionParam[2] = "12.5";
+            rec.CollectionGraph[1] = "iVBORw0";
+            rec.CollectionPoints.Add(new System.Windows.Point(1000, -3.5));
+            Assert.True(data.Save(file));
+
+            var loaded = new PVZ_90_Param_and_Result();
+            Assert.True(loaded.Load(file));
+            File.Delete(file);
+
+            var back = loaded.First(t => t.byNumberProv == 204);
+            Assert.Equal("12.5", back.CollectionParam[2]);
+            Assert.Equal("iVBORw0", back.CollectionGraph[1]);
+            Assert.Equal(new System.Windows.Point(1000, -3.5), back.CollectionPoints.Single());
+            Assert.Equal(data.Count, loaded.Count);
+            Assert.NotEqual("12.5", loaded.First(t => t.byNumberProv == 4).CollectionParam[2]);
+        }
+
         // The panel opens a check for a row's command number; the check (and each tab of a wrapper: +100, +200)
         // keeps its results in the record of that number, and proc_sp fills <%Pn-m%> from it: each row needs its
         // record, large enough for the slots its check writes (check_07 Param36, check_10_new Param50, check_30 Param9).

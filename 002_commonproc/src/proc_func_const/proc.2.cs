@@ -205,17 +205,19 @@ namespace proc_func_const
         }
 
         /// <summary>
-        /// The voltage read at a meter through a measuring cable, corrected for the cable's capacitance
-        /// (iCk: 1 = 144 pF, 2 = 288 pF, 3 = 152 pF, as the windows list them): the source resistance
-        /// (iRout, 1-based) and the cable form a low-pass, whose loss at frequency f is taken back out.
-        /// The last argument (the caller's channel mask) does not change the correction.
+        /// The voltage read at a meter through a measuring cable, corrected for the cable's capacitance:
+        /// Ck is the cable in pF, or its index in the windows' list (1 = 144 pF, 2 = 288 pF, 3 = 152 pF;
+        /// 0 none), dCin the meter's own input capacitance in pF. The generator's output resistance (iRout
+        /// 1-based: 1 = 75 Ом, 2 = 600 Ом, as Gen.bRout) and the meter's input (iRin: 0 high resistance,
+        /// 1 = 75 Ом, 2 = 600 Ом) with the capacitance form a low-pass whose loss at f is taken back out.
         /// </summary>
-        public static double Correct_C_Cable(double f, double U, byte iCk, byte iRout, byte iRin, int mask = 0)
+        public static double Correct_C_Cable(double f, double U, double Ck, int iRout, int iRin, double dCin = 63)
         {
-            double[] C = { 0, 144e-12, 288e-12, 152e-12 };
-            double[] Rout = { 0, 75, 75, 600 };
-            if (iCk >= C.Length || iRout >= Rout.Length) return U;
-            double wRC = 2 * Math.PI * f * Rout[iRout] * C[iCk];
+            double[] Cindex = { 0, 144, 288, 152 }, Rout = { 0, 75, 600 }, Rin = { 1e6, 75, 600 };
+            if (Ck < Cindex.Length) Ck = Cindex[(int)Math.Max(0, Ck)];
+            if (Ck <= 0 || iRout < 1 || iRout >= Rout.Length || iRin < 0 || iRin >= Rin.Length) return U;
+            double R = Rout[iRout] * Rin[iRin] / (Rout[iRout] + Rin[iRin]);
+            double wRC = 2 * Math.PI * f * R * (Ck + dCin) * 1e-12;
             return U * Math.Sqrt(1 + wRC * wRC);
         }
 

@@ -270,11 +270,12 @@ namespace R64_AKA_KEDR_PRD
                 ListParamProverka tmpL = Data.FirstOrDefault(t => (t.byNumberProv == NumProverka));
                 if (tmpL != null)
                 {
-                    if (drv != null)
+                    // The drv1 argument when given, else the window's driver (every caller
+                    // passes none); it throws if that is not a CDrvRetom.
+                    object drvUse = drv1 ?? drv;
+                    if (drvUse != null)
                     {
-                        // Casts drv, not the drv1 argument, and it throws if drv is not a
-                        // CDrvRetom.
-                        RetomHF64_Parameters tmpRI = ((CDrvRetom)drv)._RetomHF64_Parameters_;
+                        RetomHF64_Parameters tmpRI = ((CDrvRetom)drvUse)._RetomHF64_Parameters_;
                         tmpL.RI_LasrStartProv = tmpRI != null ? tmpRI.RI : null;
                         // The test-set number and the time are stored only when a driver is
                         // present.
