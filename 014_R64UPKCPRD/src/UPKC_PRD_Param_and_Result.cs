@@ -147,7 +147,7 @@ namespace R64_UPKC_PRD
       catch
       {
         boResult = false;
-        MessageBox.Show("Не удалось произвести запись данных УПКЦ ПРД", "Ошибка записи", MessageBoxButton.OK, MessageBoxImage.Error);
+        ShowError("Не удалось произвести запись данных УПКЦ ПРД", "Ошибка записи");
       }
       return boResult;
     }
@@ -194,7 +194,7 @@ namespace R64_UPKC_PRD
               // The warning is shown only when the file version differs from the running assembly
               // and is older than 1.2.10. Answering No closes the reader and reports failure
               // without changing the list.
-              if (Assembly.GetExecutingAssembly().GetName().Version.ToString() != str && v_file < v_250 && MessageBoxEx.Show("Ваш файл имеет старую версию. Некоторые данные могут отражаться неверно. Настоятельно рекомендуется обратиться к разработчикам для обновления файла. Продолжить загрузку файла?", "Внимание", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.Yes, 10000, false) == MessageBoxResult.No)
+              if (Assembly.GetExecutingAssembly().GetName().Version.ToString() != str && v_file < v_250 && OldFileDeclined())
               {
                 myXML.Close();
                 boLoadGood = false;
@@ -422,7 +422,7 @@ namespace R64_UPKC_PRD
       }
       catch (XmlException ex)
       {
-        MessageBox.Show(string.Format("{0}", ex.Message), "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+        ShowError(string.Format("{0}", ex.Message), "Ошибка");
       }
       catch (Exception ex)
       {
@@ -430,12 +430,24 @@ namespace R64_UPKC_PRD
         // yet, no message is shown and the load still counts as a success.
         if (xmlfile != null && xmlfile.IndexOf(proc.GetFileName("LAST.UPKC_PRD")) == -1)
         {
-          MessageBox.Show(string.Format("Ошибка чтения или отсутствует файл ({0})", ex.Message), "Не удалось произвести чтение данных протокола проверки  УПКЦ ПРД", MessageBoxButton.OK, MessageBoxImage.Error);
+          ShowError(string.Format("Ошибка чтения или отсутствует файл ({0})", ex.Message), "Не удалось произвести чтение данных протокола проверки  УПКЦ ПРД");
           boResult = false;
         }
       }
       boLoadGood = boResult;
       return boResult;
+    }
+
+    // The dialogs stand apart from Save and Load, so these need PresentationFramework only
+    // when a dialog is really shown.
+    private static void ShowError(string text, string caption)
+    {
+      MessageBox.Show(text, caption, MessageBoxButton.OK, MessageBoxImage.Error);
+    }
+
+    private static bool OldFileDeclined()
+    {
+      return MessageBoxEx.Show("Ваш файл имеет старую версию. Некоторые данные могут отражаться неверно. Настоятельно рекомендуется обратиться к разработчикам для обновления файла. Продолжить загрузку файла?", "Внимание", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.Yes, 10000, false) == MessageBoxResult.No;
     }
   }
 }

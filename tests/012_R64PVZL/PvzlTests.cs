@@ -1,14 +1,39 @@
+using System.IO;
 using System.Linq;
 using R64_PVZL;
 using Xunit;
 
 namespace Tests.P012
 {
-    // Save and Load of PVZL_Param_and_Result name PresentationFramework types (MessageBox) and don't run under Mono;
-    // neither do the check windows nor check_27's bandwidth (oxypGraph_Control.GetParam lives in a WPF UserControl).
-    // What the panel and the checks rest on is tested here.
+    // The check windows and check_27's bandwidth (oxypGraph_Control.GetParam lives in a WPF UserControl) need
+    // PresentationFramework; what the panel and the checks rest on is tested here.
     public class PvzlTests
     {
+        // The panel saves Data after each check and 017 loads it back (LAST.PVZL, or a file the user picks): values,
+        // graphs and points come back into the records of their check numbers; a file of an older version
+        // (< 1.2.10) asks the user first (MessageBoxEx), which needs WPF and isn't run here.
+        [Fact]
+        public void SavedProtocolLoadsBack()
+        {
+            string file = Path.GetTempFileName();
+            var data = new PVZL_Param_and_Result();
+            var rec = data.First(t => t.byNumberProv == 27);
+            rec.CollectionParam[4] = "2750";
+            rec.CollectionGraph[1] = "iVBORw0";
+            rec.CollectionPoints.Add(new System.Windows.Point(1000, -3.5));
+            Assert.True(data.Save(file));
+
+            var loaded = new PVZL_Param_and_Result();
+            Assert.True(loaded.Load(file));
+            File.Delete(file);
+
+            var back = loaded.First(t => t.byNumberProv == 27);
+            Assert.Equal("2750", back.CollectionParam[4]);
+            Assert.Equal("iVBORw0", back.CollectionGraph[1]);
+            Assert.Equal(new System.Windows.Point(1000, -3.5), back.CollectionPoints.Single());
+            Assert.Equal(data.Count, loaded.Count);
+        }
+
         // The panel opens a check for a row's command number; the check keeps its results in the record of that
         // number (check_34_a's second tab in 133) and proc_sp fills <%Pn-m%> from it: each row needs its record,
         // large enough for the slots its check writes (check_07 Param36, check_20 Param5, check_27 Param14).

@@ -1,13 +1,51 @@
+using System.IO;
 using System.Linq;
 using R64_PVZU_E;
 using Xunit;
 
 namespace Tests.P013
 {
-    // Save and Load of PVZU_E_Param_and_Result name PresentationFramework types (MessageBox, MessageBoxEx) and don't
-    // run under Mono; what the panel rests on beneath them is tested here.
+    // The check windows need PresentationFramework; what the panel rests on beneath them is tested here.
     public class PvzuETests
     {
+        // The panel saves Data after each check and 017 loads it back (LAST.pvzu_e, or a file the user picks). Load
+        // picks its parser by the file's version: up to 1.3.10 one point curve a record, from 1.3.10 three; older
+        // than this build and 1.3.10 asks the user first (MessageBoxEx, needs WPF, not run here).
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SavedProtocolLoadsBack(bool asVersion1_3_10)
+        {
+            string file = Path.GetTempFileName();
+            var data = new PVZU_E_Param_and_Result();
+            var rec = data.First(t => t.byNumberProv == 9);
+            rec.CollectionParam[120] = "12.5";
+            rec.CollectionGraph[2] = "iVBORw0";
+            rec.CollectionPoints.Add(new System.Windows.Point(1000, -3.5));
+            rec.CollectionPoints3.Add(new System.Windows.Point(2000, 7));
+            Assert.True(data.Save(file));
+            if (asVersion1_3_10)
+                File.WriteAllText(file, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file), "SoftwareVersion=\"[0-9.]+\"", "SoftwareVersion=\"1.3.10\""));
+
+            var loaded = new PVZU_E_Param_and_Result();
+            Assert.True(loaded.Load(file));
+            File.Delete(file);
+
+            var back = loaded.First(t => t.byNumberProv == 9);
+            Assert.Equal("12.5", back.CollectionParam[120]);
+            Assert.Equal("iVBORw0", back.CollectionGraph[2]);
+            Assert.Equal(new System.Windows.Point(1000, -3.5), back.CollectionPoints.Single());
+            Assert.Equal(asVersion1_3_10 ? 1 : 0, back.CollectionPoints3?.Count ?? 0);
+            Assert.Equal(data.Count, loaded.Count);
+        }
+
+        // On a first start there is no LAST.pvzu_e yet: the default file fails quietly, as in the other parts.
+        [Fact]
+        public void MissingDefaultProtocolLoadsQuietly()
+        {
+            Assert.True(new PVZU_E_Param_and_Result().Load("LAST.pvzu_e"));
+        }
+
         // The panel opens a check for a row's command number (0..14) and the check keeps its results in the record of
         // that number (CheckMain.SetParam/GetParam, proc_sp's <%Pn-m%> tags); check_09 keeps its second tab in 108.
         // GetParamProverka writes only existing slots: check_07 fills Param1..36 and check_06 three slots a row.
