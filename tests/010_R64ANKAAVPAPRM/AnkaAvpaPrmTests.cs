@@ -1,13 +1,39 @@
+using System.IO;
 using System.Linq;
 using R64_ANKA_AVPA_PRM;
 using Xunit;
 
 namespace Tests.P010
 {
-    // Save and Load of ANKA_AVPA_PRM_Param_and_Result name PresentationFramework types (MessageBox, MessageBoxEx) and
-    // don't run under Mono; what the panel rests on beneath them is tested here.
     public class AnkaAvpaPrmTests
     {
+        // The panel saves Data after each check and 017 loads it back (LAST.ANKA_AVPA_PRM, or a file the user picks):
+        // values, graphs and points come back into the records of their check numbers; a file of an older version
+        // (< 1.2.10) asks the user first (MessageBoxEx), which needs WPF and isn't run here.
+        [Fact]
+        public void SavedProtocolLoadsBack()
+        {
+            string file = Path.GetTempFileName();
+            var data = new ANKA_AVPA_PRM_Param_and_Result();
+            var rec = data.First(t => t.byNumberProv == 33);
+            rec.CollectionParam[2] = "12.5";
+            rec.CollectionGraph[1] = "iVBORw0";
+            rec.CollectionPoints.Add(new System.Windows.Point(1000, -3.5));
+            Assert.True(data.Save(file));
+
+            var loaded = new ANKA_AVPA_PRM_Param_and_Result();
+            loaded.First(t => t.byNumberProv == 23).CollectionParam[0] = "stale";
+            Assert.True(loaded.Load(file));
+            File.Delete(file);
+
+            var back = loaded.First(t => t.byNumberProv == 33);
+            Assert.Equal("12.5", back.CollectionParam[2]);
+            Assert.Equal("iVBORw0", back.CollectionGraph[1]);
+            Assert.Equal(new System.Windows.Point(1000, -3.5), back.CollectionPoints.Single());
+            Assert.Equal(data.Count, loaded.Count);
+            Assert.NotEqual("stale", loaded.First(t => t.byNumberProv == 23).CollectionParam[0]);
+        }
+
         // The panel opens a check for a row's command number and the check keeps its results in the record of that
         // number (CheckMain.SetParam/GetParam, proc_sp's <%Pn-m%> tags): each row needs exactly one record, large
         // enough for the slots its check writes (check_37 keeps the pulse length in Param70).

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using R64_PVZU_E;
 using Xunit;
 
@@ -8,13 +9,14 @@ namespace Tests.P013
     // The check windows need PresentationFramework; what the panel rests on beneath them is tested here.
     public class PvzuETests
     {
-        // The panel saves Data after each check and 017 loads it back (LAST.pvzu_e, or a file the user picks). Load
-        // picks its parser by the file's version: up to 1.3.10 one point curve a record, from 1.3.10 three; older
-        // than this build and 1.3.10 asks the user first (MessageBoxEx, needs WPF, not run here).
+        // The panel saves Data after each check and 017 loads it back (LAST.pvzu_e, or a file the user picks). Save
+        // writes five sections a record (values, graphs, three point curves); Load picks its parser by the file's
+        // version: from 1.3.10 all five, from 1.2.10 the older three-section layout; a file older than this build
+        // and 1.3.10 asks the user first (MessageBoxEx, needs WPF, not run here).
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void SavedProtocolLoadsBack(bool asVersion1_3_10)
+        public void SavedProtocolLoadsBack(bool olderLayout)
         {
             string file = Path.GetTempFileName();
             var data = new PVZU_E_Param_and_Result();
@@ -22,10 +24,14 @@ namespace Tests.P013
             rec.CollectionParam[120] = "12.5";
             rec.CollectionGraph[2] = "iVBORw0";
             rec.CollectionPoints.Add(new System.Windows.Point(1000, -3.5));
+            rec.CollectionPoints2.Add(new System.Windows.Point(1500, 2));
             rec.CollectionPoints3.Add(new System.Windows.Point(2000, 7));
             Assert.True(data.Save(file));
-            if (asVersion1_3_10)
-                File.WriteAllText(file, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file), "SoftwareVersion=\"[0-9.]+\"", "SoftwareVersion=\"1.3.10\""));
+            string xml = File.ReadAllText(file);
+            xml = olderLayout
+                ? Regex.Replace(xml, "\\s*<GRAPH[23]_POINTS_PARAM[^>]*?(/>|>.*?</GRAPH[23]_POINTS_PARAM>)", "", RegexOptions.Singleline)
+                : Regex.Replace(xml, "SoftwareVersion=\"[0-9.]+\"", "SoftwareVersion=\"1.3.10\"");
+            File.WriteAllText(file, xml);
 
             var loaded = new PVZU_E_Param_and_Result();
             Assert.True(loaded.Load(file));
@@ -35,7 +41,7 @@ namespace Tests.P013
             Assert.Equal("12.5", back.CollectionParam[120]);
             Assert.Equal("iVBORw0", back.CollectionGraph[2]);
             Assert.Equal(new System.Windows.Point(1000, -3.5), back.CollectionPoints.Single());
-            Assert.Equal(asVersion1_3_10 ? 1 : 0, back.CollectionPoints3?.Count ?? 0);
+            Assert.Equal(olderLayout ? 0 : 1, back.CollectionPoints3.Count);
             Assert.Equal(data.Count, loaded.Count);
         }
 

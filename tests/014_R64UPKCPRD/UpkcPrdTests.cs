@@ -46,7 +46,7 @@ namespace Tests.P014
         }
 
         // check_20 (and check_06) build their table with AddElements(CommandFreq, CountCommands + 4) and address
-        // row n's slots by bNum: one row per number 1..maxel.
+        // row n's slots by bNum (four each, in record 5): one row per number 1..maxel, and room for all 36.
         [Fact]
         public void ControlSignalTablesHaveOneRowPerNumber()
         {
@@ -57,6 +57,7 @@ namespace Tests.P014
 
             Assert.Equal(Enumerable.Range(1, 36).Select(i => (byte)i), t20.Select(r => r.bNum));
             Assert.Equal(Enumerable.Range(1, 5).Select(i => (byte)i), t06.Select(r => r.bNum));
+            Assert.Equal(4 * 36, new UPKC_PRD_Param_and_Result().First(t => t.byNumberProv == 5).CollectionParam.Count);
         }
 
         // check_21 (output power into 75 Ohm) lists the control signal first as row 33, then the commands 1..maxel.
