@@ -531,7 +531,7 @@ namespace DrvRetHF64
             catch
             {
                 bResult = false;
-                MessageBox.Show("Не удалось произвести запись коэффициентов", "Ошибка записи", MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowError("Не удалось произвести запись коэффициентов", "Ошибка записи");
             }
             return bResult;
         }
@@ -640,7 +640,7 @@ namespace DrvRetHF64
                         {
                             var verfile = reader.GetAttribute("SoftwareVersion");
                             v = new Version(verfile);
-                            if (Assembly.GetExecutingAssembly().GetName().Version.ToString() != verfile && v < v1 && MessageBoxEx.Show("Ваш файл коэф имеет старую версию. Некоторые данные могут отражаться неверно. Настоятельно рекомендуется обратиться к разработчикам для обновления файла. Продолжить загрузку файла?", "Внимание", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.Yes, 10000) == MessageBoxResult.No)
+                            if (Assembly.GetExecutingAssembly().GetName().Version.ToString() != verfile && v < v1 && Declined("Ваш файл коэф имеет старую версию. Некоторые данные могут отражаться неверно. Настоятельно рекомендуется обратиться к разработчикам для обновления файла. Продолжить загрузку файла?"))
                             {
                                 reader.Close();
                                 return boLoadGood = bResult = false;
@@ -664,7 +664,7 @@ namespace DrvRetHF64
                                 //Этот блок не имеет особого смысла, т.к. не дает никакого контроля кэф.
                                 //Появилась эта задача, т.к. отображение значения ПО на OnlineDiag не везде отображается правильно
                                 if (RI == null || i11 != RI.Number)
-                                    if (MessageBoxEx.Show("Файл коэф не соответствует номеру прибора. Продолжить загрузку файла?", "Внимание", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.Yes, 10000) == MessageBoxResult.No)
+                                    if (Declined("Файл коэф не соответствует номеру прибора. Продолжить загрузку файла?"))
                                     {
                                         reader.Close();
                                         return boLoadGood = bResult = false;
@@ -1429,18 +1429,18 @@ namespace DrvRetHF64
             }
             catch (XmlException ex)
             {
-                MessageBox.Show(string.Format("Файл коэффициентов поврежден!!!\n{0}", ex.Message), "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowError(string.Format("Файл коэффициентов поврежден!!!\n{0}", ex.Message), "Ошибка");
                 boBad = true;
                 bResult = false;
             }
             catch (Exception ex)
             {
                 bResult = false;
-                MessageBox.Show(string.Format("Ошибка чтения или отсутствует файл ({0})", ex.Message), "Не удалось произвести чтение коэффициентов", MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowError(string.Format("Ошибка чтения или отсутствует файл ({0})", ex.Message), "Не удалось произвести чтение коэффициентов");
             }
 
             if (boBad)
-                MessageBox.Show("При чтении файла коэффициентов произошла ошибка. Сообщите разработчикам об ошибке и передайте им файл", "Ошибка чтения", MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowError("При чтении файла коэффициентов произошла ошибка. Сообщите разработчикам об ошибке и передайте им файл", "Ошибка чтения");
 
             boNeedOff_boCorrectData = boBad || !bResult;
 
@@ -1453,6 +1453,18 @@ namespace DrvRetHF64
                 ConvertCoef();
             }
             return bResult;
+        }
+
+        // The dialogs stand apart from SaveXmlFileCoef and LoadXmlFileCoef, so these need PresentationFramework only
+        // when a dialog is really shown.
+        private static void ShowError(string text, string caption)
+        {
+            MessageBox.Show(text, caption, MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+
+        private static bool Declined(string text)
+        {
+            return MessageBoxEx.Show(text, "Внимание", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.Yes, 10000) == MessageBoxResult.No;
         }
 
         //Чтение файла настроек программы

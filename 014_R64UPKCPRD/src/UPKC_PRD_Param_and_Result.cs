@@ -38,7 +38,7 @@ namespace R64_UPKC_PRD
       Add(new ListParamProverka(2, 5, 0));
       Add(new ListParamProverka(4, 50, 2));
       // check_20 keeps four slots per row for its CountCommands + 4 rows (at most 36).
-      Add(new ListParamProverka(5, 20, 0));
+      Add(new ListParamProverka(5, 144, 0));
       Add(new ListParamProverka(6, 40, 0));
       Add(new ListParamProverka(9, 40, 2));
       Add(new ListParamProverka(11, 8, 0));

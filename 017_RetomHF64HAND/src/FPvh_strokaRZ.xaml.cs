@@ -14,7 +14,6 @@ using System.IO;
 using System.Globalization; // ~различные параметры нац. языка
 using System.Threading;
 using OxyPlot;
-using proc_func_const;
 
 namespace RetomHF64_HAND {
 

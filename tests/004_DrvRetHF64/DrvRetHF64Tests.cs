@@ -74,14 +74,38 @@ namespace Tests.P004
         }
 
         [Fact]
-        public void CoefficientBlockIsReadAndADamagedBlockReported()
+        public void SavedCoefficientsLoadBack()
         {
-            var p = new RetomHF64_Parameters();
-            var k = new CalibrKoef();
-            Assert.False(p.LoadXmlFileCoefBlockKoef(Reader("<Koef Amin='1.5' Amax='10' Kmin='2' Kmax='1000'/>"), ref k));
-            Assert.Equal(new[] { 1.5, 10, 2, 1000 }, new[] { k.Amin, k.Amax, k.dKmin, k.dKmax });
+            var d = new Driver();
+            var ri = new RetomInformation { IPadress = "127.0.0.1", Number = 180 };
+            d.Drv.AcceptRetom(ri);
+            d.Drv._RetomHF64_Parameters_.RI = ri;
+            var adc = d.Drv._RetomHF64_Parameters_.ADC2.Koef.Koef_ADC2_I_HF;
+            adc.Predel_Hi = new[] { new CalibrKoef { Amin = 0, Amax = 0.5, dKmin = 0, dKmax = 400 }, new CalibrKoef { Amin = 0.5, Amax = 1.5, dKmin = 400, dKmax = 1000 } };
+            adc.bCount_Koef_Predel_Hi = 2;
+            d.Drv._RetomHF64_Parameters_.Gen1.Koef.koefF1 = new CalibrKoef { Amin = 100, Amax = 1100, dKmin = 0, dKmax = 1000 };
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".koef");
+            d.Drv.SaveXmlFileCoef(file);
 
-            Assert.True(p.LoadXmlFileCoefBlockKoef(Reader("<Koef Amin='1.5' Amax='x' Kmin='2'/>"), ref k));
+            d.Drv._RetomHF64_Parameters_ = new RetomHF64_Parameters { RI = ri };
+            d.Mediator.boCorrectData = true;
+            Assert.True(d.Drv.LoadXmlFileCoef(file));
+            var p = d.Drv._RetomHF64_Parameters_;
+            var hi = p.ADC2.Koef.Koef_ADC2_I_HF.Predel_Hi;
+            Assert.Equal(new[] { 0, 0.5, 0, 400, 0.5, 1.5, 400, 1000 }, new[] { hi[0].Amin, hi[0].Amax, hi[0].dKmin, hi[0].dKmax, hi[1].Amin, hi[1].Amax, hi[1].dKmin, hi[1].dKmax });
+            Assert.Equal(new[] { 100, 1100, 0, 1000.0 }, new[] { p.Gen1.Koef.koefF1.Amin, p.Gen1.Koef.koefF1.Amax, p.Gen1.Koef.koefF1.dKmin, p.Gen1.Koef.koefF1.dKmax });
+            Assert.True(d.Mediator.boCorrectData);
+            Assert.Equal(Path.GetFileName(file), ((object[])d.Mediator.obj)[0]);
+            File.Delete(file);
+        }
+
+        // Every damaged file ends in an error dialog, which can't run under Mono; the part before
+        // it is the block reader reporting the damaged block.
+        [Fact]
+        public void DamagedCoefficientBlockIsReported()
+        {
+            var k = new CalibrKoef();
+            Assert.True(new RetomHF64_Parameters().LoadXmlFileCoefBlockKoef(Reader("<Koef Amin='1.5' Amax='x' Kmin='2'/>"), ref k));
         }
 
         static XmlTextReader Reader(string xml)

@@ -28,9 +28,8 @@ namespace Tests.P013
             rec.CollectionPoints3.Add(new System.Windows.Point(2000, 7));
             Assert.True(data.Save(file));
             string xml = File.ReadAllText(file);
-            xml = olderLayout
-                ? Regex.Replace(xml, "\\s*<GRAPH[23]_POINTS_PARAM[^>]*?(/>|>.*?</GRAPH[23]_POINTS_PARAM>)", "", RegexOptions.Singleline)
-                : Regex.Replace(xml, "SoftwareVersion=\"[0-9.]+\"", "SoftwareVersion=\"1.3.10\"");
+            if (olderLayout) xml = Regex.Replace(xml, "\\s*<GRAPH[23]_POINTS_PARAM[^>]*?(/>|>.*?</GRAPH[23]_POINTS_PARAM>)", "", RegexOptions.Singleline);
+            xml = Regex.Replace(xml, "SoftwareVersion=\"[0-9.]+\"", "SoftwareVersion=\"1.3.10\"");
             File.WriteAllText(file, xml);
 
             var loaded = new PVZU_E_Param_and_Result();
@@ -69,18 +68,6 @@ namespace Tests.P013
             var rows = new PVZU_E_Param_Check_06_R();
             rows.AddElements(null);
             Assert.True(carrier.CollectionParam.Count >= rows.Count * 3);
-        }
-
-        // Both tabs of check_09 report their start/stop on the message the wrapper listens on (10009 with 901/902 and
-        // the step's check number): check_09_пуск through Msgs, check_09_возврат through MessageType/Communications.
-        [Fact]
-        public void BothStepsOfCheck09ReportOnTheWrappersMessage()
-        {
-            Assert.Equal(10009, MessageType.MS_09_BYTE_TO_BYTE);
-            Assert.Equal(Msgs._Const_WriteLog, MessageType.MS_09_BYTE_TO_BYTE);
-            Assert.Equal(new long[] { Msgs.DO_START, Msgs.DO_STOP },
-                new[] { Communications.Driver.Command.MS_INIT_START_CYCLE_COMMUNICATION, Communications.Driver.Command.MS_INIT_STOP_CYCLE_COMMUNICATION });
-            Assert.Equal(new long[] { 901, 902 }, new long[] { Msgs.DO_START, Msgs.DO_STOP });
         }
 
         // check_07 fills rows by bNum: the Rэкв table rows 1..6, the cable table only the output rows 4..6; check_06

@@ -12,7 +12,6 @@ using common_proc.Controls;
 using DrvRetHF64;
 using Proc;
 using System.Globalization;
-using proc_func_const;
 
 
 
