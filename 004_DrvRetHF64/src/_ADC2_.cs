@@ -84,7 +84,7 @@ namespace DrvRetHF64
             Koef.Koef_ADC2_U_LF_AC.Predel_Lo[0].dKmax = 1024;
             
             Koef.Koef_ADC2_U_LF_AC.bCount_Koef_Predel_Mid = 0;
-            Koef.Koef_ADC2_U_LF_AC.Predel_Lo = null;
+            Koef.Koef_ADC2_U_LF_AC.Predel_Mid = null;
 
             // Koef.Koef_ADC2_U_LF_DC
             Koef.Koef_ADC2_U_LF_DC.bCount_Koef_Predel_Lo = 1;

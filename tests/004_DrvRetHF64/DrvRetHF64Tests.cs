@@ -80,7 +80,7 @@ namespace Tests.P004
             var ri = new RetomInformation { IPadress = "127.0.0.1", Number = 180 };
             d.Drv.AcceptRetom(ri);
             d.Drv._RetomHF64_Parameters_.RI = ri;
-            var adc = d.Drv._RetomHF64_Parameters_.ADC2.Koef.Koef_ADC2_I_HF;
+            ref var adc = ref d.Drv._RetomHF64_Parameters_.ADC2.Koef.Koef_ADC2_I_HF;
             adc.Predel_Hi = new[] { new CalibrKoef { Amin = 0, Amax = 0.5, dKmin = 0, dKmax = 400 }, new CalibrKoef { Amin = 0.5, Amax = 1.5, dKmin = 400, dKmax = 1000 } };
             adc.bCount_Koef_Predel_Hi = 2;
             d.Drv._RetomHF64_Parameters_.Gen1.Koef.koefF1 = new CalibrKoef { Amin = 100, Amax = 1100, dKmin = 0, dKmax = 1000 };

@@ -28,8 +28,9 @@ namespace Tests.P013
             rec.CollectionPoints3.Add(new System.Windows.Point(2000, 7));
             Assert.True(data.Save(file));
             string xml = File.ReadAllText(file);
-            if (olderLayout) xml = Regex.Replace(xml, "\\s*<GRAPH[23]_POINTS_PARAM[^>]*?(/>|>.*?</GRAPH[23]_POINTS_PARAM>)", "", RegexOptions.Singleline);
-            xml = Regex.Replace(xml, "SoftwareVersion=\"[0-9.]+\"", "SoftwareVersion=\"1.3.10\"");
+            xml = olderLayout
+                ? Regex.Replace(xml, "\\s*<GRAPH[23]_POINTS_PARAM[^>]*?(/>|>.*?</GRAPH[23]_POINTS_PARAM>)", "", RegexOptions.Singleline)
+                : Regex.Replace(xml, "SoftwareVersion=\"[0-9.]+\"", "SoftwareVersion=\"1.3.10\"");
             File.WriteAllText(file, xml);
 
             var loaded = new PVZU_E_Param_and_Result();
