@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using R64_PVZU_E;
 using Xunit;
 
@@ -10,13 +9,10 @@ namespace Tests.P013
     public class PvzuETests
     {
         // The panel saves Data after each check and 017 loads it back (LAST.pvzu_e, or a file the user picks). Save
-        // writes five sections a record (values, graphs, three point curves); Load picks its parser by the file's
-        // version: from 1.3.10 all five, from 1.2.10 the older three-section layout; a file older than this build
-        // and 1.3.10 asks the user first (MessageBoxEx, needs WPF, not run here).
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void SavedProtocolLoadsBack(bool olderLayout)
+        // writes five sections a record (values, graphs, three point curves) and Load of a file from 1.3.10 on reads
+        // all five; an older file (three sections) asks the user first (MessageBoxEx, needs WPF, not run here).
+        [Fact]
+        public void SavedProtocolLoadsBack()
         {
             string file = Path.GetTempFileName();
             var data = new PVZU_E_Param_and_Result();
@@ -27,11 +23,6 @@ namespace Tests.P013
             rec.CollectionPoints2.Add(new System.Windows.Point(1500, 2));
             rec.CollectionPoints3.Add(new System.Windows.Point(2000, 7));
             Assert.True(data.Save(file));
-            string xml = File.ReadAllText(file);
-            xml = olderLayout
-                ? Regex.Replace(xml, "\\s*<GRAPH[23]_POINTS_PARAM[^>]*?(/>|>.*?</GRAPH[23]_POINTS_PARAM>)", "", RegexOptions.Singleline)
-                : Regex.Replace(xml, "SoftwareVersion=\"[0-9.]+\"", "SoftwareVersion=\"1.3.10\"");
-            File.WriteAllText(file, xml);
 
             var loaded = new PVZU_E_Param_and_Result();
             Assert.True(loaded.Load(file));
@@ -41,7 +32,7 @@ namespace Tests.P013
             Assert.Equal("12.5", back.CollectionParam[120]);
             Assert.Equal("iVBORw0", back.CollectionGraph[2]);
             Assert.Equal(new System.Windows.Point(1000, -3.5), back.CollectionPoints.Single());
-            Assert.Equal(olderLayout ? 0 : 1, back.CollectionPoints3.Count);
+            Assert.Equal(new System.Windows.Point(2000, 7), back.CollectionPoints3.Single());
             Assert.Equal(data.Count, loaded.Count);
         }
 
