@@ -3,7 +3,7 @@ using proc_func_const;
 namespace RetomHF64_HAND
 {
     /// <summary>
-    /// А ФП со стороны кабеля: the same sweep as ФП_A_линия, with its view and code; only the
+    /// Анс ФП со стороны кабеля: the same sweep as ФП_A_линия, with its view and code; only the
     /// title differs. MainManualWindow creates it with its own index (2) in arrboStart, so it and
     /// the other ФП windows can't run at the same time.
     /// </summary>
