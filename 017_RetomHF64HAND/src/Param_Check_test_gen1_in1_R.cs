@@ -25,7 +25,7 @@ namespace RetomHF64_HAND {
             // A negative count numbers the row as one past the current Count, taken before Add.
             // The cast to byte keeps only the low 8 bits, so 256 becomes 0.
             if( count < 0 )
-                k = ( byte )( Count );
+                k = ( byte )( Count + 1 );
             else
                 k = ( byte )count;
             // The double arguments select the second constructor. sU goes to Col_1 and sF to

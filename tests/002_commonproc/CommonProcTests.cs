@@ -102,7 +102,7 @@ namespace Tests.P002
             Assert.Equal(0.02, proc.FullConvertFrom("20 мВ"), 12);
             Assert.Equal(-1500, proc.FullConvertFrom("-1,5 кГц"), 9);
             Assert.Equal(1e-5, proc.FullConvertFrom("1E-05"));          // as double.ToString writes it
-            Assert.True(proc.FullConvertFrom("нет") <= -8.98e307);
+            Assert.True(proc.FullConvertFrom("нет") < -8.988465674311579E+307);   // callers: "< double.MinValue / 2" is no value
         }
 
         [Fact]

@@ -13,8 +13,8 @@ namespace proc_func_const
     /// </summary>
     public static partial class proc
     {
-        /// <summary>A double at or below this marks "no value" (what FullConvertFrom returns for bad text).</summary>
-        public const double INVALID = -8.988465674311579E+307;
+        /// <summary>"No value" (what FullConvertFrom returns for bad text): callers test it against half of it, -8.98e307.</summary>
+        public const double INVALID = double.MinValue;
 
         static readonly string[] PrefixName = { "п", "н", "мк", "м", "", "к", "М", "Г" };
 
