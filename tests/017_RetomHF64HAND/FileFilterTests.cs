@@ -24,6 +24,7 @@ namespace Tests.P017
         {
             var rm = new ResourceManager("RetomHF64_HAND.Properties.Resources", typeof(RetomHF64_HAND.Param_Check_gen_R).Assembly);
             string e = rm.GetString(ext);
+            Assert.DoesNotContain("|", e);   // it is the DefaultExt and the file name's tail
             // As the windows build them: Filter = string.Format(filter, ext), FileName = "..._d.m.y." + ext.
             string pattern = string.Format(rm.GetString(filter), e).Split('|')[1];
             string name = "RETOM_HF64_graph_13.12.2026." + e;

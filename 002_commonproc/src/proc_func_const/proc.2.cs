@@ -60,7 +60,7 @@ namespace proc_func_const
         #region bits and words (little-endian: the first argument of Make* is the low part)
 
         /// <summary>Bit n of val, 1-based (32 is the top bit of a uint): 1 or 0.</summary>
-        public static uint GetBit(long val, long n) { return (uint)((val >> (int)(n)) & 1); }
+        public static uint GetBit(long val, long n) { return (uint)((val >> (int)(n - 1)) & 1); }
         public static uint SetBit(long val, long n) { return (uint)(val | (1L << (int)(n - 1))); }
         public static uint ClearBit(long val, long n) { return (uint)(val & ~(1L << (int)(n - 1))); }
 
@@ -96,7 +96,7 @@ namespace proc_func_const
             ulong sum = Getsum(data);
             while (sum >> 16 != 0)
                 sum = (sum >> 16) + (sum & 0xFFFF);
-            return (ushort)sum;
+            return (ushort)~sum;
         }
 
         /// <summary>Smallest power of two not below n.</summary>
