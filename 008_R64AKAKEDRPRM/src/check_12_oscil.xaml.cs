@@ -541,7 +541,7 @@ namespace R64_AKA_KEDR_PRM
                             proc.DoEvents(true);
                           }
                           //--- 
-                          Arr[ic] = k[ic].Re;
+                          Arr[ic] = k[ic].Re / k.Length;
                         }
                         Array.Resize(ref Arr, kol);
                       }

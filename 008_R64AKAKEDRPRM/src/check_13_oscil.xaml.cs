@@ -420,7 +420,7 @@ namespace R64_AKA_KEDR_PRM
                                         // Only the real part of the inverse transform is kept,
                                         // overwriting the first lenData2 entries of the raw array
                                         // a.
-                                        a[j] = signal[j].Re;
+                                        a[j] = signal[j].Re / signal.Length;
                                     }
                                     Array.Resize(ref a, lenData2);
                                 }

@@ -989,7 +989,7 @@ namespace R64_ANKA_AVPA_PRM
                                     proc_func_const.proc.DoEvents(true);
                                 }
 
-                                Arr[i1_] = ComplexArr2[i1_].Re;
+                                Arr[i1_] = ComplexArr2[i1_].Re / ComplexArr2.Length;
                             }
                             // The array is cut to the FFT length so that its tail past the
                             // filtered part is not read below.

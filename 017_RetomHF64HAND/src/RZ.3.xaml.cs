@@ -666,7 +666,7 @@ namespace RetomHF64_HAND
 						Double RMS = arrComplexResult.Select(t => t.Re - dEndTmp).TakeWhile(y).Select(tt => tt * tt).Sum();
 						// Multiplied by 2 because only the positive-frequency half was kept, which
 						// halves the amplitude of the inverse transform.
-						RMS = 2.0 * Math.Sqrt(RMS / arrComplexResult.Length);
+						RMS = 2.0 * Math.Sqrt(RMS / arrComplexResult.Length) / arrComplexResult.Length;
 						Dispatcher.BeginInvoke(new Action(() =>
 						{
 							dU_sel = RMS; NotifyPropertyChanged("dU_sel");

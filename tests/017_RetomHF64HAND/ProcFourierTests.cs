@@ -33,15 +33,15 @@ namespace Tests.P017
         [Fact]
         public void InverseOfForward_GivesTheInputBack()
         {
-            // MainManualWindow's smoothing mode 2 writes IFFT(FFT(x)).Re back over x.
+            // IFFT is not scaled: the oscilloscope windows divide its output by N to get the record back.
             double[] x = Tone(5, 1.0);
             for (int i = 0; i < N; i++) x[i] += (i % 7) * 0.01;
             Complex[] y = Fourier.IFFT(Fourier.FFT(x));
             Assert.Equal(N, y.Length);
             for (int i = 0; i < N; i++)
             {
-                Assert.Equal(x[i], y[i].Re, 9);
-                Assert.Equal(0, y[i].Im, 9);
+                Assert.Equal(x[i], y[i].Re / N, 9);
+                Assert.Equal(0, y[i].Im / N, 9);
             }
         }
 
@@ -58,7 +58,7 @@ namespace Tests.P017
             f[N - 10] = s[N - 10];
             Complex[] y = Fourier.IFFT(f);
             for (int i = 0; i < N; i++)
-                Assert.Equal(Math.Sin(2 * Math.PI * 10 * i / N), y[i].Re, 9);
+                Assert.Equal(Math.Sin(2 * Math.PI * 10 * i / N), y[i].Re / N, 9);
         }
 
         [Fact]

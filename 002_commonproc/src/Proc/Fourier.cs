@@ -33,8 +33,8 @@ namespace Proc
     }
 
     /// <summary>
-    /// Discrete Fourier transform of a record: FFT (radix 2 when the length is a power of two), IFFT (scaled by 1/N,
-    /// so IFFT(FFT(x)) gives x back) and the weighting windows chosen by number (0 - none, 1 - Hann, 2 - Hamming,
+    /// Discrete Fourier transform of a record: FFT (radix 2 when the length is a power of two), IFFT (not scaled: a
+    /// caller divides by N, so IFFT(FFT(x)) / N gives x back) and the weighting windows chosen by number (0 - none, 1 - Hann, 2 - Hamming,
     /// 3 - Blackman).
     /// </summary>
     public static class Fourier
@@ -54,13 +54,7 @@ namespace Proc
 
         public static Complex[] IFFT(Complex[] x)
         {
-            Complex[] c = Transform((Complex[])x.Clone(), true);
-            for (int i = 0; i < c.Length; i++)
-            {
-                c[i].Re /= c.Length;
-                c[i].Im /= c.Length;
-            }
-            return c;
+            return Transform((Complex[])x.Clone(), true);
         }
 
         /// <summary>

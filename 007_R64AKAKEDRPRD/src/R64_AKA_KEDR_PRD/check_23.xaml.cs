@@ -743,7 +743,7 @@ namespace R64_AKA_KEDR_PRD {
 
 										// The level is taken as twice the RMS of the filtered
 										// signal around its mean.
-										sum = 2 * Math.Sqrt(sum / arInput.Length);
+										sum = 2 * Math.Sqrt(sum / arInput.Length) / arInput.Length;
 										double dAtek = sum;
 										// This gives dBm into 75 Ω: P[mW] = U² / 75 × 1000. For
 										// example, U = 1 V gives 10·log10(1000/75) ≈ 11.25 dBm.
