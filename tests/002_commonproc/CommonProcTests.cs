@@ -117,6 +117,14 @@ namespace Tests.P002
         }
 
         [Fact]
+        public void StopwatchCountsAsMilliseconds()
+        {
+            // the checks show the 50 MHz timer's count in ms, less the contact delay given in seconds
+            Assert.Equal(5, proc.GetTimeMS(250000), 9);
+            Assert.Equal(1, proc.GetTimeMS(250000, 0.004), 9);
+        }
+
+        [Fact]
         public void HexAndXmlAttributes()
         {
             Assert.Equal(new byte[] { 0x00, 0x1A, 0xFF }, proc.FromHex("00-1a-FF"));

@@ -225,10 +225,10 @@ namespace proc_func_const
 
         #region time
 
-        /// <summary>Counts of the device's 50 MHz timer as seconds, less the contact delay dKonpens (s).</summary>
+        /// <summary>Counts of the device's 50 MHz timer as milliseconds, less the contact delay dKonpens (s).</summary>
         public static double GetTimeMS(ulong counts, double dKonpens = 0)
         {
-            return counts / 50000000.0 - dKonpens;
+            return (counts / 50000000.0 - dKonpens) * 1000;
         }
 
         /// <summary>
