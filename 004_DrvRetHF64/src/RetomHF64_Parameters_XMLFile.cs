@@ -531,7 +531,7 @@ namespace DrvRetHF64
             catch
             {
                 bResult = false;
-                ShowError("Не удалось произвести запись коэффициентов", "Ошибка записи");
+                proc.ShowError("Не удалось произвести запись коэффициентов", "Ошибка записи");
             }
             return bResult;
         }
@@ -1429,18 +1429,18 @@ namespace DrvRetHF64
             }
             catch (XmlException ex)
             {
-                ShowError(string.Format("Файл коэффициентов поврежден!!!\n{0}", ex.Message), "Ошибка");
+                proc.ShowError(string.Format("Файл коэффициентов поврежден!!!\n{0}", ex.Message), "Ошибка");
                 boBad = true;
                 bResult = false;
             }
             catch (Exception ex)
             {
                 bResult = false;
-                ShowError(string.Format("Ошибка чтения или отсутствует файл ({0})", ex.Message), "Не удалось произвести чтение коэффициентов");
+                proc.ShowError(string.Format("Ошибка чтения или отсутствует файл ({0})", ex.Message), "Не удалось произвести чтение коэффициентов");
             }
 
             if (boBad)
-                ShowError("При чтении файла коэффициентов произошла ошибка. Сообщите разработчикам об ошибке и передайте им файл", "Ошибка чтения");
+                proc.ShowError("При чтении файла коэффициентов произошла ошибка. Сообщите разработчикам об ошибке и передайте им файл", "Ошибка чтения");
 
             boNeedOff_boCorrectData = boBad || !bResult;
 
@@ -1455,13 +1455,8 @@ namespace DrvRetHF64
             return bResult;
         }
 
-        // The dialogs stand apart from SaveXmlFileCoef and LoadXmlFileCoef, so these need PresentationFramework only
-        // when a dialog is really shown.
-        private static void ShowError(string text, string caption)
-        {
-            MessageBox.Show(text, caption, MessageBoxButton.OK, MessageBoxImage.Error);
-        }
-
+        // Apart from SaveXmlFileCoef and LoadXmlFileCoef, so that they need PresentationFramework only when it is
+        // really shown.
         private static bool Declined(string text)
         {
             return MessageBoxEx.Show(text, "Внимание", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.Yes, 10000) == MessageBoxResult.No;

@@ -176,7 +176,7 @@ namespace R64_ALVEVEL_P3CK
             catch
             {
                 boRez = false;
-                ShowError(
+                proc_func_const.proc.ShowError(
                     "Не удалось произвести запись данных ALVEVEL P3CK",
                     "Ошибка записи");
             }
@@ -231,7 +231,7 @@ namespace R64_ALVEVEL_P3CK
                             // build prompt the user. MessageBoxEx is called with Yes as the
                             // default and a 10000 value, which appears to be a timeout after which
                             // Yes is taken. Answering No stops the load and returns false.
-                            if (strVersionSoft != strVer && verSource < verTarget && OldFileDeclined())
+                            if (strVersionSoft != strVer && verSource < verTarget && proc_func_const.proc.OldFileDeclined())
                             {
                                 reader.Close();
                                 boLoadGood = false;
@@ -570,7 +570,7 @@ namespace R64_ALVEVEL_P3CK
             {
                 // After a malformed XML file the message is shown, but the result stays true and
                 // the list keeps whatever was read up to that point.
-                ShowError(
+                proc_func_const.proc.ShowError(
                                 string.Format("{0}", xmlExc.Message),
                                 "Ошибка");
             }
@@ -581,7 +581,7 @@ namespace R64_ALVEVEL_P3CK
                 // an error and returns false.
                 if (xmlfile != null && xmlfile.IndexOf(proc_func_const.proc.GetFileName("LAST.ALVEVEL_P3CK")) == -1)
                 {
-                    ShowError(
+                    proc_func_const.proc.ShowError(
                         string.Format("Ошибка чтения или отсутствует файл ({0})", exc2.Message),
                         "Не удалось произвести чтение данных протокола проверки ALVEVEL P3CK");
                     boRez = false;
@@ -589,29 +589,11 @@ namespace R64_ALVEVEL_P3CK
             }
             if (boErr)
             {
-                ShowError("При чтении файла протокола произошла ошибка. Сообщите разработчикам об ошибке и передайте им файл", "Ошибка чтения");
+                proc_func_const.proc.ShowError("При чтении файла протокола произошла ошибка. Сообщите разработчикам об ошибке и передайте им файл", "Ошибка чтения");
             }
             // boLoadGood records the result of the last load attempt.
             boLoadGood = boRez;
             return boRez;
-        }
-
-        // The dialogs stand apart from Save and Load, so these need PresentationFramework only
-        // when a dialog is really shown.
-        private static void ShowError(string text, string caption)
-        {
-            System.Windows.MessageBox.Show(text, caption, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
-        }
-
-        private static bool OldFileDeclined()
-        {
-            return proc_func_const.MessageBoxEx.Show(
-                                "Ваш файл имеет старую версию. Некоторые данные могут отражаться неверно. Настоятельно рекомендуется обратиться к разработчикам для обновления файла. Продолжить загрузку файла?",
-                                "Внимание",
-                                System.Windows.MessageBoxButton.YesNo,
-                                System.Windows.MessageBoxImage.Exclamation,
-                                System.Windows.MessageBoxResult.Yes,
-                                10000) == System.Windows.MessageBoxResult.No;
         }
     }
 }

@@ -194,7 +194,7 @@ namespace R64_ANKA_AVPA_PRM
             catch
             {
                 isGood = false;
-                ShowError(("Не удалось произвести запись данных АНКА АВПА ПРМ"), 
+                proc.ShowError(("Не удалось произвести запись данных АНКА АВПА ПРМ"), 
                     "Ошибка записи");
             }
             return isGood;
@@ -256,7 +256,7 @@ namespace R64_ANKA_AVPA_PRM
                                 {
                                     // The dialog defaults to Yes. Only an explicit No aborts the
                                     // load.
-                                    if (OldFileDeclined())
+                                    if (proc.OldFileDeclined(false))
                                     {
                                         xmlRdText.Close();
                                         // On refusal the reader is closed and false is returned.
@@ -597,7 +597,7 @@ namespace R64_ANKA_AVPA_PRM
             {
                 // A malformed file shows the parser's message. The result stays true, and the
                 // items read before the error stay in the list.
-                ShowError(string.Format("{0}",
+                proc.ShowError(string.Format("{0}",
                     ex.Message), "Ошибка");
             }
             catch (Exception ex)
@@ -606,7 +606,7 @@ namespace R64_ANKA_AVPA_PRM
                 // exist yet. Any other file shows a message and returns false.
                 if (xmlfile != null && xmlfile.IndexOf(proc.GetFileName("LAST.ANKA_AVPA_PRM")) == -1)
                 {
-                    ShowError(string.Format("Ошибка чтения или отсутствует файл ({0})",
+                    proc.ShowError(string.Format("Ошибка чтения или отсутствует файл ({0})",
                         ex.Message), "Не удалось произвести чтение данных протокола проверки АНКА АВПА ПРМ");
                     isGood = false;
                 }
@@ -614,28 +614,12 @@ namespace R64_ANKA_AVPA_PRM
 
             if (isCrush)
             {
-                ShowError("При чтении файла протокола произошла ошибка. " +
+                proc.ShowError("При чтении файла протокола произошла ошибка. " +
                     "Сообщите разработчикам об ошибке и передайте им файл", "Ошибка чтения");
             }
 
             // The result is also kept in boLoadGood for later checks.
             return boLoadGood = isGood;
-        }
-
-        // The dialogs stand apart from Save and Load, so these need PresentationFramework only
-        // when a dialog is really shown.
-        private static void ShowError(string text, string caption)
-        {
-            MessageBox.Show(text, caption, MessageBoxButton.OK, MessageBoxImage.Hand);
-        }
-
-        private static bool OldFileDeclined()
-        {
-            return MessageBoxEx.Show("Ваш файл имеет старую версию. Некоторые данные " +
-                "могут отражаться неверно. Настоятельно рекомендуется обратиться к разработчикам для обновления файла. " +
-                "Продолжить загрузку файла?",
-                "Внимание", MessageBoxButton.YesNo, MessageBoxImage.Warning,
-                MessageBoxResult.Yes, 10000, false) == MessageBoxResult.No;
         }
         #endregion
     }

@@ -240,7 +240,7 @@ namespace R64_PVZ_90
             catch
             {
                 boOk = false;
-                ShowError("Не удалось произвести запись данных ПВЗ-90М", "Ошибка записи");
+                proc.ShowError("Не удалось произвести запись данных ПВЗ-90М", "Ошибка записи");
             }
             return boOk;
         }//Save(string xmlfile = "LAST.PVZ_90")
@@ -303,7 +303,7 @@ namespace R64_PVZ_90
                             // The default button is Yes, and 10 * 1000 (10000) is passed along
                             // with it. Answering No closes the reader and ends the load with
                             // false.
-                            if (OldFileDeclined())
+                            if (proc.OldFileDeclined())
                             {
                                 reader.Close();
                                 boLoadGood = false;
@@ -691,7 +691,7 @@ namespace R64_PVZ_90
                 // A malformed file shows the parser message but leaves boOk true. Items read
                 // before the error stay in the list.
                 string strOshibka = string.Format("{0}", e.Message);
-                ShowError(strOshibka, "Ошибка");
+                proc.ShowError(strOshibka, "Ошибка");
             }
             catch (Exception ex)
             {
@@ -699,32 +699,19 @@ namespace R64_PVZ_90
                 // the default file. For the default file the load returns true without a message.
                 if (xmlfile != null && xmlfile.IndexOf(proc.GetFileName("LAST.PVZ_90")) == -1)
                 {
-                    ShowError(string.Format("Ошибка чтения или отсутствует файл ({0})", ex.Message), "Не удалось произвести чтение данных протокола проверки ПВЗ-90М");
+                    proc.ShowError(string.Format("Ошибка чтения или отсутствует файл ({0})", ex.Message), "Не удалось произвести чтение данных протокола проверки ПВЗ-90М");
                     boOk = false;
                 }
             }
             if (boSoob)// устанавливается при обнаружении терпимой ошибки
             {
-                ShowError("При чтении файла протокола произошла ошибка. Сообщите разработчикам об ошибке и передайте им файл",
+                proc.ShowError("При чтении файла протокола произошла ошибка. Сообщите разработчикам об ошибке и передайте им файл",
                     "Ошибка чтения");
             }
             // успешное чтение - трфы
             boLoadGood = boOk;
             return boOk;
         }//Load(string xmlfile = "LAST.PVZ_90")
-
-        // The dialogs stand apart from Save and Load, so these need PresentationFramework only
-        // when a dialog is really shown.
-        private static void ShowError(string text, string caption)
-        {
-            MessageBox.Show(text, caption, MessageBoxButton.OK, MessageBoxImage.Error);
-        }
-
-        private static bool OldFileDeclined()
-        {
-            return MessageBoxEx.Show("Ваш файл имеет старую версию. Некоторые данные могут отражаться неверно. Настоятельно рекомендуется обратиться к разработчикам для обновления файла. Продолжить загрузку файла?",
-                               "Внимание", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.Yes, 10 * 1000) == MessageBoxResult.No;
-        }
         #endregion - конец Чтение сборки результатов режима проверки ПВЗ-90М
     }
     #endregion

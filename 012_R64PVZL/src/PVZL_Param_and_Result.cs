@@ -166,7 +166,7 @@ namespace R64_PVZL {
         xtwResult.Close();             //Закрыть процесс записи
       } catch {
         boState = false;
-        ShowError("Не удалось произвести запись данных ПВЗ-90М", "Ошибка записи");
+        proc.ShowError("Не удалось произвести запись данных ПВЗ-90М", "Ошибка записи");
       }
       return boState;
     }// Запись процесса
@@ -204,7 +204,7 @@ namespace R64_PVZL {
                 (hardVer < dataVer)) {
                 // The dialog answers Yes by itself after 10000 ms, so an unattended load goes on
                 // with the old file.
-                if (OldFileDeclined()) {
+                if (proc.OldFileDeclined(false)) {
                   xtrReaderProverkas.Close();
                   return boLoadGood = boState = false;
                 }
@@ -395,13 +395,13 @@ namespace R64_PVZL {
         }//while по всему файлу
         xtrReaderProverkas.Close();
       } catch (XmlException ex) {
-        ShowError(String.Format("{0}", ex.Message),
+        proc.ShowError(String.Format("{0}", ex.Message),
         "Ошибка");
       } catch (Exception ex) {
         //Нужно проверять только результат файла. Если последний файл. Игнорировать, иначе - ошибка
         if ((xmlfile != null) &&
               (xmlfile.IndexOf(proc.GetFileName("LAST.PVZL")) == -1)) {
-          ShowError(String.Format("Ошибка чтения или отсутствует файл ({0})", ex.Message),
+          proc.ShowError(String.Format("Ошибка чтения или отсутствует файл ({0})", ex.Message),
             "Не удалось произвести чтение данных протокола проверки ПВЗ-90М");
           boState = false;
         }
@@ -410,24 +410,13 @@ namespace R64_PVZL {
       {
         // boThrow is never set in the code shown, so this message does not appear.
         if (boThrow)
-          ShowError("При чтении файла протокола произошла ошибка. Сообщите разработчикам об ошибке и передайте им файл",
+          proc.ShowError("При чтении файла протокола произошла ошибка. Сообщите разработчикам об ошибке и передайте им файл",
             "Ошибка чтения");
         // сохранение результата. Был ли загружен фаил данных нормально
         boLoadGood = boState;
         return boState;
       }
     } //Чтение процессов
-
-    // The dialogs stand apart from Save and Load, so these need PresentationFramework only when a
-    // dialog is really shown.
-    private static void ShowError(string text, string caption) {
-      MessageBox.Show(text, caption, MessageBoxButton.OK, MessageBoxImage.Hand);
-    }
-
-    private static Boolean OldFileDeclined() {
-      return MessageBoxEx.Show("Ваш файл имеет старую версию. Некоторые данные могут отражаться неверно. Настоятельно рекомендуется обратиться к разработчикам для обновления файла. Продолжить загрузку файла?", "Внимание",
-       MessageBoxButton.YesNo, MessageBoxImage.Exclamation, MessageBoxResult.Yes, 10000, false) == MessageBoxResult.No;
-    }
 
     #endregion
   }

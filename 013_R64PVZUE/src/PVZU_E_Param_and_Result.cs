@@ -215,7 +215,7 @@ namespace R64_PVZU_E
                 boGood = false;
                 // The full exception goes to the console, and the user sees only a short message.
                 Console.WriteLine("Ошибка записи  данных ПВЗУ-Е " + ex);
-                ShowError("Не удалось произвести запись данных ПВЗУ-Е", "Ошибка записи");
+                proc.ShowError("Не удалось произвести запись данных ПВЗУ-Е", "Ошибка записи");
             }
             return boGood;
         }
@@ -738,7 +738,7 @@ namespace R64_PVZU_E
                                 // 1.2.10. A file from 1.2.10 up to 1.3.10 is therefore loaded
                                 // after the prompt.
                                 if (verFile < version1_3_10)
-                                    if (OldFileDeclined())
+                                    if (proc.OldFileDeclined(false))
                                     {
                                         reader.Close();
                                         boLoadGood = boGood = false;
@@ -1338,33 +1338,21 @@ namespace R64_PVZU_E
             {
                 // After an XML error only the message is shown, and the result stays true. Items
                 // loaded before the error are kept.
-                ShowError(string.Format("{0}", error.Message), "Ошибка");
+                proc.ShowError(string.Format("{0}", error.Message), "Ошибка");
             }
             catch (Exception error)
             {
                 if (xmlfile != null && xmlfile.IndexOf(proc.GetFileName("LAST.pvzu_e")) == -1)
                 {
-                    ShowError(string.Format("Ошибка чтения или отсутствует файл ({0})", error.Message), "Не удалось произвести чтение данных протокола проверки ПВЗ-90М");
+                    proc.ShowError(string.Format("Ошибка чтения или отсутствует файл ({0})", error.Message), "Не удалось произвести чтение данных протокола проверки ПВЗ-90М");
                     boGood = false;
                 }
             }
             if (boError)
-                ShowError("При чтении файла протокола произошла ошибка. Сообщите разработчикам об ошибке и передайте им файл", "Ошибка чтения");
+                proc.ShowError("При чтении файла протокола произошла ошибка. Сообщите разработчикам об ошибке и передайте им файл", "Ошибка чтения");
             // The result is kept in boLoadGood as well as returned.
             boLoadGood = boGood;
             return boGood;
-        }
-
-        // The dialogs stand apart from Save and Load, so these need PresentationFramework only
-        // when a dialog is really shown.
-        private static void ShowError(string text, string caption)
-        {
-            MessageBox.Show(text, caption, MessageBoxButton.OK, MessageBoxImage.Error);
-        }
-
-        private static bool OldFileDeclined()
-        {
-            return MessageBoxEx.Show("Ваш файл имеет старую версию. Некоторые данные могут отражаться неверно. Настоятельно рекомендуется обратиться к разработчикам для обновления файла. Продолжить загрузку файла?", "Внимание", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.Yes, 10 * 1000, false) == MessageBoxResult.No;
         }
     }
 }

@@ -139,7 +139,7 @@ namespace R64_UPKC_PRM
       catch
       {
         boResult = false;
-        ShowError("Не удалось произвести запись данных УПКЦ ПРМ", "Ошибка записи");
+        proc.ShowError("Не удалось произвести запись данных УПКЦ ПРМ", "Ошибка записи");
       }
       return boResult;
     }
@@ -186,7 +186,7 @@ namespace R64_UPKC_PRM
               // The warning is shown only when the file version differs from the running assembly
               // and is older than 1.2.10. Answering No closes the reader and reports failure
               // without changing the list.
-              if (Assembly.GetExecutingAssembly().GetName().Version.ToString() != str && v_file < v_250 && OldFileDeclined())
+              if (Assembly.GetExecutingAssembly().GetName().Version.ToString() != str && v_file < v_250 && proc.OldFileDeclined(false))
               {
                 myXML.Close();
                 boLoadGood = false;
@@ -414,7 +414,7 @@ namespace R64_UPKC_PRM
       }
       catch (XmlException ex)
       {
-        ShowError(string.Format("{0}", ex.Message), "Ошибка");
+        proc.ShowError(string.Format("{0}", ex.Message), "Ошибка");
       }
       catch (Exception ex)
       {
@@ -422,24 +422,12 @@ namespace R64_UPKC_PRM
         // yet, no message is shown and the load still counts as a success.
         if (xmlfile != null && xmlfile.IndexOf(proc.GetFileName("LAST.UPKC_PRM")) == -1)
         {
-          ShowError(string.Format("Ошибка чтения или отсутствует файл ({0})", ex.Message), "Не удалось произвести чтение данных протокола проверки  УПКЦ ПРМ");
+          proc.ShowError(string.Format("Ошибка чтения или отсутствует файл ({0})", ex.Message), "Не удалось произвести чтение данных протокола проверки  УПКЦ ПРМ");
           boResult = false;
         }
       }
       boLoadGood = boResult;
       return boResult;
-    }
-
-    // The dialogs stand apart from Save and Load, so these need PresentationFramework only
-    // when a dialog is really shown.
-    private static void ShowError(string text, string caption)
-    {
-      MessageBox.Show(text, caption, MessageBoxButton.OK, MessageBoxImage.Error);
-    }
-
-    private static bool OldFileDeclined()
-    {
-      return MessageBoxEx.Show("Ваш файл имеет старую версию. Некоторые данные могут отражаться неверно. Настоятельно рекомендуется обратиться к разработчикам для обновления файла. Продолжить загрузку файла?", "Внимание", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.Yes, 10000, false) == MessageBoxResult.No;
     }
   }
 }

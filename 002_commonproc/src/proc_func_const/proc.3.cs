@@ -55,7 +55,21 @@ namespace proc_func_const
         // Apart, so that FileDelete itself needs no PresentationFramework (it runs in protocol building under Mono).
         static void ShowError(Exception e)
         {
-            MessageBox.Show(e.Message, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+            ShowError(e.Message, "Ошибка");
+        }
+
+        // The dialogs of the protocol and coefficient files' Save/Load stand apart, so that those methods need
+        // PresentationFramework only when a dialog is really shown.
+        public static void ShowError(string text, string caption)
+        {
+            MessageBox.Show(text, caption, MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+
+        /// <summary>Asks whether to go on loading a file of an older version; true when the answer is No.</summary>
+        public static bool OldFileDeclined(bool showModal = true)
+        {
+            return MessageBoxEx.Show("Ваш файл имеет старую версию. Некоторые данные могут отражаться неверно. Настоятельно рекомендуется обратиться к разработчикам для обновления файла. Продолжить загрузку файла?",
+                "Внимание", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.Yes, 10000, showModal) == MessageBoxResult.No;
         }
 
         public static string GetDirectoryName(string path)

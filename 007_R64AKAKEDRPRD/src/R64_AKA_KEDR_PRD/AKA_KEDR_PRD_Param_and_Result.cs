@@ -234,7 +234,7 @@ namespace R64_AKA_KEDR_PRD
                 // Any failure, including a bad path or a locked file, is reported in a message box
                 // and turns into a false result; no exception reaches the caller.
                 bret = false;
-                ShowError("Не удалось произвести запись данных АКА КЕДР ПРД", "Ошибка записи");
+                proc.ShowError("Не удалось произвести запись данных АКА КЕДР ПРД", "Ошибка записи");
             }
             return bret;
         }
@@ -295,7 +295,7 @@ namespace R64_AKA_KEDR_PRD
                             {
                                 // The dialog is given a timeout of 10000 and a default of Yes, so
                                 // an unattended load goes on; only an explicit No stops it.
-                                if (OldFileDeclined())
+                                if (proc.OldFileDeclined(false))
                                 {
                                     // Stopping here closes the reader and returns false without
                                     // reaching the final boLoadGood assignment, so the step list
@@ -787,7 +787,7 @@ namespace R64_AKA_KEDR_PRD
             {
                 // An XmlException is shown to the user but bret stays true, so Load reports
                 // success even for malformed XML.
-                ShowError(String.Format("{0}", xx.Message), "Ошибка");
+                proc.ShowError(String.Format("{0}", xx.Message), "Ошибка");
             }
             catch (Exception x)
             {
@@ -796,32 +796,18 @@ namespace R64_AKA_KEDR_PRD
                 // true, so the first start with no saved state does not show an error.
                 if (xmlfile != null && xmlfile.IndexOf(proc.GetFileName("LAST.AKA_KEDR_PRD")) == -1)
                 {
-                    ShowError(String.Format("Ошибка чтения или отсутствует файл ({0})", x.Message), "Не удалось произвести чтение данных протокола проверки АКА КЕДР ПРД");
+                    proc.ShowError(String.Format("Ошибка чтения или отсутствует файл ({0})", x.Message), "Не удалось произвести чтение данных протокола проверки АКА КЕДР ПРД");
                     bret = false;
                 }
             }
             // bboolSilentError is never set to true in this method, so this message is not shown.
             if (bboolSilentError)
             {
-                ShowError("При чтении файла протокола произошла ошибка. Сообщите разработчикам об ошибке и передайте им файл",
+                proc.ShowError("При чтении файла протокола произошла ошибка. Сообщите разработчикам об ошибке и передайте им файл",
                     "Ошибка чтения");
             }
             boLoadGood = bret;
             return bret;
-        }
-
-        // The dialogs stand apart from Save and Load, so these need PresentationFramework only
-        // when a dialog is really shown.
-        private static void ShowError(string text, string caption)
-        {
-            System.Windows.MessageBox.Show(text, caption, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
-        }
-
-        private static bool OldFileDeclined()
-        {
-            return MessageBoxEx.Show("Ваш файл имеет старую версию. Некоторые данные могут отражаться неверно. Настоятельно рекомендуется обратиться к разработчикам для обновления файла. Продолжить загрузку файла?",
-                                    "Внимание", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Warning, System.Windows.MessageBoxResult.Yes, 10000, false) ==
-                                            System.Windows.MessageBoxResult.No;
         }
     }
 

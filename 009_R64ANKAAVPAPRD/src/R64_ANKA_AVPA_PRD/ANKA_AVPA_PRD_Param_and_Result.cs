@@ -177,7 +177,7 @@ namespace R64_ANKA_AVPA_PRD
             catch
             {
                 isGood = false;
-                ShowError(("Не удалось произвести запись данных АНКА АВПА ПРД"), 
+                proc.ShowError(("Не удалось произвести запись данных АНКА АВПА ПРД"), 
                     "Ошибка записи");
             }
             return isGood;
@@ -239,7 +239,7 @@ namespace R64_ANKA_AVPA_PRD
                                 {
                                     // The dialog defaults to Yes. Only an explicit No aborts the
                                     // load.
-                                    if (OldFileDeclined())
+                                    if (proc.OldFileDeclined(false))
                                     {
                                         xmlRdText.Close();
                                         // On refusal the reader is closed and false is returned.
@@ -580,7 +580,7 @@ namespace R64_ANKA_AVPA_PRD
             {
                 // A malformed file shows the parser's message. The result stays true, and the
                 // items read before the error stay in the list.
-                ShowError(string.Format("{0}",
+                proc.ShowError(string.Format("{0}",
                     ex.Message), "Ошибка");
             }
             catch (Exception ex)
@@ -589,7 +589,7 @@ namespace R64_ANKA_AVPA_PRD
                 // exist yet. Any other file shows a message and returns false.
                 if (xmlfile != null && xmlfile.IndexOf(proc.GetFileName("LAST.ANKA_AVPA_PRD")) == -1)
                 {
-                    ShowError(string.Format("Ошибка чтения или отсутствует файл ({0})",
+                    proc.ShowError(string.Format("Ошибка чтения или отсутствует файл ({0})",
                         ex.Message), "Не удалось произвести чтение данных протокола проверки АНКА АВПА ПРД");
                     isGood = false;
                 }
@@ -597,7 +597,7 @@ namespace R64_ANKA_AVPA_PRD
 
             if (isCrush)
             {
-                ShowError("При чтении файла протокола произошла ошибка. " +
+                proc.ShowError("При чтении файла протокола произошла ошибка. " +
                     "Сообщите разработчикам об ошибке и передайте им файл", "Ошибка чтения");
             }
 
@@ -605,21 +605,6 @@ namespace R64_ANKA_AVPA_PRD
             return boLoadGood = isGood;
         }
 
-        // The dialogs stand apart from Save and Load, so these need PresentationFramework only
-        // when a dialog is really shown.
-        private static void ShowError(string text, string caption)
-        {
-            MessageBox.Show(text, caption, MessageBoxButton.OK, MessageBoxImage.Hand);
-        }
-
-        private static bool OldFileDeclined()
-        {
-            return MessageBoxEx.Show("Ваш файл имеет старую версию. Некоторые данные " +
-                "могут отражаться неверно. Настоятельно рекомендуется обратиться к разработчикам для обновления файла. " +
-                "Продолжить загрузку файла?",
-                "Внимание", MessageBoxButton.YesNo, MessageBoxImage.Warning,
-                MessageBoxResult.Yes, 10000, false) == MessageBoxResult.No;
-        }
         #endregion
     }
 }
