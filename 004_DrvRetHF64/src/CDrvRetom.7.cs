@@ -31,7 +31,7 @@ namespace DrvRetHF64
         }
 
         /// <summary>
-        /// Выбранный прибор становится RI: рабочий канал шлёт на его IP адрес.
+        /// Выбранный прибор становится RI: рабочий канал шлёт на его IP адрес; прибор запускаем (108/105).
         /// </summary>
         public void AcceptRetom(RetomInformation retomInfo)
         {
@@ -39,6 +39,7 @@ namespace DrvRetHF64
                 return;
             RI = retomInfo;
             SendMsg(10001, 100);
+            SendMsg(108, 105);
         }
 
         /// <summary>

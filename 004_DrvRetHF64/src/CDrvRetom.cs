@@ -372,7 +372,7 @@ namespace DrvRetHF64
 						    Console.WriteLine(@"CDrvRetom: Ждём запуска Finder thread listen port SD_Find.Port...");
 					    }
 
-					    StartPortFind_Read = StartPortFind_Send = !_sdFind.boErr;
+					    StartPortFind_Read = StartPortFind_Send = _sdFind.boErr;
 					    StartPortFind_Read = StartPortFind_Send = false;
 				    }
 				    else
