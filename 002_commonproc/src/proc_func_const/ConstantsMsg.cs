@@ -82,26 +82,30 @@ namespace proc_func_const
 
         public enum MessagesBetweenModules : long
         {
-            MB_CONTRLOL = 10001, Сommon_Msg = 10001, MB_Datchik = 20, MB_Датчик = 20, MB_Охранение_нуля = 20,
-            MB_RETOM_INFORMATION = 10020, MB_Изм_U_ADC1 = 10022,
+            MB_CONTRLOL = 10001, Сommon_Msg = 20, MB_Datchik = 20, MB_Датчик = 20, MB_Охранение_нуля = 20,
+            MB_RETOM_INFORMATION = 10001, MB_Изм_U_ADC1 = 121,
         }
         public enum modeMessage : long { MODE_DONT_WRITE_SCREEN = 1 }
-        /// <summary>69/70: the instruments to passive/active (017's 10001 commands); Off_Pribor: a window closes its instrument.</summary>
-        public enum CommonCommands : long { RM_Global_Start_Off = 69, Global_Start_Off = 69, RM_Global_Start_On = 70, Off_Pribor = 140 }
+        /// <summary>With Сommon_Msg (20): 70 restarts the window given as oParam1 (MainManualWindow ReceiveMsg(20, 70, win));
+        /// Off_Pribor is the driver's ADC1 off (20/2), sent with the window that closes (Oscil_IN1 SendMsg(20, 2, this)).</summary>
+        public enum CommonCommands : long { RM_Global_Start_Off = 69, Global_Start_Off = 69, RM_Global_Start_On = 70, Off_Pribor = 2 }
         public enum CommandBaseMessage : long { MB_RM_CORRECT_STATE = 10021 }
         public enum CommandsRMCorrect : long { RM_CORRECT_DO_STATE = 1 }
-        public enum CommandRetomInformation : long { ASK_UPDATE = 1 }
+        /// <summary>With MB_RETOM_INFORMATION (10001): the driver's 10001/100, after which the windows recheck their ranges.</summary>
+        public enum CommandRetomInformation : long { ASK_UPDATE = 100 }
         public enum MB_Изм_U_ADC1_Command : long
         {
-            PREDEL = 10, MODE = 11, GETTED_U = 12, GETTED_RMS = 13, GETTED_U_ = 14, MB_Измеритель_vdB = 16, STOP_GET_DATA = 2,
+            PREDEL = 15, MODE = 21, GETTED_U = 12, GETTED_RMS = 13, GETTED_U_ = 35, MB_Измеритель_vdB = 16, STOP_GET_DATA = 2,
         }
-        /// <summary>ADC1 commands of the driver's group 20 (15 range, 63 settling time, 59 averaging, 60/61 requests).</summary>
+        /// <summary>ADC1 commands of the driver's group 20 (15 range, 56 block count, 63 settling time, 67 RMS/average/peak);
+        /// 25/45 the data requests, 24 a test packet whose bytes 1 are 25 and, last, 146 (mult_in_2_universal writes the same).</summary>
         public enum DatchikCommand : long
         {
-            V = 15, General_Command = 48, Time_Prav = 63, RMS_AVER_AMPL_ADC1_U = 59, Задержка_роеведения_измерений = 60,
-            Запрос_обработанных_данных = 61, Параметры = 15, ОчередныйПакетНаФорму = 30, xДоставленОчередныйПакетНаФорму = 31,
+            V = 15, General_Command = 56, Time_Prav = 63, RMS_AVER_AMPL_ADC1_U = 67, Задержка_роеведения_измерений = 25,
+            Запрос_обработанных_данных = 45, Параметры = 24, ОчередныйПакетНаФорму = 25, xДоставленОчередныйПакетНаФорму = 146,
         }
-        public enum DatchikCommand_Bytes : uint { ADC1_UO_DO_LIMIT = 1 }
+        /// <summary>The block count sent with General_Command (20/56 with 48u, as Oscil_IN1 sends it).</summary>
+        public enum DatchikCommand_Bytes : uint { ADC1_UO_DO_LIMIT = 48 }
         public enum OхранениеНуляComand : long { CalibrNol = 55 }
         public enum MB_Изм_2x_U_Command : byte { Get_U = 1 }
         public enum AVER_METODS : byte { AVER_CROSS = 1 }
@@ -141,8 +145,8 @@ namespace proc_func_const
 {
     /// <summary>
     /// Message groups named by 011, 014 and 017 (their commands are DrvRetHF64.Commands): the driver's
-    /// groups (10 generator 1, 20 ADC1, 70 generator 2, 80 ADC2, 121/180 ADC readings, 171 generator 2
-    /// replies), 10001 the log; the windows' own messages distinct.
+    /// groups (10 generator 1, 20 ADC1, 70 generator 2, 80 ADC2, 121/180 ADC readings, 111/171 generator 1/2
+    /// replies), 10001 the log and the driver's range refresh (10001/100); the windows' own messages distinct.
     /// </summary>
     public enum Messages : long
     {
@@ -152,8 +156,8 @@ namespace proc_func_const
         MESSAGE_RETOM_COMMAND_ANSWER_ADC2 = 180, wm_SendGetSummaRMSADC2v = 180,
         MESSAGE_CHANGE_U_GENERATOR = 70, MESSAGE_CHANGE_F_GENERATOR = 70, MESSAGE_CHANGE_TURN_SOURCE = 70,
         MESSAGE_ROLLBACK_ATTENUATOR = 70, MESSAGE_RETOM_COMMAND_OFF_POWER = 70, WM_PRIBOR_RX_DATA = 171,
-        MESSAGE_COMMAND_CLOSE = 10030, MESSAGE_PERIOD_TIME = 10031, wm_SelectFullWindow = 10032,
-        wm_OutDataFrameworkElement2 = 10033, wm_AnalizSignalValueChange = 10034, wm_AnalizSignalValueChangeADC2 = 10035,
+        MESSAGE_COMMAND_CLOSE = 171, MESSAGE_PERIOD_TIME = 80, wm_SelectFullWindow = 10001,
+        wm_OutDataFrameworkElement2 = 10033, wm_AnalizSignalValueChange = 111, wm_AnalizSignalValueChangeADC2 = 171,
     }
 
     /// <summary>Message groups named by 011 (______4_1) and 017 (MainManualWindow.3): 108 the driver, 121/180 readings, 190 digital inputs, 10004 the start/stop report of check_04's tabs, 10001 the status line.</summary>
@@ -175,8 +179,8 @@ namespace proc_func_const
 
 namespace proc_func_const
 {
-    /// <summary>Codes of check_21 (006, 009 has the same in its own namespace, same numbers): 60/902 AFC off, 121 ADC1 readings, 190 digital inputs.</summary>
-    public enum General : long { SOFF_AFC = 2, GET_FREQUENCY = 45, AFC = 60, WM_ADD_MSG_TO_STACK = 111, WM_ADC1 = 121, WM_IN_D_1 = 190 }
+    /// <summary>Codes of check_21 (006, 014; 009 has its own): 20/45 asks ADC1 for a reading (as 011 check_07 does), 20/2 and 20/902 stop it, 121 ADC1 readings, 190 digital inputs.</summary>
+    public enum General : long { SOFF_AFC = 2, GET_FREQUENCY = 45, AFC = 20, WM_ADD_MSG_TO_STACK = 111, WM_ADC1 = 121, WM_IN_D_1 = 190 }
     public enum Rezym : byte { ДСП = 3 }
     public enum Command_AC_DC_24V : byte { __220V__AC_ = 2 }
     public enum Command_U_IN : byte { НА_РЕЗИСТОР_ДЕЛИТЕЛЬ = 0 }

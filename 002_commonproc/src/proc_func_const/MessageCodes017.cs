@@ -4,25 +4,28 @@ namespace proc_func_const
     // driver, the member takes the driver's number (groups 10 generator 1, 20 ADC1, 80 ADC2, 90 digital
     // in/out; 10001/1 the log line); the rest are distinct.
 
-    /// <summary>Digital in/out window messages: E_DIG_INP the driver's group 90 (42 start automatic state reports with a period, 43 stop, 40 write the outputs), ERR the log.</summary>
+    /// <summary>Digital in/out window messages: E_DIG_INP the driver's group 90 (42 start automatic state reports with a period,
+    /// 43 stop, 39 write the outputs as a byte; pulse mode as WC names it: 111 count, 102/104 K1 times, 106 the outputs,
+    /// 108-110 the mode flags, which generator_out_2_DC sends in the same order; 112 the driver's pulse reply), ERR the log.</summary>
     public enum MSG_PR : long { E_DIG_INP = 90, ERR = 10001, VCH64 = 10050, E_INPUT = 10051 }
     public enum CMD_DIN : long
     {
-        E_START_GET_STATUS_50Hz = 42, E_STOP_GET_STATUS_50Hz = 43, E_SET_OUT1OUT2 = 40, E_STATUS = 44, E_ADD_STATUS = 201,
-        E_K3_ONOFF = 202, E_K12_AUTO = 203, E_INV_OUT1_OUT2 = 204, E_OUT1_TP = 205, E_OUT1_TIMP = 206, E_OUT1_NUMBER = 207, E_OUT1OUT2 = 208,
+        E_START_GET_STATUS_50Hz = 42, E_STOP_GET_STATUS_50Hz = 43, E_SET_OUT1OUT2 = 39, E_STATUS = 44, E_ADD_STATUS = 112,
+        E_K3_ONOFF = 109, E_K12_AUTO = 108, E_INV_OUT1_OUT2 = 110, E_OUT1_TP = 104, E_OUT1_TIMP = 102, E_OUT1_NUMBER = 111, E_OUT1OUT2 = 106,
     }
     public enum ERR : long { E_INFO = 1 }
     public enum CMD_VCH64 : long { E_CLOSE_PORT = 1, E_IN_OUT = 2, E_PTH_MAP = 3 }
 
-    /// <summary>The window-to-driver codes of the AFC windows: the driver's groups for the instruments, 35 RMS, 15 the range.</summary>
+    /// <summary>The window-to-driver codes of the AFC windows: the driver's groups for the instruments, 35 RMS, 15 the range,
+    /// 56 the block count, 77 "generator set" (111/171), 10001/100 the range refresh; cDO_PO the window's step (afc literal 24).</summary>
     public static class wp
     {
         public enum RecipientMessage : long
         {
             MESSAGE_FROM_ADC1 = 121, MESSAGE_FROM_ADC2 = 180, MESSAGE_FROM_GEN1 = 111, MESSAGE_FROM_GEN2 = 171,
-            MESSAGE_SEND_PN_ERROR_EVT = 10001, MESSAGE_FROM_PO = 10052, MESSAGE_FROM_FORMPRIBOR = 10053,
+            MESSAGE_SEND_PN_ERROR_EVT = 10001, MESSAGE_FROM_PO = 10052, MESSAGE_FROM_FORMPRIBOR = 10001,
         }
-        public enum ComWP : long { cReadRMS = 35, cSET_ADC_PREDEL = 15, cSET_PRIBOR_ADC_PREDEL = 1, cREAD_ADC = 45, cGETSTATUS1 = 44, cDO_PO = 1, sCout = 2 }
+        public enum ComWP : long { cReadRMS = 35, cSET_ADC_PREDEL = 15, cSET_PRIBOR_ADC_PREDEL = 1, cREAD_ADC = 56, cGETSTATUS1 = 77, cDO_PO = 24, sCout = 100 }
         public enum Evt : long { Information = 1 }
     }
 
@@ -46,16 +49,17 @@ namespace proc_func_const
     public enum CommandsEdizm : long { IndActionNormal = 10001, CommandRepeatGetSeriaData = 10063, CommandSetPredel1 = 10064 }
     public enum CommandTypesPribor : long { SendStatusString = 1, Count = 2 }
 
-    /// <summary>Oscilloscope 2 commands (with GroupMediator.messageWih / messageDRV / messageRBC).</summary>
+    /// <summary>Oscilloscope 2 commands (with GroupMediator.messageWih / messageDRV / messageRBC): the numbers Ocsil_IN2_RMS
+    /// and 010 check_12 write for the same steps; the two InfoExtremum* no file names, and group 80 reads neither.</summary>
     public enum RetomHF64_Command : long
     {
-        CtCl_Shot = 1, CtCl_CycleShot, CtCl_Reset2, CtCl_Stop_Adc, ChangeStatusDevice, SetTypeTypeMeasureAdc, FrequencyDiscritization,
-        FifoAddrDmaDll, ExtremumMinimumMaximum, InfoExtremumMaximum, InfoExtremumMinimumMaximum, GetDataADC_2, GetDataADC_2_r,
-        OnPeregruzka, SetMapReleyPribor, reArm,
+        CtCl_Shot = 48, CtCl_CycleShot = 49, CtCl_Reset2 = 55, CtCl_Stop_Adc = 902, ChangeStatusDevice = 1, SetTypeTypeMeasureAdc = 15,
+        FrequencyDiscritization = 53, FifoAddrDmaDll = 903, ExtremumMinimumMaximum = 60, InfoExtremumMaximum = 10,
+        InfoExtremumMinimumMaximum = 11, GetDataADC_2 = 50, GetDataADC_2_r = 905, OnPeregruzka = 37, SetMapReleyPribor = 74, reArm = 117,
     }
 
-    /// <summary>Window groups of the generator windows; WND_DEBUG is the log line.</summary>
-    public enum TYPEWND : long { WND_DEBUG = 10001, WND_HAND = 10070, WND_TIMER = 10071, WND_CLASS_ANSWER = 10072, WND_MAIN = 10073 }
+    /// <summary>Window groups of the generator windows: WND_DEBUG is the log line, WND_HAND the driver's generator-1 group (10).</summary>
+    public enum TYPEWND : long { WND_DEBUG = 10001, WND_HAND = 10, WND_TIMER = 10071, WND_CLASS_ANSWER = 10072, WND_MAIN = 10073 }
 
     /// <summary>Registry slot of the protocols folder (017 MainWindow).</summary>
     public enum EnumCommonCommandsInReester : byte { AppPath2Protocols = 52 }

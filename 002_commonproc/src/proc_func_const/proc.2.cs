@@ -45,11 +45,13 @@ namespace proc_func_const
         /// <summary>Measuring-cable sets of the meter windows (017), the cable index of Correct_C_Cable.</summary>
         public enum Connect { bKV75_Off = 0, bKV75_01 = 1, bKV75_01_KV75_03 = 2, bKV75_03_KV75_03 = 3 }
 
-        /// <summary>Driver commands of the generator check (017 check_gen): 35 RMS and 72 frequency of group 121, 44 inputs of 190, 115 the measured time.</summary>
+        /// <summary>Driver commands of the generator check (017 check_gen): 35 RMS and 72 frequency of group 121, 44 inputs of 190;
+        /// the millisecond timer's group 60 and its replies on 160, as Msecundomer sends them: 113/114 the two start inputs
+        /// (on 160, 114 makes both windows ask for the time), 901 start (160/901 started), 902 stop, 115 the measured time.</summary>
         public enum CD1 : long
         {
             U1_RMS = 35, SR_FOUT = 72, USO_INDIKATOR = 44, USO_AUTO_SEND_TIME = 115,
-            USO_AUTO_BIT_FOR_TIME_START_1 = 116, USO_AUTO_BIT_FOR_TIME_START_2 = 117, SINTEZATOR = 118, USO_SINTEZ = 119,
+            USO_AUTO_BIT_FOR_TIME_START_1 = 113, USO_AUTO_BIT_FOR_TIME_START_2 = 114, SINTEZATOR = 901, USO_SINTEZ = 902,
         }
 
         /// <summary>Registry slot of the last graph file (017 AFC).</summary>
