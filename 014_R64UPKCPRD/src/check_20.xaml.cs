@@ -23,7 +23,9 @@ namespace R64_UPKC_PRD
     /// </summary>
     public partial class check_20 : CheckMain
     {
-        private const byte iStepMax = 32;
+        // Index of the last row the table can hold: SetParam builds CountCommands + 4 rows and
+        // CountCommands is at most 32 (GetCountComm), so a 32-command post steps through row 36.
+        private const byte iStepMax = 32 + 4 - 1;
         int _iStep;
         double _Uizm;
         double _Fizm;

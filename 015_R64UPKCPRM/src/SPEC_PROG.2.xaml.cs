@@ -486,7 +486,9 @@ namespace R64_UPKC_PRM
                         CurrentTest.NumProverka = 25;
                         break; }
                     case 15: {
-                        CurrentTest = new check_16_канал(mediator);
+                        // check_16 also takes its number and driver in the constructor; they are
+                        // set again below.
+                        CurrentTest = new check_16(mediator, 15, drv);               
                         CurrentTest.drv = this.drv;
                         CurrentTest.NumProverka = 15;
                         break; }

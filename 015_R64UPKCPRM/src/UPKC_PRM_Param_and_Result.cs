@@ -41,6 +41,7 @@ namespace R64_UPKC_PRM
       Add(new ListParamProverka(25, 100, 0));
       Add(new ListParamProverka(11, 8, 0));
       Add(new ListParamProverka(15, 20, 0));
+      Add(new ListParamProverka((15 + 100), 20, 1)); // check_16_помехи, row 15's second tab: Param1..19, ParamGraph1
       Add(new ListParamProverka(4, 50, 2));
       Add(new ListParamProverka(16, 100, 0));
       Add(new ListParamProverka(36, 100, 0));
