@@ -111,7 +111,8 @@ namespace Tests.P002
             Assert.Equal(20, proc.ConvertVTodB(10), 9);                              // a ratio
             Assert.Equal(0, proc.ConvertVTodB(Math.Sqrt(0.075), 4, 75), 9);          // 1 mW across 75 Ом is 0 dBm
             Assert.Equal(0.775, proc.ConvertVTodB(0, 103), 9);                       // 0 dBн back to volts
-            Assert.Equal(-6.0206, proc.ConvertVTodB(0.5, 3, 75, 1, 75), 4);          // against the generator's 1 V
+            Assert.Equal(0.5, proc.ConvertVTodB(proc.ConvertVTodB(0.5, 3, 75, 1, 75), 103), 12); // winAFC: V to dBн and back
+            Assert.Equal(-6.0206, proc.ConvertVTodB(1.5, 3, 75, 3, 75), 4);          // check_05: against the generator's 3 V
             double db = proc.ConvertVTodB(0.3, 6, 75, 1, 400);
             Assert.Equal(0.3, proc.ConvertVTodB(db, 106, 75, 1, 400), 12);
         }

@@ -141,13 +141,15 @@ namespace proc_func_const
 
         /// <summary>
         /// Level conversions. type % 100 picks the scale, type &gt;= 100 converts back from dB to volts:
-        /// 4 dBm at R1 (1 mW); 3 dBн, dB against U (0.775 V when U is not given); others (0, 1, 2, 6) the
-        /// power ratio of val across R1 to U across R2 in dB (R2 = R1 when not given), 20·log10(val) alone by default.
+        /// 4 dBm at R1 (1 mW); 3 dBн, dB against U (0.775 V when U is not given or is the callers' default 1);
+        /// others (0, 1, 2, 6) the power ratio of val across R1 to U across R2 in dB (R2 = R1 when not given),
+        /// 20·log10(val) alone by default.
         /// </summary>
         public static double ConvertVTodB(double val, byte type = 0, double R1 = 75, double U = double.NaN, double R2 = double.NaN)
         {
             int t = type % 100;
-            if (double.IsNaN(U)) U = t == 3 ? 0.775 : 1;
+            if (t == 3 && (double.IsNaN(U) || U == 1)) U = 0.775;
+            if (double.IsNaN(U)) U = 1;
             if (double.IsNaN(R2)) R2 = R1;
             // level dB = 20·log10(V / Uref) + shift
             double Uref = U, shift = 10 * Math.Log10(R2 / R1);
