@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Input;
 using System.Xml.Linq;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
@@ -53,9 +54,19 @@ namespace Microsoft.Tools.WindowsInstallerXml.UX
                     State = Engine.NumericVariables.Contains("WixBundleInstalled") && Engine.NumericVariables["WixBundleInstalled"] != 0
                         ? InstallationState.DetectedPresent : InstallationState.DetectedAbsent;
 
-                // Passive and silent runs carry out the command line's action without asking.
+                // Passive and silent runs carry out the command line's action without asking, where the full UI
+                // would offer it (Install when absent or older, Repair and Uninstall when present); otherwise they
+                // end, as the full UI does when its window is closed.
                 if (Command.Display != Display.Full)
-                    Plan(Command.Action);
+                {
+                    var action = Command.Action;
+                    if (State == InstallationState.DetectedPresent
+                        ? action == LaunchAction.Repair || action == LaunchAction.Uninstall
+                        : action == LaunchAction.Install && (State == InstallationState.DetectedAbsent || State == InstallationState.DetectedOlder))
+                        Plan(action);
+                    else
+                        EndIfUnattended();
+                }
             };
             ba.PlanComplete += (s, e) =>
             {
@@ -121,6 +132,9 @@ namespace Microsoft.Tools.WindowsInstallerXml.UX
                 {
                     state = value;
                     OnPropertyChanged("State");
+                    // The engine thread changes the state: WPF re-queries the commands (Install, Upgrade, Update)
+                    // only when asked on the view's dispatcher.
+                    BA.View.Dispatcher.BeginInvoke(new Action(CommandManager.InvalidateRequerySuggested));
                 }
             }
         }
@@ -153,7 +167,8 @@ namespace Microsoft.Tools.WindowsInstallerXml.UX
 
         public string InstallDirectory
         {
-            get { return Engine.StringVariables.Contains(InstallFolderVariable) ? Engine.StringVariables[InstallFolderVariable] : null; }
+            // Burn keeps the variable unformatted ("[ProgramFilesFolder]..."): the panel validates the formatted path.
+            get { return Engine.StringVariables.Contains(InstallFolderVariable) ? Engine.FormatString(Engine.StringVariables[InstallFolderVariable]) : null; }
             set { Engine.StringVariables[InstallFolderVariable] = value; }
         }
 

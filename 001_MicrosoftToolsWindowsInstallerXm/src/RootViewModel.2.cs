@@ -130,14 +130,14 @@ namespace Microsoft.Tools.WindowsInstallerXml.UX
                         currentViewModel = FailedViewModel;
                         break;
 
-                    // Initializing keeps the previous panel, if there is one yet.
+                    // Initializing keeps the previous panel; on the very first change
+                    // currentViewModel is still null and the next line would throw.
                     default:
                         break;
                 }
 
                 // Runs after the switch so the new panel is shown only once the old one is hidden.
-                if (currentViewModel != null)
-                    currentViewModel.Active = true;
+                currentViewModel.Active = true;
             }
         }
 

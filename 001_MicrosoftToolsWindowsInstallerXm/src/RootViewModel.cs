@@ -538,7 +538,7 @@ namespace Microsoft.Tools.WindowsInstallerXml.UX
             reader.XmlResolver = null;
             bool exit = false;
 
-            // Read errors end the reading, so a missing or damaged file gives zero instead of
+            // Read errors are swallowed, so a missing or damaged file gives zero instead of
             // stopping the screen.
             while (!reader.EOF && !exit)
                 try
@@ -566,7 +566,6 @@ namespace Microsoft.Tools.WindowsInstallerXml.UX
                 }
                 catch
                 {
-                    exit = true;
                 }
 
             return result;

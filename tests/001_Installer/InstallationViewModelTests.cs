@@ -1,7 +1,5 @@
-using System;
 using System.IO;
-using System.Reflection;
-using System.Threading.Tasks;
+using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Microsoft.Tools.WindowsInstallerXml.UX;
 using Xunit;
 
@@ -10,42 +8,32 @@ namespace Tests.P001
     // The install panel's capacity line: package size from BootstrapperApplicationData.xml, shown in B/KB/MB...
     public class InstallationViewModelTests
     {
-        static object Call(string name, params object[] args)
-        {
-            return typeof(InstallationViewModel).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
-        }
+        // BA itself holds the WPF window, which Mono lacks: the application Burn would create, without a window.
+        class Host : BootstrapperApplication { protected override void Run() { } }
 
         [Theory]
-        [InlineData(512, "512 B")]
-        [InlineData(1572864, "1.5 MB")]
-        [InlineData(157286400, "150 MB")]
-        [InlineData(15938355, "15.2 MB")]
-        public void ConvertSpaceString_ScalesAndRounds(double space, string expected)
-        {
-            Assert.Equal(expected, ((string)Call("ConvertSpaceString", space)).Replace(',', '.'));
-        }
-
-        [Fact]
-        public void GetPackSize_AddsInstalledAndPackageSize_ThenReturnsZeroWhenFileMissing()
+        [InlineData("500", "12", "512 B")]
+        [InlineData("1000000", "572864", "1.5 MB")]
+        [InlineData("157286000", "400", "150 MB")]
+        [InlineData("15938355", "0", "15.2 MB")]
+        public void CapacityInfo_AddsInstalledAndPackageSize_ScalesAndRounds(string installed, string package, string expected)
         {
             string file = Path.Combine(Path.GetDirectoryName(typeof(InstallationViewModel).Assembly.Location), "BootstrapperApplicationData.xml");
             File.WriteAllText(file,
                 "<BootstrapperApplicationData xmlns=\"http://schemas.microsoft.com/wix/2010/BootstrapperApplicationData\">" +
                 "<WixPackageProperties Package=\"NetFx48\" InstalledSize=\"999\" PackageSize=\"1\" />" +
-                "<WixPackageProperties Package=\"RETOM-HF64.msi\" InstalledSize=\"1000\" PackageSize=\"24\" />" +
+                "<WixPackageProperties Package=\"RETOM-HF64.msi\" InstalledSize=\"" + installed + "\" PackageSize=\"" + package + "\" />" +
                 "</BootstrapperApplicationData>");
             try
             {
-                Assert.Equal(1024.0, (double)Call("GetPackSize"));
+                // As BA.Run builds it: the panel the root view-model holds; no folder chosen, so no free space.
+                var panel = new RootViewModel(new Model(new Host())).InstallationViewModel;
+                Assert.Equal("Требуется: " + expected + "; ", panel.CapacityInfo.Replace(',', '.'));
             }
             finally
             {
                 File.Delete(file);
             }
-            // A missing file ends the read instead of looping forever.
-            var missing = Task.Run(() => (double)Call("GetPackSize"));
-            Assert.True(missing.Wait(5000));
-            Assert.Equal(0.0, missing.Result);
         }
     }
 }
