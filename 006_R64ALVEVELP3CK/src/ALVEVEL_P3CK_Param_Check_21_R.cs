@@ -27,20 +27,9 @@ namespace R64_ALVEVEL_P3CK
             {
                 if (CommandFreq.Length > i)
                 {
-
-                    // Indexes 0, 1, 17 and 18 get a blank prefix, index 16 gets "к ", and the rest
-                    // are numbered i - 1. For example, index 5 with 400 Hz reads "4 (400Гц)".
-                    if (i == 0 || i == 1 || i == 17 || i == 18)
-                    {
-                        // Row numbers are 1-based, so index i becomes bNum i + 1.
-                        Add(new ListParamProverka_Check_21((byte)(i + 1), string.Format("{0} ({1}Гц)", "  ", CommandFreq[i]), true, " ", " ", " "));
-                    }
-                    else
-                    {
-                        Add(i == 16 ?
-                        new ListParamProverka_Check_21((byte)(i + 1), string.Format("{0} ({1}Гц)", "к ", CommandFreq[i]), true, " ", " ", " ") :
-                        new ListParamProverka_Check_21((byte)(i + 1), string.Format("{0} ({1}Гц)", i - 1, CommandFreq[i]), true, " ", " ", " "));
-                    }
+                    // Index i is command i + 1 (CheckMain fills CommandFreq from command 1), so row
+                    // bNum i + 1 reads, for example, "2 (1260Гц)" for index 1.
+                    Add(new ListParamProverka_Check_21((byte)(i + 1), string.Format("{0} ({1}Гц)", i + 1, CommandFreq[i]), true, " ", " ", " "));
                 }
             }
         }

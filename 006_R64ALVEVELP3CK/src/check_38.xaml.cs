@@ -40,34 +40,10 @@ namespace R64_ALVEVEL_P3CK
                 case 0111:
                     switch (command)
                     {
-                        // The keying frequency has just been output. The generator is switched
-                        // back from impulse mode and Fкч is output again. The two 500 ms pauses
-                        // give the hardware time to settle around the switch.
-                        case 093:
-
-                            // проверка - выдали значение част. кч
-                            if (IsVisible && boStart_Stop && bStep >= 0)
-                            {
-                                if (oParam1 != null && Type.GetTypeCode(oParam1.GetType()) == TypeCode.Byte)
-                                    _ = (byte)oParam1;
-                                Dispatcher.Invoke(new Action(() =>
-                                {
-                                    Fout = Fкч;
-                                    ReSetImpulseRegim();
-
-                                    proc.ThreadSleep(500, 50, false);
-                                    Out_U_F1_Out1(Fкч, Uout, Fкч);
-                                    proc.ThreadSleep(500, 50, false);
-                                    // This is the time elapsed since the command impulse began,
-                                    // and it is written only to the log.
-                                    TimeSpan tSp = DateTime.Now - startTime_Imp;
-                                    SendMsg(10001, 1, $"Выдаем Fкч после импульса Выход 1 {Fкч}Гц {Uout}В {DateTime.Now} {tSp.TotalMilliseconds}");
-                                }));
-                            }
-                            break;
-                        // This is the step-driving message. The check itself re-sends it
-                        // (000111/077 below) after the operator connects D1, so the handler is
-                        // entered twice per command, told apart by iStep2.
+                        // This is the step-driving message (the generator's answer to an output).
+                        // The check itself re-sends it (000111/077 below), so the handler is
+                        // entered several times per command, told apart by iStep2: 0 asks for D1,
+                        // 1 puts the command out, 2 waits for D1 to close and takes it off.
                         case 077:
 
                             // проверка - подключить вход Д1
@@ -112,7 +88,7 @@ namespace R64_ALVEVEL_P3CK
                                     {
                                         // First pass for this command (iStep2 == 0): ask the
                                         // operator to connect D1, then re-send message 077 so that
-                                        // the second pass does the measurement.
+                                        // the second pass puts the command out.
                                         if (iStep2 == 0)
                                         {
                                             bool _boStartCheck_ = boStartCheck;
@@ -135,37 +111,61 @@ namespace R64_ALVEVEL_P3CK
                                         {
                                             if (!bMsecGo)
                                             {
-                                                // Runs only while D1 is still active and the counter
-                                                // is above 3. The counter is reset to 0 inside this
-                                                // branch (or the command fails once it goes above
-                                                // 10), and it is also reset on the fall-through
-                                                // path. From what is shown, nothing ever sets it
-                                                // above 3.
-                                                if (D1 == 1 && iCountD1 > 3)
+                                                // Second pass: the command goes out and stays on; the
+                                                // generator's answer brings 077 back for the third pass.
+                                                // It goes out only when both frequency tables have an
+                                                // entry for bStep, else it is marked "error 0".
+                                                if (iStep2 == 1)
                                                 {
-                                                    iCountD1++;
-                                                    if (iCountD1 > 10)
+                                                    if (CommandFreq != null && CommandFreq.Length > bStep && CommandFreq2.Length > bStep)
                                                     {
-                                                        // ошибка - прошло более 10с время ожидани выхода D1 из сост использования
-                                                        SetStr(bStep, "не прошла");
+                                                        iStep2 = 2;
+                                                        iCountD1 = 0;
+                                                        // The command frequency is an offset from the
+                                                        // carrier, with its sign set by byPlusMinus. For
+                                                        // example, Fнес 1000, byPlusMinus -1 and CommandFreq
+                                                        // 250 give Fout 750.
+                                                        Fout = Fнес + byPlusMinus * CommandFreq[bStep];
+                                                        Fout2 = Fнес + byPlusMinus * CommandFreq2[bStep];
+                                                        fn();
+                                                    }
+                                                    else
+                                                    {
+                                                        SetStr(bStep, "error 0");
                                                         UpdateLV();
 
                                                         boStartCheck = false;
                                                         bMsecGo = false;
                                                         GoNextStep();
                                                     }
-                                                    else
+                                                    return;
+                                                }
+                                                // Third pass: until the command's output (D1) closes,
+                                                // D1 is looked at again every 100 ms; after dTime_Ожид
+                                                // (10 s) the command has failed.
+                                                if (D1 != 1)
+                                                {
+                                                    if (++iCountD1 * 0.1 > dTime_Ожид)
                                                     {
-                                                        iCountD1 = 0;
+                                                        SetStr(bStep, "не прошла");
+                                                        UpdateLV();
+
+                                                        boStartCheck = false;
+                                                        bMsecGo = false;
+                                                        GoNextStep();
+                                                        return;
                                                     }
+                                                    proc.ThreadSleep(100, 50, false);
+                                                    SendMsg(000111, 077, this);
                                                     return;
                                                 }
 
                                                 iCountD1 = 0;
 
-                                                // Second pass: the millisecond timer is armed and
-                                                // the command is output. bMsecGo stops a re-entry
-                                                // from arming it a second time.
+                                                // D1 is closed: the millisecond timer is armed and the
+                                                // command is taken off (Fкч back on output 1), so the
+                                                // time until the output returns is the return delay.
+                                                // bMsecGo stops a re-entry from arming it a second time.
                                                 proc.ThreadSleep(500, 50, false);
                                                 // переключение на U F
                                                 bMsecGo = true;
@@ -249,53 +249,20 @@ namespace R64_ALVEVEL_P3CK
                                                 }
                                                 SendMsg(060, 114, P2);
                                                 #endregion на вход K2
-                                                // A command is output only when both frequency
-                                                // tables have an entry for bStep. Otherwise the
-                                                // command is marked "error 0" and the check moves
-                                                // on.
-                                                if (CommandFreq != null && CommandFreq.Length > bStep && CommandFreq2.Length > bStep)
-                                                {
-                                                    SendMsg(10001, 1, $"старт мсек, {DateTime.Now}");
-                                                    // The timer is started, and the 2 s pause lets it
-                                                    // arm before the impulse. boStartCheck is set after
-                                                    // that, so DoCheck's timeout counts from about the
-                                                    // moment of output.
-                                                    SendMsg(060, 901);
-                                                    proc.ThreadSleep(2000, 50, false);
-                                                    boStartCheck = true;
+                                                SendMsg(10001, 1, $"старт мсек, {DateTime.Now}");
+                                                // The timer is started, and the 2 s pause lets it arm
+                                                // before the command is taken off. boStartCheck is set
+                                                // after that, so DoCheck's timeout counts from about the
+                                                // moment of return.
+                                                SendMsg(060, 901);
+                                                proc.ThreadSleep(2000, 50, false);
+                                                boStartCheck = true;
 
-                                                    Digital_OUT_K1(false);
-                                                    // The command frequency is an offset from the
-                                                    // carrier, with its sign set by byPlusMinus. For
-                                                    // example, Fнес 1000, byPlusMinus -1 and CommandFreq
-                                                    // 250 give Fout 750.
-                                                    Fout = Fнес + byPlusMinus * CommandFreq[bStep];
-                                                    Fout2 = Fнес + byPlusMinus * CommandFreq2[bStep];
-                                                    SetImpulseRegim(7, dTime);
-                                                    startTime_Imp = DateTime.Now;
-                                                    if (TypePost == 0 || TypePost == 1 || TypePost == 2 || TypePost == 3)
-                                                    {
-                                                        // Post types 0–3 take a two-tone command at 10 %
-                                                        // above the nominal level. Other types take a single
-                                                        // tone.
-                                                        StartOut1(Fout, Uout * 1.1, 1, Fout2);
-                                                        SendMsg(10001, 1, $"iStep2 == 0 Выдаем команду Выход 1 {Fout}Гц/{Fout2}Гц {Uout}В {DateTime.Now}");
-                                                    }
-                                                    else
-                                                    {
-                                                        Out_U_F1_Out1(Fout, Uout * 1.1);
-                                                        SendMsg(10001, 1, $"iStep2 == 0 Выдаем команду Выход 1 {Fout}Гц {Uout}В {DateTime.Now}");
-                                                    }
-                                                }
-                                                else
-                                                {
-                                                    SetStr(bStep, "error 0");
-                                                    UpdateLV();
-
-                                                    boStartCheck = false;
-                                                    bMsecGo = false;
-                                                    GoNextStep();
-                                                }
+                                                Digital_OUT_K1(false);
+                                                Fout = Fкч;
+                                                startTime_Imp = DateTime.Now;
+                                                Out_U_F1_Out1(Fкч, Uout, Fкч);
+                                                SendMsg(10001, 1, $"Снимаем команду: Выход 1 Fкч {Fкч}Гц {Uout}В {DateTime.Now}");
                                             }
                                         }
                                     }));
@@ -686,9 +653,6 @@ namespace R64_ALVEVEL_P3CK
         {
             SetMediator(Mediator);
             Start_Stop = boStart_Stop = false;
-            // Default impulse length in seconds. SetParam replaces it when Param70 holds a saved
-            // value.
-            dTime = 0.019;
         }
         /// <summary>
         /// обработчик кнопки выход в main
@@ -701,7 +665,6 @@ namespace R64_ALVEVEL_P3CK
             Close();
         }
         private double _Uizm;
-        private double _dTime;
         private double _Fizm;
         private double _Fizm2;
         private double _Iizm;
@@ -714,15 +677,6 @@ namespace R64_ALVEVEL_P3CK
                 _Uizm = value;
             }
         }
-        public double dTime
-        {
-            set
-            {
-                _dTime = value;
-                proc.UpdateDataFrameworkElement(tbdTime);
-            }
-            get { return _dTime; }
-        } 
         /// <summary>
         /// Выданной генератором сигнал
         /// </summary>
@@ -785,7 +739,7 @@ namespace R64_ALVEVEL_P3CK
             btnCancel.IsEnabled = btnOk.IsEnabled = !boStart_Stop;
             _Start_Stop = boStart_Stop;
             btnStartStop.IsChecked = boStart_Stop;
-            tbdTime.IsReadOnly = tbUout.IsReadOnly = boStart_Stop;
+            tbUout.IsReadOnly = boStart_Stop;
             lstw.IsEnabled = !boStart_Stop;
             ReverseCheck.IsEnabled = !boStart_Stop;
             bMsecGo = false;
@@ -944,15 +898,6 @@ namespace R64_ALVEVEL_P3CK
                     lLPP.Col_3 = GetParam((uint)(2 + (lLPP.bNum - 1) * 2));
                 }
             }
-            double _d;
-            // The saved impulse length comes from Param70. When it is missing or does not parse,
-            // it falls back to 0.019 s.
-            if (Param70 != null && proc.DoubleTryParse(Param70, out _d))
-            {
-                dTime = _d;
-            }
-            else
-                dTime = 0.019;
         }
         public void UpdateLV()
         {
@@ -1029,8 +974,6 @@ namespace R64_ALVEVEL_P3CK
                     }
                 }
             }
-            // The impulse length is saved in Param70, the slot SetParam reads it back from.
-            Param70 = dTime.ToString();
             return base.GetParam();
         }
     }

@@ -42,11 +42,12 @@ namespace Tests.P007
         }
 
         // check_20 stores row bNum in parameters 2*bNum-1 and 2*bNum: КЧ1/КЧ2 are numbered past the 32 commands.
+        // Called as check_20 calls it: AddElements(CommandFreq (34 tones, CheckMain), CountCommands (16 or 32)).
         [Fact]
         public void CommandTableHasControlFrequenciesFirstThenCommands()
         {
             var rows = new AKA_KEDR_PRD_Param_Check_20_R();
-            rows.AddElements(null, 16);
+            rows.AddElements(new int[34], 16);
             Assert.Equal(18, rows.Count);
             Assert.Equal(new byte[] { 33, 34, 1, 2 }, rows.Take(4).Select(r => r.bNum).ToArray());
             Assert.Equal(new[] { "КЧ1", "КЧ2", "ПА1", "ПА16" }, new[] { rows[0].Col_1, rows[1].Col_1, rows[2].Col_1, rows[17].Col_1 });

@@ -15,7 +15,8 @@ namespace R64_AKA_KEDR_PRD
     /// </summary>
     public partial class check_20 : CheckMain
     {
-        private const byte iStepMax = 32;
+        // The last list index: КЧ1 and КЧ2 head the list (AddElements), then ПА1..ПА32 at 2..33.
+        private const byte iStepMax = 33;
 
         private int _iStep;
         public int iStep
@@ -153,16 +154,18 @@ namespace R64_AKA_KEDR_PRD
                             {
                                 boStartCheck = false;
 
+                                // List indexes 0 and 1 are КЧ1 and КЧ2, the control frequencies; ПА n sits at n + 1.
+                                bool boKch = bStep < 2;
                                 string str = string.Format(
-                        ((bStep + 1) == 15) ? "Измерение контрольной частоты, нажмите кнопку 'Ок'" :
-                                "Команда {0}. Подключитесь к соответствующему входу управления и нажмите кнопку 'Ок'", bStep + 1);
+                        boKch ? "Измерение контрольной частоты, нажмите кнопку 'Ок'" :
+                                "Команда {0}. Подключитесь к соответствующему входу управления и нажмите кнопку 'Ок'", bStep - 1);
 
                                 boMess = true;
                                 Dispatcher.Invoke(new Action(() =>
                                 {
                                     MessageBoxEx.Show(str, "Внимание !!!", MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK);
 
-                                    if ((bStep + 1) == 15)
+                                    if (boKch)
                                     {
                             WarОпасноеНапряжение.Visibility = Visibility.Hidden;
                                         Uout = 150;
@@ -381,7 +384,7 @@ namespace R64_AKA_KEDR_PRD
                                                 iCount = 0;
                                                 Uout = 0;
 
-                                                SetStr(bStep, Uizm.ToString());
+                                                SetStr(((ListParamProverka_Check_20)lstw.Items[bStep]).bNum - 1, Uizm.ToString());
                                                 UpdateLV();
                                                 GoNextStep();
                                                 SendMsg(70, 0x22, Uout);
@@ -571,7 +574,7 @@ namespace R64_AKA_KEDR_PRD
             AKA_KEDR_PRD_Param_Check_20_R oo = (AKA_KEDR_PRD_Param_Check_20_R)(this.lstw.DataContext);
             if (oo != null)
             {
-                oo.AddElements(CommandFreq, CountCommands + 4);
+                oo.AddElements(CommandFreq, CountCommands);
                 foreach (var item in oo.Where(pp => (pp != null)))
                 {
                     item.Col_2 = GetParam((uint)(1 + ((item.bNum - 1) * 2)));
