@@ -8,6 +8,13 @@ namespace Tests.P013
     // The check windows need PresentationFramework; what the panel rests on beneath them is tested here.
     public class PvzuETests
     {
+        // The panel shows its start page PVZU.html as it is (rows' pages are filled), so the page holds no tag.
+        [Fact]
+        public void StartPageHoldsNoTag()
+        {
+            Assert.DoesNotContain("<%", File.ReadAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "PVZU_E", "PVZU.html")));
+        }
+
         // The panel saves Data after each check and 017 loads it back (LAST.pvzu_e, or a file the user picks). Save
         // writes five sections a record (values, graphs, three point curves) and Load of a file from 1.3.10 on reads
         // all five; an older file (three sections) asks the user first (MessageBoxEx, needs WPF, not run here).
