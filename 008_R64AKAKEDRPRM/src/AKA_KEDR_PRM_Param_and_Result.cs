@@ -44,9 +44,10 @@ namespace R64_AKA_KEDR_PRM
             // АЧХ 5 - 2000 Мгц
             Add(new common_sp.ListParamProverka(3, 4, 0));
 
-            // Steps 104 and 204 follow step 4 with the same sizes; step numbers above 100 are
-            // separate entries in the list and are matched by number like all the others.
-            Add(new common_sp.ListParamProverka(4, 20, 2));
+            // Step 4 holds check_05's results and its 15-row table (parameters 11..55, three a
+            // row). Steps 104 and 204 follow it; step numbers above 100 are separate entries in
+            // the list and are matched by number like all the others.
+            Add(new common_sp.ListParamProverka(4, 55, 2));
             Add(new common_sp.ListParamProverka(104, 20, 2));
             Add(new common_sp.ListParamProverka(204, 20, 2));
 

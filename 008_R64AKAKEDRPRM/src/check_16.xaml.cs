@@ -1452,6 +1452,13 @@ namespace R64_AKA_KEDR_PRM
 
                 toFile.WriteComment("Данные графиков");
                 toFile.WriteStartElement("Data_Graph_");
+                // The graph control writes its curve once, as a document of its own: its root goes into
+                // this element whole, and LoadXmlFileGraph hands the file to the control to read it back.
+                StringWriter curve = new StringWriter();
+                oxypGraph_AFC.SaveXmlFileGraph(new XmlTextWriter(curve));
+                XmlTextReader curveXml = new XmlTextReader(new StringReader(curve.ToString()));
+                curveXml.MoveToContent();
+                toFile.WriteNode(curveXml, true);
                 toFile.WriteEndElement();
 
                 toFile.WriteEndElement();
@@ -1621,6 +1628,7 @@ namespace R64_AKA_KEDR_PRM
                     }
                 }
                 rdr.Close();
+                ret = oxypGraph_AFC.LoadXmlFileGraph(xmlfile);
             }
             catch (Exception ex)
             {

@@ -1852,8 +1852,8 @@ namespace R64_ANKA_AVPA_PRM
 
 
         /// <summary>
-        /// The graph data is also written through oxypGraph_AFC, both to its own file and into this
-        /// writer. The window's settings follow in a RETOM-HF64 root.
+        /// The window's settings go in a RETOM-HF64 root; oxypGraph_AFC writes the graph data into its
+        /// Data_Graph_ element.
         /// </summary>
         public override bool SaveXmlFileGraph(string xmlfile)
         {
@@ -1868,8 +1868,6 @@ namespace R64_ANKA_AVPA_PRM
                 writer = new XmlTextWriter(xmlfile, Encoding.UTF8);
                 writer.Formatting = Formatting.Indented;
 
-                oxypGraph_AFC.SaveXmlFileGraph(xmlfile);//запись графиков в отдельный файл
-                oxypGraph_AFC.SaveXmlFileGraph(writer);//запись графиков
 
 
                 writer.WriteStartDocument();
@@ -1908,6 +1906,13 @@ namespace R64_ANKA_AVPA_PRM
                 writer.WriteStartElement("Izmeritel"); writer.WriteAttributeString("Predel", iPredelU.ToString(Ci)); writer.WriteEndElement();
                 writer.WriteComment("Данные графиков");
                 writer.WriteStartElement("Data_Graph_");
+                // The graph control writes its curve once, as a document of its own: its root goes into
+                // this element whole, and LoadXmlFileGraph hands the file to the control to read it back.
+                StringWriter curve = new StringWriter();
+                oxypGraph_AFC.SaveXmlFileGraph(new XmlTextWriter(curve));
+                XmlTextReader curveXml = new XmlTextReader(new StringReader(curve.ToString()));
+                curveXml.MoveToContent();
+                writer.WriteNode(curveXml, true);
 
                 writer.WriteEndElement();
 
@@ -2063,6 +2068,7 @@ namespace R64_ANKA_AVPA_PRM
                     }
                 }
                 reader.Close();
+                boRes = oxypGraph_AFC.LoadXmlFileGraph(xmlfile);
             }
             catch (Exception ex)
             {

@@ -1980,9 +1980,9 @@ namespace R64_ANKA_AVPA_PRM
     }
 
     /// <summary>
-    /// The graph control writes its data first, and then the window's own parameters go through a
-    /// second writer on the same path. Values are written with InvariantCulture so that
-    /// LoadXmlFileGraph, which also parses with Ci, reads them back.
+    /// One writer holds the window's own parameters and, in Data_Graph_, the graph control's curve.
+    /// Values are written with InvariantCulture so that LoadXmlFileGraph, which also parses with Ci,
+    /// reads them back.
     /// </summary>
     public override bool SaveXmlFileGraph(string xmlfile)
     {
@@ -1998,9 +1998,6 @@ namespace R64_ANKA_AVPA_PRM
         {
           Formatting = Formatting.Indented
         };
-
-        oxypGraph_AFC.SaveXmlFileGraph(xmlfile);
-        oxypGraph_AFC.SaveXmlFileGraph(xmlTextWriter);
 
         xmlTextWriter.WriteStartDocument();
         xmlTextWriter.WriteStartElement("RETOM-HF64");
@@ -2086,9 +2083,15 @@ namespace R64_ANKA_AVPA_PRM
           // Комментарий
           xmlTextWriter.WriteComment("Данные графиков");
           {
-            // An empty element is written. On load, a "Data_Graph_" element without a positive
-            // Count_Graph is skipped.
+            // On load, a "Data_Graph_" element without a positive Count_Graph is skipped here. The
+            // graph control writes its curve once, as a document of its own: its root goes into this
+            // element whole, and LoadXmlFileGraph hands the file to the control to read it back.
             xmlTextWriter.WriteStartElement("Data_Graph" + "_");
+            StringWriter curve = new StringWriter();
+            oxypGraph_AFC.SaveXmlFileGraph(new XmlTextWriter(curve));
+            XmlTextReader curveXml = new XmlTextReader(new StringReader(curve.ToString()));
+            curveXml.MoveToContent();
+            xmlTextWriter.WriteNode(curveXml, true);
             xmlTextWriter.WriteEndElement();
           }
 
@@ -2275,6 +2278,7 @@ namespace R64_ANKA_AVPA_PRM
         }
 
         xmlTextReader.Close();
+        res = oxypGraph_AFC.LoadXmlFileGraph(xmlfile);
       }
       catch (Exception ex)
       {

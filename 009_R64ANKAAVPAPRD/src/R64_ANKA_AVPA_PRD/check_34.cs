@@ -2022,6 +2022,13 @@ xmlW.WriteEndElement();
 
 xmlW.WriteComment("Данные графиков");
 xmlW.WriteStartElement("Data_Graph_");
+// The graph control writes its curve once, as a document of its own: its root goes into
+// this element whole, and LoadXmlFileGraph hands the file to the control to read it back.
+StringWriter curve = new StringWriter();
+oxypGraph_AFC.SaveXmlFileGraph(new XmlTextWriter(curve));
+XmlTextReader curveXml = new XmlTextReader(new StringReader(curve.ToString()));
+curveXml.MoveToContent();
+xmlW.WriteNode(curveXml, true);
 xmlW.WriteEndElement();
 
 xmlW.WriteEndElement();
@@ -2198,6 +2205,7 @@ break;
 }
 
 text.Close();
+retload = oxypGraph_AFC.LoadXmlFileGraph(xmlfile);
 }
 //перехват ошибки
 catch (Exception e)
