@@ -126,12 +126,12 @@ namespace DrvRetHF64
         COMMAND_ROLLBACK_ATTENUATOR_INWIN00 = 31,
         COMMAND_RETOM_COMMAND_OFF_POWER_INWIN33 = 33,
         COMMAND_CHANGE_U_GENERATOR_INWIN00 = 34,
-        // сообщения окон между собой
-        cRecord1DataExlRclbk = 1001,
-        cCommand1RclbkInputKanalActiv = 1002,
-        cStartAfterLabelWarningFirstClbk = 1003,
-        COMMAND_PERIOD_TIME_INWIN00 = 1004,
-        COMMAND_CLOSE_INWIN32 = 1005,
+        // the AX window and check_15 (the numbers afc_t, Oscil_IN1 and 011 Main_Check write for the same messages)
+        cRecord1DataExlRclbk = 1,                   // строка в журнал (10001)
+        cCommand1RclbkInputKanalActiv = 77,         // генератор установлен (111/77)
+        cStartAfterLabelWarningFirstClbk = 100,     // перепроверка предела (10001/100)
+        COMMAND_PERIOD_TIME_INWIN00 = 45,           // запрос данных АЦП2 (80/45)
+        COMMAND_CLOSE_INWIN32 = 76,                 // генератор 2 отработал (171/76)
     }
 
     /// <summary>
@@ -150,7 +150,7 @@ namespace DrvRetHF64
     {
         public const long RECEIVED_MESSAGE = 10001;     // строка в журнал
         public const long COUNTER_DATAADC1 = 140;       // счётчики пакетов
-        public const long CONTROL_ACTION = 10020;
+        public const long CONTROL_ACTION = 10029;     // link check: no window reads it
 
         public enum CONTROL_ACTION_COMMAND : long
         {

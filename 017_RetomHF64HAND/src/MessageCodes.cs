@@ -1,9 +1,10 @@
 namespace RetomHF64_HAND
 {
     // Codes only the manual-mode windows name. Where a window talks to the driver or to the main window, the
-    // member takes the number the driver or another window writes as a literal for the same thing (groups 20 ADC1,
-    // 60 the millisecond timer, 70 generator 2, 80 ADC2; 10001/1 the log line; range command 15); registry and
-    // temp-file slots lie apart from the slots 0-63 other parts use; the rest are distinct.
+    // member takes the number the driver or another window writes as a literal for the same thing (groups 10
+    // generator 1, 20 ADC1, 60 the millisecond timer, 70 generator 2, 80 ADC2, 121 ADC1 replies, 160/190 the timer's
+    // and the inputs' replies; 10001/1 the log line; range command 15); registry and temp-file slots lie apart from
+    // the slots 0-63 other parts use; the rest are distinct.
 
     /// <summary>Instrument addresses of the AFC window (uncast message numbers of SendMsg): K2 the ADC2, HDW the ADC1.</summary>
     public static class MsgToAddr
@@ -32,11 +33,11 @@ namespace RetomHF64_HAND
     }
 
     /// <summary>
-    /// Messages of the selective voltmeter (ADC1): Message.Command is the driver's ADC1 group with its range,
-    /// sampling and filter commands, as the input-1 frequency meter sends them (20/15, 20/56, 20/63);
-    /// StatusMessage/SendToWP the log line; ClientMessage the notice the input-1 windows exchange about input
-    /// resistance and range (Mult_IN_1_F's PR_AR_APNCH with PR_RIN and PR_SET_PRESEL); Group/Test the arguments of
-    /// CorrectParam.CalcPredelAuto for the ADC1 voltage.
+    /// Messages of the selective voltmeter (ADC1): Message.Command is the driver's ADC1 group with its commands as
+    /// Oscil_IN1 and mult_in_1_freq send them (20/55, 903, 53, 15, 56, 21, 60, 63, 1, 48, 49, 2, 25/45, 24, 67);
+    /// StatusMessage/SendToWP the log line, 10001/100 the driver's range re-check; ClientMessage the driver's ADC1
+    /// replies (121/50, 121/905, 121/84) and the notice the input-1 windows exchange about input resistance and
+    /// range (121/21, 121/15); Group/Test the arguments of CorrectParam.CalcPredelAuto for the ADC1 voltage.
     /// </summary>
     public static class Types
     {
@@ -46,7 +47,7 @@ namespace RetomHF64_HAND
         {
             public const long Command = 20;
             public const long StatusMessage = 10001;
-            public const long ClientMessage = 10020;
+            public const long ClientMessage = 121;
             public const long SystemMessage = 10101;
         }
 
@@ -55,9 +56,9 @@ namespace RetomHF64_HAND
             public const long SendToWP = 1;
             public const long SetPredelOld = 15;
             public const long ClientGetBuffer = 1101;
-            public const long ClientWriteGetBuffer = 1102;
+            public const long ClientWriteGetBuffer = 100;
             public const long SetConverterGetData = 1103;
-            public const long TimeoutGetData = 1104;
+            public const long TimeoutGetData = 84;
         }
 
         public static class Command_Command
@@ -65,20 +66,20 @@ namespace RetomHF64_HAND
             public const long SetPredel = 15;
             public const long SetFreqSample = 56;
             public const long SetFilter = 63;
-            public const long SetR = 1002;
-            public const long BuferforSend = 1111;
-            public const long ForceData = 1112;
-            public const long KalibrovkaPoNul = 1113;
-            public const long ReceiveDataCommand = 1114;
-            public const long ScanForMode = 1115;
-            public const long SetInfo = 1116;
-            public const long SetInputActiv = 1117;
-            public const long SetInputDisactiv = 1118;
-            public const long SetT = 1119;
-            public const long StartReceiveData = 1120;
-            public const long SwitchFromAllAdcGetData2 = 1121;
-            public const long circle_time = 1122;
-            public const long endRetornData = 1123;
+            public const long SetR = 21;
+            public const long BuferforSend = 24;
+            public const long ForceData = 45;
+            public const long KalibrovkaPoNul = 55;
+            public const long ReceiveDataCommand = 25;
+            public const long ScanForMode = 60;
+            public const long SetInfo = 67;
+            public const long SetInputActiv = 1;
+            public const long SetInputDisactiv = 2;
+            public const long SetT = 53;
+            public const long StartReceiveData = 50;
+            public const long SwitchFromAllAdcGetData2 = 903;
+            public const long circle_time = 48;
+            public const long endRetornData = 905;
             // Packet codes of block 8 (byte 1 of a raw packet), apart from the timer's 0, 1 and 4.
             public const long ns_ex_fr_tr = 2;
             public const long ns_ex_fr_tr2 = 3;
@@ -86,7 +87,7 @@ namespace RetomHF64_HAND
 
         public static class Message_Command
         {
-            public const long CirclePribor = 1131;
+            public const long CirclePribor = 49;
             public const long Exclusive = 1132;
         }
 
@@ -102,17 +103,17 @@ namespace RetomHF64_HAND
         }
     }
 
-    /// <summary>Generator 2 commands of the driver's group 70: 22 the frequency, 24 the AC level.</summary>
-    public enum CommandsToPribors : long { CMD_SET_FREQUENCY_13btn = 22, CMD_SET_VOLTAGE_6btn = 24, CMD_INIT_STRUCT_16btn = 1151 }
+    /// <summary>Generator 2 commands of the driver's group 70: 22 the frequency, 24 the AC level, 2 off (as the DC window sends it).</summary>
+    public enum CommandsToPribors : long { CMD_SET_FREQUENCY_13btn = 22, CMD_SET_VOLTAGE_6btn = 24, CMD_INIT_STRUCT_16btn = 2 }
     public enum CommandsFromPribors : long { CMD_ERR_CONNECT = 1161, CMD_GET_FILTRS = 1162 }
-    public enum CommandsToSave : long { CMD_SETTINGS = 1171 }
+    public enum CommandsToSave : long { CMD_SETTINGS = 1 }
     public enum Errors : long { ERR_WRITE_EVENT = 1181 }
 
-    /// <summary>What the generator windows tell the other windows (message TYPEWND.WND_HAND).</summary>
+    /// <summary>Generator 1 commands (message TYPEWND.WND_HAND): the driver's group 10 cases.</summary>
     public enum ParamFromMediator : long
     {
-        GENERATOR_FREQ = 1191, GENERATOR_FREQ2, GENERATOR_VOLTAGE, GENERATOR_REGIM, GENERATOR_MANIPULATION, GENERATOR_INITIALIZATION,
-        GENERATOR_OFF, USER_CHANGE_MANIPUL,
+        GENERATOR_FREQ = 22, GENERATOR_FREQ2 = 23, GENERATOR_VOLTAGE = 24, GENERATOR_REGIM = 30, GENERATOR_MANIPULATION = 113,
+        GENERATOR_INITIALIZATION = 31, GENERATOR_OFF = 2, USER_CHANGE_MANIPUL = 88,
     }
     public enum MessageClassHandToHand : long { GEN1_MSG_CHECK_OVERHEAT = 1211, GEN_CHECK_DATA = 1212 }
     public enum MessageBoxStandart : long { ERROR_MSG = 1221, BIT_RETOM_STOP_MSG = 1222, MESG_PARAM_ATT_RETOM_HF_CMD = 1223 }
@@ -123,14 +124,16 @@ namespace RetomHF64_HAND
     public enum wMessage : long { MESSAGE_TO_DRVRETHF64 = 60, MESSAGE_RECEIVE_LOG_ADD_STRING = 10001 }
     public enum IOcmd : long { InPortSetBitOut = 1251 }
     public enum CMD_INPUT : long { GET_INPUT = 1261 }
-    public enum CALLSETTINGS : long { FIRM = 1271, ODA = 1272 }
+    /// <summary>The millisecond timer's replies from the driver: 160 the timer (113/114/115/902), 190 the digital inputs (44).</summary>
+    public enum CALLSETTINGS : long { FIRM = 190, ODA = 160 }
 
     /// <summary>
-    /// AFC window. ComSendReadPredel: the instrument whose range CorrectParam.CalcPredelAuto picks (80 ADC2, 20 ADC1).
+    /// AFC window. CMD_FORM_GENERATOR_CHECK_CHANGE: the data request (45) once the generator is set, as afc_t sends it.
+    /// ComSendReadPredel: the instrument whose range CorrectParam.CalcPredelAuto picks (80 ADC2, 20 ADC1).
     /// CmdRout/CmdRin/Cmd_CK: the generator output, meter input and cable choices (0 = no cable);
     /// Pribor_*: range 0 is auto, 2 the default range; generator 1 mode 0 is one frequency.
     /// </summary>
-    public enum ComToFormPrMessage : long { CMD_FORM_GENERATOR_CHECK_CHANGE = 1281 }
+    public enum ComToFormPrMessage : long { CMD_FORM_GENERATOR_CHECK_CHANGE = 45 }
     public enum ComSendReadPredel : long { CMD_SEND_READ_PREDEL_ADC = 80, CMD_SEND_READ_PREDEL_PRIBOR = 20 }
     public enum CmdRout { WholeCycle = 0, FormerCycle = 1, LatterCycle = 2 }
     public enum CmdRin { U_Balanced = 0, U_Unbalanced = 1 }

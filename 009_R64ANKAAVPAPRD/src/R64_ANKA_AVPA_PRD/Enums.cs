@@ -2,13 +2,13 @@ namespace R64_ANKA_AVPA_PRD
 {
     /// <summary>
     /// Mediator messages and commands check_21 names (the numbers other checks write as literals:
-    /// 111 ADC1 info / 0x4D, 121 ADC1 data / 0x23, 190 digital inputs / 0x2C; 60 the device that
-    /// takes 902 as in 015 check_37; the two commands to it are distinct values).
+    /// 111 ADC1 info / 0x4D, 121 ADC1 data / 0x23, 190 digital inputs / 0x2C; 20 the ADC1 group
+    /// that 011 check_07 asks with 20/45 and that takes 2 and 902).
     /// </summary>
     public enum General : long
     {
         SOFF_AFC = 2,
-        AFC = 60,
+        AFC = 20,
         GET_FREQUENCY = 45,
         WM_ADD_MSG_TO_STACK = 111,
         WM_ADC1 = 121,
