@@ -381,7 +381,7 @@ namespace R64_ANKA_AVPA_PRD
                                                 iCount = 0;
                                                 Uout = 0;
 
-                                                SetStr(bStep, Uizm.ToString());
+                                                SetStr(((ListParamProverka_Check_20)lstw.Items[bStep]).bNum - 1, Uizm.ToString());
                                                 UpdateLV();
                                                 GoNextStep();
                                                 SendMsg(70, 0x22, Uout);
