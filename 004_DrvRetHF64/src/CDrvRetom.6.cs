@@ -271,7 +271,7 @@ namespace DrvRetHF64
         /// Строка с Ретома ВЧ преобразуется в структуру RetomInformation
         /// </summary>
         /// <param name="stData"> строка вида: RETOM-VCH64/1.0 id:180 ip-assoc:172.28.47.58 mac-assoc:00:16:E6:47:89:B0 ip-your:192.168.137.58 no-data ret-type:64 fw:1.0.0 ip:192.168.1.85 sm:255.255.0.0 gw:192.168.1.1 state:normal</param>
-        public RetomInformation GetRIFromString(string stData)
+        public static RetomInformation ParseRIFromString(string stData, GroupMediator mediator)
         {
             // This check is case-sensitive on the raw text, before lowercasing, so a lowercase
             // header is dropped here.
@@ -435,6 +435,17 @@ namespace DrvRetHF64
                 }
                 Console.WriteLine("Ретом отправил " + N1);
             }
+            return RI;
+        }
+
+        /// <summary>
+        /// Ответ Ретома ВЧ на поиск: разбор строки (ParseRIFromString), запись в журнал, проверка сети компьютера
+        /// </summary>
+        public RetomInformation GetRIFromString(string stData)
+        {
+            RetomInformation RI = ParseRIFromString(stData, mediator);
+            if (RI == null)
+                return null;
             SendMsg(10001, (int)RetomSend.SET_LOG_IN_ROW, string.Format("От РетомаВЧ {3} IP {0}, mask {1}, ver {4}, IP_PC  {2}  {8}",
             RI.IPadress, RI.Mask, RI.myIPadress, RI.Number, RI.Ver, RI.GEN1_V, RI.IsGoodIP, RI.Additional, DateTime.Now, RI.revision, "",
             _RetomHF64_Parameters_.CheckGen12V(RI),

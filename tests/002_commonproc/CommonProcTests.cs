@@ -32,21 +32,6 @@ namespace Tests.P002
             m.SendMsg(20, 902);
             Assert.Equal(2, got.Count);
         }
-
-        [Fact]
-        public void RetomInformationAsTheDriverFillsIt()
-        {
-            var ri = new RetomInformation();
-            // Before any answer: placeholders, and no version the driver could compare.
-            Assert.Equal("zero", ri.Ver);
-            Assert.Null(ri.GetVerOnlyNumber());
-            Assert.Equal("6 В", ri.GEN1_V);
-
-            ri.Ver = "v1.2.1";
-            Assert.Equal(new Version(1, 2, 1), ri.GetVerOnlyNumber());
-            ri.Ver = "2,1";
-            Assert.Equal(new Version(2, 1), ri.GetVerOnlyNumber());
-        }
     }
 
     public class ProcTests

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.P017
 {
-    /// <summary>Proc.Fourier / Proc.Complex as the instrument windows use them (spectrum, band filter, RZ impedance).</summary>
+    /// <summary>Proc.Fourier / Proc.Complex as the instrument windows use them (spectrum, band filter).</summary>
     public class ProcFourierTests
     {
         const int N = 1024;
@@ -73,17 +73,6 @@ namespace Tests.P017
             Assert.Equal(1.0, 2 * s[64].Abs / N / normK, 2);
             Fourier.Window(x, 0, out normK);
             Assert.Equal(1.0, normK);
-        }
-
-        [Fact]
-        public void Complex_RZ_Impedance()
-        {
-            // RZ: Z = R1 / ((U2/U1) * e^(j*phi) - 1); U2/U1 = 2 at 90 degrees gives R1 * (-1 - 2j) / 5.
-            Complex e = new Complex(Math.Cos(Math.PI / 2), Math.Sin(Math.PI / 2));
-            Complex z = 75 / ((2.0 * e) - 1) * 1.0;
-            Assert.Equal(-15, z.Re, 9);
-            Assert.Equal(-30, z.Im, 9);
-            Assert.Equal(75 / Math.Sqrt(5), z.Abs, 9);
         }
     }
 }

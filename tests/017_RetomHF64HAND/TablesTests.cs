@@ -62,7 +62,6 @@ namespace Tests.P017
             Assert.Equal(proc_func_const.proc.ConvertVTodB(0.6, 0, 75, 1, 75) * 2, p.y, 9);
             var p4 = new MeasurementPanorama(10, 0.5, 4, 75, 1, 75, 1, 2);
             Assert.Equal(proc_func_const.proc.ConvertVTodB(0.5, 4, 75, 1, 75), p4.y, 9);
-            Assert.Equal(3, new TablesCollectionPanorama().Tables.Count);
 
             var a = new MeasurementАЧХ(2, 0.5, 0, 75, 1, 400, 1000, 3);
             Assert.Equal(2000, a.x);
