@@ -174,7 +174,7 @@ namespace proc_func_const
         /// The enum values must stay equal to the SINCHRO_ON and SINCHRO_OFF bytes, On = 0 and Off
         /// = 1. Both forms of the same setting are declared here.
         /// </summary>
-        public enum MANIPUL_SINCHRO : int
+        public enum MANIPUL_SINCHRO : byte
         {
             On = 0x00000000,
             Off = 0x00000001,
