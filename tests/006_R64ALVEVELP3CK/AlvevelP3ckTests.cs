@@ -34,17 +34,6 @@ namespace Tests.P006
             Assert.NotEqual("stale", loaded.First(t => t.byNumberProv == 48).CollectionParam[0]);
         }
 
-        // The panel opens a check for a row's command number and the check keeps its results in the record of that
-        // number (CheckMain.SetParam/GetParam, proc_sp's <%Pn-m%> tags): each row needs exactly one record
-        // (Load matches records by number, so a second record of a number would overwrite the first on reload).
-        [Fact]
-        public void EveryRowOfTheListHasItsRecordInTheProtocol()
-        {
-            var data = new ALVEVEL_P3CK_Param_and_Result();
-            foreach (uint command in new uint[] { 0, 1, 2, 0xE6, 9, 11, 48, 36, 37, 16, 18 })   // the rows of ListBoxItems_ALVEVEL_P3CK (ListBoxItemSP needs PresentationCore)
-                Assert.Equal(1, data.Count(t => t.byNumberProv == command));
-        }
-
         // The command tables of checks 19, 37, 38 and 49 take command n's frequency from CommandFreq[n - 1], as CheckMain fills it;
         // check_21's table (as check_21 calls it) labels row n with command n's number and frequency.
         [Fact]

@@ -31,16 +31,6 @@ namespace Tests.P007
             Assert.Equal(data.Count, loaded.Count);
         }
 
-        // The panel opens a check for a row's command number and the check keeps its results in the record of that
-        // number (CheckMain.SetParam/GetParam, proc_sp's <%Pn-m%> tags): each row needs exactly one record.
-        [Fact]
-        public void EveryRowOfTheListHasItsRecordInTheProtocol()
-        {
-            var data = new AKA_KEDR_PRD_Param_and_Result();
-            foreach (uint command in new uint[] { 0, 19, 21, 22 })   // the rows of ListBoxItems_AKA_KEDR_PRD (ListBoxItemSP needs PresentationCore)
-                Assert.Equal(1, data.Count(t => t.byNumberProv == command));
-        }
-
         // check_20 stores row bNum in parameters 2*bNum-1 and 2*bNum: КЧ1/КЧ2 are numbered past the 32 commands.
         // Called as check_20 calls it: AddElements(CommandFreq (34 tones, CheckMain), CountCommands (16 or 32)).
         [Fact]

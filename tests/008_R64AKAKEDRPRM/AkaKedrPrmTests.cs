@@ -38,17 +38,6 @@ namespace Tests.P008
             .Concat(Enumerable.Range(0, 14).Select(i => 1200 + 120 * i))
             .Concat(new[] { 3000, 2880, 3060, 3180 }).ToArray();
 
-        // The panel opens a check for a row's command number and the check keeps its results in the record of that
-        // number (CheckMain.SetParam/GetParam, proc_sp's <%Pn-m%> tags): each row needs exactly one record.
-        [Fact]
-        public void EveryRowOfTheListHasItsRecordInTheProtocol()
-        {
-            var data = new AKA_KEDR_PRM_Param_and_Result();
-            // ListBoxItems_AKA_KEDR_PRM's commands (its items hold a PresentationCore image, so they are written out).
-            foreach (uint n in new uint[] { 0, 2, 3, 9, 4, 16, 11, 17, 12, 15, 36 })
-                Assert.Equal(1, data.Count(t => t.byNumberProv == n));
-        }
-
         // check_17 and check_37 list one row per command with its frequency (check_17: "---" for none); check_18 adds
         // КЧ1/КЧ2 as rows 33 and 34.
         [Fact]

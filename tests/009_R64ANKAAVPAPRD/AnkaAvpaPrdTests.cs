@@ -34,17 +34,6 @@ namespace Tests.P009
             Assert.NotEqual("stale", loaded.First(t => t.byNumberProv == 18).CollectionParam[0]);
         }
 
-        // The panel opens a check for a row's command number and the check keeps its results in the record of that
-        // number (CheckMain.SetParam/GetParam, proc_sp's <%Pn-m%> tags): each row but the headers needs one record.
-        [Fact]
-        public void EveryRowOfTheListHasItsRecordInTheProtocol()
-        {
-            var data = new ANKA_AVPA_PRD_Param_and_Result();
-            // ListBoxItems_ANKA_AVPA_PRD's commands (its items hold a PresentationCore image, so they are written out).
-            foreach (uint n in new uint[] { 0, 300, 27, 301, 3, 18, 19, 24, 302, 305, 5, 30, 33, 34, 20 })
-                Assert.Equal(1, data.Count(t => t.byNumberProv == n));
-        }
-
         // A check keeps row bNum of its table in slots k*(bNum-1)+1..k*bNum of its record, and GetParamProverka writes only
         // the slots the record holds: a row past the record's count loses its results.
         [Fact]

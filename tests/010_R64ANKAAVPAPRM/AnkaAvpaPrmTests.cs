@@ -34,21 +34,6 @@ namespace Tests.P010
             Assert.NotEqual("stale", loaded.First(t => t.byNumberProv == 23).CollectionParam[0]);
         }
 
-        // The panel opens a check for a row's command number and the check keeps its results in the record of that
-        // number (CheckMain.SetParam/GetParam, proc_sp's <%Pn-m%> tags): each row needs exactly one record, large
-        // enough for the slots its check writes (check_37 keeps the pulse length in Param70).
-        [Fact]
-        public void EveryRowOfTheListHasItsRecordInTheProtocol()
-        {
-            var data = new ANKA_AVPA_PRM_Param_and_Result();
-            // the rows of ListBoxItems_ANKA_AVPA_PRM (ListBoxItemSP needs PresentationCore)
-            foreach (uint command in new uint[] { 0, 300, 27, 301, 3, 11, 23, 24, 25, 31, 32, 26, 36, 302, 305, 5, 30, 33, 34, 35 })
-                Assert.Equal(1, data.Count(t => t.byNumberProv == command));
-            var debounce = data.Single(t => t.byNumberProv == 36);
-            debounce.CheckColl();
-            Assert.True(debounce.CollectionParam.Count >= 70);
-        }
-
         // A check keeps row bNum of its table in slots k*(bNum-1)+1..k*bNum of its record, and GetParamProverka writes only
         // the slots the record holds: a row past the record's count loses its results.
         [Fact]

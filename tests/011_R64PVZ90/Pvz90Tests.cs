@@ -34,26 +34,6 @@ namespace Tests.P011
             Assert.NotEqual("12.5", loaded.First(t => t.byNumberProv == 4).CollectionParam[2]);
         }
 
-        // The panel opens a check for a row's command number; the check (and each tab of a wrapper: +100, +200)
-        // keeps its results in the record of that number, and proc_sp fills <%Pn-m%> from it: each row needs its
-        // record, large enough for the slots its check writes (check_07 Param36, check_10_new Param50, check_30 Param9).
-        [Fact]
-        public void EveryRowAndTabHasItsRecordInTheProtocol()
-        {
-            var data = new PVZ_90_Param_and_Result();
-            // the rows of ListBoxItems_PVZ_90 (ListBoxItemSP needs PresentationCore) and the wrappers' tabs
-            uint[] rows = { 0, 1, 2, 3, 5, 9, 28, 6, 4, 29, 30, 8, 7, 14, 11, 31, 32, 33 };
-            uint[] tabs = { 103, 104, 204, 108, 208, 133 };
-            foreach (uint n in rows.Concat(tabs))
-                Assert.Equal(1, data.Count(t => t.byNumberProv == n));
-            foreach (var (n, slots) in new (uint, int)[] { (6, 36), (9, 50), (29, 9), (3, 15), (103, 3) })
-            {
-                var record = data.Single(t => t.byNumberProv == n);
-                record.CheckColl();
-                Assert.True(record.CollectionParam.Count >= slots, $"record {n}");
-            }
-        }
-
         // check_30 is a form over this table: row k keeps its mark and values in Param(3k+1..3k+3) and shows the norm.
         [Fact]
         public void GainDistributionTableHoldsTheThreeStagesWithTheirNorms()

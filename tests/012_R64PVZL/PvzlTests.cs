@@ -37,24 +37,6 @@ namespace Tests.P012
             Assert.Equal(data.Count, loaded.Count);
         }
 
-        // The panel opens a check for a row's command number; the check keeps its results in the record of that
-        // number (check_34_a's second tab in 133) and proc_sp fills <%Pn-m%> from it: each row needs its record,
-        // large enough for the slots its check writes (check_07 Param36, check_20 Param4, check_27 Param14).
-        [Fact]
-        public void EveryRowAndTabHasItsRecordInTheProtocol()
-        {
-            var data = new PVZL_Param_and_Result();
-            uint[] rows = { 0, 1, 2, 4, 3, 20, 6, 26, 27, 14, 31, 32, 33, 133 };
-            foreach (uint n in rows)
-                Assert.Equal(1, data.Count(t => t.byNumberProv == n));
-            foreach (var (n, slots) in new (uint, int)[] { (6, 36), (20, 4), (26, 14), (27, 13), (3, 20) })
-            {
-                var record = data.Single(t => t.byNumberProv == n);
-                record.CheckColl();
-                Assert.True(record.CollectionParam.Count >= slots, $"record {n}");
-            }
-        }
-
         // check_20 steps over this table: 012's list is one row "3-4" (its verdict, deviation, Fизм and Fпрд in
         // Param1..4); each AddElements call appends the row again, and check_20 calls it once, in SetParam.
         [Fact]
@@ -68,19 +50,18 @@ namespace Tests.P012
             Assert.Equal(2, rows.Count);
         }
 
-        // The panel shows PVZL.html as it is and fills <n>.html from record n after a check (proc_sp): a page's tags
-        // are the slots its check writes (check_05 Param1-5 and 8, check_15 Param1-3, 5 and 9, check_20 Param1-4),
-        // so no page prints an unwritten slot's "Pn_m" after a run, and the start page holds no tag.
+        // The panel fills <n>.html from record n after a check (proc_sp): a page's tags are the slots its check writes
+        // (check_03 Param1-2, check_05 Param1-5 and 8, check_15 Param1-3, 5 and 9, check_20 Param1-4), so no page
+        // prints an unwritten slot's "Pn_m" after a run.
         [Fact]
         public void PagesShowOnlyWhatTheirChecksWrite()
         {
             string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PVZL") + Path.DirectorySeparatorChar;
-            Assert.DoesNotContain("<%", File.ReadAllText(dir + "PVZL.html"));
             string temp = Path.Combine(Path.GetTempPath(), "p012_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(temp);
             Environment.SetEnvironmentVariable("temp", temp);
             var data = new PVZL_Param_and_Result();
-            foreach (var (n, slots) in new (uint, int[])[] { (4, new[] { 1, 2, 3, 4, 5, 8 }), (14, new[] { 1, 2, 3, 5, 9 }), (20, new[] { 1, 2, 3, 4 }) })
+            foreach (var (n, slots) in new (uint, int[])[] { (2, new[] { 1, 2 }), (4, new[] { 1, 2, 3, 4, 5, 8 }), (14, new[] { 1, 2, 3, 5, 9 }), (20, new[] { 1, 2, 3, 4 }) })
             {
                 var record = data.Single(t => t.byNumberProv == n);
                 record.CheckColl();

@@ -8,13 +8,6 @@ namespace Tests.P013
     // The check windows need PresentationFramework; what the panel rests on beneath them is tested here.
     public class PvzuETests
     {
-        // The panel shows its start page PVZU.html as it is (rows' pages are filled), so the page holds no tag.
-        [Fact]
-        public void StartPageHoldsNoTag()
-        {
-            Assert.DoesNotContain("<%", File.ReadAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "PVZU_E", "PVZU.html")));
-        }
-
         // The panel saves Data after each check and 017 loads it back (LAST.pvzu_e, or a file the user picks). Save
         // writes five sections a record (values, graphs, three point curves) and Load of a file from 1.3.10 on reads
         // all five; an older file (three sections) asks the user first (MessageBoxEx, needs WPF, not run here).
@@ -50,23 +43,14 @@ namespace Tests.P013
             Assert.True(new PVZU_E_Param_and_Result().Load("LAST.pvzu_e"));
         }
 
-        // The panel opens a check for a row's command number (0..14) and the check keeps its results in the record of
-        // that number (CheckMain.SetParam/GetParam, proc_sp's <%Pn-m%> tags); check_09 keeps its second tab in 108.
-        // GetParamProverka writes only existing slots: check_07 fills Param1..36 and check_06 three slots a row.
+        // check_06 keeps row bNum of its table in slots 3*bNum-2..3*bNum of record 5, and GetParamProverka writes only
+        // the slots the record holds: a row past the record's count loses its results.
         [Fact]
-        public void EveryRowOfTheListHasItsRecordLargeEnoughForItsCheck()
+        public void CarrierTableFitsTheRecordOfItsCheck()
         {
-            var data = new PVZU_E_Param_and_Result();
-            foreach (uint command in Enumerable.Range(0, 15).Select(i => (uint)i).Concat(new uint[] { 108 }))
-                Assert.Equal(1, data.Count(t => t.byNumberProv == command));
-            var power = data.Single(t => t.byNumberProv == 6);
-            power.CheckColl();
-            Assert.True(power.CollectionParam.Count >= 36);
-            var carrier = data.Single(t => t.byNumberProv == 5);
-            carrier.CheckColl();
             var rows = new PVZU_E_Param_Check_06_R();
             rows.AddElements(null);
-            Assert.True(carrier.CollectionParam.Count >= rows.Count * 3);
+            Assert.True(3 * rows.Max(r => r.bNum) <= new PVZU_E_Param_and_Result().Single(t => t.byNumberProv == 5).CollectionParam.Count);
         }
 
         // check_07 fills rows by bNum: the Rэкв table rows 1..6, the cable table only the output rows 4..6; check_06

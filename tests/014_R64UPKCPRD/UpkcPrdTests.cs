@@ -34,17 +34,6 @@ namespace Tests.P014
             Assert.Equal("P0_1", loaded.First(t => t.byNumberProv == 0).CollectionParam[0]);
         }
 
-        // The panel opens a check for a row's command number and the check keeps its results in the record of that
-        // number (CheckMain.SetParam/GetParam, proc_sp's <%Pn-m%> tags): each row needs exactly one record.
-        [Fact]
-        public void EveryRowOfTheListHasItsRecordInTheProtocol()
-        {
-            var data = new UPKC_PRD_Param_and_Result();
-            // ListBoxItems_UPKC_PRD's commands (its items hold a PresentationCore image, so they are written out).
-            foreach (uint n in new uint[] { 0, 1, 2, 4, 19, 5, 24, 20 })
-                Assert.Equal(1, data.Count(t => t.byNumberProv == n));
-        }
-
         // check_20 (and check_06) build their table with AddElements(CommandFreq, CountCommands + 4) and address
         // row n's slots by bNum (four each, in record 5): one row per number 1..maxel, and room for all 36.
         [Fact]

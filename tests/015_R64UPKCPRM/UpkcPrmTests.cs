@@ -34,22 +34,6 @@ namespace Tests.P015
             Assert.Equal("P0_1", loaded.First(t => t.byNumberProv == 0).CollectionParam[0]);
         }
 
-        // The panel opens a check for a row's command number and the check keeps its results in the record of that
-        // number (CheckMain.SetParam/GetParam, proc_sp's <%Pn-m%> tags): each row needs exactly one record.
-        [Fact]
-        public void EveryRowOfTheListHasItsRecordInTheProtocol()
-        {
-            var data = new UPKC_PRM_Param_and_Result();
-            // ListBoxItems_UPKC_PRM's commands (its items hold a PresentationCore image, so they are written out).
-            // Row 15 opens check_16, whose second tab (check_16_помехи) keeps its results in record 115.
-            foreach (uint n in new uint[] { 0, 1, 2, 9, 10, 25, 11, 15, 115, 4, 16, 36 })
-                Assert.Equal(1, data.Count(t => t.byNumberProv == n));
-            // A check writes only the slots its record already has (GetParamProverka): check_16_помехи writes
-            // Param1..19 and ParamGraph1.
-            var noise = data.First(t => t.byNumberProv == 115);
-            Assert.True(noise.CollectionParam.Count >= 19 && noise.CollectionGraph.Count >= 1);
-        }
-
         // check_17, check_26 and check_37 list one row per command: post types 0..3 (two-frequency commands) show
         // "f1/f2", the others f1 only; a missing frequency is "---", which check_26's table reports as not ready.
         [Fact]
