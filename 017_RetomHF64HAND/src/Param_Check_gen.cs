@@ -37,10 +37,10 @@ namespace RetomHF64_HAND
         public void AddElement(int count, string sU,string sF,double F, double U)
         {
             byte	btmp;
-            // A negative count numbers the new row by the current row total, cast to byte, so past
-            // 255 rows numbers wrap.
+            // A negative count numbers the new row one past the current row total, as check_gen reads
+            // row bNum's result at Param(2 + 3·(bNum - 1)); cast to byte, so past 255 rows numbers wrap.
             if ( count<0 )
-                btmp =(byte) this.Count;
+                btmp =(byte)( this.Count + 1 );
             else
                 btmp = (byte)count;
             

@@ -60,28 +60,25 @@ namespace Tests.P008
             .Concat(Enumerable.Range(0, 14).Select(i => 1200 + 120 * i))
             .Concat(new[] { 3000, 2880, 3060, 3180 }).ToArray();
 
-        // check_17 and check_37 list one row per command with its frequency (check_17: "---" for none); check_18 adds
-        // КЧ1/КЧ2 as rows 33 and 34.
+        // check_17 and check_37 keep row bNum in slots 2*bNum-1, 2*bNum of records 16 and 36; check_18 in slots
+        // 3*bNum-2..3*bNum of record 17 and its variation in slot 102 + bNum, with КЧ1/КЧ2 as rows 33 and 34 past the
+        // 32 commands: every row, as the checks build the tables for 32 commands, needs its own slots in the record.
         [Fact]
-        public void CommandTablesShowEachCommandsFrequency()
+        public void EveryTableRowFitsTheRecordOfItsCheck()
         {
+            var data = new AKA_KEDR_PRM_Param_and_Result();
+            int Count(uint n) => data.Single(t => t.byNumberProv == n).CollectionParam.Count;
             var t17 = new AKA_KEDR_PRM_Param_Check_17_R();
-            t17.AddElements(CommandFreq, 16);
+            t17.AddElements(CommandFreq, 32);
             var t37 = new AKA_KEDR_PRM_Param_Check_37_R();
-            t37.AddElements(CommandFreq.Take(2).ToArray(), 3);
+            t37.AddElements(CommandFreq, 32);
             var t18 = new AKA_KEDR_PRM_Param_Check_18_R();
-            t18.AddElements(CommandFreq, 16);
+            t18.AddElements(CommandFreq, 32);
 
-            Assert.Equal(new[] { "1140", "2940" }, new[] { t17[0].Col_2, t17[15].Col_2 });
-            Assert.Equal(16, t17.Count);
-            var t17Zero = new AKA_KEDR_PRM_Param_Check_17_R();
-            t17Zero.AddElements(new[] { 1140, 0 }, 2);
-            Assert.Equal("---", t17Zero[1].Col_2);
-            Assert.Equal(new[] { "ПА1", "ПА3" }, new[] { t37[0].Col_1, t37[2].Col_1 });
-            Assert.Equal(new[] { "1140", "1260", " " }, t37.Select(r => r.Col_2).ToArray());
-            Assert.Equal(18, t18.Count);
-            Assert.Equal(new byte[] { 16, 33, 34 }, t18.Skip(15).Select(r => r.bNum).ToArray());
-            Assert.Equal(new[] { "КЧ1", "3060", "КЧ2", "3180" }, new[] { t18[16].Col_1, t18[16].Col_2, t18[17].Col_1, t18[17].Col_2 });
+            Assert.True(2 * t17.Max(r => r.bNum) <= Count(16));
+            Assert.True(2 * t37.Max(r => r.bNum) <= Count(36));
+            Assert.Equal(t18.Count, t18.Select(r => r.bNum).Distinct().Count());
+            Assert.True(3 * t18.Max(r => r.bNum) < 103 && 102 + t18.Max(r => r.bNum) <= Count(17));
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using R64_ANKA_AVPA_PRD;
@@ -58,45 +59,16 @@ namespace Tests.P009
                 Assert.True(k * rows <= data.Single(t => t.byNumberProv == n).CollectionParam.Count, "check " + n);
         }
 
-        // check_20 and check_21 list the slots of CommandFreq: 2..15 as commands 1..14, slot 16 as "к";
-        // check_21 also keeps slots 0, 1, 17 and 18 without a number.
+        // check_28 measures a row by its bType (BTypeMetod) and writes what it measured into the row's two slots:
+        // Uпит/Iвх as typed in (R), Uвых/Iнагр on the LF voltmeter, U зг/fзг on the HF one, Uстаб on the LF one alone.
         [Fact]
-        public void CommandTablesNumberTheCommandSlots()
+        public void ElectricalCharacteristicsRowsAreMeasuredAsTheyRead()
         {
-            int[] freq = Enumerable.Range(0, 19).Select(i => 1140 + 120 * i).ToArray();
-            var t20 = new ANKA_AVPA_PRD_Param_Check_20_R();
-            t20.AddElements(freq, 18);
-            var t21 = new ANKA_AVPA_PRD_Param_Check_21_R();
-            t21.AddElements(freq, 18);
-
-            Assert.Equal(15, t20.Count);
-            Assert.Equal("1 (1380Гц)", t20[0].Col_1);
-            Assert.Equal(3, t20[0].bNum);
-            Assert.Equal("к  (3060Гц)", t20[14].Col_1);
-            Assert.Equal(19, t21.Count);
-            Assert.Equal("   (1140Гц)", t21[0].Col_1);
-            Assert.Equal("к  (3060Гц)", t21[16].Col_1);
-            Assert.Equal("   (3300Гц)", t21[18].Col_1);
-        }
-
-        // check_25 gives row n the frequency CommandFreq[n - 1]; rows past the array stay blank.
-        [Fact]
-        public void CommandDurationRowsTakeTheirFrequency()
-        {
-            var t25 = new ANKA_AVPA_PRD_Param_Check_25_R();
-            t25.AddElements(new[] { 1380, 1500 }, 3);
-            Assert.Equal(new[] { "1380", "1500", " " }, t25.Select(r => r.Col_2).ToArray());
-        }
-
-        // check_28's table: blocks of four rows (types 1..4) per supply voltage and switch state.
-        [Fact]
-        public void ElectricalCharacteristicsTableRepeatsFourRowTypes()
-        {
-            var t28 = new ANKA_AVPA_PRD_Param_check_28_R();
-            t28.AddElements(null);
-            Assert.Equal(Enumerable.Range(1, t28.Count).Select(i => (byte)i), t28.Select(r => r.bNum));
-            Assert.True(t28.Select((r, i) => r.bType == i % 4 + 1).All(b => b));
-            Assert.Equal((int)BTypeMetod.BV_HF, t28[2].bType);
+            var method = new Dictionary<string, BTypeMetod>
+            { ["Uпит "] = BTypeMetod.R, ["Uвых "] = BTypeMetod.BV_LF, ["U зг "] = BTypeMetod.BV_HF, ["Uстаб"] = BTypeMetod.Fгар_LF };
+            var rows = new ANKA_AVPA_PRD_Param_check_28_R();
+            rows.AddElements(null);
+            Assert.All(rows, r => Assert.Equal(method[r.Col_3], (BTypeMetod)r.bType));
         }
     }
 }

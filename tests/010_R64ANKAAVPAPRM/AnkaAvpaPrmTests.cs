@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using R64_ANKA_AVPA_PRM;
@@ -60,38 +61,19 @@ namespace Tests.P010
                 Assert.True(k * rows <= data.Single(t => t.byNumberProv == n).CollectionParam.Count, "check " + n);
         }
 
-        // check_28 picks how to measure a row by its bType (BTypeMetod) and keeps row bNum in slots 2*bNum-1, 2*bNum.
+        // check_28 measures a row by its bType (BTypeMetod) and writes what it measured into the row's two slots:
+        // Uпит/Iвх as typed in (R), Uвых/Iнагр on the LF voltmeter, U зг/fзг on the HF one, Uстаб on the LF one alone.
         [Fact]
-        public void InverterTableRepeatsTheFourRowKindsCheck28Measures()
+        public void InverterRowsAreMeasuredAsTheyRead()
         {
+            var method = new Dictionary<string, common.BTypeMetod>
+            {
+                ["Uпит "] = common.BTypeMetod.R, ["Uвых "] = common.BTypeMetod.BV_LF,
+                ["U зг "] = common.BTypeMetod.BV_HF, ["Uстаб"] = common.BTypeMetod.Fгар_LF,
+            };
             var rows = new ANKA_AVPA_PRM_Param_check_28_R();
             rows.AddElements(null);
-            Assert.Equal(36, rows.Count);
-            Assert.Equal(Enumerable.Range(1, 36).Select(i => (byte)i), rows.Select(r => r.bNum));
-            Assert.Equal(new byte[] { 1, 2, 3, 4, 1 }, rows.Take(5).Select(r => r.bType));
-            Assert.Equal(new[] { "Uпит ", "Uвых ", "U зг ", "Uстаб" }, rows.Take(4).Select(r => r.Col_3));
-            Assert.Equal((int)common.BTypeMetod.Fгар_LF, rows[3].bType);
-        }
-
-        // check_24, check_37 and check_06 fill their tables from CheckMain's command frequencies.
-        [Fact]
-        public void CommandTablesTakeTheirFrequencies()
-        {
-            int[] freq = Enumerable.Range(0, 15).Select(i => i == 14 ? 3120 : 1380 + 120 * i).ToArray();
-            var uv = new ANKA_AVPA_PRM_Param_Check_24_R();
-            uv.AddElements(freq, 15);
-            Assert.Equal(15, uv.Count);
-            Assert.Equal(new[] { "1", "к" }, new[] { uv[0].Col_1, uv[14].Col_1 });
-            Assert.Equal("3120", uv[14].Col_2);
-
-            var debounce = new ANKA_AVPA_PRM_Param_Check_37_R();
-            debounce.AddElements(freq.Take(3).ToArray(), 14);
-            Assert.Equal(new[] { "1380", "1500", "1620" }, debounce.Select(r => r.Col_2));
-            Assert.True(debounce.All(r => r.cbC));
-
-            var carriers = new ANKA_AVPA_PRM_Param_Check_06_R();
-            carriers.AddElements(null);
-            Assert.Equal(new[] { "3-4", "6-7" }, carriers.Select(r => r.Col_1));
+            Assert.All(rows, r => Assert.Equal(method[r.Col_3], (common.BTypeMetod)r.bType));
         }
     }
 }

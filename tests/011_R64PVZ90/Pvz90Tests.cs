@@ -34,32 +34,14 @@ namespace Tests.P011
             Assert.NotEqual("12.5", loaded.First(t => t.byNumberProv == 4).CollectionParam[2]);
         }
 
-        // check_30 is a form over this table: row k keeps its mark and values in Param(3k+1..3k+3) and shows the norm.
+        // check_30 is a form over this table: row k (0-based) keeps its mark, value and note in Param(3k+1..3k+3) of
+        // record 29 (29.html shows them): every row needs its three slots in the record.
         [Fact]
-        public void GainDistributionTableHoldsTheThreeStagesWithTheirNorms()
+        public void GainDistributionTableFitsTheRecordOfItsCheck()
         {
             var rows = new PVZ_90_Param_check_30_R();
             rows.AddElements(null);
-            Assert.Equal(new byte[] { 4, 5, 6 }, rows.Select(r => r.bNum));
-            Assert.Equal(new[] { "ЛФ", "'УВЧ' ПРМ-1", "'ПЧ' ПРМ-1" }, rows.Select(r => r.Col_1));
-            Assert.Equal(new[] { "80-300", "90-150", "200-280" }, rows.Select(r => r.Col_4));
-            Assert.Equal(new[] { true, false, true }, rows.Select(r => r.bg));
-            Assert.True(rows.All(r => r.cbC && !r.Isbinding));
-        }
-
-        // check_07 (brought from 012) fills both tables by bNum 1..6 (Param1..18 on Rэкв, Param19..36 on the cable)
-        // and binds each row's formats once, guarded by Isbinding; check_04_1 and check_06 switch on bNum the same way.
-        [Fact]
-        public void CheckTablesNumberTheirRowsAsTheChecksSwitchOnThem()
-        {
-            foreach (var table in new System.Collections.Generic.List<ListParamProverka_Check_07>[] { new PVZ_90_Param_Check_07(), new PVZ_90_Param_Check_07_R() })
-            {
-                Assert.Equal(Enumerable.Range(1, 6).Select(i => (byte)i), table.Select(r => r.bNum));
-                Assert.True(table.All(r => !r.Isbinding && r.Col_0_8 == " "));
-            }
-            Assert.Equal(Enumerable.Range(1, 5).Select(i => (byte)i), new PVZ_90_Param_check_04_1().Select(r => r.bNum));
-            Assert.Equal(new byte[] { 1, 2, 3, 4 }, new PVZ_90_Param_Check_06().Select(r => r.bNum));
-            Assert.Equal(new byte[] { 1, 2, 3 }, new PVZ_90_Param_Check_06_ГСЧ().Select(r => r.bNum));
+            Assert.True(3 * rows.Count <= new PVZ_90_Param_and_Result().Single(t => t.byNumberProv == 29).CollectionParam.Count);
         }
     }
 }

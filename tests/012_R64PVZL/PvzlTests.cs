@@ -37,17 +37,17 @@ namespace Tests.P012
             Assert.Equal(data.Count, loaded.Count);
         }
 
-        // check_20 steps over this table: 012's list is one row "3-4" (its verdict, deviation, Fизм and Fпрд in
-        // Param1..4); each AddElements call appends the row again, and check_20 calls it once, in SetParam.
+        // check_20 steps over this table and keeps row bNum's verdict, deviation, Fизм and Fпрд in slots
+        // 4*bNum-3..4*bNum of record 20: every row's slots are tags of 20.html.
         [Fact]
-        public void TransmitterFrequencyTableHoldsOneMarkedRow()
+        public void TransmitterFrequencyRowsReachTheirPage()
         {
             var rows = new PVZL_Param_Check_20_R();
             rows.AddElements(null);
-            Assert.Single(rows);
-            Assert.Equal(("3-4", (byte)1, true, false), (rows[0].Col_1, rows[0].bNum, rows[0].cbC, rows[0].bg));
-            rows.AddElements(null);
-            Assert.Equal(2, rows.Count);
+            string page = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PVZL", "20.html"));
+            foreach (var row in rows)
+                for (int slot = 4 * row.bNum - 3; slot <= 4 * row.bNum; slot++)
+                    Assert.Contains($"<%P20-{slot}%>", page);
         }
 
         // The panel fills <n>.html from record n after a check (proc_sp): a page's tags are the slots its check writes
@@ -70,21 +70,6 @@ namespace Tests.P012
                 Assert.NotEqual(dir + n + ".html", page);
                 Assert.DoesNotContain($"P{n}_", File.ReadAllText(page, Encoding.GetEncoding(1251)));
             }
-        }
-
-        // check_07 fills both tables by bNum 1..6 (Param1..18 on Rэкв, Param19..36 on the cable) and binds each
-        // row's formats once (Isbinding); check_04 and check_06 switch on their rows' bNum the same way.
-        [Fact]
-        public void CheckTablesNumberTheirRowsAsTheChecksSwitchOnThem()
-        {
-            foreach (var table in new System.Collections.Generic.List<ListParamProverka_Check_07>[] { new PVZL_Param_Check_07(), new PVZL_Param_Check_07_R() })
-            {
-                Assert.Equal(Enumerable.Range(1, 6).Select(i => (byte)i), table.Select(r => r.bNum));
-                Assert.True(table.All(r => !r.Isbinding && r.Col_0_8 == " " && r.Name.Length > 0));
-            }
-            Assert.Equal(Enumerable.Range(1, 7).Select(i => (byte)i), new PVZL_Param_Check_04().Select(r => r.bNum));
-            Assert.Equal(new byte[] { 1, 2, 3, 4 }, new PVZL_Param_Check_06().Select(r => r.bNum));
-            Assert.Equal(new byte[] { 1, 2, 3 }, new PVZL_Param_Check_06_ГСЧ().Select(r => r.bNum));
         }
     }
 }

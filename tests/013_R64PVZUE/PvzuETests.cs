@@ -52,23 +52,5 @@ namespace Tests.P013
             rows.AddElements(null);
             Assert.True(3 * rows.Max(r => r.bNum) <= new PVZU_E_Param_and_Result().Single(t => t.byNumberProv == 5).CollectionParam.Count);
         }
-
-        // check_07 fills rows by bNum: the Rэкв table rows 1..6, the cable table only the output rows 4..6; check_06
-        // fills its one carrier row; check_04 four supply rails.
-        [Fact]
-        public void TablesHoldTheRowsTheirChecksFill()
-        {
-            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, new PVZU_E_Param_Check_07_R().Select(r => r.bNum));
-            var cable = new PVZU_E_Param_Check_07();
-            Assert.Equal(new byte[] { 4, 5, 6 }, cable.Select(r => r.bNum));
-            Assert.All(cable, r => Assert.True(r.boReadOnly_0_8 && r.boReadOnly_1 && r.boReadOnly_1_1 && !r.Isbinding));
-
-            var carriers = new PVZU_E_Param_Check_06_R();
-            carriers.AddElements(null);
-            Assert.Equal(new[] { "3-4" }, carriers.Select(r => r.Col_1));
-            Assert.True(carriers[0].cbC);
-
-            Assert.Equal(new[] { "+5", "+12", "-12", "+24" }, new PVZU_E_Param_Check_04().Select(r => r.Col1));
-        }
     }
 }

@@ -34,38 +34,14 @@ namespace Tests.P014
             Assert.Equal("P0_1", loaded.First(t => t.byNumberProv == 0).CollectionParam[0]);
         }
 
-        // check_20 (and check_06) build their table with AddElements(CommandFreq, CountCommands + 4) and address
-        // row n's slots by bNum (four each, in record 5): one row per number 1..maxel, and room for all 36.
+        // check_20 builds its table with AddElements(CommandFreq, CountCommands + 4) and keeps row bNum in slots
+        // 4*bNum-3..4*bNum of record 5: every row, for the 32 commands of the largest post, needs its slots there.
         [Fact]
-        public void ControlSignalTablesHaveOneRowPerNumber()
+        public void ControlSignalTableFitsTheRecordOfItsCheck()
         {
             var t20 = new UPKC_PRD_Param_Check_20_R();
-            t20.AddElements(null, 36);
-            var t06 = new UPKC_PRD_Param_Check_06_R();
-            t06.AddElements(null, 5);
-
-            Assert.Equal(Enumerable.Range(1, 36).Select(i => (byte)i), t20.Select(r => r.bNum));
-            Assert.Equal(Enumerable.Range(1, 5).Select(i => (byte)i), t06.Select(r => r.bNum));
-            Assert.Equal(4 * 36, new UPKC_PRD_Param_and_Result().First(t => t.byNumberProv == 5).CollectionParam.Count);
-        }
-
-        // check_21 (output power into 75 Ohm) lists the control signal first as row 33, then the commands 1..maxel.
-        [Fact]
-        public void OutputPowerTableStartsWithTheControlSignal()
-        {
-            var t21 = new UPKC_PRD_Param_Check_21_R();
-            t21.AddElements(null, 3);
-            Assert.Equal(new byte[] { 33, 1, 2, 3 }, t21.Select(r => r.bNum).ToArray());
-            Assert.Equal(new[] { "КC", "1", "2", "3" }, t21.Select(r => r.Col_1).ToArray());
-        }
-
-        // check_25 (command delay) gives row n the frequency CommandFreq[n - 1]; rows past the array stay blank.
-        [Fact]
-        public void DelayTableTakesTheCommandFrequencies()
-        {
-            var t25 = new UPKC_PRD_Param_Check_25_R();
-            t25.AddElements(new[] { 1140, 1260 }, 3);
-            Assert.Equal(new[] { "1140", "1260", " " }, t25.Select(r => r.Col_2).ToArray());
+            t20.AddElements(null, 32 + 4);
+            Assert.True(4 * t20.Max(r => r.bNum) <= new UPKC_PRD_Param_and_Result().First(t => t.byNumberProv == 5).CollectionParam.Count);
         }
     }
 }

@@ -7,39 +7,23 @@ namespace Tests.P017
     /// <summary>The check tables (check_gen, check_test_gen1_in1/in2) and the panorama peak estimate.</summary>
     public class TablesTests
     {
+        // check_gen, check_test_gen1_in1 and check_test_gen1_in2 fill their tables with AddElement(-1, ...), write the
+        // results of list row i into the slots they read back for bNum i + 1: rows number 1, 2, 3 as they are added.
         [Fact]
-        public void CheckGen_AddElements_FillsFrequenciesThenBlankRows()
+        public void RowsAddedOneByOneAreNumberedFromOne()
         {
-            var t = new Param_Check_gen_R();
-            t.AddElements(new[] { 1000, 2000, 3000 }, 5);
-            Assert.Equal(5, t.Count);
-            Assert.Equal("ПА1", t[0].Col_1);
-            Assert.Equal("3000", t[2].Col_2);
-            Assert.Equal(" ", t[3].Col_2);
-            Assert.Equal(new[] { false, true, false, true, false }, t.ConvertAll(r => r.bg).ToArray());
-            t.AddElement(-1, "U", "F", 50, 2);
-            Assert.Equal(5, t[5].bNum);
-            Assert.Equal(50, t[5].dCol_1);
-            Assert.Equal(2, t[5].dCol_2);
-        }
-
-        [Fact]
-        public void CheckTest_AddElement_NumbersPastCount_AndMarksMeasuredRows()
-        {
-            var t = new Param_Check_test_gen1_in1_R();
-            t.AddElements(null, 2);
-            Assert.Equal(" ", t[1].Col_2);
-            Assert.Equal(double.MinValue, t[1].dCol_1);
-            t.AddElement(-1, "U", "F", 50, 2);
-            Assert.Equal(3, t[2].bNum);
-            Assert.Equal("---", t[2].Col_3);
-            Assert.Equal(double.MinValue, t[2].dCol_3);
-
-            var t2 = new Param_Check_test_gen1_in2_Uвч_R();
-            t2.AddElements(new[] { 500 }, 3);
-            Assert.Equal(3, t2.Count);
-            Assert.Equal("500", t2[0].Col_2);
-            Assert.Equal(" ", t2[1].Col_2);
+            var gen = new Param_Check_gen_R();
+            var in1 = new Param_Check_test_gen1_in1_R();
+            var in2 = new Param_Check_test_gen1_in2_Uвч_R();
+            for (int i = 0; i < 3; i++)
+            {
+                gen.AddElement(-1, "U", "", 200, 3);
+                in1.AddElement(-1, "U", "", 200, 3);
+                in2.AddElement(-1, "U", "", 200, 3);
+            }
+            Assert.Equal(new byte[] { 1, 2, 3 }, gen.ConvertAll(r => r.bNum).ToArray());
+            Assert.Equal(new byte[] { 1, 2, 3 }, in1.ConvertAll(r => r.bNum).ToArray());
+            Assert.Equal(new byte[] { 1, 2, 3 }, in2.ConvertAll(r => r.bNum).ToArray());
         }
 
         [Fact]
