@@ -29,6 +29,7 @@ namespace R64_UPKC_PRD
 	public partial class check_21 : CheckMain
 	{
 		#region Variable
+		// The last list index: the КС row heads the list (AddElements), then command n at index n (32 at most).
 		private const byte iStepMax = 32;
 
 		private double _Uizm;
@@ -55,7 +56,6 @@ namespace R64_UPKC_PRD
 		private volatile bool boStopCheck = true;
 		private volatile bool boStartCheck = false;
 		private DateTime startTime_;
-		private double Fкч = 0;
 
 		private volatile bool bMsecGo = false;
 		private int iCount = 0;
@@ -359,7 +359,7 @@ namespace R64_UPKC_PRD
 										{
 											iCount = 0;
 											Uout = 0;
-											SetStr(bStep, Uizm.ToString());
+											SetStr(((ListParamProverka_Check_21)lstw.Items[bStep]).bNum - 1, Uizm.ToString());
 											UpdateLV();
 											GoNextStep();
 											// After moving to the next step, the zero output level
@@ -530,7 +530,9 @@ namespace R64_UPKC_PRD
 				return;
 			}
 			///////////////////////////////////////////////////
-			Fout = CommandFreq[this.bStep];
+			// List index 0 is the КС row, stepped at the control frequency Fкч (CheckMain, record 0);
+			// command n sits at index n and is stepped at its own frequency CommandFreq[n - 1].
+			Fout = (bStep == 0) ? Fкч : CommandFreq[bStep - 1];
 			boPodStep = 0;
 			Upred = -1;
 			Out_U_F1_Out1(Fout, Uout, 0);
@@ -698,11 +700,11 @@ namespace R64_UPKC_PRD
 					Uout = 0.775;
 
                     // When no row is ticked, bStep is -1. Length > -1 is still true, so
-                    // CommandFreq[-1] would be read here; the else branch is reached only when
+                    // CommandFreq[-2] would be read here; the else branch is reached only when
                     // CommandFreq is empty.
                     if (CommandFreq.Length > bStep)
                     {
-                        Fout = CommandFreq[this.bStep];
+                        Fout = (bStep == 0) ? Fкч : CommandFreq[bStep - 1];
                         StartOut1(Fout, Uout, (byte)Command_Generator.ON_Generator);
                     }
                     else
@@ -755,13 +757,11 @@ namespace R64_UPKC_PRD
 			base.SetParam(Data_);
 			if (lstw == null) return;
 
-			// Fкч is set to 3120 Hz here and is not read anywhere in this file.
-			Fкч = 3.120 * 1000;
 			UPKC_PRD_Param_Check_21_R ll = (UPKC_PRD_Param_Check_21_R)lstw.DataContext;
 			// загрузка команд для управления в список
 			if (ll != null)
 			{
-				ll.AddElements(CommandFreq, CountCommands + 4);
+				ll.AddElements(CommandFreq, CountCommands);
 				for (int ii = 0; ii < ll.Count; ii++)
 				{
 					ListParamProverka_Check_21 lp = ll[ii];
