@@ -1452,13 +1452,8 @@ namespace R64_AKA_KEDR_PRM
 
                 toFile.WriteComment("Данные графиков");
                 toFile.WriteStartElement("Data_Graph_");
-                // The graph control writes its curve once, as a document of its own: its root goes into
-                // this element whole, and LoadXmlFileGraph hands the file to the control to read it back.
-                StringWriter curve = new StringWriter();
-                oxypGraph_AFC.SaveXmlFileGraph(new XmlTextWriter(curve));
-                XmlTextReader curveXml = new XmlTextReader(new StringReader(curve.ToString()));
-                curveXml.MoveToContent();
-                toFile.WriteNode(curveXml, true);
+                // The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+                oxypGraph_AFC.SaveXmlFileGraph(toFile);
                 toFile.WriteEndElement();
 
                 toFile.WriteEndElement();
@@ -1595,11 +1590,14 @@ namespace R64_AKA_KEDR_PRM
                                     if (int.TryParse(rdr.GetAttribute("Count_Graph"),
                                         NumberStyles.Integer, Ci, out i))
                                         iCountGraph = i;
-                                    // A Data_Graph_ element without a positive Count_Graph is
-                                    // skipped; the continue goes to the next Read of the outer
-                                    // loop.
+                                    // A Data_Graph_ element without a positive Count_Graph holds the graph
+                                    // control's own copy, which the control reads after this loop: it is
+                                    // skipped, and the continue goes to the next Read of the outer loop.
                                     if (iCountGraph < 1)
+                                    {
+                                        rdr.Skip();
                                         continue;
+                                    }
 
                                     // Reads only up to the first child element or end tag; the N
                                     // attribute is parsed but not applied to the graph.

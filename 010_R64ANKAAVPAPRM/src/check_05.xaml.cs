@@ -508,8 +508,6 @@ namespace R64_ANKA_AVPA_PRM
                 XmlTextWriter writer = new XmlTextWriter(xmlfile, Encoding.UTF8) {
                     Formatting = Formatting.Indented
                 };
-                this.oxypGraph_AFC.SaveXmlFileGraph(xmlfile);
-                this.oxypGraph_AFC.SaveXmlFileGraph(writer);
                 writer.WriteStartDocument();
                 writer.WriteStartElement("RETOM-HF64");
                 writer.WriteStartElement("Info");
@@ -552,6 +550,8 @@ namespace R64_ANKA_AVPA_PRM
                 writer.WriteEndElement();
                 writer.WriteComment("Данные графиков");
                 writer.WriteStartElement("Data_Graph_");
+                // The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+                this.oxypGraph_AFC.SaveXmlFileGraph(writer);
                 writer.WriteEndElement();
                 writer.WriteEndElement();
                 writer.WriteEndDocument();
@@ -1073,11 +1073,13 @@ namespace R64_ANKA_AVPA_PRM
                                     }
                                 }
                             }
+                            else reader.Skip(); // it holds the graph control's own copy, read by the control after this loop
                             break;
                         }
                     }
                 }
                 reader.Close();
+                flag1 = this.oxypGraph_AFC.LoadXmlFileGraph(xmlfile);
             }
             catch (Exception exception)
             {

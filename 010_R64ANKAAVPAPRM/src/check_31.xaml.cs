@@ -2220,11 +2220,6 @@ namespace R64_ANKA_AVPA_PRM
                 //отступы для элемента
                 writer.Formatting = Formatting.Indented;
 
-                // The graph control writes its own data to the file and the writer before the
-                // document parameters are added.
-                oxypGraph_AFC.SaveXmlFileGraph(xmlfile);
-                oxypGraph_AFC.SaveXmlFileGraph(writer);
-
                 // начинаем записывать данные
                 writer.WriteStartDocument();
 
@@ -2294,7 +2289,8 @@ namespace R64_ANKA_AVPA_PRM
                 //Параметры графиков
                 writer.WriteComment("Данные графиков");
                 writer.WriteStartElement("Data_Graph_");
-
+                // The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+                oxypGraph_AFC.SaveXmlFileGraph(writer);
                 writer.WriteEndElement();
 
                 writer.WriteEndElement();
@@ -2487,6 +2483,8 @@ namespace R64_ANKA_AVPA_PRM
 
                                 if (i100 < 1)
                                 {
+                                    // What it holds is the graph control's own copy, which the control reads after this loop.
+                                    objXmlReader.Skip();
                                     continue;
                                 }
 
@@ -2518,6 +2516,7 @@ namespace R64_ANKA_AVPA_PRM
                 }
                 // закрываем XmlTextReader-объект
                 objXmlReader.Close();
+                bret = oxypGraph_AFC.LoadXmlFileGraph(xmlfile);
             }
             catch (Exception eee)
             {

@@ -1585,9 +1585,6 @@ namespace R64_ANKA_AVPA_PRM
             {
                 XmlTextWriter myXmlTextWriter = new XmlTextWriter(xmlfile, System.Text.Encoding.UTF8) { Formatting = Formatting.Indented };
 
-                oxypGraph_AFC.SaveXmlFileGraph(xmlfile);
-                oxypGraph_AFC.SaveXmlFileGraph(myXmlTextWriter);
-
                 myXmlTextWriter.WriteStartDocument();
 
                 myXmlTextWriter.WriteStartElement("RETOM-HF64");
@@ -1648,6 +1645,8 @@ namespace R64_ANKA_AVPA_PRM
 
                 myXmlTextWriter.WriteComment("Данные графиков");
                 myXmlTextWriter.WriteStartElement("Data_Graph_");
+                // The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+                oxypGraph_AFC.SaveXmlFileGraph(myXmlTextWriter);
                 myXmlTextWriter.WriteEndElement();
 
                 myXmlTextWriter.WriteEndElement(); // Parametrs
@@ -1795,7 +1794,8 @@ namespace R64_ANKA_AVPA_PRM
                                 if (Int32.TryParse(r.GetAttribute("Count_Graph"), System.Globalization.NumberStyles.Integer, Ci, out i))
                                     count = i;
 
-                                if (count < 1) break;
+                                // Without Count_Graph it holds the graph control's own copy, which the control reads after this loop.
+                                if (count < 1) { r.Skip(); break; }
 
                                 while (r.Read())
                                 {
@@ -1808,6 +1808,7 @@ namespace R64_ANKA_AVPA_PRM
                     }
                 }
                 r.Close();
+                ret = oxypGraph_AFC.LoadXmlFileGraph(xmlfile);
             }
             catch (Exception e)
             {

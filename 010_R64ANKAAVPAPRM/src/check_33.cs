@@ -1889,11 +1889,6 @@ namespace R64_ANKA_AVPA_PRM
                 XmlTextWriter xmlWriter = new XmlTextWriter(xmlfile, System.Text.Encoding.UTF8);
                 xmlWriter.Formatting = Formatting.Indented;
 
-                // The graph control writes its own part first, to the same file and to this
-                // writer, before the document starts.
-                oxypGraph_AFC.SaveXmlFileGraph(xmlfile);
-                oxypGraph_AFC.SaveXmlFileGraph(xmlWriter);
-
                 xmlWriter.WriteStartDocument();
 
                 xmlWriter.WriteStartElement("RETOM-HF64");
@@ -1949,6 +1944,8 @@ namespace R64_ANKA_AVPA_PRM
                 #region Данные
                 xmlWriter.WriteComment("Данные графиков");
                 xmlWriter.WriteStartElement("Data_Graph_");
+                // The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+                oxypGraph_AFC.SaveXmlFileGraph(xmlWriter);
                 #endregion
                 //Конец данных
                 xmlWriter.WriteEndElement();
@@ -2118,8 +2115,9 @@ namespace R64_ANKA_AVPA_PRM
                                     if (Int32.TryParse(xmlReader.GetAttribute("Count_Graph"),
                                         NumberStyles.Integer, CultureInfo.InvariantCulture, out ivalue))
                                         n = ivalue;
-                                    // A Data_Graph_ section with Count_Graph below 1 is skipped.
-                                    if (n < 1) break;
+                                    // A Data_Graph_ section with Count_Graph below 1 is skipped: it holds the
+                                    // graph control's own copy, which the control reads after this loop.
+                                    if (n < 1) { xmlReader.Skip(); break; }
                                     while (xmlReader.Read())
                                     {
                                         if (xmlReader.NodeType == XmlNodeType.EndElement)
@@ -2136,6 +2134,7 @@ namespace R64_ANKA_AVPA_PRM
                     }
                 }
                 xmlReader.Close();
+                boRet = oxypGraph_AFC.LoadXmlFileGraph(xmlfile);
             }
             catch (Exception ex)
             {

@@ -1906,13 +1906,8 @@ namespace R64_ANKA_AVPA_PRM
                 writer.WriteStartElement("Izmeritel"); writer.WriteAttributeString("Predel", iPredelU.ToString(Ci)); writer.WriteEndElement();
                 writer.WriteComment("Данные графиков");
                 writer.WriteStartElement("Data_Graph_");
-                // The graph control writes its curve once, as a document of its own: its root goes into
-                // this element whole, and LoadXmlFileGraph hands the file to the control to read it back.
-                StringWriter curve = new StringWriter();
-                oxypGraph_AFC.SaveXmlFileGraph(new XmlTextWriter(curve));
-                XmlTextReader curveXml = new XmlTextReader(new StringReader(curve.ToString()));
-                curveXml.MoveToContent();
-                writer.WriteNode(curveXml, true);
+                // The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+                oxypGraph_AFC.SaveXmlFileGraph(writer);
 
                 writer.WriteEndElement();
 
@@ -2052,8 +2047,9 @@ namespace R64_ANKA_AVPA_PRM
                                 { iCount = iM; }
 
 
-                                // A Count_Graph missing or below 1 skips the graph block.
-                                if (iCount < 1) break;
+                                // A Count_Graph missing or below 1 skips the graph block: it holds the graph
+                                // control's own copy, which the control reads after this loop.
+                                if (iCount < 1) { reader.Skip(); break; }
                                 while (reader.Read())
                                 {
                                     if (reader.NodeType == XmlNodeType.EndElement || reader.NodeType == XmlNodeType.Element)

@@ -2532,14 +2532,6 @@ namespace R64_ANKA_AVPA_PRM
             {
                 XmlTextWriter w = new XmlTextWriter(xmlfile, System.Text.Encoding.UTF8) { Formatting = System.Xml.Formatting.Indented };
 
-                {
-                    // The graph control first writes its own file at the same path. The writer w
-                    // was opened on that path beforehand, so which content remains depends on the
-                    // control.
-                    oxypGraph_AFC.SaveXmlFileGraph(xmlfile);
-                    oxypGraph_AFC.SaveXmlFileGraph(w);
-                }
-
                 w.WriteStartDocument();
 
                 w.WriteStartElement("RETOM-HF64");
@@ -2597,7 +2589,8 @@ namespace R64_ANKA_AVPA_PRM
 
                 w.WriteComment("Данные графиков");
                 w.WriteStartElement("Data_Graph_");
-
+                // The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+                oxypGraph_AFC.SaveXmlFileGraph(w);
                 w.WriteEndElement();
 
                 w.WriteEndElement();
@@ -2775,6 +2768,8 @@ namespace R64_ANKA_AVPA_PRM
 
                                 if (iCountGraph < 1)
                                 {
+                                    // It holds the graph control's own copy, which the control reads after this loop.
+                                    w.Skip();
                                     continue;
                                 }
 
@@ -2795,6 +2790,7 @@ namespace R64_ANKA_AVPA_PRM
                 }
 
                 w.Close();
+                bo1 = oxypGraph_AFC.LoadXmlFileGraph(xmlfile);
             }
             catch (Exception exp)
             {

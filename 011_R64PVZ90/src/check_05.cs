@@ -1359,10 +1359,6 @@ namespace R64_PVZ_90
                 {
                     Formatting = Formatting.Indented
                 };
-                // The graph control writes its own data both to the file path and to the writer,
-                // before the document elements are written.
-                oxypGraph_AFC.SaveXmlFileGraph(xmlfile);
-                oxypGraph_AFC.SaveXmlFileGraph(writer);
                 writer.WriteStartDocument();
                 writer.WriteStartElement("RETOM-HF64");
                 writer.WriteStartElement("Info");
@@ -1408,6 +1404,8 @@ namespace R64_PVZ_90
                 writer.WriteEndElement();
                 writer.WriteComment("Данные графиков");
                 writer.WriteStartElement("Data_Graph_");
+                // The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+                oxypGraph_AFC.SaveXmlFileGraph(writer);
                 writer.WriteEndElement();
                 writer.WriteEndElement();
                 writer.WriteEndDocument();
@@ -1536,8 +1534,9 @@ namespace R64_PVZ_90
                                 if (int.TryParse(reader.GetAttribute("Count_Graph"),
                                     NumberStyles.Integer, Ci, out ivalue))
                                     count_ = ivalue;
-                                // Without a positive point count, the data element is skipped.
-                                if (count_ < 1) continue;
+                                // Without a positive point count, the data element is skipped: what it holds is
+                                // the graph control's own copy, which the control reads after this loop.
+                                if (count_ < 1) { reader.Skip(); continue; }
                                 // закончили читать параметры
                                 while (reader.Read())
                                 {
@@ -1558,6 +1557,7 @@ namespace R64_PVZ_90
                     }
                 }
                 reader.Close();
+                boRez = oxypGraph_AFC.LoadXmlFileGraph(xmlfile);
             }
             catch (Exception e)
             {

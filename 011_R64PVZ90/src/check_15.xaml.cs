@@ -1231,8 +1231,6 @@ namespace R64_PVZ_90
             {
 
                 XmlTextWriter objXTW = new XmlTextWriter(xmlfile, Encoding.UTF8) { Formatting = Formatting.Indented };
-                oxypGraph_Manipul.SaveXmlFileGraph(xmlfile);
-                oxypGraph_Manipul.SaveXmlFileGraph(objXTW);
 
 
                 // Создание корневого элемента 
@@ -1295,7 +1293,8 @@ namespace R64_PVZ_90
 
                 objXTW.WriteComment("Данные графиков");
                 objXTW.WriteStartElement("Data_Graph_");
-
+                // The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+                oxypGraph_Manipul.SaveXmlFileGraph(objXTW);
                 objXTW.WriteEndElement();
 
                 objXTW.WriteEndElement();
@@ -1454,7 +1453,8 @@ namespace R64_PVZ_90
                                     if (int.TryParse(oXmlTextReader.GetAttribute("Count_Graph"), NumberStyles.Integer, Ci, out iRes))
                                         iCountGraph = iRes;
 
-                                    if (iCountGraph < 1) break;
+                                    // Without Count_Graph it holds the graph control's own copy, which the control reads after this loop.
+                                    if (iCountGraph < 1) { oXmlTextReader.Skip(); break; }
 
                                     while (oXmlTextReader.Read())
                                     {
@@ -1468,6 +1468,7 @@ namespace R64_PVZ_90
                 }
 
                 oXmlTextReader.Close();
+                retval = oxypGraph_Manipul.LoadXmlFileGraph(xmlfile);
 
                 #endregion
 

@@ -1423,11 +1423,6 @@ namespace R64_PVZ_90
                 XmlTextWriter xmlTextWriter = new XmlTextWriter(xmlfile, Encoding.UTF8);
                 xmlTextWriter.Formatting = Formatting.Indented;
 
-                // The graph control also writes its own data, both to the file path and to this
-                // writer, before this method adds its document elements.
-                oxypGraph_AFC.SaveXmlFileGraph(xmlfile);
-                oxypGraph_AFC.SaveXmlFileGraph(xmlTextWriter);
-
                 xmlTextWriter.WriteStartDocument();
                 xmlTextWriter.WriteStartElement("RETOM-HF64");
                 xmlTextWriter.WriteStartElement("Info");
@@ -1481,6 +1476,8 @@ namespace R64_PVZ_90
 
                 xmlTextWriter.WriteComment("Данные графиков");
                 xmlTextWriter.WriteStartElement("Data_Graph_");
+                // The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+                oxypGraph_AFC.SaveXmlFileGraph(xmlTextWriter);
                 xmlTextWriter.WriteEndElement();
 
                 xmlTextWriter.WriteEndElement(); //RETOM-HF64
@@ -1610,9 +1607,11 @@ namespace R64_PVZ_90
                                     if (int.TryParse(xmlr.GetAttribute("Count_Graph"), NumberStyles.Integer, Ci, out tryivalue)) { count = tryivalue; }
                                     // Graph data is skipped unless Count_Graph is at least 1. Even
                                     // then the reader only advances to the next element or end
-                                    // tag. No points are loaded here.
+                                    // tag. No points are loaded here: the element holds the graph control's own
+                                    // copy, which the control reads after this loop.
                                     if (count < 1)
                                     {
+                                        xmlr.Skip();
                                         break;
                                     }
                                     while (xmlr.Read())
@@ -1630,6 +1629,7 @@ namespace R64_PVZ_90
                     } //NodeType == XmlNodeType.Element
                 }//while (!xmlr.EOF)
                 xmlr.Close();
+                boret = oxypGraph_AFC.LoadXmlFileGraph(xmlfile);
             }
             catch (Exception e)
             {

@@ -1128,8 +1128,7 @@ namespace R64_PVZL
 
 		/// <summary>
 		/// Writes the graph settings under a RETOM-HF64 root. Numbers use the invariant culture so
-		/// LoadXmlFileGraph can read them anywhere. The plot control is also handed the path and
-		/// the writer before the document starts.
+		/// LoadXmlFileGraph can read them anywhere. The plot control writes its curve into Data_Graph_.
 		/// </summary>
 		public override bool SaveXmlFileGraph(string xmlfile)
 		{
@@ -1143,9 +1142,6 @@ namespace R64_PVZL
 				{
 					_XmlTextWriter_.Formatting = System.Xml.Formatting.Indented;
 				}
-
-				oxypGraph_AFC.SaveXmlFileGraph(xmlfile);
-				oxypGraph_AFC.SaveXmlFileGraph(_XmlTextWriter_);
 
 				_XmlTextWriter_.WriteStartDocument();
 				_XmlTextWriter_.WriteStartElement("RETOM-HF64");
@@ -1214,6 +1210,8 @@ namespace R64_PVZL
 					_XmlTextWriter_.WriteComment("Данные графиков");
 					_XmlTextWriter_.WriteStartElement("Data_Graph_");
 					{
+						// The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+						oxypGraph_AFC.SaveXmlFileGraph(_XmlTextWriter_);
 					}
 					_XmlTextWriter_.WriteEndElement();
 				}
@@ -1355,8 +1353,12 @@ namespace R64_PVZL
 									if (int.TryParse(_XmlTextReader_.GetAttribute("Count_Graph"), NumberStyles.Integer, Ci, out i))
 										_Count_Graph = i;
 
+									// Without it the element holds the graph control's own copy, which the control reads after this loop.
 									if (_Count_Graph < 1)
+									{
+										_XmlTextReader_.Skip();
 										break;
+									}
 
 									while (_XmlTextReader_.Read())
 									{
@@ -1382,6 +1384,7 @@ namespace R64_PVZL
 					}
 				}
 				_XmlTextReader_.Close();
+				bOk = oxypGraph_AFC.LoadXmlFileGraph(xmlfile);
 			}
 			catch (Exception ex)
 			{

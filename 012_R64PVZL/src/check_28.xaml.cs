@@ -1384,8 +1384,6 @@ namespace R64_PVZL
                 // a saved file loads back the same values.
                 XmlTextWriter xmlWr = new XmlTextWriter(xmlfile, Encoding.UTF8);
                 xmlWr.Formatting = Formatting.Indented;
-                oxypGraph.SaveXmlFileGraph((Object)xmlfile);
-                oxypGraph.SaveXmlFileGraph((Object)xmlWr);
                 xmlWr.WriteStartDocument();
                 xmlWr.WriteStartElement("RETOM-HF64");
                 xmlWr.WriteStartElement("Info");
@@ -1435,9 +1433,10 @@ namespace R64_PVZL
                 xmlWr.WriteEndElement();
 
                 xmlWr.WriteComment("Данные графиков");
-                // This element is written without a Count_Graph attribute, so the loader skips it
-                // and no points are restored from these files.
+                // This element is written without a Count_Graph attribute, so the loader skips it;
+                // the graph control writes its curve into it once and reads it back on load.
                 xmlWr.WriteStartElement("Data_Graph_");
+                oxypGraph.SaveXmlFileGraph((Object)xmlWr);
                 xmlWr.WriteEndElement();
 
                 xmlWr.WriteEndElement();
@@ -1548,9 +1547,12 @@ namespace R64_PVZL
                                 if (Int32.TryParse(xmlText.GetAttribute("Count_Graph"), NumberStyles.Integer, Ci, out iTemp))
                                     iFlagNumberGraph = iTemp;
                                 // A missing or non-positive Count_Graph skips the data section
-                                // entirely.
+                                // entirely: it holds the graph control's own copy, read after this loop.
                                 if (iFlagNumberGraph < 1)
+                                {
+                                    xmlText.Skip();
                                     break;
+                                }
 
                                 while (xmlText.Read())
                                 {
@@ -1564,6 +1566,7 @@ namespace R64_PVZL
                     }
                 }
                 xmlText.Close();
+                boResult = oxypGraph.LoadXmlFileGraph((Object)xmlfile);
 
             }
             catch (Exception ex)

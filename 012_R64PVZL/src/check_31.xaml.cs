@@ -1237,9 +1237,6 @@ namespace R64_PVZL {
                 XmlTextWriter writer = new XmlTextWriter(xmlfile, Encoding.UTF8);
                 writer.Formatting = Formatting.Indented;
 
-                oxypGraph_AFC.SaveXmlFileGraph(xmlfile);
-                oxypGraph_AFC.SaveXmlFileGraph(writer);
-
                 writer.WriteStartDocument();
                 writer.WriteStartElement("RETOM-HF64");
 
@@ -1301,6 +1298,8 @@ namespace R64_PVZL {
                 writer.WriteComment("Данные графиков");
 
                 writer.WriteStartElement("Data_Graph_");
+                // The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+                oxypGraph_AFC.SaveXmlFileGraph(writer);
                 writer.WriteEndElement();//
 
                 writer.WriteEndElement();
@@ -1442,6 +1441,8 @@ namespace R64_PVZL {
                                 }
                                 if (iCount < 1)
                                 {
+                                    // What it holds is the graph control's own copy, which the control reads after this loop.
+                                    reader.Skip();
                                     break;
                                 }
                                 while (reader.Read())
@@ -1458,6 +1459,7 @@ namespace R64_PVZL {
                     }
                 }
                 reader.Close();
+                bRet = oxypGraph_AFC.LoadXmlFileGraph(xmlfile);
             }
             catch (Exception exp)
             {

@@ -1203,8 +1203,6 @@ namespace R64_PVZU_E
                 // so LoadXmlFileGraph can parse them on any locale.
                 XmlTextWriter textWritter = new XmlTextWriter(xmlfile, Encoding.UTF8);
                 textWritter.Formatting = Formatting.Indented;
-                this.oxypGraph_AFC.SaveXmlFileGraph(xmlfile);
-                this.oxypGraph_AFC.SaveXmlFileGraph(textWritter);
                 textWritter.WriteStartDocument();
 
                 textWritter.WriteStartElement("RETOM-HF64");
@@ -1261,6 +1259,8 @@ namespace R64_PVZU_E
                 textWritter.WriteEndElement();
                 textWritter.WriteComment("Данные графиков");
                 textWritter.WriteStartElement("Data_Graph_");
+                // The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+                this.oxypGraph_AFC.SaveXmlFileGraph(textWritter);
                 textWritter.WriteEndElement();
 
                 textWritter.WriteEndElement();
@@ -1427,9 +1427,11 @@ namespace R64_PVZU_E
                                             iCountGrapf = temp;
                                         }
                                         // A graph data element without a positive Count_Graph is
-                                        // ignored.
+                                        // ignored: it holds the graph control's own copy, which the
+                                        // control reads after this loop.
                                         if (iCountGrapf < 1)
                                         {
+                                            textReader.Skip();
                                             break;
                                         }
                                         // пропускаем узлы до следующего элемента
@@ -1447,6 +1449,7 @@ namespace R64_PVZU_E
 
                     }
                     textReader.Close();
+                    boOk = this.oxypGraph_AFC.LoadXmlFileGraph(xmlfile);
                 }
 
             }

@@ -1734,18 +1734,14 @@ namespace R64_PVZU_E
             {
                 return false;
             }
-            // Writes graph settings, generator values and meter values as XML. Points are not
-            // written: Data_Graph_ is left empty.
+            // Writes graph settings, generator values and meter values as XML. The points go in
+            // Data_Graph_, written there by the graph control.
             bool bRez = true;
             try
             {
                 XmlTextWriter writer = new XmlTextWriter(xmlfile,
                         System.Text.Encoding.UTF8);
                 writer.Formatting = Formatting.Indented;
-                // The graph control gets the path and then the writer before the document starts,
-                // so anything it writes goes in front of the root element.
-                this.oxypGraphCheck.SaveXmlFileGraph(((object)(xmlfile)));
-                this.oxypGraphCheck.SaveXmlFileGraph(((object)(writer)));
                 writer.WriteStartDocument();
                 writer.WriteStartElement("RETOM-HF64");
                 writer.WriteStartElement("Info");
@@ -1804,6 +1800,8 @@ namespace R64_PVZU_E
                 //пишем данные графиков
                 writer.WriteComment("Данные графиков");
                 writer.WriteStartElement("Data_Graph_");
+                // The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+                this.oxypGraphCheck.SaveXmlFileGraph(((object)(writer)));
                 writer.WriteEndElement();
                 writer.WriteEndElement();
                 writer.WriteEndDocument();
@@ -1999,6 +1997,8 @@ namespace R64_PVZU_E
                                     }
                                     if (itag_ < 1)
                                     {
+                                        // It holds the graph control's own copy, which the control reads after this loop.
+                                        textReader.Skip();
                                         break;
                                     }
                                 }
@@ -2036,6 +2036,7 @@ namespace R64_PVZU_E
                     }
                 }
                 textReader.Close();
+                bRez = this.oxypGraphCheck.LoadXmlFileGraph(((object)(xmlfile)));
             }
             catch (System.Exception eeee)
             {

@@ -1401,16 +1401,12 @@ namespace R64_UPKC_PRD
             
             try
             {
-                // The writer opens the file itself. The graph control is also asked to write into
-                // the same path and the same writer before this document starts.
+                // The writer opens the file itself; the graph control writes its curve into Data_Graph_.
                 System.Xml.XmlTextWriter AXE_FTWriter
                     = new System.Xml.XmlTextWriter(xmlfile, System.Text.Encoding.UTF8);
 
                 // Параметры записи файла
                 AXE_FTWriter.Formatting = System.Xml.Formatting.Indented;
-
-                oxypGraph_Manipul.SaveXmlFileGraph(xmlfile);
-                oxypGraph_Manipul.SaveXmlFileGraph(AXE_FTWriter);
 
                 AXE_FTWriter.WriteStartDocument();
 
@@ -1474,6 +1470,8 @@ namespace R64_UPKC_PRD
                 AXE_FTWriter.WriteComment("Данные графиков");
                 // Данные графиков
                 AXE_FTWriter.WriteStartElement("Data_Graph_");
+                // The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+                oxypGraph_Manipul.SaveXmlFileGraph(AXE_FTWriter);
                 AXE_FTWriter.WriteEndElement(); ///Data_Graph_
                 AXE_FTWriter.WriteEndElement();///Parametrs
 
@@ -1648,9 +1646,9 @@ namespace R64_UPKC_PRD
                                     {
                                         iCount = ii;
                                     }
-                                    // With no count, or a count below one, no curve data is read
-                                    // from the file.
-                                    if (iCount < 1) { break; }
+                                    // With no count, or a count below one, no curve data is read here: the
+                                    // element holds the graph control's own copy, which the control reads after this loop.
+                                    if (iCount < 1) { AXE_FTReader.Skip(); break; }
 
                                     // Only the first Data_Graph child is reached, and its N is
                                     // parsed but not used. No points are loaded here.
@@ -1684,6 +1682,7 @@ namespace R64_UPKC_PRD
                     }
                 }// AXE_FTReader.EOF
                 AXE_FTReader.Close();
+                boResult = oxypGraph_Manipul.LoadXmlFileGraph(xmlfile);
             } // попытка
             catch (Exception ex)
             {

@@ -1350,11 +1350,6 @@ namespace R64_UPKC_PRM
 				XmlTextWriter w = new XmlTextWriter(xmlfile, System.Text.Encoding.UTF8);
 				w.Formatting = Formatting.Indented;
 
-				// The graph control writes its own data both to the path and into this writer
-				// before the root element is started.
-				oxypGraphCheck.SaveXmlFileGraph(xmlfile);
-				oxypGraphCheck.SaveXmlFileGraph(w);
-
 				w.WriteStartDocument();
 				w.WriteStartElement("RETOM-HF64");
 
@@ -1411,6 +1406,8 @@ namespace R64_UPKC_PRM
 
 				w.WriteComment("Данные графиков");
 				w.WriteStartElement("Data_Graph_");
+				// The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+				oxypGraphCheck.SaveXmlFileGraph(w);
 				w.WriteEndElement();
 
 				w.WriteEndElement();
@@ -1538,10 +1535,9 @@ namespace R64_UPKC_PRM
 									{
 										iCountGraph = valueCount;
 									}
-									// Save writes Data_Graph_ without Count_Graph, so for files
-									// from SaveXmlFileGraph this branch always continues and no
-									// points are read.
-									if (iCountGraph < 1) continue;
+									// Save writes Data_Graph_ without Count_Graph. Its content is the graph
+									// control's own copy, which the control reads after this loop: skipped here.
+									if (iCountGraph < 1) { w.Skip(); continue; }
 									//пропустить узлы до следующего элемента
 									while (w.Read() && w.NodeType != XmlNodeType.Element && w.NodeType != XmlNodeType.EndElement)
 									{
@@ -1552,6 +1548,7 @@ namespace R64_UPKC_PRM
 					}
 				}
 				w.Close();
+				boRez = oxypGraphCheck.LoadXmlFileGraph(xmlfile);
 			}
 			catch (Exception ex)
 			{

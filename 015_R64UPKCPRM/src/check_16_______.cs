@@ -2120,10 +2120,6 @@ namespace R64_UPKC_PRM
                 {
                     Formatting = Formatting.Indented
                 };
-                // The graph control writes to the same path and writer before this method writes
-                // its document; the document start comes after those calls.
-                oxypGraph_AFC.SaveXmlFileGraph(xmlfile);
-                oxypGraph_AFC.SaveXmlFileGraph(textWritter);
                 textWritter.WriteStartDocument();
                 textWritter.WriteStartElement("RETOM-HF64");
 
@@ -2179,6 +2175,8 @@ namespace R64_UPKC_PRM
                 #region Данные графиков
                 textWritter.WriteComment(@"Данные графиков");
                 textWritter.WriteStartElement("Data_Graph_");
+                // The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+                oxypGraph_AFC.SaveXmlFileGraph(textWritter);
                 textWritter.WriteEndElement(); //Закрываем тег Data_Graph
                 #endregion
 
@@ -2281,9 +2279,9 @@ namespace R64_UPKC_PRM
                                 int iCountGr = 0;
                                 if (int.TryParse(textReader.GetAttribute("Count_Graph"), NumberStyles.Integer, Ci, out iVal))
                                     iCountGr = iVal;
-                                // Point data is skipped here; without Count_Graph ≥ 1 the element
-                                // is ignored.
-                                if (iCountGr < 1) continue;
+                                // Point data is skipped here; without Count_Graph ≥ 1 the element is
+                                // ignored: it holds the graph control's own copy, read after this loop.
+                                if (iCountGr < 1) { textReader.Skip(); continue; }
                                 // Пропускаем узлы до следующего элемента
                                 while (textReader.Read() && textReader.NodeType != XmlNodeType.Element
                                        && textReader.NodeType != XmlNodeType.EndElement)
@@ -2296,6 +2294,7 @@ namespace R64_UPKC_PRM
                     }
                 }
                 textReader.Close();
+                _boR = oxypGraph_AFC.LoadXmlFileGraph(xmlfile);
             }
             catch (Exception ex)
             {

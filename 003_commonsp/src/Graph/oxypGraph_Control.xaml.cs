@@ -343,8 +343,8 @@ namespace common_sp.Graph
 				switch (Type.GetTypeCode(ob.GetType()))
 				{
 					case TypeCode.Object:
-                        // Any non-string object is cast to XmlTextWriter. A writer passed in stays
-                        // owned by the caller: it gets no Info element and is not closed here.
+                        // Any non-string object is cast to XmlTextWriter. A writer passed in stays owned by the
+                        // caller: it gets only the root element, no document start or end, no Info, and is not closed.
                         xw = (XmlTextWriter)ob;
 						break;
 					case TypeCode.String:
@@ -366,7 +366,7 @@ namespace common_sp.Graph
 				try
 				{
 					bo = true;
-					xw.WriteStartDocument();
+					if (_s != String.Empty) xw.WriteStartDocument();
 					xw.WriteStartElement("RETOM-HF64");
 					// если записываем в файл, то пишем дату и версию
 					if (_s != String.Empty)
@@ -447,7 +447,7 @@ namespace common_sp.Graph
 					xw.WriteEndElement();
 					xw.WriteEndElement();
 
-					xw.WriteEndDocument();
+					if (_s != String.Empty) xw.WriteEndDocument();
 					xw.Flush();
 					// Only a writer opened here from a path is closed.
 					if(_s != String.Empty)

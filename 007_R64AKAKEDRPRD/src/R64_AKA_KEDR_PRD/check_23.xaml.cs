@@ -1336,6 +1336,8 @@ namespace R64_AKA_KEDR_PRD {
 				writer.WriteComment("Данные графиков");
 				//общие данные графиков
 				writer.WriteStartElement("Data_Graph_");
+				// The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+				oxypGraph_AFC.SaveXmlFileGraph(writer);
 				writer.WriteEndElement();//closer Data_Graph
 				writer.WriteEndElement();//RETOM-HF64
 				writer.WriteEndDocument();
@@ -1444,9 +1446,12 @@ namespace R64_AKA_KEDR_PRD {
 								if(int.TryParse(reader.GetAttribute("Count_Graph"), NumberStyles.Integer, Ci, out li))
 									li_countGraph = li;
 
-								// Graph data is read only when Count_Graph is at least 1.
-								if(li_countGraph < 1)
+								// Graph data is read only when Count_Graph is at least 1. Without it the element
+								// holds the graph control's own copy, which the control reads after this loop.
+								if(li_countGraph < 1) {
+									reader.Skip();
 									break;
+								}
 
 								while(reader.Read()) {
 									if(reader.NodeType == XmlNodeType.EndElement)
@@ -1463,6 +1468,7 @@ namespace R64_AKA_KEDR_PRD {
 					}
 				}
 				reader.Close();
+				bo = oxypGraph_AFC.LoadXmlFileGraph(xmlfile);
 			}
 			catch(Exception exc) {
 				Console.WriteLine("загрузка графика АЧХ  " + exc.ToString());

@@ -2022,13 +2022,8 @@ xmlW.WriteEndElement();
 
 xmlW.WriteComment("Данные графиков");
 xmlW.WriteStartElement("Data_Graph_");
-// The graph control writes its curve once, as a document of its own: its root goes into
-// this element whole, and LoadXmlFileGraph hands the file to the control to read it back.
-StringWriter curve = new StringWriter();
-oxypGraph_AFC.SaveXmlFileGraph(new XmlTextWriter(curve));
-XmlTextReader curveXml = new XmlTextReader(new StringReader(curve.ToString()));
-curveXml.MoveToContent();
-xmlW.WriteNode(curveXml, true);
+// The graph control writes its curve here once; LoadXmlFileGraph hands the file back to it.
+oxypGraph_AFC.SaveXmlFileGraph(xmlW);
 xmlW.WriteEndElement();
 
 xmlW.WriteEndElement();
@@ -2182,10 +2177,11 @@ if (int.TryParse(text.GetAttribute("Count_Graph"), NumberStyles.Integer, Ci, out
 {
 countGraph = iValue;
 }
-// A graph block with a missing or non-positive count is skipped. Otherwise the reader moves on to
-// the next element or end tag.
+// A graph block with a missing or non-positive count holds the graph control's own copy, which the
+// control reads after this loop: it is skipped. Otherwise the reader moves on to the next element or end tag.
 if (countGraph < 1)
 {
+text.Skip();
 break;
 }
 //пропуск до следующего элемента графика

@@ -2084,14 +2084,9 @@ namespace R64_ANKA_AVPA_PRD
           xmlTextWriter.WriteComment("Данные графиков");
           {
             // On load, a "Data_Graph_" element without a positive Count_Graph is skipped here. The
-            // graph control writes its curve once, as a document of its own: its root goes into this
-            // element whole, and LoadXmlFileGraph hands the file to the control to read it back.
+            // graph control writes its curve into it once; LoadXmlFileGraph hands the file back to it.
             xmlTextWriter.WriteStartElement("Data_Graph" + "_");
-            StringWriter curve = new StringWriter();
-            oxypGraph_AFC.SaveXmlFileGraph(new XmlTextWriter(curve));
-            XmlTextReader curveXml = new XmlTextReader(new StringReader(curve.ToString()));
-            curveXml.MoveToContent();
-            xmlTextWriter.WriteNode(curveXml, true);
+            oxypGraph_AFC.SaveXmlFileGraph(xmlTextWriter);
             xmlTextWriter.WriteEndElement();
           }
 
@@ -2262,7 +2257,11 @@ namespace R64_ANKA_AVPA_PRD
                   Count = int32ReadValue;
                 }
                 if (Count <= 0)
+                {
+                  // It holds the graph control's own copy, which the control reads after this loop.
+                  xmlTextReader.Skip();
                   continue;
+                }
                 // Skips ahead to the next element or end element.
                 while (xmlTextReader.Read())
                 {
