@@ -131,7 +131,7 @@ namespace DrvRetHF64
         cCommand1RclbkInputKanalActiv = 77,         // генератор установлен (111/77)
         cStartAfterLabelWarningFirstClbk = 100,     // перепроверка предела (10001/100)
         COMMAND_PERIOD_TIME_INWIN00 = 45,           // запрос данных АЦП2 (80/45)
-        COMMAND_CLOSE_INWIN32 = 76,                 // генератор 2 отработал (171/76)
+        COMMAND_CLOSE_INWIN32 = 75,                 // генератор 2 (переменка) отработал (171/75)
     }
 
     /// <summary>

@@ -105,9 +105,10 @@ namespace RetomHF64_HAND
 
     /// <summary>Generator 2 commands of the driver's group 70: 22 the frequency, 24 the AC level, 2 off (as the DC window sends it).</summary>
     public enum CommandsToPribors : long { CMD_SET_FREQUENCY_13btn = 22, CMD_SET_VOLTAGE_6btn = 24, CMD_INIT_STRUCT_16btn = 2 }
-    public enum CommandsFromPribors : long { CMD_ERR_CONNECT = 1161, CMD_GET_FILTRS = 1162 }
+    /// <summary>Generator 2's answers on 171: 1 with 101 a failed command or the main window's switch-off, 75 the AC run's report (76 the DC one's).</summary>
+    public enum CommandsFromPribors : long { CMD_ERR_CONNECT = 1, CMD_GET_FILTRS = 75 }
     public enum CommandsToSave : long { CMD_SETTINGS = 1 }
-    public enum Errors : long { ERR_WRITE_EVENT = 1181 }
+    public enum Errors : long { ERR_WRITE_EVENT = 101 }
 
     /// <summary>Generator 1 commands (message TYPEWND.WND_HAND): the driver's group 10 cases.</summary>
     public enum ParamFromMediator : long
@@ -115,14 +116,16 @@ namespace RetomHF64_HAND
         GENERATOR_FREQ = 22, GENERATOR_FREQ2 = 23, GENERATOR_VOLTAGE = 24, GENERATOR_REGIM = 30, GENERATOR_MANIPULATION = 113,
         GENERATOR_INITIALIZATION = 31, GENERATOR_OFF = 2, USER_CHANGE_MANIPUL = 88,
     }
-    public enum MessageClassHandToHand : long { GEN1_MSG_CHECK_OVERHEAT = 1211, GEN_CHECK_DATA = 1212 }
-    public enum MessageBoxStandart : long { ERROR_MSG = 1221, BIT_RETOM_STOP_MSG = 1222, MESG_PARAM_ATT_RETOM_HF_CMD = 1223 }
-    public enum ERROR_WND_TYPE : long { ERROR_WND_TYPE_EXT_POWERRRR = 1231 }
+    /// <summary>The driver's alarms on 102: 118 an overheated block (its byte, 4 the HF generator), 124 external voltage on output 1.</summary>
+    public enum MessageClassHandToHand : long { GEN1_MSG_CHECK_OVERHEAT = 124, GEN_CHECK_DATA = 118 }
+    /// <summary>Generator 1's answers on 111: 1 with 101 a failed command or the main window's switch-off, 9 the attenuation.</summary>
+    public enum MessageBoxStandart : long { ERROR_MSG = 1, BIT_RETOM_STOP_MSG = 1222, MESG_PARAM_ATT_RETOM_HF_CMD = 9 }
+    public enum ERROR_WND_TYPE : long { ERROR_WND_TYPE_EXT_POWERRRR = 101 }
     public enum TIMER_ACTION : long { TIMER_ACTION_ON = 1241, TIMER_ACTION_OFF = 1242 }
 
     /// <summary>The generator check: the millisecond timer's driver group (60, command 115 reads the time) and the log.</summary>
     public enum wMessage : long { MESSAGE_TO_DRVRETHF64 = 60, MESSAGE_RECEIVE_LOG_ADD_STRING = 10001 }
-    public enum IOcmd : long { InPortSetBitOut = 1251 }
+    public enum IOcmd : long { InPortSetBitOut = 44 }
     public enum CMD_INPUT : long { GET_INPUT = 1261 }
     /// <summary>The millisecond timer's replies from the driver: 160 the timer (113/114/115/902), 190 the digital inputs (44).</summary>
     public enum CALLSETTINGS : long { FIRM = 190, ODA = 160 }

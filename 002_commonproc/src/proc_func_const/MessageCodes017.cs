@@ -6,8 +6,9 @@ namespace proc_func_const
 
     /// <summary>Digital in/out window messages: E_DIG_INP the driver's group 90 (42 start automatic state reports with a period,
     /// 43 stop, 39 write the outputs as a byte; pulse mode as WC names it: 111 count, 102/104 K1 times, 106 the outputs,
-    /// 108-110 the mode flags, which generator_out_2_DC sends in the same order; 112 the driver's pulse reply), ERR the log.</summary>
-    public enum MSG_PR : long { E_DIG_INP = 90, ERR = 10001, VCH64 = 10050, E_INPUT = 10051 }
+    /// 108-110 the mode flags, which generator_out_2_DC sends in the same order), E_DIG_ANS the driver's answers (190: 44 the
+    /// inputs' byte, 112 the outputs' state), ERR the log.</summary>
+    public enum MSG_PR : long { E_DIG_INP = 90, E_DIG_ANS = 190, ERR = 10001, VCH64 = 10050, E_INPUT = 10051 }
     public enum CMD_DIN : long
     {
         E_START_GET_STATUS_50Hz = 42, E_STOP_GET_STATUS_50Hz = 43, E_SET_OUT1OUT2 = 39, E_STATUS = 44, E_ADD_STATUS = 112,
@@ -58,8 +59,9 @@ namespace proc_func_const
         InfoExtremumMinimumMaximum = 11, GetDataADC_2 = 50, GetDataADC_2_r = 905, OnPeregruzka = 37, SetMapReleyPribor = 74, reArm = 117,
     }
 
-    /// <summary>Window groups of the generator windows: WND_DEBUG is the log line, WND_HAND the driver's generator-1 group (10).</summary>
-    public enum TYPEWND : long { WND_DEBUG = 10001, WND_HAND = 10, WND_TIMER = 10071, WND_CLASS_ANSWER = 10072, WND_MAIN = 10073 }
+    /// <summary>Window groups of the generator windows: WND_DEBUG is the log line, WND_HAND the driver's generator-1 group (10),
+    /// WND_CLASS_ANSWER the driver's alarms (102), WND_MAIN generator 1's answers from the driver and the main window (111).</summary>
+    public enum TYPEWND : long { WND_DEBUG = 10001, WND_HAND = 10, WND_TIMER = 10071, WND_CLASS_ANSWER = 102, WND_MAIN = 111 }
 
     /// <summary>Registry slot of the protocols folder (017 MainWindow).</summary>
     public enum EnumCommonCommandsInReester : byte { AppPath2Protocols = 52 }

@@ -66,7 +66,7 @@ namespace RetomHF64_HAND.pribors
       base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
       switch (message)
       {
-        case (long)MSG_PR.E_DIG_INP:
+        case (long)MSG_PR.E_DIG_ANS:
           switch (command)
           {
             case (long)CMD_DIN.E_ADD_STATUS:
