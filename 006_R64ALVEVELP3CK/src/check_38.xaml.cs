@@ -128,6 +128,7 @@ namespace R64_ALVEVEL_P3CK
                                                         Fout = Fнес + byPlusMinus * CommandFreq[bStep];
                                                         Fout2 = Fнес + byPlusMinus * CommandFreq2[bStep];
                                                         fn();
+                                                        boStartCheck = true;
                                                     }
                                                     else
                                                     {
@@ -141,26 +142,13 @@ namespace R64_ALVEVEL_P3CK
                                                     return;
                                                 }
                                                 // Third pass: until the command's output (D1) closes,
-                                                // D1 is looked at again every 100 ms; after dTime_Ожид
-                                                // (10 s) the command has failed.
+                                                // the 190/44 handler brings 077 back once D1 reads 1;
+                                                // after dTime_Ожид (10 s) DoCheck marks the command failed.
                                                 if (D1 != 1)
-                                                {
-                                                    if (++iCountD1 * 0.1 > dTime_Ожид)
-                                                    {
-                                                        SetStr(bStep, "не прошла");
-                                                        UpdateLV();
-
-                                                        boStartCheck = false;
-                                                        bMsecGo = false;
-                                                        GoNextStep();
-                                                        return;
-                                                    }
-                                                    proc.ThreadSleep(100, 50, false);
-                                                    SendMsg(000111, 077, this);
                                                     return;
-                                                }
 
                                                 iCountD1 = 0;
+                                                boStartCheck = false;
 
                                                 // D1 is closed: the millisecond timer is armed and the
                                                 // command is taken off (Fкч back on output 1), so the
@@ -444,6 +432,8 @@ namespace R64_ALVEVEL_P3CK
                                             inD2.IsChecked = D2 == 1;
                                         }
                                     }));
+                                    if (D1 == 1 && iStep2 == 2 && !bMsecGo)
+                                        Dispatcher.BeginInvoke(new Action(() => { if (iStep2 == 2 && !bMsecGo) SendMsg(000111, 077, this); }));
                                 }
                             }
                             break;

@@ -534,7 +534,7 @@ namespace R64_PVZL
             // This is a toggle: the same handler starts a run and stops it. Controls that could
             // change the channel set are disabled while a run is active.
             boStart_Stop = !boStart_Stop;
-            btnCancel.IsEnabled = btnOk.IsEnabled = !boStart_Stop;
+            tbFprd.IsEnabled = btnCancel.IsEnabled = btnOk.IsEnabled = !boStart_Stop;
             _Start_Stop = boStart_Stop;
             btnStartStop.IsChecked = boStart_Stop;
             lstw.IsEnabled = !boStart_Stop;
@@ -663,6 +663,9 @@ namespace R64_PVZL
         public override void SetParam(PVZL_Param_and_Result Data_)
         {
             base.SetParam(Data_);
+            // Fпрд is entered in this window and kept in slot 4 (P20-4); the passport holds only Fпрм.
+            double dTemp;
+            dFprd = proc.DoubleTryParse(Param4, out dTemp) ? dTemp : double.MinValue;
             if (lstw == null) return;
             PVZL_Param_Check_20_R PP_ = (PVZL_Param_Check_20_R)lstw.DataContext;
             if (PP_ != null)
@@ -778,6 +781,27 @@ namespace R64_PVZL
             }
         }
         
+        public double dFprd
+        {
+            get { return Fprd; }
+            set
+            {
+                Fprd = value;
+                proc.UpdateDataFrameworkElement(tbFprd);
+                CheckErrorsParam();
+                UpdateLV();
+            }
+        }
+
+        // Start is enabled only while Fпрд lies inside dF1min to dF1max.
+        public override bool CheckErrorsParam()
+        {
+            base.CheckErrorsParam();
+            bool boOk = CheckFreq(Fprd);
+            if (btnStartStop != null) btnStartStop.IsEnabled = boOk;
+            return boOk;
+        }
+
         public double Uizm
         {
             get { return _Uizm; }

@@ -61,6 +61,12 @@ namespace R64_UPKC_PRM
             return Data;
         }
 
+        public override void onOk(object sender, RoutedEventArgs e)
+        {
+            win2?.SavePicture();
+            base.onOk(sender, e);
+        }
+
         public override void ReceiveMsg(long message, long command = 0, object oParam1 = null, object oParam2 = null, object oParam3 = null, object oParam4 = null, object oParam5 = null, object oParam6 = null)
         {
             base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);

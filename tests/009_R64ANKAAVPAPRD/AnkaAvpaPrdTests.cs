@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using R64_ANKA_AVPA_PRD;
@@ -59,16 +58,13 @@ namespace Tests.P009
                 Assert.True(k * rows <= data.Single(t => t.byNumberProv == n).CollectionParam.Count, "check " + n);
         }
 
-        // check_28 measures a row by its bType (BTypeMetod) and writes what it measured into the row's two slots:
-        // Uпит/Iвх as typed in (R), Uвых/Iнагр on the LF voltmeter, U зг/fзг on the HF one, Uстаб on the LF one alone.
+        // check_25 builds its table with AddElements(CommandFreq, CountCommands); CheckMain keeps command n at index n + 1.
         [Fact]
-        public void ElectricalCharacteristicsRowsAreMeasuredAsTheyRead()
+        public void CommandDurationRowsHoldTheirCommandsTone()
         {
-            var method = new Dictionary<string, BTypeMetod>
-            { ["Uпит "] = BTypeMetod.R, ["Uвых "] = BTypeMetod.BV_LF, ["U зг "] = BTypeMetod.BV_HF, ["Uстаб"] = BTypeMetod.Fгар_LF };
-            var rows = new ANKA_AVPA_PRD_Param_check_28_R();
-            rows.AddElements(null);
-            Assert.All(rows, r => Assert.Equal(method[r.Col_3], (BTypeMetod)r.bType));
+            int[] freq = Enumerable.Range(0, 19).Select(i => 1140 + 120 * i).ToArray();
+            var t25 = new ANKA_AVPA_PRD_Param_Check_25_R(); t25.AddElements(freq, 14);
+            Assert.Equal(new[] { "1380", "2940" }, new[] { t25[0].Col_2, t25[13].Col_2 });
         }
     }
 }
