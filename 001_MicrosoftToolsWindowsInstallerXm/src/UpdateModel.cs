@@ -15,7 +15,13 @@ namespace Microsoft.Tools.WindowsInstallerXml.UX
 
         public UpdateModel(Model model, BootstrapperApplication ba)
         {
-            ba.DetectUpdateBegin += (s, e) => State = UpdateState.Checking;
+            ba.DetectUpdateBegin += (s, e) =>
+            {
+                State = UpdateState.Checking;
+                // The engine reads the update feed only when answered Ok; only the full UI offers the update.
+                if (model.Command.Display == Display.Full && model.Command.Action != LaunchAction.Uninstall)
+                    e.Result = Result.Ok;
+            };
             ba.DetectUpdate += (s, e) =>
             {
                 // The feed is sorted newest first, so the first entry decides.
