@@ -34,15 +34,15 @@ namespace Tests.P006
             Assert.NotEqual("stale", loaded.First(t => t.byNumberProv == 48).CollectionParam[0]);
         }
 
-        // check_21's table (as check_21 calls it) labels row n with command n's number and frequency, as CheckMain
-        // fills CommandFreq from command 1.
+        // check_21 (record 0xE6) measures step i at CommandFreq[i] and writes row i's results into slots
+        // 3*bNum-2..3*bNum, which 230.html shows as command bNum: as check_21 builds the table, row i is command i + 1.
         [Fact]
         public void OutputPowerRowsAreNumberedAsTheCommands()
         {
             int[] freq = { 1140, 1260, 1380, 1500, 1620 };
             var t21 = new ALVEVEL_P3CK_Param_Check_21_R();
             t21.AddElements(freq, freq.Length + 4);
-            Assert.Equal(new[] { "1 (1140Гц)", "3 (1380Гц)", "5 (1620Гц)" }, new[] { t21[0].Col_1, t21[2].Col_1, t21[4].Col_1 });
+            Assert.Equal(Enumerable.Range(1, freq.Length), t21.Select(r => (int)r.bNum));
         }
     }
 }

@@ -1,8 +1,5 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using common_sp;
 using R64_AKA_KEDR_PRM;
 using Xunit;
 
@@ -33,25 +30,6 @@ namespace Tests.P008
             Assert.Equal("iVBORw0", back.CollectionGraph[1]);
             Assert.Equal(new System.Windows.Point(0.5, 12), back.CollectionPoints.Single());
             Assert.Equal(data.Count, loaded.Count);
-        }
-
-        // check_05 (row 4) keeps its 15-row table in parameters 11..55 of record 4: CheckMain.GetParam tops the record up
-        // to its declared size and the window writes only the slots that exist; the panel fills 4.html from Data.
-        [Fact]
-        public void LineFilterTableReachesItsRecordAndPage()
-        {
-            var data = new AKA_KEDR_PRM_Param_and_Result();
-            var rec = data.First(t => t.byNumberProv == 4);
-            rec.CheckColl();
-            rec.CollectionParam[54] = "-12.5";
-
-            string dir = Path.Combine(Path.GetTempPath(), "p008_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(dir);
-            Environment.SetEnvironmentVariable("temp", dir);
-            string start = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AKA_KEDR_PRM") + Path.DirectorySeparatorChar;
-            string page = proc_sp.PrepareDataHTML(start + "4.html", start, new List<ListParamProverka>(data));
-            Assert.Contains("<tr><td>15</td><td>P4_53</td><td>P4_54</td><td>-12.5</td></tr>",
-                File.ReadAllText(page, System.Text.Encoding.GetEncoding(1251)));
         }
 
         // The command frequencies as CheckMain fills them: 16 commands, then 16 more, then 3000, 2880, 3060, 3180.

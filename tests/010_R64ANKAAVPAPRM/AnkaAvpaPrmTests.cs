@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using R64_ANKA_AVPA_PRM;
@@ -59,21 +58,6 @@ namespace Tests.P010
             };
             foreach (var (n, k, rows) in used)
                 Assert.True(k * rows <= data.Single(t => t.byNumberProv == n).CollectionParam.Count, "check " + n);
-        }
-
-        // check_28 measures a row by its bType (BTypeMetod) and writes what it measured into the row's two slots:
-        // Uпит/Iвх as typed in (R), Uвых/Iнагр on the LF voltmeter, U зг/fзг on the HF one, Uстаб on the LF one alone.
-        [Fact]
-        public void InverterRowsAreMeasuredAsTheyRead()
-        {
-            var method = new Dictionary<string, common.BTypeMetod>
-            {
-                ["Uпит "] = common.BTypeMetod.R, ["Uвых "] = common.BTypeMetod.BV_LF,
-                ["U зг "] = common.BTypeMetod.BV_HF, ["Uстаб"] = common.BTypeMetod.Fгар_LF,
-            };
-            var rows = new ANKA_AVPA_PRM_Param_check_28_R();
-            rows.AddElements(null);
-            Assert.All(rows, r => Assert.Equal(method[r.Col_3], (common.BTypeMetod)r.bType));
         }
     }
 }

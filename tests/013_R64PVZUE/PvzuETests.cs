@@ -32,6 +32,7 @@ namespace Tests.P013
             Assert.Equal("12.5", back.CollectionParam[120]);
             Assert.Equal("iVBORw0", back.CollectionGraph[2]);
             Assert.Equal(new System.Windows.Point(1000, -3.5), back.CollectionPoints.Single());
+            Assert.Equal(new System.Windows.Point(1500, 2), back.CollectionPoints2.Single());
             Assert.Equal(new System.Windows.Point(2000, 7), back.CollectionPoints3.Single());
             Assert.Equal(data.Count, loaded.Count);
         }

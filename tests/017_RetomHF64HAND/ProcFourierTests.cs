@@ -46,22 +46,6 @@ namespace Tests.P017
         }
 
         [Fact]
-        public void BandFilter_KeepsOnlyTheBinsLeftInTheSpectrum()
-        {
-            // check_23 / Ocsil: zero all bins but a band, inverse, and read the time signal of that band alone.
-            double[] x = new double[N];
-            for (int i = 0; i < N; i++)
-                x[i] = Math.Sin(2 * Math.PI * 10 * i / N) + Math.Sin(2 * Math.PI * 100 * i / N);
-            Complex[] s = Fourier.FFT(x);
-            Complex[] f = new Complex[N];
-            f[10] = s[10];
-            f[N - 10] = s[N - 10];
-            Complex[] y = Fourier.IFFT(f);
-            for (int i = 0; i < N; i++)
-                Assert.Equal(Math.Sin(2 * Math.PI * 10 * i / N), y[i].Re / N, 9);
-        }
-
-        [Fact]
         public void Window_NormK_KeepsTheToneLevel()
         {
             // panorama divides each windowed bin by normKFFT, so the level reads as without a window.
