@@ -45,6 +45,13 @@ namespace Microsoft.Tools.WindowsInstallerXml.UX
             {
                 if (e.Status < 0)
                 {
+                    // A failed update check fails the whole detect (offline): detect once more without the feed.
+                    if (UpdateModel.State == UpdateState.Failed && !redetected)
+                    {
+                        redetected = true;
+                        Engine.Detect();
+                        return;
+                    }
                     Fail(e.Status);
                     return;
                 }
@@ -101,6 +108,7 @@ namespace Microsoft.Tools.WindowsInstallerXml.UX
         }
 
         private InstallationState relatedState = InstallationState.Initializing;
+        private bool redetected;
 
         public Engine Engine { get { return ba.Engine; } }
 

@@ -17,8 +17,11 @@ namespace Microsoft.Tools.WindowsInstallerXml.UX
         {
             ba.DetectUpdateBegin += (s, e) =>
             {
+                // The engine reads the update feed only when answered Ok; only the full UI offers the update,
+                // and the detect repeated after the feed failed skips it, keeping Failed.
+                if (State == UpdateState.Failed)
+                    return;
                 State = UpdateState.Checking;
-                // The engine reads the update feed only when answered Ok; only the full UI offers the update.
                 if (model.Command.Display == Display.Full && model.Command.Action != LaunchAction.Uninstall)
                     e.Result = Result.Ok;
             };

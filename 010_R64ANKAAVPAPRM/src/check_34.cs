@@ -2383,6 +2383,7 @@ namespace R64_ANKA_AVPA_PRM
         public Int16 _fнес { get; set; }
         private void fнес_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            _fнес = (short)(cbfнес != null && cbfнес.SelectedIndex == 0 ? 88 : 108);
         }
         #endregion
     }

@@ -3204,6 +3204,7 @@ namespace R64_ANKA_AVPA_PRM
 
         void fнес_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            _fнес = (short)(cbfнес != null && cbfнес.SelectedIndex == 0 ? 88 : 108);
         }
 
         private void btnUp_Click(object sender, RoutedEventArgs e)

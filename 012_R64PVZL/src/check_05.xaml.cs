@@ -1623,9 +1623,9 @@ namespace R64_PVZL
         public override void SetParam(PVZL_Param_and_Result Data_)
         {
             base.SetParam(Data_);
-            // An invalid frequency pair stores double.MinValue, which keeps the start button
+            // An invalid Fprm stores double.MinValue, which keeps the start button
             // disabled through CheckErrorsParam.
-            if (CheckFreqs())
+            if (CheckFreq(Fprm))
             {
                 dFprm = Fprm;
             }
@@ -1635,7 +1635,7 @@ namespace R64_PVZL
             }
             if (this.btnStartStop != null)
             {
-                this.btnStartStop.IsEnabled = CheckFreqs();
+                this.btnStartStop.IsEnabled = CheckFreq(Fprm);
             }
             SetNorma();
             this.Set_F(false);

@@ -1627,11 +1627,11 @@ namespace R64_PVZL
             base.SetParam(Data_);
             // An out-of-range frequency is stored as Double.MinValue, which CheckErrorsParam
             // treats as invalid, and Start stays disabled.
-            if (CheckFreqs())
+            if (CheckFreq(Fprm))
                 dFprm = Fprm;
             else dFprm = Double.MinValue;
             if (btnStartStop != null)
-                btnStartStop.IsEnabled = CheckFreqs();
+                btnStartStop.IsEnabled = CheckFreq(Fprm);
             
             Double dTemp;
             // Results saved with an earlier run are restored only when their strings parse.

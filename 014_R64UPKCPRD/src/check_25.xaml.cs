@@ -18,7 +18,7 @@ namespace R64_UPKC_PRD
     /// </summary>
     public partial class check_25 : CheckMain
     {
-        private const byte iStepMax = 14;
+        private const byte iStepMax = 32;
 
         private double Umin = Constants.MIN_U_GEN_1;
         private double Umax = Constants.MAX_U_GEN_1;

@@ -630,10 +630,17 @@ namespace RetomHF64_HAND
 
         public void AddProcessingException()
         {
+            DelProcessingException();
+            System.Windows.Forms.Application.ThreadException += Application_ThreadException;
+            AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
+            Dispatcher.UnhandledException += CurrentDispatcher_UnhandledException;
         }
 
         public void DelProcessingException()
         {
+            System.Windows.Forms.Application.ThreadException -= Application_ThreadException;
+            AppDomain.CurrentDomain.UnhandledException -= CurrentDomain_UnhandledException;
+            Dispatcher.UnhandledException -= CurrentDispatcher_UnhandledException;
         }
         #endregion
 

@@ -1341,6 +1341,8 @@ namespace RetomHF64_HAND
 
 		private void Shot(object sender, RoutedEventArgs e)
 		{
+			boCircleReady = false;
+			SendMsg(80L, 48L);
 		}
 
 		private void AutoShot(object sender, RoutedEventArgs e)

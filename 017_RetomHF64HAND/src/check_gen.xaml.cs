@@ -572,6 +572,7 @@ namespace RetomHF64_HAND
                     Uout = Ul;
 
                     StartOut1(Fl, Ul, 1, 0, 0);
+                    Digital_IN_AutoSendDataToComputer(true);
                     SetEnableDisableButton();
                     boStartCheck = true;
                 }

@@ -679,6 +679,7 @@ namespace RetomHF64_HAND
 
                     Fout = dFtek; Uout = iUtek;
                     StartOut1(dFtek, iUtek, 1, 0.0, 0);
+                    Digital_IN_AutoSendDataToComputer(true);
 
                     SetEnableDisableButton();
 

@@ -662,6 +662,7 @@ namespace RetomHF64_HAND
                     }
                     Fout = F1; Uout = U1;
                     StartOut1(F1, U1, 1, 0, 0);                               // П е р е д а т ч и к
+                    Digital_IN_AutoSendDataToComputer(true);
                     SetEnableDisableButton();
                     boStartCheck = false;
                     return;

@@ -2640,6 +2640,7 @@ public short _fнес { get; set; }
 
 private void fнес_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
 {
+_fнес = (short)(cbfнес != null && cbfнес.SelectedIndex == 0 ? 88 : 108);
 }
 }
 }

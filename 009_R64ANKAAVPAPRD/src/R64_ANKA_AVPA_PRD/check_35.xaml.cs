@@ -2629,7 +2629,7 @@ namespace R64_ANKA_AVPA_PRD
 
     private void fнес_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-
+      _fнес = (short)(cbfнес != null && cbfнес.SelectedIndex == 0 ? 88 : 108);
     }
   }     
 }
