@@ -13,7 +13,7 @@ namespace DrvRetHF64
     public partial class FindAndConnectRHF : WindowPribor
     {
         /// <summary>
-        /// После подключения запросить файл коэффициентов у прибора (107/133).
+        /// Загружать коэф из Ретома (копия mediator.boLoadKoefFromRetom при открытии окна); 106/116 читает mediator.
         /// </summary>
         public bool boLoadKoefFromRetom;
 
@@ -36,6 +36,31 @@ namespace DrvRetHF64
                 RetomInformation ri = ((CDrvRetom)drv).GetRIFromString(stData);
                 if (ri != null)
                     Dispatcher.BeginInvoke(new Action(() => AddRetom(ri)));
+            }
+            // 106/116 - прибор привязан: коэффициенты из прибора или из файла
+            else if (message == 106 && command == 116)
+            {
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    if (mediator.boLoadKoefFromRetom)
+                        SendMsg(107, 133);
+                    else
+                    {
+                        string stFile = drv != null ? ((CDrvRetom)drv).GetRI()?.FileNameCoef : null;
+                        if (!string.IsNullOrEmpty(stFile))
+                            SendMsg(108, 116, stFile);
+                    }
+                }));
+            }
+            // 108/90 - параметры прибора после привязки: проверка прошивки
+            else if (message == 108 && command == 90)
+            {
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    CheckNewVerProshiwki();
+                    if (!string.IsNullOrEmpty(tbNewVer.Text))
+                        SendMsg(10001, 10001, tbNewVer.Text);
+                }));
             }
         }
 
@@ -82,10 +107,15 @@ namespace DrvRetHF64
                 return;
             SendMsg(106, 12);
             SendMsg(108, 1, ri);
-            if (boLoadKoefFromRetom)
-                SendMsg(107, 133);
             CheckNewVerProshiwki();
             Hide();
+        }
+
+        private void btnChangeData_Click(object sender, RoutedEventArgs e)
+        {
+            var wnd = new ChangeDataRetomHF64(mediator) { drv = drv, Owner = this };
+            wnd.SetData(drv != null ? ((CDrvRetom)drv).GetRI() : null);
+            wnd.ShowDialog();
         }
 
         private void lvRetoms_MouseDoubleClick(object sender, MouseButtonEventArgs e)

@@ -12,6 +12,8 @@ namespace RetomHF64_HAND
         public ФП_A_кабель(GroupMediator Mediator = null, int _iCountФП_ = -1) : base(Mediator, _iCountФП_)
         {
             Title = "Анс ФП со стороны кабеля";
+            // Its own last-data temp file (RTR 48), apart from ФП_A_линия's 47; the base sets RTR only for start type 6.
+            if (proc.iTypeStartProg == 6) RTR = 48;
             // Without start type 6 the base builds no view, so there is no graph to name.
             if (oxypGraphФП != null && oxypGraphФП.mm.Model != null)
                 oxypGraphФП.mm.Model.Subtitle = Title;

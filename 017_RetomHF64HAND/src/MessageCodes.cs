@@ -37,7 +37,8 @@ namespace RetomHF64_HAND
     /// Oscil_IN1 and mult_in_1_freq send them (20/55, 903, 53, 15, 56, 21, 60, 63, 1, 48, 49, 2, 25/45, 24, 67);
     /// StatusMessage/SendToWP the log line, 10001/100 the driver's range re-check; ClientMessage the driver's ADC1
     /// replies (121/50, 121/905, 121/84) and the notice the input-1 windows exchange about input resistance and
-    /// range (121/21, 121/15); Group/Test the arguments of CorrectParam.CalcPredelAuto for the ADC1 voltage.
+    /// range (121/21, 121/15); SystemMessage/SetConverterGetData the main window's converter refresh (1/68);
+    /// Group/Test the arguments of CorrectParam.CalcPredelAuto for the ADC1 voltage.
     /// </summary>
     public static class Types
     {
@@ -48,7 +49,7 @@ namespace RetomHF64_HAND
             public const long Command = 20;
             public const long StatusMessage = 10001;
             public const long ClientMessage = 121;
-            public const long SystemMessage = 10101;
+            public const long SystemMessage = 1;
         }
 
         public static class Commands
@@ -57,7 +58,7 @@ namespace RetomHF64_HAND
             public const long SetPredelOld = 15;
             public const long ClientGetBuffer = 1101;
             public const long ClientWriteGetBuffer = 100;
-            public const long SetConverterGetData = 1103;
+            public const long SetConverterGetData = 68;
             public const long TimeoutGetData = 84;
         }
 

@@ -452,7 +452,7 @@ dXmin = 0;
 
             base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
 
-            // Clearing runs on every incoming message while boNeedClear is set, before the
+            // Clearing runs on the first incoming message after boNeedClear is set, before the
             // start-type filter below.
             if (boNeedClear)
                 Dispatcher.Invoke(new Action(() =>
@@ -460,6 +460,7 @@ dXmin = 0;
                     {
 
                         ClearParam();
+                        boNeedClear = false;
                     }
                 }));
 
@@ -479,13 +480,13 @@ dXmin = 0;
             switch (message)
             {
                 // Messages 111 and 171 share this branch and react only to command 77, the
-                // controlled-gain state. The alert shows only when this window is visible and a
-                // check is running.
+                // driver's "generator set" (SET_U_GEN_OK): while the sweep runs, the point is taken
+                // as in FPvh_strokaRZ, with the gates lowered around Shot so DoRZ restarts its timer.
                 case 111: //вернулся с состояния - предел
 
                 case 171: //сработал предел
 
-                    if (command == 77) //КОНТРОЛИРУЕМОЕ УСИЛЕНИЕ - 77
+                    if (command == 77) //генератор установлен - 77
                     {
 
                         if (base.IsVisible && !boStart_Stop && boStartRZ && boReadyGetData && boStart) //если выбран этот проуерка и активирован
@@ -493,10 +494,12 @@ dXmin = 0;
 
                             Dispatcher.Invoke(new Action(() =>
                             {
-                                MsgError("КОНТРОЛИРУЕМОЕ УСИЛЕНИЕ. подтверждение. \n для продолжения работы перейдите на кнопку <ПУСК>", proc_func_const.Constants.CONTROLED_GAIN);
-                                vvision = Visibility.Visible;
-                                vStartGenInfo = Visibility.Hidden;
-                                vCorrectInfo = Visibility.Hidden;
+                                boStartRZ = false;
+                                boRZReadySend_Gen = false;
+                                boReadyGetData = false;
+                                if (boStart)
+                                    Shot(null, null);
+                                boStartRZ = true;
                             }));
                         }
                     }
@@ -533,13 +536,19 @@ dXmin = 0;
                                 break;
 
                             // Clears the ready flag until the device answers with 905, which sets
-                            // it again.
+                            // it again; the block is asked for (80/49) as in FPvh_strokaRZ.
                             case 83: //посылка следующего запроса по позиционированию
                                 boRZReadySend_Gen = false;
                                 Dispatcher.Invoke(new Action(() =>
                                 {
                                     if (cb_dB_V != null) cb_dB_V.Visibility = Visibility.Hidden;
                                     vvision = Visibility.Visible;
+                                    boStartRZ = false;
+                                    boReadyGetData = false;
+                                    if (boStart)
+                                        SendMsg(80, 49);
+                                    ui32_MultSendGet++;
+                                    boStartRZ = true;
                                 }));
 
 
@@ -549,37 +558,14 @@ dXmin = 0;
 
                             case 905: //пришли данные по запросу DWSetRZParams - установка режима РЗ-24
 
-                                if (oParam1 != null && Type.GetTypeCode(oParam1.GetType()) == TypeCode.Object)
+                                // The driver sends the samples as double[]; while the sweep runs
+                                // they go to GetDataRZ on the UI thread, as in FPvh_strokaRZ.
+                                if (oParam1 != null && Type.GetTypeCode(oParam1.GetType()) == TypeCode.Object && boStart_StopRZ)
                                 {
 
                                     boRZReadySend_Gen = true;
                                     ui32_MultGet++;
-                                    Dispatcher.Invoke(new Action(() =>
-                                    {
-
-                                        #region состояния -предел или контролируемое усиление
-                                        // The status is inspected only from the third reply
-                                        // onward, and after that only until the tenth or while the
-                                        // current frequency is zero, so early and settled replies
-                                        // raise no alert.
-                                        if ((ui32_MultGet < 10 || dFtek == 0) && ui32_MultGet > 2)
-                                        {
-                                            if (((proc_func_const.UniStruct)oParam1).STATUS == (uint)proc_func_const.Constants.CONTROLED_GAIN
-                                                && boStartRZ && boReadyGetData && boStart)
-                                            {
-                                                Title = proc_func_const.Constants.CONTROLED_GAIN_Title;
-                                                MsgError(proc_func_const.Constants.conGainStr);
-                                            }
-                                            else if (((proc_func_const.UniStruct)oParam1).STATUS == (uint)proc_func_const.Constants.STOP_deviceIO
-                                                && boStartRZ && boReadyGetData && boStart)
-                                            {
-
-                                                Title = proc_func_const.Constants.PREDEL_Title;
-                                                MsgError(proc_func_const.Constants.PREDEL);
-                                            }
-                                        }
-                                        #endregion
-                                    }));
+                                    Dispatcher.Invoke(new Action(() => GetDataRZ(oParam1)));
 
 
                                 }
@@ -590,6 +576,38 @@ dXmin = 0;
 
 
 
+                    }
+                    break;
+                // The window's own next step, as FPvh_strokaRZ's: GetDataRZ asks for it after each
+                // point (10063/15, 0 to measure the point again), Shot's error path with 10060/22.
+                // dFtek moves by the step and the generator is set; past dF2 as DoRZ does there.
+                case (long)proc_func_const.CommandsEdizm.CommandRepeatGetSeriaData:
+                case (long)proc_func_const.TRDSTransfer.rzm_read:
+                    if ((command == (long)proc_func_const.CommandTypesPribor.Count || command == (long)proc_func_const.enParamWisibl.Departure_F)
+                        && IsVisible && !boStart_Stop && boStart_StopRZ && boRZReadySend_Gen && boReadyGetData)
+                    {
+                        boStartRZ = false;
+                        Dispatcher.Invoke(new Action(() => proc_func_const.proc.ThreadSleep(50, 50, false)));
+                        Dispatcher.Invoke(new Action(() =>
+                        {
+                            if (typeCode1 == TypeCode.Double) dFtek += (double)oParam1;
+                            if (dFtek > dF2)
+                            {
+                                SweepPastF2();
+                                return;
+                            }
+                            boRZReadyRead_Ampl = true;
+                            boRZReadySend_Gen = false;
+                            boStartRZ = true;
+                            boReadyGetData = true;
+                            RepeatPoint = 0;
+                            if (boStart)
+                            {
+                                pbWork.Value = dFtek;
+                                Out_U_F1_Out1(dFtek, dU, 0);
+                            }
+                            ui32_GenSend++;
+                        }));
                     }
                     break;
                 default: 

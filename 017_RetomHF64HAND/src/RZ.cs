@@ -636,44 +636,7 @@ namespace RetomHF64_HAND
 
                                   if (dFtek > dF2)
                                   {
-                                      if (iStep == 0)
-                                      {
-                                          // калибровка закончена, переходим к измерению
-                                          vCorrectInfo = Visibility.Collapsed;
-                                          lbCorrect.Content = "Шаг калибровки";
-                                          iStep = 1;
-                                          // The calibration pass is done; the sweep restarts from
-                                          // dF1 with the line trap connected and a fresh retry
-                                          // count.
-                                          dFtek = dF1;
-                                          MessageBoxEx.Show(string.Format("Подключите ВЧ заградитель вместо резистора R = {0} Ом ", Rk), "Внимание",
-                                              MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK, 4294967285u, false);
-                                          boRZReadyRead_Ampl = true;
-                                          boRZReadySend_Gen = false;
-                                          boStartRZ = true;
-                                          boReadyGetData = true;
-                                          RepeatPoint = 0;
-                                          startTime_ = DateTime.Now;
-                                          if (boStart)
-                                              Out_U_F1_Out1(dFtek, dU, 0);
-                                      }
-                                      else
-                                      {
-                                          // End of the measurement pass. AutoShot runs the stop
-                                          // branch, and with cbGraph_Scan a second call
-                                          // immediately starts a new sweep. Passing byte 1 keeps
-                                          // the calibration prompt from reappearing.
-                                          boStopRZ = true;
-                                          if (!boStart_Stop)
-                                          {
-                                              if (cbGraph_Scan)
-                                                  AutoShot((byte)1, null);
-                                              else
-                                                  AutoShot(null, null);
-                                          }
-                                          if (cbGraph_Scan)
-                                              AutoShot(null, null);
-                                      }
+                                      SweepPastF2();
                                       return;
                                   }
 
@@ -688,6 +651,53 @@ namespace RetomHF64_HAND
                               }));
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Past dF2: the calibration pass gives way to the measurement pass from dF1, or the
+        /// measurement pass ends the sweep. Runs on the UI thread, from DoRZ and from the step
+        /// after each point.
+        /// </summary>
+        private void SweepPastF2()
+        {
+            if (iStep == 0)
+            {
+                // калибровка закончена, переходим к измерению
+                vCorrectInfo = Visibility.Collapsed;
+                lbCorrect.Content = "Шаг калибровки";
+                iStep = 1;
+                // The calibration pass is done; the sweep restarts from
+                // dF1 with the line trap connected and a fresh retry
+                // count.
+                dFtek = dF1;
+                MessageBoxEx.Show(string.Format("Подключите ВЧ заградитель вместо резистора R = {0} Ом ", Rk), "Внимание",
+                    MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK, 4294967285u, false);
+                boRZReadyRead_Ampl = true;
+                boRZReadySend_Gen = false;
+                boStartRZ = true;
+                boReadyGetData = true;
+                RepeatPoint = 0;
+                startTime_ = DateTime.Now;
+                if (boStart)
+                    Out_U_F1_Out1(dFtek, dU, 0);
+            }
+            else
+            {
+                // End of the measurement pass. AutoShot runs the stop
+                // branch, and with cbGraph_Scan a second call
+                // immediately starts a new sweep. Passing byte 1 keeps
+                // the calibration prompt from reappearing.
+                boStopRZ = true;
+                if (!boStart_Stop)
+                {
+                    if (cbGraph_Scan)
+                        AutoShot((byte)1, null);
+                    else
+                        AutoShot(null, null);
+                }
+                if (cbGraph_Scan)
+                    AutoShot(null, null);
             }
         }
 

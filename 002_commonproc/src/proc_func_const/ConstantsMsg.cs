@@ -75,10 +75,6 @@ namespace proc_func_const
         #region 017 (check_test_gen1_in1, RZ.2, Mult_In_1_U_new)
         public const long MSG_WIN = 10005, CMD_START = 901, CMD_STOP = 902;
         public const long mExecution = 111, cSendedAll = 77, mMetr1_report = 121, cs_RMS = 35, cmSetGen = 72;
-        /// <summary>States in UniStruct.STATUS of the relay-protection mode replies.</summary>
-        public const int CONTROLED_GAIN = 1, STOP_deviceIO = 2;
-        public const string CONTROLED_GAIN_Title = "Контролируемое усиление", conGainStr = "КОНТРОЛИРУЕМОЕ УСИЛЕНИЕ";
-        public const string PREDEL_Title = "Предел измерения", PREDEL = "ПРЕВЫШЕН ПРЕДЕЛ ИЗМЕРЕНИЯ";
 
         public enum MessagesBetweenModules : long
         {
@@ -89,8 +85,9 @@ namespace proc_func_const
         /// <summary>With Сommon_Msg (20): 70 restarts the window given as oParam1 (MainManualWindow ReceiveMsg(20, 70, win));
         /// Off_Pribor is the driver's ADC1 off (20/2), sent with the window that closes (Oscil_IN1 SendMsg(20, 2, this)).</summary>
         public enum CommonCommands : long { RM_Global_Start_Off = 69, Global_Start_Off = 69, RM_Global_Start_On = 70, Off_Pribor = 2 }
-        public enum CommandBaseMessage : long { MB_RM_CORRECT_STATE = 10021 }
-        public enum CommandsRMCorrect : long { RM_CORRECT_DO_STATE = 1 }
+        /// <summary>The main window's converter refresh, 1/68 (MainManualWindow SendMsg(1, 68)).</summary>
+        public enum CommandBaseMessage : long { MB_RM_CORRECT_STATE = 1 }
+        public enum CommandsRMCorrect : long { RM_CORRECT_DO_STATE = 68 }
         /// <summary>With MB_RETOM_INFORMATION (10001): the driver's 10001/100, after which the windows recheck their ranges.</summary>
         public enum CommandRetomInformation : long { ASK_UPDATE = 100 }
         public enum MB_Изм_U_ADC1_Command : long
@@ -130,12 +127,6 @@ namespace proc_func_const
     /// <summary>Start-type names outside proc (012, 017).</summary>
     public enum TypeStartProg : byte { PVZLSPEC = proc.TypeStartProg.PVZLSPEC }
     public enum emTypeStartProg : byte { ФП_ВЧ_ВЧ = proc.TypeStartProg.ФП_ВЧ_ВЧ }
-
-    /// <summary>A device reply carrying a state (017 RZ: Constants.CONTROLED_GAIN, STOP_deviceIO).</summary>
-    public struct UniStruct
-    {
-        public uint STATUS;
-    }
 
     /// <summary>The ADC an ADC restart (012: Constants.C_ReStart_one) applies to, as a bit.</summary>
     public enum TargetBit : uint { ADC1 = 1 }

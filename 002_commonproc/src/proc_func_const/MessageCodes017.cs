@@ -33,22 +33,24 @@ namespace proc_func_const
     /// <summary>The checked instrument of the AFC windows (iCheckPribor).</summary>
     public enum attCheckPribor { typeBAZIS = 0, typeOWON = 1, typeRSK_SPU = 2, typeRSD = 3, typeRSA = 4 }
 
-    /// <summary>RZ window: rzm_write/wiOutMessageWindow the log line; enTDPAA the driver's groups, enParamWisibl their commands.</summary>
+    /// <summary>RZ window: rzm_write/wiOutMessageWindow the log line, rzm_read/Departure_F the window's own next step; enTDPAA the
+    /// driver's groups, enParamWisibl their commands (55 the zero calibration, 60/903/82 as FPvh_strokaRZ sends them to 80).</summary>
     public enum TRDSTransfer : uint { rzm_write = 10001, rzm_read = 10060 }
     public enum enTDPAA : short { tGen = 10, tUrz = 20, tVch = 80, tRin = 10061 }
     public enum enParamWisibl : short
     {
-        wiOutMessageWindow = 1, wiAut = 10062,
+        wiOutMessageWindow = 1, wiAut = 55,
         dbPAuto_1 = 1, dbStart = 1, dbStop = 2, dbPa_1 = 15, dbDa_1 = 21, Departure_F = 22, Departure_U = 24, dbRelaSt_1 = 29, dbRelaSt_2 = 30,
-        ComSampleVCH = 45, ComdBDiv = 53, paResolution_1 = 56, dbLenVectorRMS = 56, dbPAuto_2 = 60, dbGetData = 61, dbInP_1 = 63,
+        ComSampleVCH = 60, ComdBDiv = 53, paResolution_1 = 56, dbLenVectorRMS = 903, dbPAuto_2 = 60, dbGetData = 82, dbInP_1 = 63,
         dbComChanel = 901, dbComChanelStop = 902,
     }
     /// <summary>Axis indexes of the RZ model (value axis first, as the graph control builds it).</summary>
     public enum TypeAxe { YLeftAxis = 0, XBottomAxis = 1 }
     public enum CP_RETOMHF64_TYPE { CP_RETOMHF64_U_I = 0, CP_RETOMHF64_U_UВЧ = 1, CP_RETOMHF64_UВЧ_I = 2, CP_RETOMHF64_UВЧ_UВЧСТ = 3, CP_RETOMHF64_RIZM = 4 }
-    /// <summary>IndActionNormal/SendStatusString is the log line; the others the RZ window's own steps.</summary>
-    public enum CommandsEdizm : long { IndActionNormal = 10001, CommandRepeatGetSeriaData = 10063, CommandSetPredel1 = 10064 }
-    public enum CommandTypesPribor : long { SendStatusString = 1, Count = 2 }
+    /// <summary>IndActionNormal/SendStatusString is the log line; CommandSetPredel1/Count the driver's ADC1 range (20/15);
+    /// CommandRepeatGetSeriaData/Count the RZ window's own next step.</summary>
+    public enum CommandsEdizm : long { IndActionNormal = 10001, CommandRepeatGetSeriaData = 10063, CommandSetPredel1 = 20 }
+    public enum CommandTypesPribor : long { SendStatusString = 1, Count = 15 }
 
     /// <summary>Oscilloscope 2 commands (with GroupMediator.messageWih / messageDRV / messageRBC): the numbers Ocsil_IN2_RMS
     /// and 010 check_12 write for the same steps; the two InfoExtremum* no file names, and group 80 reads neither.</summary>
