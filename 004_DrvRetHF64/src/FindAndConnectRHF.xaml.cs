@@ -107,7 +107,6 @@ namespace DrvRetHF64
                 return;
             SendMsg(106, 12);
             SendMsg(108, 1, ri);
-            CheckNewVerProshiwki();
             Hide();
         }
 

@@ -640,7 +640,7 @@ namespace DrvRetHF64
                         {
                             var verfile = reader.GetAttribute("SoftwareVersion");
                             v = new Version(verfile);
-                            if (Assembly.GetExecutingAssembly().GetName().Version.ToString() != verfile && v < v1 && Declined("Ваш файл коэф имеет старую версию. Некоторые данные могут отражаться неверно. Настоятельно рекомендуется обратиться к разработчикам для обновления файла. Продолжить загрузку файла?"))
+                            if (Assembly.GetExecutingAssembly().GetName().Version.ToString() != verfile && v < v1 && proc.Declined("Ваш файл коэф имеет старую версию. Некоторые данные могут отражаться неверно. Настоятельно рекомендуется обратиться к разработчикам для обновления файла. Продолжить загрузку файла?"))
                             {
                                 reader.Close();
                                 return boLoadGood = bResult = false;
@@ -664,7 +664,7 @@ namespace DrvRetHF64
                                 //Этот блок не имеет особого смысла, т.к. не дает никакого контроля кэф.
                                 //Появилась эта задача, т.к. отображение значения ПО на OnlineDiag не везде отображается правильно
                                 if (RI == null || i11 != RI.Number)
-                                    if (Declined("Файл коэф не соответствует номеру прибора. Продолжить загрузку файла?"))
+                                    if (proc.Declined("Файл коэф не соответствует номеру прибора. Продолжить загрузку файла?"))
                                     {
                                         reader.Close();
                                         return boLoadGood = bResult = false;
@@ -1453,13 +1453,6 @@ namespace DrvRetHF64
                 ConvertCoef();
             }
             return bResult;
-        }
-
-        // Apart from SaveXmlFileCoef and LoadXmlFileCoef, so that they need PresentationFramework only when it is
-        // really shown.
-        private static bool Declined(string text)
-        {
-            return MessageBoxEx.Show(text, "Внимание", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.Yes, 10000) == MessageBoxResult.No;
         }
 
         //Чтение файла настроек программы

@@ -102,8 +102,6 @@ namespace R64_ALVEVEL_P3CK
                                             }
                                             boStartCheck = _boStartCheck_;
                                             iStep2 = 1;
-                                            // D1 is counted again from zero for the second pass.
-                                            iCountD1 = 0;
                                             // запрос входов ДТС
                                             SendMsg(000111, 077, this);
                                         }
@@ -120,7 +118,6 @@ namespace R64_ALVEVEL_P3CK
                                                     if (CommandFreq != null && CommandFreq.Length > bStep && CommandFreq2.Length > bStep)
                                                     {
                                                         iStep2 = 2;
-                                                        iCountD1 = 0;
                                                         // The command frequency is an offset from the
                                                         // carrier, with its sign set by byPlusMinus. For
                                                         // example, Fнес 1000, byPlusMinus -1 and CommandFreq
@@ -147,7 +144,6 @@ namespace R64_ALVEVEL_P3CK
                                                 if (D1 != 1)
                                                     return;
 
-                                                iCountD1 = 0;
                                                 boStartCheck = false;
 
                                                 // D1 is closed: the millisecond timer is armed and the
@@ -574,7 +570,7 @@ namespace R64_ALVEVEL_P3CK
             // Each new command starts from the keying frequency, with the D1 sub-step reset, ready
             // for the first pass of message 077.
             Fout = Fкч;
-            iCountD1 = iStep2 = 0;
+            iStep2 = 0;
             ReSetImpulseRegim();
             Out_U_F1_Out1(Fкч, Uout, Fкч);
             SendMsg(10001, 1, $"Выдаем Fкч Выход 1 {Fкч}Гц {Uout}В");
@@ -602,7 +598,7 @@ namespace R64_ALVEVEL_P3CK
                 lstw.SelectedIndex = iNext;
                 lstw.ScrollIntoView(lstw.SelectedItem);
             }
-            iCountD1 = iStep2 = 0;
+            iStep2 = 0;
             return iNext;
         }
         public check_38()
@@ -626,7 +622,7 @@ namespace R64_ALVEVEL_P3CK
             Uout = 2d;
 
             bStep = -1;
-            iCountD1 = iStep2 = 0;
+            iStep2 = 0;
 
             SetEnableDisableButton();
         }
@@ -803,7 +799,7 @@ namespace R64_ALVEVEL_P3CK
                     boStartCheck = _boStartCheck_;
 
                     bStep = SetNextStep(-1);
-                    iCountD1 = iStep2 = 0;
+                    iStep2 = 0;
                     Fout = Fкч;
                     ReSetImpulseRegim();
                     SetEnableDisableButton();
@@ -848,7 +844,7 @@ namespace R64_ALVEVEL_P3CK
                 if (!Object.Equals(sender, this))
                     StopOut2(1, 15);
                 bStep = -1;
-                iCountD1 = iStep2 = 0;
+                iStep2 = 0;
                 SetEnableDisableButton();
 
                 boStartCheck = false;

@@ -23,7 +23,6 @@ namespace R64_ALVEVEL_P3CK
         private const byte iStepMax = 32;
         public int bStep { get; set; }
         public int iStep2 { get; set; }
-        public int iCountD1 { get; set; }
 
         private void rb_Click(object sender, RoutedEventArgs e)
         {

@@ -71,8 +71,6 @@ namespace R64_PVZL
 
             iStep = 0;
 
-            lstw.ItemContainerGenerator.StatusChanged += new EventHandler(StatusChangedEventHandler);
-
             // double.MinValue is used as the "no reading yet" marker for the measured values.
             double _Uizmard= Uizm = Iizm = double.MinValue;
             Fizm = _Uizmard;
@@ -84,20 +82,6 @@ namespace R64_PVZL
 
             SetEnableDisableButton();
         }
-
-        void StatusChangedEventHandler(object sender, EventArgs e)
-        {
-            if (lstw != null)
-            {
-                if (lstw.ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated
-                    || lstw.ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.GeneratingContainers)
-                {
-                    BindConv();
-                }
- 
-            }
-        }
-
 
         public check_20(GroupMediator Mediator) : this()
         {
@@ -267,16 +251,7 @@ namespace R64_PVZL
                                 {
                                     proc_func_const.MessageBoxEx.Show(
                                         stM, "Внимание !!!", MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK, 1073741823u, false);
-                                    // The danger warning is shown on every step except the one
-                                    // where bStep + 1 equals 15.
-                                    if (bStep + 1 == 15)
-                                    {
-                                        WarОпасноеНапряжение.Visibility = Visibility.Hidden;
-                                    }
-                                    else
-                                    {
-                                        WarОпасноеНапряжение.Visibility = Visibility.Visible;
-                                    }
+                                    WarОпасноеНапряжение.Visibility = Visibility.Visible;
                                 }));
 
                                 boMess = false;
@@ -868,111 +843,6 @@ namespace R64_PVZL
             return null;
         }
 
-        FrameworkElement FindByName_(string name, FrameworkElement root)
-        {
-            Stack<FrameworkElement> stack = new Stack<FrameworkElement>();
-            stack.Push(root);
-
-            while (stack.Count > 0)
-            {
-                FrameworkElement current = stack.Pop();
-                if (current.Name == name)
-                {
-                    return current;
-                }
-
-                int count = VisualTreeHelper.GetChildrenCount(current);
-                for (int i = 0; i < count; i++)
-                {
-                    var child = VisualTreeHelper.GetChild(current, i);
-                    if (child is FrameworkElement)
-                        stack.Push((FrameworkElement)child);
-                }
-            }
-
-            return null;
-        }
-
-
-
-        /// <summary>
-        /// The TextBox matched at position _bStep_ is painted light green, and every earlier match
-        /// is made transparent. Matches after it keep their current background. The method returns
-        /// the highlighted element, or null.
-        /// </summary>
-        FrameworkElement FindByNameAndSetBackground(string name, FrameworkElement root, byte _bStep_ = 0)
-        {
-            FrameworkElement current_ = null;
-            Stack<FrameworkElement> stack = new Stack<FrameworkElement>();
-            stack.Push(root);
-
-            while (stack.Count > 0)
-            {
-                FrameworkElement current = stack.Pop();
-                if (current.Name == name)
-                {
-                    TextBox tb = current as TextBox;
-                    if (tb != null)
-                    {
-                        if (_bStep_ == 0)
-                        {
-                            current_ = current;
-                            tb.Background = Brushes.LightGreen;
-                        }
-                        else
-                        {
-                            tb.Background = Brushes.Transparent;
-                            --_bStep_;
-                        }
-                    }
-                }
-
-                int count = VisualTreeHelper.GetChildrenCount(current);
-                for (int i = 0; i < count; i++)
-                {
-                    var child = VisualTreeHelper.GetChild(current, i);
-                    if (child is FrameworkElement)
-                        stack.Push((FrameworkElement)child);
-                }
-            }
-
-            return current_;
-        }
-           
-
-
-        void BindConv()
-        {
-        }
-
-        void SetBindConvTB(TextBox tb, string convParam)
-        {
-            if (tb == null)
-            {
-                return;
-            }
-
-            Binding bnd = (Binding)BindingOperations.GetBinding(tb, TextBox.TextProperty);
-            if (bnd == null)
-            {
-                return;
-            }
-
-            Binding bnd1 = new Binding()
-            {
-                Path = bnd.Path,
-                Converter = bnd.Converter,
-                ConverterParameter = convParam,
-                ElementName = bnd.ElementName,
-                Mode = bnd.Mode,
-                UpdateSourceTrigger = bnd.UpdateSourceTrigger,
-                FallbackValue = bnd.FallbackValue
-            };
-
-            BindingOperations.SetBinding(tb, TextBox.TextProperty, bnd1);
-
-        }
-
         void UpdateListView()
         {
             if (lstw != null)
@@ -1192,11 +1062,6 @@ namespace R64_PVZL
 
         private void win_Check_20_Loaded(object sender, RoutedEventArgs e)
         {
-        }
-
-        private void tc7_Loaded(object sender, RoutedEventArgs e)
-        {
-            BindConv();
         }
 
         private void ReverseCheck_Click(object sender, RoutedEventArgs e)

@@ -163,7 +163,6 @@ namespace RetomHF64_HAND
     /// <summary>Registry slots (proc.Get/SetReesterData, GetFilename) and temp-file folders (CheckCreateTmpFile, TypeDG).</summary>
     public enum E_PROG_TYPE : byte { RZ_PROG = 70, SETPICTURE_PROG = 71 }
     public enum RDGeneralPar : byte { RGP_AX_LastFilenameGraphAX = 72, RGP_AX_LastFilenameGraphAXpicture = 73, RGP_AX_DirTableGraphWord = 7 }
-    public enum DataUserType : byte { typeDG = 50 }
     public enum RDCommon : byte { RG_Dir_TableGraph_StartUp = 0 }
     public enum E_SAVE_PICTURE_PROG : byte { MAIN_PROG = 0 }
     public enum E_TYPEGRAPH : byte { RZ_RETOMHF64_PROG = 5 }

@@ -13,6 +13,7 @@ using System.Xml;
 using System.Threading;
 
 using proc_func_const;
+using DataUserType = proc_func_const.GroupMediator.DataUserType;
 using common_proc;
 
 using OxyPlot;

@@ -68,8 +68,13 @@ namespace proc_func_const
         /// <summary>Asks whether to go on loading a file of an older version; true when the answer is No.</summary>
         public static bool OldFileDeclined(bool showModal = true)
         {
-            return MessageBoxEx.Show("Ваш файл имеет старую версию. Некоторые данные могут отражаться неверно. Настоятельно рекомендуется обратиться к разработчикам для обновления файла. Продолжить загрузку файла?",
-                "Внимание", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.Yes, 10000, showModal) == MessageBoxResult.No;
+            return Declined("Ваш файл имеет старую версию. Некоторые данные могут отражаться неверно. Настоятельно рекомендуется обратиться к разработчикам для обновления файла. Продолжить загрузку файла?", showModal);
+        }
+
+        /// <summary>Asks whether to go on loading a file (Yes/No, Yes by default after 10 s); true when the answer is No.</summary>
+        public static bool Declined(string text, bool showModal = true)
+        {
+            return MessageBoxEx.Show(text, "Внимание", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.Yes, 10000, showModal) == MessageBoxResult.No;
         }
 
         public static string GetDirectoryName(string path)
