@@ -151,13 +151,13 @@ namespace Microsoft.Tools.WindowsInstallerXml.UX
                     closeCommand = new RelayCommand(
                         param =>
                         {
-                            // The force flag is set after Close is called, so if Close raises the
-                            // closing check synchronously it sees the old flag value.
-                            BA.View.Close();
+                            // The force flag is set before Close is called, so a closing check
+                            // raised synchronously by Close sees the new flag value.
                             if (param != null)
                             {
                                 isForceClose = (bool)param;
                             }
+                            BA.View.Close();
                         },
                         param => { return FullDisplayMode && !CancelPromptViewModel.Active; }
                     );
@@ -183,6 +183,11 @@ namespace Microsoft.Tools.WindowsInstallerXml.UX
             if (!FullDisplayMode)
             {
                 return true;
+            }
+
+            if (currentViewModel == null)
+            {
+                return false;
             }
 
             if (CancelPromptViewModel.Active)
