@@ -543,7 +543,8 @@ namespace Microsoft.Tools.WindowsInstallerXml.UX
             while (!reader.EOF && !exit)
                 try
                 {
-                    reader.Read();
+                    if (!reader.Read())
+                        break;
 
                     if (reader.NodeType != XmlNodeType.Element)
                         continue;
@@ -566,6 +567,7 @@ namespace Microsoft.Tools.WindowsInstallerXml.UX
                 }
                 catch
                 {
+                    exit = true;
                 }
 
             return result;
