@@ -75,8 +75,10 @@ namespace Common.Controls
         }
         private void SetTextChanger(int delta)
         {
-            // An empty or non-numeric Text throws FormatException here.
-            var c = Convert.ToDouble(Text, _ci);
+            // A typed comma is read as the decimal point. An empty or non-numeric Text counts as 0.
+            double c;
+            if (!double.TryParse((Text ?? "").Replace(',', '.'), NumberStyles.Float, _ci, out c))
+                c = 0;
             var max = 100d;
             var min = 0.05;
             var maxT = 100d;
