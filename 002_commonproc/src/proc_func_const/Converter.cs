@@ -501,9 +501,10 @@ namespace proc_func_const
                     // Commas become the invariant dot before parsing, so "1,5" and "1.5" read the
                     // same.
                     s = s.Replace(",", CultureInfo.InvariantCulture.NumberFormat.NumberDecimalSeparator);
-                    // Only digits kept by LeaveOnlyNumbers are parsed, and any prefix in the text
-                    // is ignored. Bad or overflowing input returns 0.
-                    num = long.Parse(proc.LeaveOnlyNumbers(s, false), CultureInfo.InvariantCulture);
+                    // Digits kept by LeaveOnlyNumbers are parsed and scaled by the factor
+                    // proc.ConvertFrom reads from the prefix in the text. Bad or overflowing input
+                    // returns 0.
+                    num = System.Convert.ToInt64(double.Parse(proc.LeaveOnlyNumbers(s, false), CultureInfo.InvariantCulture) * proc.ConvertFrom(s));
                 }
                 catch (OverflowException) { }
                 catch (FormatException) { }
