@@ -601,14 +601,14 @@ namespace DrvRetHF64
                         {
                             Console.WriteLine(strTmp);
                             string strtmp1 = strTmp;
-                            Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => { SendMsg(CEE.RECEIVED_MESSAGE, 1, strtmp1); }));
+                            SendMsg(CEE.RECEIVED_MESSAGE, 1, strtmp1);
                         }
 
 
                         string strSend = BitConverter.ToString(sd.dataSend);
                         strTmp = string.Format("из очереди << IP:порт(retom) {0}:{1}, данные {2}", sd.AcceptedRetomIPAddress, sd.Port.ToString(Ci), strSend);
 
-                        Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => { SendMsg(CEE.RECEIVED_MESSAGE, 1, strTmp); }));
+                        SendMsg(CEE.RECEIVED_MESSAGE, 1, strTmp);
                     }
                 }
             }
