@@ -1319,15 +1319,20 @@ namespace DrvRetHF64
 									try
 									{
 										// Bytes 3-4 give the chunk index. Index 0 creates the list
-										// only if none exists. A chunk is written only when its
-										// index is below the list's Count, and this code never
-										// adds slots. Any exception drops the chunk silently.
+										// only if none exists. Missing slots up to the chunk's
+										// index are added as null before the chunk is written.
+										// Any exception drops the chunk silently.
 										ushort numPack = proc.MakeUInt16(SD.dataRead[3], SD.dataRead[4]);
 										if (numPack == 0 && arFileCoefFromRetom is null)
 										{
 											arFileCoefFromRetom = new ArrayList(20);
 										}
 	
+										while (arFileCoefFromRetom!.Count <= numPack)
+										{
+											arFileCoefFromRetom.Add(null);
+										}
+
 										if (arFileCoefFromRetom!.Count > numPack)
 										{
 											// The chunk is the packet without its 5-byte header.
