@@ -1200,7 +1200,7 @@ namespace DrvRetHF64
 
             // Each sample is truncated toward zero before summing, so {1.9, 2.9} sums to 3 and
             // gives 1.5. Returns -1 for a null or empty array.
-            return 1.0 * (uint)d16_DataContinuousArr.Sum(x => (long)x) / d16_DataContinuousArr.Length;
+            return 1.0 * d16_DataContinuousArr.Sum(x => (long)x) / d16_DataContinuousArr.Length;
         }
 
         public double GetTrueRMS()
