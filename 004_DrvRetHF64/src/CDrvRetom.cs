@@ -456,6 +456,8 @@ namespace DrvRetHF64
 				// and boCorrectData is cleared.
 				bool boErrorLoadCoef = true;
 				bool q =  (_RetomHF64_Parameters_ != null) ? _RetomHF64_Parameters_.LoadXmlFileCoef(stPathFileCoefRetom, out boErrorLoadCoef) : false;
+				if (mediator == null)
+					return q;
 				if (mediator.boCorrectData & boErrorLoadCoef)
 					mediator.boCorrectData = false;
 
