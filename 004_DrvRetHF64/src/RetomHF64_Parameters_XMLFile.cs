@@ -121,11 +121,18 @@ namespace DrvRetHF64
                 writer.WriteStartElement("GEN2_U_AC");
                 if (Gen2.Koef.koefU_AC.Length > 0)
                 {
-                    writer.WriteAttributeString("Freq", Gen2.Koef.koefU_AC[0].Freq.ToString(Ci));
-                    writer.WriteAttributeString("Amin", Gen2.Koef.koefU_AC[0].Amin.ToString(Ci));
-                    writer.WriteAttributeString("Amax", Gen2.Koef.koefU_AC[0].Amax.ToString(Ci));
-                    writer.WriteAttributeString("Kmin", Gen2.Koef.koefU_AC[0].dKmin.ToString(Ci));
-                    writer.WriteAttributeString("Kmax", Gen2.Koef.koefU_AC[0].dKmax.ToString(Ci));
+                    writer.WriteAttributeString("Count_Points", Gen2.Koef.koefU_AC.Length.ToString(Ci));
+                    for (var i = 0; i < Gen2.Koef.koefU_AC.Length; i++)
+                    {
+                        writer.WriteStartElement("Koef");
+                        writer.WriteAttributeString("N", i.ToString(Ci));
+                        writer.WriteAttributeString("Freq", Gen2.Koef.koefU_AC[i].Freq.ToString(Ci));
+                        writer.WriteAttributeString("Amin", Gen2.Koef.koefU_AC[i].Amin.ToString(Ci));
+                        writer.WriteAttributeString("Amax", Gen2.Koef.koefU_AC[i].Amax.ToString(Ci));
+                        writer.WriteAttributeString("Kmin", Gen2.Koef.koefU_AC[i].dKmin.ToString(Ci));
+                        writer.WriteAttributeString("Kmax", Gen2.Koef.koefU_AC[i].dKmax.ToString(Ci));
+                        writer.WriteEndElement();
+                    }
                 }
                 writer.WriteEndElement();
 
@@ -133,10 +140,17 @@ namespace DrvRetHF64
                 writer.WriteStartElement("GEN2_U_DC");
                 if (Gen2.Koef.koefU_DC.Length > 0)
                 {
-                    writer.WriteAttributeString("Amin", Gen2.Koef.koefU_DC[0].Amin.ToString(Ci));
-                    writer.WriteAttributeString("Amax", Gen2.Koef.koefU_DC[0].Amax.ToString(Ci));
-                    writer.WriteAttributeString("Kmin", Gen2.Koef.koefU_DC[0].dKmin.ToString(Ci));
-                    writer.WriteAttributeString("Kmax", Gen2.Koef.koefU_DC[0].dKmax.ToString(Ci));
+                    writer.WriteAttributeString("Count_Points", Gen2.Koef.koefU_DC.Length.ToString(Ci));
+                    for (var i = 0; i < Gen2.Koef.koefU_DC.Length; i++)
+                    {
+                        writer.WriteStartElement("Koef");
+                        writer.WriteAttributeString("N", i.ToString(Ci));
+                        writer.WriteAttributeString("Amin", Gen2.Koef.koefU_DC[i].Amin.ToString(Ci));
+                        writer.WriteAttributeString("Amax", Gen2.Koef.koefU_DC[i].Amax.ToString(Ci));
+                        writer.WriteAttributeString("Kmin", Gen2.Koef.koefU_DC[i].dKmin.ToString(Ci));
+                        writer.WriteAttributeString("Kmax", Gen2.Koef.koefU_DC[i].dKmax.ToString(Ci));
+                        writer.WriteEndElement();
+                    }
                 }
                 writer.WriteEndElement();
 
@@ -585,6 +599,9 @@ namespace DrvRetHF64
                 }
                 else
                     return true;
+
+                if (reader.IsEmptyElement)
+                    return boBad;
 
                 while ((reader.Read()))
                 {
