@@ -104,7 +104,7 @@ namespace DrvRetHF64
         public bool CorrectF2(ref double F2)
         {
             double Result = F2;
-            CalibrKoef K = Koef.koefF1;
+            CalibrKoef K = Koef.koefF2;
             double diff = K.dKmax - K.dKmin;
             if (Math.Abs(diff) > 0.001)
             {
