@@ -13,12 +13,12 @@ namespace R64_ALVEVEL_P3CK
         }
 
         /// <summary>
-        /// Rows are appended, never cleared, so each call adds maxel more rows to whatever is
+        /// Rows are appended, never cleared, so each call adds maxel more rows (at most 255) to whatever is
         /// already held. CommandFreq2 and typepost are not read here.
         /// </summary>
         public void AddElements(int[] CommandFreq, int[] CommandFreq2, int typepost, int maxel = 32)
         {
-            for (byte i = 1; i <= maxel; i++)
+            for (byte i = 1; i != 0 && i <= maxel; i++)
             {
                 // Row i shows CommandFreq[i - 1] (index 0 is command 1, as CheckMain fills it).
                 // Zero, negative, missing or null leaves the cell blank.
