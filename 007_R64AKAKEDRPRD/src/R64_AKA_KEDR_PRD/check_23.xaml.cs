@@ -1108,7 +1108,7 @@ namespace R64_AKA_KEDR_PRD {
 						if(dFtek > Math.Max(dF2, dF1) + dStepF / 2) {
 							bo3db = false;
 							// bo3db is cleared first because _3dB_Click toggles it. This makes the
-							// line sit at the maximum × 0.7071.
+							// line sit 3 dB below the maximum.
 							_3dB_Click(zatFpr);
 							onStart(null, null);
 							boStop = true;
@@ -1598,9 +1598,9 @@ namespace R64_AKA_KEDR_PRD {
 
 						double a = 0;
 
-						// The level line goes at maximum × 1/√2 or minimum × √2, depending on
-						// bo3db. Each call toggles bo3db first.
-						a = (bo3db) ? dmax * 0.70710678118654752440 : dmin * 1.4142135623730950488;
+						// The level line goes 3 dB below the maximum or 3 dB above the minimum,
+						// depending on bo3db. Each call toggles bo3db first.
+						a = (bo3db) ? dmax - 10 * Math.Log10(2.0) : dmin + 10 * Math.Log10(2.0);
 
 						((LineAnnotation)oxypGraph_AFC.mm.Model.Annotations[0]).Y = a;
 						// The line label shows the level with two decimals and the title of the Y
