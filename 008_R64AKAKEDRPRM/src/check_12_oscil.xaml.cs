@@ -1098,13 +1098,15 @@ namespace R64_AKA_KEDR_PRM
       if (e.Key == Key.Up)
       {
         e.Handled = true;
-        btnUp_Click(null, null);
+        if (boStart_Stop && btnUp.IsEnabled)
+          btnUp_Click(null, null);
       }
       
       if (e.Key == Key.Down)
       {
         e.Handled = true;
-        btnDown_Click(null, null);
+        if (boStart_Stop && btnDown.IsEnabled)
+          btnDown_Click(null, null);
       }
 
       base.OnPreviewKeyDown(e);
