@@ -697,10 +697,9 @@ namespace R64_ANKA_AVPA_PRD
 					// dBm).
 					Uout = 0.775;
 
-                    // When no row is ticked, bStep is -1. Length > -1 is still true, so
-                    // CommandFreq[-1] would be read here; the else branch is reached only when
-                    // CommandFreq is empty.
-                    if (CommandFreq.Length > bStep)
+                    // When no row is ticked, bStep is -1, and the else branch stops the run, as it
+                    // also does when bStep is past the end of CommandFreq.
+                    if (bStep >= 0 && CommandFreq.Length > bStep)
                     {
                         Fout = CommandFreq[this.bStep];
                         StartOut1(Fout, Uout, (byte)Command_Generator.ON_Generator);
