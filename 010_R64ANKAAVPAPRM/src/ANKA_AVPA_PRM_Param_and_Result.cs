@@ -225,6 +225,7 @@ namespace R64_ANKA_AVPA_PRM
             {
                 Version version = new Version();
                 Version versionRef = new Version(1, 2, 10);
+                bool boOldAccepted = false;
 
                 XmlTextReader xmlRdText = new XmlTextReader(xmlfile);
                 // With no resolver, external DTDs and entities named in the file are not fetched.
@@ -263,17 +264,19 @@ namespace R64_ANKA_AVPA_PRM
                                         // The list keeps whatever it held before this call.
                                         return boLoadGood = isGood = isCrush = false; 
                                     }
+                                    boOldAccepted = true;
                                 }
                             }
                             // Info holds no items, so the rest of the element checks are skipped.
                             continue;
                         }
 
-                        // Items are read only when the file's version is at least 1.2.10. Until an
+                        // Items are read only when the file's version is at least 1.2.10, or when
+                        // the user agreed to go on loading an older file. Until an
                         // Info element has been read, version is a default Version (0.0), which is
                         // less than versionRef. So a PROVERKI element that comes before Info is
                         // skipped. Save always writes Info first, which keeps this order valid.
-                        if (!(version < versionRef))
+                        if (!(version < versionRef) || boOldAccepted)
                         {
                             if (xmlRdText.Name == ("PROVERKI"))
                             {
@@ -358,6 +361,10 @@ namespace R64_ANKA_AVPA_PRM
                                                             {
                                                                 if (xmlRdText.Name == ("VAR_PARAM"))
                                                                 {
+                                                                    if (xmlRdText.IsEmptyElement)
+                                                                    {
+                                                                        break;
+                                                                    }
                                                                     if (ushort.TryParse(
                                                                         xmlRdText.GetAttribute("Count_Param"),
                                                                         NumberStyles.Integer, Ci,
@@ -435,6 +442,10 @@ namespace R64_ANKA_AVPA_PRM
                                                             {
                                                                 if (xmlRdText.Name == ("GRAPH_PARAM"))
                                                                 {
+                                                                    if (xmlRdText.IsEmptyElement)
+                                                                    {
+                                                                        break;
+                                                                    }
                                                                     if (ushort.TryParse(
                                                                         xmlRdText.GetAttribute("Count_Param"),
                                                                         NumberStyles.Integer, Ci,
