@@ -595,6 +595,10 @@ namespace R64_ANKA_AVPA_PRM
                                                 this.SetStr(this.bStep, this.Fср.ToString(), 4);
                                                 this.UpdateLV();
                                                 this.GoNextStep();
+                                                if (this.bStep < 0)
+                                                {
+                                                    return;
+                                                }
                                                 // The markers are reset only after GoNextStep has
                                                 // moved to the next row, so the next command starts
                                                 // with no edges.
