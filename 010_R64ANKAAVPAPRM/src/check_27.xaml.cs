@@ -1607,8 +1607,8 @@ namespace R64_ANKA_AVPA_PRM
         public override void onSave(object sender, RoutedEventArgs e)
         {
             // Uizm is stored as text. If nothing was measured it is still double.MinValue, and
-            // that value is written as is. With bStep at −1, SetStr targets slot −1 cast to uint.
-            SetStr(bStep, Uizm.ToString(), iStep2);
+            // the row is marked as not measured. With bStep at −1, SetStr targets slot −1 cast to uint.
+            SetStr(bStep, Uizm == double.MinValue ? "не изм." : Uizm.ToString(), iStep2);
 
             UpdateLV();
             GoNextStep();
