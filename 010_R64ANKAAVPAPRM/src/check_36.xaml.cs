@@ -3288,15 +3288,15 @@ namespace R64_ANKA_AVPA_PRM
                 SetU();
             }
 
-            // The arrow keys step the generator from anywhere in the window, as the ▲ and ▼
-            // buttons do.
-            if (e.Key == Key.Up)
+            // While the test runs, the arrow keys step the generator from anywhere in the window,
+            // as the ▲ and ▼ buttons do.
+            if (e.Key == Key.Up && boStart_Stop)
             {
                 e.Handled = true;
                 btnUp_Click(null, null);
             }
 
-            if (e.Key == Key.Down)
+            if (e.Key == Key.Down && boStart_Stop)
             {
                 e.Handled = true;
                 btnDown_Click(null, null);
