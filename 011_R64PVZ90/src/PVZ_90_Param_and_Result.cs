@@ -331,6 +331,7 @@ namespace R64_PVZ_90
                             // пунктов проверки
                             UInt16 ui_N_P = 0;
                             bool boRead = true;
+                            List<ListParamProverka> LoadedPunkts = new List<ListParamProverka>();
                             //прочитываем пункты проверки
                             while (boRead ? reader.Read() : true)
                             {
@@ -355,7 +356,7 @@ namespace R64_PVZ_90
                                         continue; // номер проверки
                                     ui_N_P = TekValue;
                                     // прочитываем записанные параметры проведенной проверки 
-                                    ListParamProverka TekPunkt = this.FirstOrDefault(t => t.byNumberProv == ui_N_P);
+                                    ListParamProverka TekPunkt = this.FirstOrDefault(t => t.byNumberProv == ui_N_P && !LoadedPunkts.Any(l => ReferenceEquals(l, t)));
                                     if (TekPunkt == null)
                                     {
                                         // An unknown check number is added as a new item with both
@@ -366,6 +367,7 @@ namespace R64_PVZ_90
                                     // Old contents are cleared so values from Init or an earlier
                                     // file do not mix with the file's values.
                                     TekPunkt.Clear();
+                                    LoadedPunkts.Add(TekPunkt);
                                     // переменные для ч записанных параметров
                                     bool boVarParam = true, boGrafParam = true, boGrafPointParam = true, boGrafPointParam2 = true, boGrafPointParam3 = true;
                                     // Each section loop reads forward to its own element. If it
@@ -420,7 +422,7 @@ namespace R64_PVZ_90
                                                 } //Прочитываем параметры в переменные
                                             }
                                             // не 0 параметров
-                                            continue;
+                                            if (!reader.IsEmptyElement) continue;
                                         }//входим в переменные
                                         // Meeting the next PUNKT here means this item had no more
                                         // sections. The later loops are turned off so they do not
@@ -476,7 +478,7 @@ namespace R64_PVZ_90
                                                 } //Прочитываем параметры в графике
 
                                             }// не 0 параметров
-                                            continue;
+                                            if (!reader.IsEmptyElement) continue;
                                         }//входим в графики
                                         if (reader.Name == "PUNKT")
                                         {//если попал в иное место - это
@@ -538,7 +540,7 @@ namespace R64_PVZ_90
                                                 } //Прочитываем параметры в графике
 
                                             }// не 0 параметров
-                                            continue;
+                                            if (!reader.IsEmptyElement) continue;
                                         }//входим в графики
                                         // Here only boRead is cleared, so the outer loop keeps the
                                         // reader on this PUNKT start tag.
@@ -597,7 +599,7 @@ namespace R64_PVZ_90
                                                 } //Прочитываем параметры в графике
 
                                             }// не 0 параметров
-                                            continue;
+                                            if (!reader.IsEmptyElement) continue;
                                         }//входим в графики
                                         // Only boRead is cleared, so the outer loop keeps the
                                         // reader on this PUNKT start tag.
@@ -656,7 +658,7 @@ namespace R64_PVZ_90
                                                 } //Прочитываем параметры в графике
 
                                             }// не 0 параметров
-                                            continue;
+                                            if (!reader.IsEmptyElement) continue;
                                         }//входим в графики
                                         // Only boRead is cleared, so the outer loop keeps the
                                         // reader on this PUNKT start tag.
