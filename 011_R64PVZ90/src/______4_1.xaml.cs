@@ -230,6 +230,8 @@ namespace R64_PVZ_90
 
                                     Dispatcher.Invoke(() => {
 
+                                        if (!boStart_Stop || bStep == 0) return;
+
                                         // oParam2 carries the phase when it is a byte. A value of
                                         // 2 shows the voltage with a negated sign, and anything
                                         // else, including no value, keeps the sign positive.
