@@ -503,6 +503,8 @@ namespace R64_PVZ_90
                             // released; the return time is measured from that release.
                             if (Uout >= 8)
                             {
+                                if (iStep != 1) { break; }
+                                iStep = 2;
                                 Dispatcher.Invoke(new Action(() =>
                                                       {
                                                           MSec_Param mParam = new MSec_Param
