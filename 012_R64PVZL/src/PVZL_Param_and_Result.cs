@@ -31,8 +31,8 @@ namespace R64_PVZL {
     /// </summary>
     public void Init() { 
         // Item numbers starting at 15 are assigned in order to the last two items. The value 15 is
-        // also listed explicitly above, so two items share number 15, and Load fills only the
-        // first one found.
+        // also listed explicitly above, so two items share number 15, and Load fills them in the
+        // order their blocks appear in the file.
         uint PunktNumb = 15;
         Add(new ListParamProverka(0, 21, 0)); // 0 - панель 1
         Add(new ListParamProverka(1, 12, 0)); // 0 - панель 1
@@ -184,6 +184,7 @@ namespace R64_PVZL {
         UInt16 ui;
         Version hardVer = new Version();
         Version dataVer = new Version(1, 2, 10); // с этой версии включительно все коректно
+        Boolean boOldAccepted = false;
 
         XmlTextReader xtrReaderProverkas = new XmlTextReader(xmlfile);
         // With the resolver set to null, external entities and a DTD referenced by the file are
@@ -208,13 +209,15 @@ namespace R64_PVZL {
                   xtrReaderProverkas.Close();
                   return boLoadGood = boState = false;
                 }
+                boOldAccepted = true;
               }
             }
 
-            // PROVERKI is read only when the file version is not below dataVer. If Info is
+            // PROVERKI is read only when the file version is not below dataVer, or when loading
+            // an older file was confirmed. If Info is
             // missing, hardVer stays 0.0, which is below 1.2.10, so nothing is loaded and the
             // method still returns true.
-            if ((!(hardVer < dataVer)) &&
+            if (((!(hardVer < dataVer)) || boOldAccepted) &&
   (xtrReaderProverkas.Name == "PROVERKI")) {
               if (UInt16.TryParse(xtrReaderProverkas.GetAttribute("COUNT_PUNKT"),
                 NumberStyles.Integer, Ci, out ui) &&
@@ -224,12 +227,14 @@ namespace R64_PVZL {
                 // the file keep their defaults. Items with a new N_P are appended below.
                 this.Init();  // ДЛЯ УВЕЛИЧЕНИЯ структуры загрузки
                 UInt16 ui_N_P = 0;
+                List<ListParamProverka> loadedPunkts = new List<ListParamProverka>();
                 Boolean ReadFileBreak = true;
                 // Each nested read loop below stops once it has already read past its own element.
                 // A false flag tells the next loop to examine the current node instead of calling
                 // Read again, so a node that was already read is not skipped.
                 while (!ReadFileBreak ||
                       xtrReaderProverkas.Read()) {
+                  ReadFileBreak = true;
                   if ((xtrReaderProverkas.NodeType == XmlNodeType.EndElement) &&
                        (xtrReaderProverkas.Name == "PROVERKI"))
                     // Закончен процесс чтения данных
@@ -259,11 +264,13 @@ namespace R64_PVZL {
                   ui_N_P = ui;
                   // Items are matched by N_P, the item number, and not by their position N. A file
                   // saved with a different order or count still lands on the right item.
-                  ListParamProverka ListPunkt = this.FirstOrDefault(t => t.byNumberProv == ui_N_P);
+                  ListParamProverka ListPunkt = this.FirstOrDefault(t => t.byNumberProv == ui_N_P &&
+                    !loadedPunkts.Any(l => ReferenceEquals(l, t)));
                   if (ListPunkt == null) {
                     ListPunkt = new ListParamProverka(ui_N_P, 0, 0);
                     this.Add(ListPunkt);
                   }
+                  loadedPunkts.Add(ListPunkt);
                   // The matched item is cleared before its collections are filled from the file.
                   // Values left over from Init or from an earlier load do not mix with the loaded
                   // ones.
@@ -284,6 +291,8 @@ namespace R64_PVZL {
                         ReadFileBreak = boReadGraph = boReadPointGraph = false;
                       break;
                     }
+                    if (xtrReaderProverkas.IsEmptyElement)
+                      break;
                     //Считать количество параметров.
                     if (UInt16.TryParse(xtrReaderProverkas.GetAttribute("Count_Param"),
                       NumberStyles.Integer, Ci, out ui) && (ui > 0)) {
@@ -319,6 +328,8 @@ namespace R64_PVZL {
                         boReadPointGraph = ReadFileBreak = false;
                       break;
                     }
+                    if (xtrReaderProverkas.IsEmptyElement)
+                      break;
                     //Считать количество параметров.
                     if (UInt16.TryParse(xtrReaderProverkas.GetAttribute("Count_Param"),
                       NumberStyles.Integer, Ci, out ui) && (ui > 0)) {
