@@ -180,7 +180,7 @@ namespace R64_PVZU_E {
                                             // Readings within 5 % of Upred count toward stability;
                                             // one outside that band returns without touching
                                             // iCount, so the count only grows on in-band readings.
-                                            double kU = Uizm / Upred.CheckZero();
+                                            double kU = Iizm / Upred.CheckZero();
                                             if (kU > 1.05 || kU < 0.95) return;
 
                                             iCount++;
@@ -189,7 +189,7 @@ namespace R64_PVZU_E {
 
                                             Uout = 0.0;
 
-                                            SetStr(bStep, Uizm.ToString());
+                                            SetStr(bStep, Iizm.ToString());
                                             UpdateLV();
                                             GoNextStep();
 
