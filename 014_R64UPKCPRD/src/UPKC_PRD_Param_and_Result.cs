@@ -220,6 +220,7 @@ namespace R64_UPKC_PRD
                 // handled without another Read and the following point is not skipped.
                 while (!voidlol || myXML.Read())
                 {
+                  voidlol = true;
                   if (myXML.NodeType == XmlNodeType.EndElement && myXML.Name == "PROVERKI")
                   {
                     break;
@@ -268,6 +269,7 @@ namespace R64_UPKC_PRD
                       {
                         if (myXML.Name != "VAR_PARAM")
                         {
+                          boSaveG = false;
                           if (myXML.Name == "PUNKT")
                           {
                             // The point had no VAR_PARAM and the reader is on the next PUNKT, so
@@ -316,6 +318,7 @@ namespace R64_UPKC_PRD
                       {
                         if (myXML.Name != "GRAPH_PARAM")
                         {
+                          boSaveGP = false;
                           if (myXML.Name == "PUNKT")
                           {
                             // The point had no GRAPH_PARAM and the reader is on the next PUNKT, so
@@ -325,6 +328,7 @@ namespace R64_UPKC_PRD
                           }
                           break;
                         }
+                        boSaveG = true;
                         if (ushort.TryParse(myXML.GetAttribute("Count_Param"), NumberStyles.Integer, Ci, out usShortCount))
                         {
                           if (usShortCount > 0)
@@ -372,6 +376,7 @@ namespace R64_UPKC_PRD
                           }
                           break;
                         }
+                        boSaveGP = true;
                         if (ushort.TryParse(myXML.GetAttribute("Count_Param"), NumberStyles.Integer, Ci, out usShortCount))
                         {
                           if (usShortCount > 0)
