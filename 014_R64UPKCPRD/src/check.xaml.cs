@@ -16,7 +16,7 @@ namespace R64_UPKC_PRD
     {
         /// <summary>
         /// Backs the Start_Stop property that the Start toggle's IsChecked binds to one-way;
-        /// onStart writes this field directly, so that path runs no UpdateDataFrameworkElement
+        /// onStart writes it through the property, so that path runs the UpdateDataFrameworkElement
         /// refresh.
         /// </summary>
         bool _Start_Stop = false;
@@ -103,7 +103,7 @@ namespace R64_UPKC_PRD
             // OK and Cancel stay disabled while running, so the dialog cannot be confirmed
             // mid-cycle.
             btnCancel.IsEnabled = btnOk.IsEnabled = !this.boStart_Stop;
-            this._Start_Stop = this.boStart_Stop;
+            this.Start_Stop = this.boStart_Stop;
 
             
             if (this.boStart_Stop)
