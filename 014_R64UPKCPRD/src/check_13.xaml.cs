@@ -195,9 +195,9 @@ namespace R64_UPKC_PRD
             // OK and Cancel stay disabled while the run flag is set. The window cannot be
             // confirmed or cancelled in the middle of a pass.
             btnCancel.IsEnabled = btnOk.IsEnabled = !boStart_Stop;
-            // This assigns the backing field directly, not the Start_Stop property, so
-            // UpdateDataFrameworkElement is not called from this handler.
-            _Start_Stop = boStart_Stop;
+            // This assigns through the Start_Stop property, so UpdateDataFrameworkElement
+            // refreshes btnStartStop from this handler.
+            Start_Stop = boStart_Stop;
             if (boStart_Stop == true)
             {
                 SetParamRetom(null);
