@@ -396,11 +396,12 @@ namespace R64_UPKC_PRM
                                 }
                             }
                             break;
-                        // A timeout signal from the timer sends the sequence to step 6, which
-                        // records the alarm as failed.
+                        // During step 5, a timeout signal from the timer sends the sequence to
+                        // step 6, which records the alarm as failed.
                         case 902:
                             mu.Dispatcher.Invoke(new System.Action(() =>
                             {
+                                if (iStep != 5) return;
                                 iStep = 6;
                                 boReadySend_Gen = true;
                                 boReadyRead_Ampl = false;
