@@ -416,7 +416,7 @@ namespace R64_UPKC_PRM
             if (Pчувств < double.MinValue / 2)
                 Param3 = ("не изм. (не найдено Uчувств.)");
             else
-                Param3 = (U1 - U21).ToString();
+                Param3 = (U1 - U21 - Pчувств).ToString();
         }
 
         private void onStart(object sender, RoutedEventArgs e)
