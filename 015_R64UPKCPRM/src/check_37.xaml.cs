@@ -135,13 +135,11 @@ namespace R64_UPKC_PRM
                                         {
                                             if (!bMsecGo)
                                             {
-                                                // Runs only while D1 is still active and the counter
-                                                // is above 3. The counter is reset to 0 inside this
-                                                // branch (or the command fails once it goes above
-                                                // 10), and it is also reset on the fall-through
-                                                // path. From what is shown, nothing ever sets it
-                                                // above 3.
-                                                if (D1 == 1 && iCountD1 > 3)
+                                                // Runs while D1 is still active. Each try waits and
+                                                // re-sends the request, and the command fails once
+                                                // the counter goes above 10. The counter is reset
+                                                // on the fall-through path.
+                                                if (D1 == 1)
                                                 {
                                                     iCountD1++;
                                                     if (iCountD1 > 10)
@@ -156,7 +154,8 @@ namespace R64_UPKC_PRM
                                                     }
                                                     else
                                                     {
-                                                        iCountD1 = 0;
+                                                        proc.ThreadSleep(1000, 50, false);
+                                                        SendMsg(000111, 077, this);
                                                     }
                                                     return;
                                                 }
