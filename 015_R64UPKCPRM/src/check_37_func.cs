@@ -180,7 +180,7 @@ namespace R64_UPKC_PRM
                 if (fe.Name == name)
                 {
                     TextBox tb = fe as TextBox;
-                    if (tb != null)
+                    if (tb != null && __fe__ == null)
                     {
                         if (_bStep_ == 0)
                         {
