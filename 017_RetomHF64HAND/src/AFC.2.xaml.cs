@@ -578,7 +578,7 @@ namespace RetomHF64_HAND
         {
             // iNumGraph is 1-based here. The table is cleared first, then series iNumGraph - 1,
             // and the method returns -1 only when that series is missing.
-            if (iNumGraph > 0 && MainTc.Tables != null && MainTc != null && MainTc.Tables.Count > (iNumGraph - 1))
+            if (iNumGraph > 0 && MainTc != null && MainTc.Tables != null && MainTc.Tables.Count > (iNumGraph - 1))
             {
                 var t = MainTc.Tables[(iNumGraph - 1)];
                 if (t != null)
@@ -1043,7 +1043,7 @@ namespace RetomHF64_HAND
             else
             {
                 boStopCalcSin = true;
-                ThreadCalcSin.Join(100);
+                if (ThreadCalcSin != null) ThreadCalcSin.Join(100);
             }
         }
     }//end class
