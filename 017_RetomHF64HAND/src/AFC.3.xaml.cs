@@ -140,7 +140,7 @@ namespace RetomHF64_HAND
                                 textWritter.WriteAttributeString("Marker_Vertical_1", ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[2]).X.ToString(Ci));
                             if (mm.ModelAFC_New.Annotations.Count > 3)
                                 textWritter.WriteAttributeString("Marker_Vertical_2", ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[3]).X.ToString(Ci));
-                            if (mm.ModelAFC_New.Annotations.Count > 6)
+                            if (mm.ModelAFC_New.Annotations.Count > 4)
                                 textWritter.WriteAttributeString("Marker_Vertical_3", ((OxyPlot.Annotations.LineAnnotation)mm.ModelAFC_New.Annotations[4]).X.ToString(Ci));
                         }
 
