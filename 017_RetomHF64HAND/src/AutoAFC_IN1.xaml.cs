@@ -592,6 +592,7 @@ namespace RetomHF64_HAND
                     // передать Rin
                     // команда установки входного сопротивления
                     SendMsg(121, 21, (byte)iRin, null, null);
+                    SendMsg(20, 21, (byte)iRin, null, null);
                 }
             }
         }
@@ -1107,7 +1108,7 @@ namespace RetomHF64_HAND
                                             if (proc.ReadDoubleTryParse(XmlSetki, "Y", out dd, NumberStyles.Number) == false) continue;
                                             dy = dd;
 
-                                            AddPointToAutoAFC(dx, dy);
+                                            LS.Points.Add(new OxyPlot.DataPoint(dx, dy));
                                         }
                                     }
                                 }
