@@ -38,7 +38,7 @@ namespace RetomHF64_HAND
 
             int point = 65536;
             {
-                int n = arr2.Length;
+                int n = arr2 != null ? arr2.Length : 0;
                 int pow2 = proc_func_const.proc.Make2inX(n);
                 // Make2inX returns a power of two. If it is larger than n, the sample count is not
                 // a power of two and no processing is done.
@@ -100,8 +100,12 @@ namespace RetomHF64_HAND
                             // Copies bins iim..iip-1 into the new spectrum starting at index 1, so
                             // bin iim lands just above DC and the selected band is shifted down
                             // before the inverse transform. If iim is negative or iip exceeds
-                            // point, Array.Copy throws and nothing here catches it.
-                            Array.Copy(arrV_FFT, iim, arrV_S1, 1, iip - iim);
+                            // point, Array.Copy throws and the empty catch leaves that block empty.
+                            try
+                            {
+                                Array.Copy(arrV_FFT, iim, arrV_S1, 1, iip - iim);
+                            }
+                            catch (Exception) { }
                             t0 = DateTime.Now;
                             Complex[] arrV_IFFT = Proc.Fourier.IFFT(arrV_S1);
                             if (boStopCalcFFT) break;
@@ -240,7 +244,7 @@ namespace RetomHF64_HAND
             else
             {
                 boStopCalcFFT = true;
-                ThreadCalcFFT.Join(100);
+                if (ThreadCalcFFT != null) ThreadCalcFFT.Join(100);
             }
         }
         private void btCalcFFT_Click(object sender, RoutedEventArgs e)
@@ -336,9 +340,9 @@ namespace RetomHF64_HAND
                 // An iPredelU of 0 (auto) is sent as 2, which onPredelU(object, RoutedEventArgs)
                 // maps to HiPredel.
                 SendMsg(20, 15, (byte)(iPredelU == 0 ? 2 : iPredelU));
-                // dTizm is rounded to the nearest whole number. For example, 0.5 becomes 1 and 0.2
-                // becomes 0.
-                SendMsg(20, 56, (uint)(dTizm + 0.5));
+                // The measuring time is sent as the block count from GetCountBlock, which also
+                // updates dTizm.
+                SendMsg(20, 56, GetCountBlock());
                 SendMsg(20, 21, (byte)iRin);
                 SendMsg(20, 1, null);
                 SendMsg(20, 60, null);
@@ -636,9 +640,10 @@ namespace RetomHF64_HAND
                 boFirst = true;
                 ___Button___Старт_.Content = "Старт";
                 SendMsg(10, 2, null);
-                // The stop command goes to the channel that was opened: 20 for UPKC and 80 for
-                // everything else. The UPKC check matches the one made during start.
-                SendMsg(iCheckPribor == (byte)DrvRetHF64.PriborName.UPKC ? 20 : 80, (long)2, null);
+                // The stop command goes to the channel that was opened: 80 for the four devices
+                // listed at start and 20 for everything else, as chosen during start.
+                SendMsg((iCheckPribor == (byte)DrvRetHF64.PriborName.PVZU_E || iCheckPribor == (byte)DrvRetHF64.PriborName.PVZU_LIGHT ||
+                    iCheckPribor == (byte)DrvRetHF64.PriborName.PVZ_90M || iCheckPribor == (byte)DrvRetHF64.PriborName.PVZL) ? 80 : 20, (long)2, null);
                 boAFCReadyRead_Ampl = false;
                 gr_parametrs.IsEnabled = true;
                 boStartAFC = false;
@@ -716,10 +721,14 @@ namespace RetomHF64_HAND
             {
                 var b = a.SelectedIndex;
                 iRin = (byte)b;
-                // The new input impedance is sent straight away only while a measurement is
-                // running. Otherwise it is applied when the next measurement starts.
+                // The new input impedance is sent straight away, to the meter and as notice 121 to
+                // the other input-1 windows, only while a measurement is running. Otherwise it is
+                // applied when the next measurement starts.
                 if (boStart_Stop)
+                {
                     SendMsg(121, 21, (byte)iRin); // режим входа осцил
+                    SendMsg(20, 21, (byte)iRin);
+                }
             }
         }
     }
