@@ -1410,7 +1410,7 @@ namespace RetomHF64_HAND {
             else
             {
                 boStopCalcSin = true;
-                ThreadCalcSin.Join(100);
+                if (ThreadCalcSin != null) ThreadCalcSin.Join(100);
             }
         }
 
@@ -1431,11 +1431,11 @@ namespace RetomHF64_HAND {
             TimeSpan timeSpan2 = DateTime.Now - startTime;
             int N = 65536;
             {
-                int iCount = arr2.Length;
+                int iCount = arr2 == null ? 0 : arr2.Length;
                 // Make2inX rounds the length; if the result exceeds the current length, the block
                 // is rejected with a message and no transform is made.
                 int np = proc_func_const.proc.Make2inX(iCount);
-                if (np > iCount)
+                if (np > iCount || arr2 == null)
                 {
                     st = string.Format("ФП Zвх Ошибочка пришло {1}, а надо {0} выборок", np, iCount);
                     string stCount = st;
@@ -1669,7 +1669,7 @@ namespace RetomHF64_HAND {
             else
             {
                 boStopCalcFFT = true;
-                ThreadCalcFFT.Join(100);
+                if (ThreadCalcFFT != null) ThreadCalcFFT.Join(100);
             }
         }
 
@@ -2157,8 +2157,13 @@ namespace RetomHF64_HAND {
             {
                 int ii = ListProg.SelectedIndex;
                 iRin = (byte)ii;
-                // While the sweep runs, a new meter resistance is sent immediately.
-                if (boStart_Stop) SendMsg(121, 21, (byte)iRin);
+                // While the sweep runs, a new meter resistance is sent immediately, to the meter
+                // and as notice 121 to the other input-1 windows.
+                if (boStart_Stop)
+                {
+                    SendMsg(121, 21, (byte)iRin);
+                    SendMsg(20, 21, (byte)iRin);
+                }
             }
         }
 
@@ -2649,10 +2654,10 @@ namespace RetomHF64_HAND {
                                         textWriter.WriteStartElement("Point");
                                         textWriter.WriteAttributeString("N", j.ToString(Ci));
                                         textWriter.WriteAttributeString("F", X.ToString(Ci));
-                                        // The attribute names "Z " and "R " end with a space,
-                                        // while the loader reads "Z" and "R".
-                                        textWriter.WriteAttributeString("Z ", Y.ToString(Ci));
-                                        textWriter.WriteAttributeString("R ", r.ToString(Ci));
+                                        // The attribute names "Z" and "R" match the ones the
+                                        // loader reads.
+                                        textWriter.WriteAttributeString("Z", Y.ToString(Ci));
+                                        textWriter.WriteAttributeString("R", r.ToString(Ci));
                                         textWriter.WriteAttributeString("FI", fi.ToString(Ci));
                                         textWriter.WriteEndElement();
                                     }
