@@ -111,7 +111,7 @@ namespace RetomHF64_HAND
                 case 1:
                     Dispatcher.BeginInvoke((Action)(() => { SendMsg(10001, 1, $"->->->->  Запуск РУ {DateTime.Now}"); }));
                     _Pribors_EnableMediator();
-                    DrvRetHF64.RetomHF64_Parameters _RetomHF64_Parameters_ = retdrv._RetomHF64_Parameters_;
+                    DrvRetHF64.RetomHF64_Parameters _RetomHF64_Parameters_ = retdrv?._RetomHF64_Parameters_;
                     // The wider instrument set is enabled in manual mode only when the driver
                     // parameters report iDebug == 1.
                     if (_RetomHF64_Parameters_ != null && _RetomHF64_Parameters_.iDebug == 1)
