@@ -256,9 +256,8 @@ namespace RetomHF64_HAND
 
                         #region установка активных/пассивных режимов приборов
 
-                        // Switches every instrument window to passive mode. The enable list in
-                        // command 70 also contains Oscil_2, which is absent here, so this command
-                        // leaves Oscil_2 unchanged while 70 enables it; keep the two lists in step
+                        // Switches every instrument window to passive mode. The list matches the
+                        // enable list in command 70; keep the two lists in step
                         // when adding a window.
                         case 69L:  //// переводим приборы всего Ретома в пассивный режим
                             GEN_1.DisableMediator();
@@ -274,11 +273,12 @@ namespace RetomHF64_HAND
                             Oscil_1.DisableMediator();
                             Oscil_1_RMS.DisableMediator();
                             Oscil_2_RMS.DisableMediator();
+                            Oscil_2.DisableMediator();
                             _Panorama.DisableMediator();
                             MSec.DisableMediator();
 
                             break;
-                        // Reverse of command 69; also enables Oscil_2.
+                        // Reverse of command 69.
                         case 70L:  //// переводим приборы всего Ретома в активный режим
                             GEN_1.EnableMediator();
                             GEN_2_AC.EnableMediator();
