@@ -96,10 +96,6 @@ namespace RetomHF64_HAND
                         rp.bDT_IN1 = boTD_IN1 ? (byte)1 : (byte)0;
                         rp.bDT_GEN1 = boTD_OUT1 ? (byte)1 : (byte)0;
                         rp.bDT_GEN2 = boTD_OUT2 ? (byte)1 : (byte)0;
-
-                        rp.bDT_IN1 = 1;
-                        rp.bDT_GEN1 = 1;
-                        rp.bDT_GEN2 = 1;
                     }
                 }
 
