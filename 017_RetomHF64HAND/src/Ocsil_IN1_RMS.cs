@@ -546,7 +546,7 @@ namespace RetomHF64_HAND
             {
                 this.boStopCalcSin = true;
                 // Waits at most 100 ms for the worker; the stop flag is what ends its loop.
-                this.ThreadCalcSin.Join(100);
+                if (this.ThreadCalcSin != null) this.ThreadCalcSin.Join(100);
             }
         }
 
@@ -576,7 +576,7 @@ namespace RetomHF64_HAND
             int countSmindlow = 1 << 16;
 
 
-            int iSizeArrBySource = this.arr2.Length;
+            int iSizeArrBySource = this.arr2 != null ? this.arr2.Length : 0;
             // The main path runs only when the sample count is already what Make2inX asks for.
             int iSizeArrByNeed = proc.Make2inX(iSizeArrBySource);
 
@@ -808,7 +808,7 @@ namespace RetomHF64_HAND
             else
             {
                 this.boStopCalcFFT = true;
-                this.ThreadCalcFFT.Join(100);
+                if (this.ThreadCalcFFT != null) this.ThreadCalcFFT.Join(100);
             }
         }
 
@@ -1024,7 +1024,10 @@ namespace RetomHF64_HAND
                 // SelectedIndex -1 (no selection) becomes 255 through the byte cast.
                 iRin = (byte)(iSel);
                 if (boStart_Stop == true)
+                {
                     SendMsg(121, 21, (byte)(iRin));
+                    SendMsg(20, 21, (byte)(iRin));
+                }
             }
         }
         
@@ -1561,7 +1564,7 @@ namespace RetomHF64_HAND
                                                     {
                                                         double dY = dR;
 
-                                                        AddPointToOscil(dX, dY);
+                                                        LS.Points.Add(new OxyPlot.DataPoint(dX, dY));
                                                     }
                                                 }
                                             }
