@@ -693,7 +693,7 @@ namespace RetomHF64_HAND
                 boStopCalcSin = true;
                 // Waits at most 100 ms; the worker checks boStopCalcSin every iteration and exits
                 // on its own.
-                ThreadCalcSin.Join(100);
+                if (ThreadCalcSin != null) ThreadCalcSin.Join(100);
             }
         }
 
@@ -713,6 +713,11 @@ namespace RetomHF64_HAND
             int countBase = 65536;
             // DoCalcFFT processes arr2 filled by DoCalcSin, so the sine calculation must have run
             // first or arr2 is null.
+            if (arr2 == null)
+            {
+                CalcFFT();
+                return;
+            }
             int N = arr2.Length;
             // The input must already be a power of two; a shorter length is reported as a mismatch
             // and processing is skipped.
@@ -953,7 +958,7 @@ namespace RetomHF64_HAND
             else
             {
                 boStopCalcFFT = true;
-                ThreadCalcFFT.Join(100);
+                if (ThreadCalcFFT != null) ThreadCalcFFT.Join(100);
             }
 
         }
