@@ -951,7 +951,10 @@ namespace RetomHF64_HAND
 			else
 			{
 				boStopCalcSin = true;
-				ThreadCalcSin.Join(100);
+				if (ThreadCalcSin != null)
+				{
+					ThreadCalcSin.Join(100);
+				}
 			}
 		}
 
@@ -968,8 +971,8 @@ namespace RetomHF64_HAND
 			DateTime now3 = now;
 			TimeSpan timeSpan = DateTime.Now - now3;
 			int blockSize = 65536;
-			int countIn = arr2.Length;
-			int countNeed = proc.Make2inX(countIn);
+			int countIn = (arr2 == null) ? 0 : arr2.Length;
+			int countNeed = (arr2 == null) ? 1 : proc.Make2inX(countIn);
 			// Processing runs only when arr2 is at least as long as proc.Make2inX says it must be.
 			// Otherwise only the message is sent, and the final toggle below still runs.
 			if (countNeed > countIn)
@@ -1245,7 +1248,10 @@ namespace RetomHF64_HAND
 			else
 			{
 				boStopCalcFFT = true;
-				ThreadCalcFFT.Join(100);
+				if (ThreadCalcFFT != null)
+				{
+					ThreadCalcFFT.Join(100);
+				}
 			}
 		}
 
