@@ -947,7 +947,7 @@ namespace RetomHF64_HAND
                                         object oParam2, object oParam3 = null, object oParam4 = null, 
                                         object oParam5 = null, object oParam6 = null)
         {
-            // The base handler is called both here and at the end, so it sees every message twice.
+            // The base handler is called here, so it sees every message once.
             base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
             if (proc.iTypeStartProg != 3)
                 return;
@@ -1045,7 +1045,6 @@ namespace RetomHF64_HAND
 
                 }
             }
-            base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
         }
 
         #endregion
@@ -1358,9 +1357,9 @@ namespace RetomHF64_HAND
             TimeSpan ts = DateTime.Now - dtCycle;
             int n = 65536;
 
-            int iLen = arr2.Length;
+            int iLen = arr2 != null ? arr2.Length : 0;
             int iLen2 = proc.Make2inX(iLen);
-            if (iLen2 > iLen)
+            if ((arr2 == null) || (iLen2 > iLen))
             {
                 st = string.Format("Ошибочка пришло {1}, а надо {0} выборок", iLen2, iLen);
                 string stErr = st;
@@ -1929,6 +1928,7 @@ namespace RetomHF64_HAND
                 if (boStart_Stop)
                 {
                     SendMsg(121, 21, (byte)iRin);
+                    SendMsg(20, 21, (byte)iRin);
                 }
             }
         }
@@ -2528,9 +2528,8 @@ namespace RetomHF64_HAND
                                             }
                                             if ((mm == null) || (mm.ModelOscil == null) || (mm.ModelOscil.Series == null) || (mm.ModelOscil.Series.Count <= ig))
                                                 break;
-                                            // The series is chosen by its N attribute, but
-                                            // AddPointToOscil always adds to series 0, so every
-                                            // point lands in the first graph.
+                                            // The series is chosen by its N attribute, and its
+                                            // points are added to that series.
                                             ls = (LineSeries)mm.ModelOscil.Series[ig];
 
                                             ls.Title = xr.GetAttribute("Title") ?? string.Empty;
@@ -2560,7 +2559,7 @@ namespace RetomHF64_HAND
                                                         if (proc.ReadDoubleTryParse(xr, "Y", out dddd, NumberStyles.Number))
                                                         {
                                                             double y = dddd;
-                                                            AddPointToOscil(x, y);
+                                                            AddPointToOscil_(x, y, ig);
                                                         }
                                                     }
                                                 }
