@@ -113,7 +113,7 @@ namespace RetomHF64_HAND
             cbC = _cbC;
             Col_2 = _Col_2;
             dCol_1 = _dCol_1;
-            Col_2 = Col_3 = Col_4 = Col_5 = "---";
+            Col_3 = Col_4 = Col_5 = "---";
             dCol_2 = _dCol_2;
             }
         }
