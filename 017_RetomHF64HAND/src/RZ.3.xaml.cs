@@ -87,7 +87,7 @@ namespace RetomHF64_HAND
 
 			// Phase of channel 2 relative to channel 1, wrapped into [-pi, pi]; a single
 			// correction is enough because each Atan2 is already within that range.
-			degree = Math.Atan2(real2, imag2) - Math.Atan2(real1, imag1);
+			degree = Math.Atan2(imag2, real2) - Math.Atan2(imag1, real1);
 
 			if (degree > Math.PI)
 				degree = degree - (2.0 * Math.PI);
@@ -128,13 +128,13 @@ namespace RetomHF64_HAND
 				ZZ = R1 / ((dU2 / dU1 * ZZ) - 1) * kZ;
 				Double RR = ZZ.Re, modZZ = ZZ.Abs;
 				r = RR;
-				// im is overwritten twice; the value that leaves the method is r1, the resistance
-				// from the scalar calculation.
+				// im is overwritten twice; the value that leaves the method is ZZ.Im, the reactance
+				// of the complex form.
 				z = modZZ; im = ZZ.Im; im = z1;
 
 				Double r_ = zOrig * Math.Cos(degree) ;
 				Double im_ = zOrig * Math.Sin(degree);
-				im = r1;
+				im = ZZ.Im;
 
 				// Posted to the UI thread because this runs on a worker thread.
 				Dispatcher.BeginInvoke(new Action(() =>
@@ -232,7 +232,7 @@ namespace RetomHF64_HAND
 						writer.WriteAttributeString("Count_Points2", adcData2.Length.ToString(Ci));
 						writer.WriteAttributeString("F", f.ToString(Ci));
 						// Degrees from the radian value d, using an approximate pi.
-						writer.WriteAttributeString("°", (d * 180 / 3.14159).ToString(Ci));
+						writer.WriteAttributeString("deg", (d * 180 / 3.14159).ToString(Ci));
 						writer.WriteAttributeString("rad", d.ToString(Ci));
 						Int32 j = 0;
 						// Stops at the shorter array, at the first overflow marker on either
@@ -544,7 +544,7 @@ namespace RetomHF64_HAND
 			else
 			{
 				boStopCalcSin = true;
-				ThreadCalcSin.Join(100);
+				if (ThreadCalcSin != null) ThreadCalcSin.Join(100);
 			}
 		}
 		#endregion
