@@ -100,7 +100,7 @@ namespace RetomHF64_HAND
                 MajorGridlineStyle = LineStyle.Solid,
                 Title = "Ом",
                 Key = "R",
-                StartPosition = 0.001,
+                StartPosition = 0.33,
                 EndPosition = 1,
             });
             tmpO.Axes.Add(new LinearAxis
@@ -118,8 +118,8 @@ namespace RetomHF64_HAND
                 MajorGridlineStyle = LineStyle.Solid,
                 Title = "φ, °",
                 Key = "FI",
-                StartPosition = 11110,
-                EndPosition = 11110.001,
+                StartPosition = 0,
+                EndPosition = 0.33,
             });
 
             LineSeries LsR = new LineSeries
