@@ -1425,7 +1425,8 @@ namespace RetomHF64_HAND
             else
             {
                 boStopCalcSin = true;
-                ThreadCalcSin.Join(100);
+                if (ThreadCalcSin != null)
+                    ThreadCalcSin.Join(100);
             }
         }
 
@@ -1443,8 +1444,8 @@ namespace RetomHF64_HAND
             DateTime start1 = start;
             TimeSpan time = DateTime.Now - start;
             int _countBase = 65536;
-            int lenarr = (arr2.Length);
-            int len = proc.Make2inX(lenarr);
+            int lenarr = (arr2 != null ? arr2.Length : 0);
+            int len = arr2 != null ? proc.Make2inX(lenarr) : 1;
             if (len > lenarr)
             {
                 s = string.Format("Ошибочка пришло {1}, а надо {0} выборок", len, lenarr);
@@ -1722,7 +1723,8 @@ namespace RetomHF64_HAND
             else
             {
                 boStopCalcFFT = true;
-                ThreadCalcFFT.Join(100);
+                if (ThreadCalcFFT != null)
+                    ThreadCalcFFT.Join(100);
             }
 
         }
@@ -2123,7 +2125,11 @@ namespace RetomHF64_HAND
                 byte val = (byte)tb.SelectedIndex;
                 iRin = val;
 
-                if (boStart_Stop) SendMsg(0x79, 21, (byte)iRin, null, null, null, null, null);
+                if (boStart_Stop)
+                {
+                    SendMsg(0x79, 21, (byte)iRin, null, null, null, null, null);
+                    SendMsg(20, 21, (byte)iRin, null, null, null, null, null);
+                }
             }
         }
         #endregion
@@ -2372,13 +2378,13 @@ namespace RetomHF64_HAND
                             // The 3 dB level toggles between max-3 and min+3 on each press. In the
                             // V mode the value is converted to dB, shifted, and converted back.
                             if (cbGraph_dB_V)
-                                dLevel = proc.ConvertVTodB(proc.ConvertVTodB(dMax, (byte)6, dR1, dU, dR2) + 3.0, (byte)106, dR1, dU, dR2);
+                                dLevel = proc.ConvertVTodB(proc.ConvertVTodB(dMax, (byte)6, dR1, dU, dR2) - 3.0, (byte)106, dR1, dU, dR2);
                             else
                                 dLevel = dMax - 3.0;
                         }
                         else if (cbGraph_dB_V)
                         {
-                            dLevel = proc.ConvertVTodB(proc.ConvertVTodB(dMin, (byte)6, dR1, dU, dR2) - 3.0, (byte)106, dR1, dU, dR2);
+                            dLevel = proc.ConvertVTodB(proc.ConvertVTodB(dMin, (byte)6, dR1, dU, dR2) + 3.0, (byte)106, dR1, dU, dR2);
                         }
                         else
                         {
