@@ -1156,7 +1156,7 @@ namespace RetomHF64_HAND
             else
             {
                 boStopCalcSin = true;
-                ThreadCalcSin.Join(100);
+                if (ThreadCalcSin != null) ThreadCalcSin.Join(100);
             }
         }
         public static bool boCalcFFT;
@@ -1177,6 +1177,14 @@ namespace RetomHF64_HAND
             TimeSpan dt_dif = DateTime.Now - dt_start1;
             const int count = 65536;
 
+            if (arr2 == null)
+            {
+                if (!boStopCalcFFT)
+                {
+                    CalcFFT();
+                }
+                return;
+            }
             int length = arr2.Length;
             length = proc.Make2inX(length);
             int length1 = length;
@@ -1389,7 +1397,7 @@ namespace RetomHF64_HAND
             else
             {
                 boStopCalcFFT = true;
-                ThreadCalcFFT.Join(100);
+                if (ThreadCalcFFT != null) ThreadCalcFFT.Join(100);
             }
         }
 
@@ -2034,7 +2042,7 @@ namespace RetomHF64_HAND
                         {
                             if (cbGraph_dB_V)
                             {
-                                myResult = proc.ConvertVTodB(proc.ConvertVTodB(myMax, (byte)6, dR1, dU, dR2) + 3, (byte)106, dR1, dU, dR2);
+                                myResult = proc.ConvertVTodB(proc.ConvertVTodB(myMax, (byte)6, dR1, dU, dR2) - 3, (byte)106, dR1, dU, dR2);
                             }
                             else
                             {
@@ -2045,7 +2053,7 @@ namespace RetomHF64_HAND
                         {
                             if (cbGraph_dB_V)
                             {
-                                myResult = proc.ConvertVTodB(proc.ConvertVTodB(myMin, (byte)6, dR1, dU, dR2) - 3, (byte)106, dR1, dU, dR2);
+                                myResult = proc.ConvertVTodB(proc.ConvertVTodB(myMin, (byte)6, dR1, dU, dR2) + 3, (byte)106, dR1, dU, dR2);
                             }
                             else
                             {
@@ -2779,7 +2787,8 @@ namespace RetomHF64_HAND
         }
 
         /// <summary>
-        /// The combo index becomes iRin and is sent immediately while measuring.
+        /// The combo index becomes iRin and is sent immediately while measuring, to the meter and
+        /// as notice 121 to the other input-1 windows.
         /// </summary>
         private void onRin(object sender, SelectionChangedEventArgs e)
         {
@@ -2793,6 +2802,7 @@ namespace RetomHF64_HAND
                     if (boStart_Stop)
                     {
                         SendMsg(121, 21, (byte)iRin);
+                        SendMsg(20, 21, (byte)iRin);
                     }
                 }
             }
