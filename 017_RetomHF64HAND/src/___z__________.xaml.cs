@@ -1025,7 +1025,7 @@ public static double _dA2 { get; set; }
             else
             {
                 boStopCalcSin = true;
-                ThreadCalcSin.Join(100 /*100mS*/);
+                if (ThreadCalcSin != null) ThreadCalcSin.Join(100 /*100mS*/);
             }
         }
 
@@ -1060,11 +1060,11 @@ public static double _dA2 { get; set; }
                     string st4, st9, st10, st11;
 
                     // QUTY is the length of arr2 from DoCalcSin. FFT before the sine has been
-                    // computed finds arr2 null.
-                    int QUTY = arr2.Length;
+                    // computed finds arr2 null, which counts as 0 samples.
+                    int QUTY = arr2 != null ? arr2.Length : 0;
                     int LL = proc_func_const.proc.Make2inX(QUTY);
 
-                    if (LL > QUTY)
+                    if (LL > QUTY || QUTY == 0)
                     {
                         st2 = st1 = string.Format("Ошибочка пришло {1}, а надо {0} выборок", LL, QUTY);
                         Dispatcher.BeginInvoke((Action)(() =>
@@ -1339,7 +1339,7 @@ public static double _dA2 { get; set; }
             else
             {
                 boStopCalcFFT = true;
-                ThreadCalcFFT.Join(100 /*100mS*/);
+                if (ThreadCalcFFT != null) ThreadCalcFFT.Join(100 /*100mS*/);
             }
 
         }
@@ -1457,9 +1457,8 @@ public static double _dA2 { get; set; }
                 // выбор прибора
                 SendMsg(0x14, 63, 100u);
                 SendMsg(0x14, 15, iPredelU);
-                // dTizm is rounded to a whole count here (+0.5). The sweep path instead sends the
-                // per-index sample count.
-                SendMsg(0x14, 56, (uint)(dTizm + 0.5));
+                // The sample count follows the time index, as in the sweep path.
+                SendMsg(0x14, 56, GetQuantityVyb(iTizm));
                 SendMsg(0x14, 21, (byte)iRin);
                 SendMsg(0x14, 1);
                 SendMsg(0x14, 60);
@@ -1493,6 +1492,19 @@ public static double _dA2 { get; set; }
             }
 
             ___Button___Shot_.IsEnabled = ___Button___AutoShot_.IsEnabled = boStart_Stop;
+        }
+
+        /// <summary>Число выборок для индекса времени измерения</summary>
+        private static uint GetQuantityVyb(int index)
+        {
+            switch (index)
+            {
+                case 1: return 8;
+                case 2: return 24;
+                case 3: return 48;
+                case 4: return 96;
+                default: return 4;
+            }
         }
 
         /// <summary>Производим разок измерения</summary>
@@ -1900,12 +1912,13 @@ public static double _dA2 { get; set; }
             if (cb != null)
             {
                 int index = cb.SelectedIndex;
-                // The combo index is stored unchanged as iRin. It is sent to device 121 only while
-                // the manual meter is on.
+                // The combo index is stored unchanged as iRin. It is sent as notice 121 to the other
+                // input-1 windows and to the meter (0x14) only while the manual meter is on.
                 iRin = (byte)index;
                 if (boStart_Stop)
                 {
                     SendMsg(121, 21, (byte)iRin);
+                    SendMsg(0x14, 21, (byte)iRin);
                 }
             }
         }
@@ -2203,7 +2216,7 @@ public static double _dA2 { get; set; }
                             {
                                 // In Ohm mode the level is found through dB. The value goes to dB
                                 // with code 6, is shifted by 3, and comes back with code 106.
-                                y = proc_func_const.proc.ConvertVTodB(proc_func_const.proc.ConvertVTodB(max, 6, dR1, dU, dR2) + 3, 106, dR1, dU, dR2);
+                                y = proc_func_const.proc.ConvertVTodB(proc_func_const.proc.ConvertVTodB(max, 6, dR1, dU, dR2) - 3, 106, dR1, dU, dR2);
                             }
                             else
                             {
@@ -2214,7 +2227,7 @@ public static double _dA2 { get; set; }
                         {
                             if (cbGraph_dB_V)
                             {
-                                y = proc_func_const.proc.ConvertVTodB(proc_func_const.proc.ConvertVTodB(_min, 6, dR1, dU, dR2) - 3, 106, dR1, dU, dR2);
+                                y = proc_func_const.proc.ConvertVTodB(proc_func_const.proc.ConvertVTodB(_min, 6, dR1, dU, dR2) + 3, 106, dR1, dU, dR2);
                             }
                             else
                             {
@@ -2798,7 +2811,8 @@ public static double _dA2 { get; set; }
                     break;
             }
 
-            cb_dB_V_Checked(null, null);
+            if (cbGraph_dB_V) cb_dB_V_Checked(null, null);
+            else cb_dB_V_Unchecked(null, null);
 
             // The input-impedance choice is shown only for the generic meter (4). The range row is
             // hidden whenever the range buttons are hidden.
