@@ -1147,7 +1147,7 @@ namespace RetomHF64_HAND
             {
                 boStopCalcSin = true;
                 // Waits at most 100 ms; the thread may still be running after this returns.
-                ThreadCalcSin.Join(100);
+                if (ThreadCalcSin != null) ThreadCalcSin.Join(100);
             }
         }
         /// <summary>
@@ -1389,7 +1389,7 @@ namespace RetomHF64_HAND
             else
             {
                 boStopCalcFFT = true;
-                ThreadCalcFFT.Join(100);
+                if (ThreadCalcFFT != null) ThreadCalcFFT.Join(100);
             }
         }
         private void btCalcFFT_Click(object sender, RoutedEventArgs e)
@@ -1487,7 +1487,7 @@ namespace RetomHF64_HAND
                 }
                 SendMsg(PRIB_ADC1, 63, (uint)100);                        // К калибровке
                 SendMsg(PRIB_ADC1, 15, (iPredelU == 0) ? (byte)2 : iPredelU);                       // Нечего думать, выставляем HI
-                SendMsg(PRIB_ADC1, 56, (uint)(dTizm + 0.5));                                         // Длинна выборки для получения дб/В
+                SendMsg(PRIB_ADC1, 56, GetCountBlock());                                         // Длинна выборки для получения дб/В
                 SendMsg(PRIB_ADC1, 21, (byte)iRin);                                              // Вход
                 SendMsg(PRIB_ADC1, 1, null);                              // Скорректируем помехи
                 SendMsg(PRIB_ADC1, 60, null);                                                 // Не посылать данные
@@ -1820,8 +1820,10 @@ namespace RetomHF64_HAND
 
                 if (boStart_Stop)
                 {
-                    // Message 121 here is the same code ADC1 uses to send readings.
+                    // Message 121 (the code ADC1 uses to send readings) tells the other input-1
+                    // windows; the input itself is set on the voltage meter, as in Start_Stop.
                     SendMsg(121, 21, (byte)iRin);      // Вход
+                    SendMsg(PRIB_ADC1, 21, (byte)iRin);      // Вход
                 }
             }
         }
@@ -2080,13 +2082,13 @@ namespace RetomHF64_HAND
                                 // Names are reversed: cbGraph_dB_V true means the curve is in
                                 // volts, so the 3 dB step is done in dB and turned back into
                                 // volts; in dB mode 3 is taken away directly.
-                                if (cbGraph_dB_V) dR = proc.ConvertVTodB(proc.ConvertVTodB(dMaxY, V_TO_DB, dR1, dU, dR2) + 3, DB_TO_V, dR1, dU, dR2);
+                                if (cbGraph_dB_V) dR = proc.ConvertVTodB(proc.ConvertVTodB(dMaxY, V_TO_DB, dR1, dU, dR2) - 3, DB_TO_V, dR1, dU, dR2);
                                 else dR = dMaxY - 3;
 
                             }
                             else
                             {
-                                if (cbGraph_dB_V) dR = proc.ConvertVTodB(proc.ConvertVTodB(dMinY, V_TO_DB, dR1, dU, dR2) - 3, DB_TO_V, dR1, dU, dR2);
+                                if (cbGraph_dB_V) dR = proc.ConvertVTodB(proc.ConvertVTodB(dMinY, V_TO_DB, dR1, dU, dR2) + 3, DB_TO_V, dR1, dU, dR2);
                                 else dR = dMinY + 3;
                             }
                             ((LineAnnotation)oxypGraphAFC_T.Model.Annotations[0]).Y = dR;
@@ -2786,7 +2788,12 @@ namespace RetomHF64_HAND
             else
             {
                 boStopCalc = true;
-                RequestStopThread();
+                if (ThreadAFC_T_Calc != null)
+                {
+                    ThreadAFC_T_Calc.Join(100);
+                    ThreadAFC_T_Calc.Abort();
+                }
+                ThreadAFC_T_Calc = null;
             }
         }
         private void ClearParam()
@@ -2989,16 +2996,16 @@ namespace RetomHF64_HAND
 
                                 i++;ii++;
                             } while ((i < dataS1.Points.Count) && (ii < dataS2.Points.Count));
-                            // Divides by count - 1, not by count, so the "mean" is slightly larger
-                            // than a true mean, and a single match divides by 0.
-                            if (iCount > 0) dSum1 /= iCount-1;
+                            // Divides by the count of matched points to give the mean of each
+                            // curve in the band.
+                            if (iCount > 0) dSum1 /= iCount;
                             else
                             {
                                 CCF = 0;
                                 boret = false;
                                 return;
                             }
-                            if (iCount2 > 0) dSum2 /= iCount2-1;
+                            if (iCount2 > 0) dSum2 /= iCount2;
                             else
                             {
                                 CCF = 0;
