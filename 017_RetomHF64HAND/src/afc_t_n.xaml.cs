@@ -1464,7 +1464,7 @@ namespace RetomHF64_HAND
             else
             {
                 boStopCalcSin = true;
-                ThreadCalcSin.Join(100);
+                if (ThreadCalcSin != null) ThreadCalcSin.Join(100);
             }
         }
 
@@ -1488,6 +1488,14 @@ namespace RetomHF64_HAND
 
             int BlockFFT = 65536;
 
+            if (arr2 == null)
+            {
+                if (!boStopCalcFFT)
+                {
+                    CalcFFT();
+                }
+                return;
+            }
             int l = arr2.Length;
             
             int l2 = proc.Make2inX(l);
@@ -1789,7 +1797,7 @@ namespace RetomHF64_HAND
             else
             {
                 boStopCalcFFT = true;
-                ThreadCalcFFT.Join(100);
+                if (ThreadCalcFFT != null) ThreadCalcFFT.Join(100);
             }
         }
 
@@ -1897,7 +1905,7 @@ namespace RetomHF64_HAND
 
                 SendMsg(20, 63, (uint)100);
                 SendMsg(20, 15, iPredelU == 0 ? (byte)2 : iPredelU);
-                SendMsg(20, 56, (uint)(dTizm+0.5));
+                SendMsg(20, 56, GetCountBlock());
                 SendMsg(20, 21, (byte)iRin);
                 SendMsg(20, 1);
                 SendMsg(20, 60);
@@ -2277,6 +2285,7 @@ namespace RetomHF64_HAND
                 if (boStart_Stop)
                 {
                     SendMsg(121, 21, (Byte)iRin);
+                    SendMsg(20, 21, (Byte)iRin);
                 }
             }
         }
@@ -2617,7 +2626,7 @@ namespace RetomHF64_HAND
                         {
                             if (cbGraph_dB_V)
                             {
-                                d = proc.ConvertVTodB(proc.ConvertVTodB(Max, 6, dR1, dU, dR2)+3, 106, dR1, dU, dR2);
+                                d = proc.ConvertVTodB(proc.ConvertVTodB(Max, 6, dR1, dU, dR2)-3, 106, dR1, dU, dR2);
                             }
                             else
                             {
@@ -2628,7 +2637,7 @@ namespace RetomHF64_HAND
                         {
                             if (cbGraph_dB_V)
                             {
-                                d = proc.ConvertVTodB(proc.ConvertVTodB(Min, 6, dR1, dU, dR2) - 3, 106, dR1, dU, dR2);
+                                d = proc.ConvertVTodB(proc.ConvertVTodB(Min, 6, dR1, dU, dR2) + 3, 106, dR1, dU, dR2);
                             }
                             else
                             {
@@ -3564,10 +3573,14 @@ namespace RetomHF64_HAND
             }
             else
             {
-                // RequestStopThread stops every worker (sweep, sine, FFT and correlation), not
-                // only the correlation thread.
+                // Only the correlation thread is stopped; a sweep running beside it goes on.
                 boStopCalc = true;
-                RequestStopThread();
+                if (ThreadAFC_T_N_Calc != null)
+                {
+                    ThreadAFC_T_N_Calc.Join(100);
+                    ThreadAFC_T_N_Calc.Abort();
+                }
+                ThreadAFC_T_N_Calc = null;
             }
         }
 
@@ -3867,11 +3880,10 @@ namespace RetomHF64_HAND
                                 ii2++;
                             } while (ii1 < LS1.Points.Count && ii2 < LS2.Points.Count);
 
-                            // The mean divides by (count - 1), not count. Example: Y values 2 and
-                            // 4 give 6 / 1 = 6, not 3. With exactly one matched pair the divisor
-                            // is 0 and the mean becomes infinity or NaN.
+                            // The mean divides by the count of matched pairs. Example: Y values 2
+                            // and 4 give 6 / 2 = 3.
                             if (iSum1 > 0)
-                                SredY1 = SredY1 / (iSum1 - 1);
+                                SredY1 = SredY1 / iSum1;
                             else
                             {
                                 CCF = 0;
@@ -3879,7 +3891,7 @@ namespace RetomHF64_HAND
                                 return;
                             }
                             if(iSum2>0)
-                                SredY2 = SredY2 / (iSum2 - 1);
+                                SredY2 = SredY2 / iSum2;
                             else
                             {
                                 CCF = 0;
