@@ -860,7 +860,7 @@ namespace RetomHF64_HAND
             {
                 boStopCalcSin = true;
                 // Waits at most 100 ms, so the thread may still be running after this returns.
-                ThreadCalcSin.Join(100);
+                if (ThreadCalcSin != null) ThreadCalcSin.Join(100);
             }
         }
         Thread ThreadCalcSin;
@@ -1347,7 +1347,6 @@ namespace RetomHF64_HAND
                     }
                     else
                     {
-                        startTime_= System.DateTime.Now;
                         proc.ThreadSleep(20);
                         continue;
                     }
@@ -1386,7 +1385,7 @@ namespace RetomHF64_HAND
 
                                 bIzmIn1 = 0;
                                 SendMsg((int)Messages.wm_Generator, (int)Commands.cSetFreqGen, dFtek);
-                                SendMsg((int)Messages.wm_Generator, (int)Commands.cSetAmplGen, dUstep);
+                                SendMsg((int)Messages.wm_Generator, (int)Commands.cSetAmplGen, dUout);
 
                                 ui32_GenSend++;
                                 startTime_ = System.DateTime.Now;
@@ -1415,7 +1414,7 @@ namespace RetomHF64_HAND
 
                             bIzmIn1 = 0;
                             SendMsg((int)Messages.wm_Generator, (int)Commands.cSetFreqGen, dFtek);
-                            SendMsg((int)Messages.wm_Generator, (int)Commands.cSetAmplGen, dUstep);
+                            SendMsg((int)Messages.wm_Generator, (int)Commands.cSetAmplGen, dUout);
                             ui32_GenSend++;
                             startTime_ = System.DateTime.Now;
                         }
@@ -2048,14 +2047,14 @@ namespace RetomHF64_HAND
                             // and returns to volts with mode 106. In dB mode the shift is applied
                             // directly.
                             if (cbGraph_dB_V)
-                                d1 = proc.ConvertVTodB(proc.ConvertVTodB(a1, 6, dR1, dUstep, dR2) + 3, 106, dR1, dUstep, dR2);
+                                d1 = proc.ConvertVTodB(proc.ConvertVTodB(a1, 6, dR1, dUstep, dR2) - 3, 106, dR1, dUstep, dR2);
                             else
                                 d1 = a1 - 3;
                         }
                         else
                         {
                             if (cbGraph_dB_V)
-                                d1 = proc.ConvertVTodB(proc.ConvertVTodB(a2, 6, dR1, dUstep, dR2) - 3, 106, dR1, dUstep, dR2);
+                                d1 = proc.ConvertVTodB(proc.ConvertVTodB(a2, 6, dR1, dUstep, dR2) + 3, 106, dR1, dUstep, dR2);
                             else
                                 d1 = a2 + 3;
                         }
@@ -3109,11 +3108,14 @@ namespace RetomHF64_HAND
             {
                 int i1 = cb1.SelectedIndex;
                 iRin = (byte)i1;
-                // Sent to the meter only while the RMS mode runs. A sweep sends iRin when it
-                // starts.
+                // Sent to the meter, and as a notice to the other input-1 windows, only while the
+                // RMS mode runs. A sweep sends iRin when it starts.
                 if (boStart_Stop)
+                {
                     SendMsg((int)Messages.wm_SendGetSummaRMSADC1v, (int)Commands.cSetT_onFreqMeter
                      , (byte)iRin);
+                    SendMsg((int)Messages.wm_ADC1, (int)Commands.cSetT_onFreqMeter, (byte)iRin);
+                }
             }
         }
 
