@@ -1066,7 +1066,7 @@ namespace RetomHF64_HAND
             boStartCheck = b;
 
             int iTypeStart1 = 0;
-            int iTypeStart2 = 0;
+            int iTypeStart2 = 1;
 
             MSec_Param pram_1 = new MSec_Param() { bType = 0, bNumKontakt = 1, bSost = 3 };
             // iTypeStart1 is fixed at 0 here, so only the first case ever runs.
