@@ -1089,7 +1089,7 @@ namespace RetomHF64_HAND
                 // Converts the bin magnitude to an RMS voltage: 2·|X|/N gives the peak amplitude,
                 // and dividing by √2 gives RMS. No window correction is applied here, unlike in
                 // DoCalcFFT.
-                double ampl = 2.0 * Math.Sqrt(pow) / arr2.Length / Math.Sqrt(2.0);
+                double ampl = 2.0 * Math.Sqrt(pow) / arr.Length / Math.Sqrt(2.0);
 
                 sum += ampl * ampl;
 
@@ -1662,8 +1662,6 @@ namespace RetomHF64_HAND
 
             }
 
-            base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
-
         }
 
 
@@ -1918,7 +1916,7 @@ namespace RetomHF64_HAND
 
         {
 
-            if (MainTc.Tables != null && MainTc != null && MainTc.Tables.Count > iNumGraph - 1)
+            if (MainTc != null && MainTc.Tables != null && MainTc.Tables.Count > iNumGraph - 1)
 
             {
 
@@ -2177,7 +2175,7 @@ namespace RetomHF64_HAND
 
                 boStopCalcSin = true;
 
-                ThreadCalcSin.Join(100);
+                if (ThreadCalcSin != null) ThreadCalcSin.Join(100);
 
             }
 
@@ -3548,7 +3546,7 @@ namespace RetomHF64_HAND
 
                 boStopCalcFFT = true;
 
-                ThreadCalcFFT.Join(100);
+                if (ThreadCalcFFT != null) ThreadCalcFFT.Join(100);
 
             }
 
@@ -4214,7 +4212,13 @@ namespace RetomHF64_HAND
 
                 if (boStart_Stop)
 
+                {
+
                     SendMsg(121, 21, (byte)iRin, null, null, null, null, null);
+
+                    SendMsg(20, 21, (byte)iRin, null, null, null, null, null);
+
+                }
 
             }
 
@@ -4267,6 +4271,8 @@ namespace RetomHF64_HAND
                         Dispatcher.Invoke((Action)(() =>
 
                         {
+
+                            boCircleReady = true;
 
                             Shot(null, null);
 
