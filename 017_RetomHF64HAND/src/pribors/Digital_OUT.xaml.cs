@@ -94,10 +94,10 @@ namespace RetomHF64_HAND.pribors
                   K1 = (byte)proc.GetBit(bb, 1);
                   K2 = (byte)proc.GetBit(bb, 2);
 
-                  // Setting IsChecked below fires btnOnOff_K; clearing this flag makes that
-                  // handler swallow one event so echoing device state does not start a new pulse
-                  // train.
-                  boNextChangeSost = false;
+                  // Setting IsChecked below fires btnOnOff_K when K1 changes; clearing this flag
+                  // then makes that handler swallow one event so echoing device state does not
+                  // start a new pulse train.
+                  boNextChangeSost = btnOnOff_K1.IsChecked == (K1 == 1);
                   btnOnOff_K1.IsChecked = (K1 == 1);
                   btnOnOff_K2.IsChecked = (K2 == 1);
                 }
@@ -139,9 +139,6 @@ namespace RetomHF64_HAND.pribors
           break;
       }
 
-      // The base handler runs both before and after the switch, so any side effect it has happens
-      // twice per message.
-      base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
     }
     private void onCheck(object sender, RoutedEventArgs e)
     {
