@@ -438,7 +438,6 @@ namespace RetomHF64_HAND.pribors
           break;
       }
 
-      base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
     }
 
     private void onClickSendData_U_And_F(object sender, RoutedEventArgs e)
@@ -521,9 +520,9 @@ namespace RetomHF64_HAND.pribors
       iOverHeat = 0;
 
       boStart = true;
-      // If the voltage text fails to parse, dU keeps MAX_U_GEN_1 and is then clamped to the
+      // If the voltage text fails to parse, dU keeps MIN_U_GEN_1 and is then clamped to the
       // allowed range.
-      double dU = Constants.MAX_U_GEN_1;
+      double dU = Constants.MIN_U_GEN_1;
       try
       {
         // A comma is turned into the invariant decimal separator so "1,5" parses as 1.5.
