@@ -244,7 +244,7 @@ namespace RetomHF64_HAND.pribors
             startTime = DateTime.Now;
             bool bExpired = false;
             double dTimeTek = 0;
-            while (!_shouldStopProgressBar)
+            while (!_shouldStopProgressBar && ThreadProgressBar_MSec == Thread.CurrentThread)
             {
                 // Elapsed time is measured from startTime, which this thread resets. The repeat
                 // code on the UI thread also resets it, so the bar restarts for every repeat.
@@ -538,8 +538,6 @@ namespace RetomHF64_HAND.pribors
             TypeCode code1 = oParam1 == null ? TypeCode.Empty : Type.GetTypeCode(oParam1.GetType());
             TypeCode code2 = oParam2 == null ? TypeCode.Empty : Type.GetTypeCode(oParam2.GetType());
             TypeCode code3 = oParam3 == null ? TypeCode.Empty : Type.GetTypeCode(oParam3.GetType());
-            // The base handler is called both before and after this switch, so it sees every
-            // message twice.
             base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
 
             switch (message)
@@ -715,7 +713,6 @@ namespace RetomHF64_HAND.pribors
                     }
                     break;
             }
-            base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
         }
 
 
