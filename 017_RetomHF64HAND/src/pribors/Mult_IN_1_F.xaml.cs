@@ -329,7 +329,6 @@ namespace RetomHF64_HAND.pribors
 				}
 			}
 
-			base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
 		}
 
 		private void onCheck(object sender, RoutedEventArgs e)
