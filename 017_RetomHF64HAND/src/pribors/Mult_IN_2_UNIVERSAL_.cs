@@ -36,7 +36,7 @@ namespace RetomHF64_HAND.pribors
 						gbPribor.Header = "Напряжение Uнч";
 						sp_AC_DC_U_UNI.Visibility = Visibility.Visible;
 						t_AC.Visibility = t_DC.Visibility = Visibility.Visible;
-						TB_Lo.IsEnabled = TB_Hi.IsEnabled = true;
+						TB_U_Auto.IsEnabled = TB_Lo.IsEnabled = TB_Hi.IsEnabled = true;
 						sp_db_v_U_UNI.IsEnabled = true;
 						TB_Lo.Visibility = TB_Hi.Visibility = Visibility.Visible;
 
@@ -98,7 +98,7 @@ namespace RetomHF64_HAND.pribors
 						gbPribor.Header = "Ток Iвч";
 						sp_AC_DC_U_UNI.Visibility = Visibility.Hidden;
 						t_AC.Visibility = t_DC.Visibility = Visibility.Hidden;
-						TB_Lo.IsEnabled = TB_Hi.IsEnabled = true;
+						TB_U_Auto.IsEnabled = TB_Lo.IsEnabled = TB_Hi.IsEnabled = true;
 						TB_Lo.Visibility = TB_Hi.Visibility = Visibility.Visible;
 
 						sp_db_v_U_UNI.Visibility = Visibility.Hidden;
