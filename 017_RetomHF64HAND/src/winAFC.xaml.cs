@@ -439,6 +439,7 @@ namespace RetomHF64_HAND
                 case 0: // U
                 case 3: // U Вч
                 case 4: // U Мкб
+                    cb_dB_V.Visibility = System.Windows.Visibility.Visible;
                     spOtobrag.Visibility = cbGraph_dB_V ? Visibility.Visible : Visibility.Hidden;
                     tbdAtekBm0.Visibility = tbdAtekBn.Visibility = System.Windows.Visibility.Visible;
 
