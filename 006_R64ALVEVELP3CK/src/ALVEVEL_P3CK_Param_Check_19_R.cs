@@ -23,9 +23,9 @@ namespace R64_ALVEVEL_P3CK
         public void AddElements(int[] CommandFreq, int maxel=32)
         {
             // Row j shows CommandFreq[j - 1] (index 0 is command 1, as CheckMain fills it); a null
-            // or short array gives rows with a blank frequency. With maxel above 255 the byte counter wraps and the loop
-            // never ends.
-            for (byte j = 1; j <= maxel; j++)
+            // or short array gives rows with a blank frequency. The byte counter stops at 255 rows
+            // when maxel is larger, since it wraps to 0.
+            for (byte j = 1; j != 0 && j <= maxel; j++)
             {
                 if ((CommandFreq != null) && (CommandFreq.Length >= j) && (CommandFreq[j - 1] > 0))
                     this.Add(new ListParamProverka_Check_19(j, String.Format("Команда {0}", j), true, CommandFreq[j - 1].ToString(), " ", " "));

@@ -14,7 +14,7 @@ namespace R64_ALVEVEL_P3CK
         public void AddElements(int[] CommandFreq, int[] CommandFreq2, int typepost, int maxel = 32)
         {
             // Rows are numbered from 1 to maxel inclusive, so the default adds 32 rows.
-            for (byte p = 0x01; p <= maxel; p++)
+            for (byte p = 0x01; p != 0 && p <= maxel; p++)
             {
                 // Row p shows CommandFreq[p - 1] (index 0 is command 1, as CheckMain fills it); a
                 // shorter or null array leaves the later rows blank.

@@ -35,9 +35,9 @@ namespace R64_ALVEVEL_P3CK
         /// </summary>
         public void AddElements(int[] CommandFreq, int maxel = 32)
         {
-            // The loop counter is a byte, so a maxel of 255 or more would wrap to 0 and never end.
-            // The default of 32 adds rows numbered 1 to 32.
-            for (byte i = 1; i <= maxel; i++)
+            // The loop counter is a byte, so a maxel of 255 or more stops at 255 rows when it wraps
+            // to 0. The default of 32 adds rows numbered 1 to 32.
+            for (byte i = 1; i != 0 && i <= maxel; i++)
                 Add(CommandFreq != null && CommandFreq.Length >= i && CommandFreq[i - 1] > 0 ?
                      new ListParamProverka_Check_49(i, string.Format("Команда {0}", i), true, CommandFreq[i - 1].ToString(), " ", " ") :
                      new ListParamProverka_Check_49(i, string.Format("Команда {0}", i), true, " ", " ", " "));

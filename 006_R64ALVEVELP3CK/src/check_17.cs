@@ -13,7 +13,7 @@ namespace R64_ALVEVEL_P3CK
         /// </summary>
         public void AddElements(int[] CommandFreq, int[] CommandFreq2, int typepost, int maxel = 32)
         {
-            for (byte i = 1; i <= maxel; i++)
+            for (byte i = 1; i != 0 && i <= maxel; i++)
             {
                 string s;
                 // For typepost 0 to 3 a cell reads "first/second", for example 1200/---. Any other
@@ -23,7 +23,7 @@ namespace R64_ALVEVEL_P3CK
             else
                 s = string.Format("{0}", CommandFreq[i - 1] > 0 ? CommandFreq[i - 1] : (object)"---", CommandFreq2[i - 1] > 0 ? CommandFreq2[i - 1] : (object)"---");
 
-                // A byte counter keeps maxel within 255. A larger maxel would wrap i and never end
+                // A byte counter keeps maxel within 255. A larger maxel wraps i to 0, which ends
                 // the loop.
                 this.Add(new ListParamProverka_Check_17(i, string.Format("{0}", i), true, s, " ", " "));
             }

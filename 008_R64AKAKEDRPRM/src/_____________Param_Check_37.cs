@@ -27,9 +27,9 @@ namespace R64_AKA_KEDR_PRM
         public void AddElements(Int32[] CommandFreq,Int32 maxel = 32)
         {
             // Rows are numbered from 1 and row i takes CommandFreq[i - 1]. A Byte counter is
-            // enough because maxel never exceeds 255 here, and a larger maxel would wrap the
-            // counter and never end the loop.
-            for (Byte i = 1; i <= maxel; i++)
+            // enough because maxel never exceeds 255 here, and a larger maxel wraps the counter
+            // to 0, which ends the loop.
+            for (Byte i = 1; i != 0 && i <= maxel; i++)
             {
                 // When CommandFreq is null or shorter than maxel, the missing rows get a single
                 // space in place of the frequency. Example: with 16 frequencies and maxel 32, rows

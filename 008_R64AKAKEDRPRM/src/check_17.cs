@@ -13,11 +13,11 @@ namespace R64_AKA_KEDR_PRM
         /// </summary>
         public void AddElements(int[] CommandFreq, int maxel = 32)
         {
-            for (byte i = 1; i <= maxel; i++)
+            for (byte i = 1; i != 0 && i <= maxel; i++)
             {
                 string s = string.Format("{0}", CommandFreq[i - 1] > 0 ? CommandFreq[i - 1] : (object)"---");
 
-                // A byte counter keeps maxel within 255. A larger maxel would wrap i and never end
+                // A byte counter keeps maxel within 255. A larger maxel wraps i to 0, which ends
                 // the loop.
                 this.Add(new ListParamProverka_Check_17(i, string.Format("{0}", i), true, s, " ", " "));
             }

@@ -31,10 +31,10 @@ namespace R64_AKA_KEDR_PRD
             Add(CommandFreq != null && CommandFreq.Length > 33 ? new ListParamProverka_Check_20(34, "КЧ2", true) : new ListParamProverka_Check_20(34, "КЧ2", true));
 
             // ПА
-            for (Byte ind = 1; ind <= maxel; ind++)
+            for (Byte ind = 1; ind != 0 && ind <= maxel; ind++)
             {
-                // ind is a Byte, so a maxel of 255 or more makes ind wrap from 255 to 0 and the
-                // loop never ends.
+                // ind is a Byte, so a maxel of 255 or more makes ind wrap from 255 to 0, which
+                // ends the loop.
                 Add(CommandFreq != null && CommandFreq.Length > ind - 1 ? new ListParamProverka_Check_20(ind, String.Format("ПА{0}", ind), true) : new ListParamProverka_Check_20(ind, String.Format("ПА{0}", ind), true));
             }
         }

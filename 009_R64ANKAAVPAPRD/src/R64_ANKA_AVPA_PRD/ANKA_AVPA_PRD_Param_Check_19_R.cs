@@ -28,7 +28,7 @@ namespace R64_ANKA_AVPA_PRD
         {
             // Rows are numbered from 1 to maxel, so the default gives rows 1 to 14, and a maxel of
             // zero or less adds none. Each call appends to rows already present.
-            for (byte i = 1; i <= maxel; i++)
+            for (byte i = 1; i != 0 && i <= maxel; i++)
             {
                   this.Add( new ListParamProverka_Check_19(  i, i.ToString() ,true,  " ", " ", " " ) );
             }          

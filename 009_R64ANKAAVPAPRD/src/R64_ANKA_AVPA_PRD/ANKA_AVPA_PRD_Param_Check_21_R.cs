@@ -23,7 +23,7 @@ namespace R64_ANKA_AVPA_PRD
         /// </summary>
         public void AddElements(int[] CommandFreq, int maxel = 18)
         {
-            for (byte i = 0; i <= maxel; i++)
+            for (byte i = 0; i <= maxel && i < byte.MaxValue; i++)
             {
                 if (CommandFreq.Length > i)
                 {

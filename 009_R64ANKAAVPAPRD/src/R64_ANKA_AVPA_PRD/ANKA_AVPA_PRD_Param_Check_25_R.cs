@@ -29,12 +29,12 @@ namespace R64_ANKA_AVPA_PRD
         /// <param name="maxel">кол-во элементов = 14</param>
         public void AddElements(int[] CommandFreq, int maxel = 14)
         {
-            // The counter is a byte, so maxel must stay at 254 or below; at 255 the counter wraps
-            // from 255 back to 0 and the loop never ends. Row i takes CommandFreq[i + 1] (command i,
+            // The counter is a byte, so a maxel of 255 or more stops at 255 rows, where the counter
+            // wraps from 255 back to 0. Row i takes CommandFreq[i + 1] (command i,
             // as CheckMain fills it) for column 2 when the array has that element; a null or short
             // array leaves the remaining rows with a single space, so with a 10-element array rows 9
             // to 14 are blank. Every row is created with the checkbox set.
-            for (byte i = 1; i <= maxel; i++)
+            for (byte i = 1; i != 0 && i <= maxel; i++)
                 Add(CommandFreq!=null && CommandFreq.Length>i+1? new ListParamProverka_Check_25(i, string.Format("{0}", i), true, CommandFreq[i + 1].ToString(), " ", " ", " ", " ", " ") :
                     new ListParamProverka_Check_25(i, string.Format("{0}", i), true, " ", " ", " ", " ", " ", " "));
 

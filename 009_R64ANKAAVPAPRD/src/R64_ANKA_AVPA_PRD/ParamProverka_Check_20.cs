@@ -28,9 +28,9 @@ namespace R64_ANKA_AVPA_PRD
         /// <param name="CommandFreq">Массив команд с частотами</param>
         public void AddElements(Int32[] CommandFreq, int maxel = 18)
         {
-            // The counter is a byte, so a maxel of 255 or more never ends the loop, since bc wraps
-            // to 0.
-            for (byte bc = 0; bc <= maxel; bc++)
+            // The counter is a byte, so it stops below 255 before it can wrap to 0 when maxel is
+            // 255 or more.
+            for (byte bc = 0; bc <= maxel && bc < byte.MaxValue; bc++)
             {
                 // Only slots 2 to 16 become rows, and only those the array holds. With a
                 // 10-element array the last row is slot 9; the skip of 17 and 18 matters only when
