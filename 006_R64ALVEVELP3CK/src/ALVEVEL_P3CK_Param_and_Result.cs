@@ -208,6 +208,7 @@ namespace R64_ALVEVEL_P3CK
                 // verSource stays the empty Version (0.0) until an Info element is read.
                 Version verSource = new Version();
                 Version verTarget = new Version("1.2.10");
+                bool boOldAccepted = false;
 
                 XmlTextReader reader = new XmlTextReader(xmlfile);
                 // Clearing the resolver stops the reader from fetching external entities or DTDs
@@ -237,11 +238,13 @@ namespace R64_ALVEVEL_P3CK
                                 boLoadGood = false;
                                 return false;
                             }   
+                            boOldAccepted = verSource < verTarget;
                         }
-                        // Items are read only from files at version 1.2.10 or later. verSource
+                        // Items are read from files at version 1.2.10 or later, and from older
+                        // files once the user agreed to go on loading them. verSource
                         // stays at the empty Version when no Info element comes first, so such a
                         // file leaves the list as it was.
-                        if (verSource >= verTarget && reader.Name == "PROVERKI")
+                        if ((verSource >= verTarget || boOldAccepted) && reader.Name == "PROVERKI")
                         {
 
                             // A missing, non-numeric or zero COUNT_PUNKT skips the block, and the
@@ -333,6 +336,10 @@ namespace R64_ALVEVEL_P3CK
                                                         // When Count_Param is zero the reader stays on the
                                                         // start tag, and the next section loop picks up from
                                                         // there.
+                                                        if (reader.IsEmptyElement)
+                                                        {
+                                                            break;
+                                                        }
                                                         if (usTemp > 0)
                                                         {
                                                             while (reader.Read())
@@ -395,6 +402,10 @@ namespace R64_ALVEVEL_P3CK
                                                     strTemp_ = reader.Name;
                                                     if (ushort.TryParse(reader.GetAttribute("Count_Param"), NumberStyles.Integer, Ci, out usTemp))
                                                     {
+                                                        if (reader.IsEmptyElement)
+                                                        {
+                                                            break;
+                                                        }
                                                         if (usTemp > 0)
                                                         {
                                                             while (reader.Read())

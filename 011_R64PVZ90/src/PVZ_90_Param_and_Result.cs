@@ -270,6 +270,7 @@ namespace R64_PVZ_90
                 // для сообщения о старых версиях файла
                 var TekVersion = new Version();
                 var BordVersion = new Version(1, 2, 10);
+                bool boOldAccepted = false;
 
                 XmlTextReader reader = new XmlTextReader(xmlfile);
                 // A null resolver stops the reader from fetching any external DTD or entity named
@@ -309,13 +310,14 @@ namespace R64_PVZ_90
                                 boLoadGood = false;
                                 return false;
                             }
+                            boOldAccepted = true;
                         }
 
                     }
 
-                    // Only files of version 1.2.10 or later have their items parsed. Older files
-                    // load without error but leave the list as it was.
-                    if (TekVersion >= BordVersion && reader.Name == "PROVERKI")
+                    // Only files of version 1.2.10 or later, or older files the user agreed to go
+                    // on loading, have their items parsed.
+                    if ((TekVersion >= BordVersion || boOldAccepted) && reader.Name == "PROVERKI")
                     {//количество пунктов проверки
                         ushort TekValue;
                         // COUNT_PUNKT is only checked for being at least 1. The actual number of

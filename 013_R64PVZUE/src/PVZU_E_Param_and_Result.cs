@@ -61,7 +61,7 @@ namespace R64_PVZU_E
             this.Add(new ListParamProverka((uint)14, 15, 2));
             this.Add(new ListParamProverka((uint)15, 15, 2));
             // The post-increment adds items numbered 15 and 16. Number 15 is also used by the line
-            // above, and Load's FirstOrDefault lookup by number reaches only the first of them.
+            // above; Load fills the two items with that number in the order the file lists them.
             this.Add(new ListParamProverka((uint)uiRetomVarParam++, 9));
             this.Add(new ListParamProverka((uint)uiRetomVarParam++, 10));
         }
@@ -94,8 +94,8 @@ namespace R64_PVZU_E
                 // RoundtripKind keeps the local time offset in the stored timestamp.
                 writer.WriteAttributeString("DateTime", System.Xml.XmlConvert.ToString(DateTime.Now, XmlDateTimeSerializationMode.RoundtripKind));
                 // Load compares this version with its own. A file from a version older than 1.2.10
-                // loads no items, and files older than 1.3.10 are read without the second and
-                // third curves.
+                // loads items only after the user agrees, and files older than 1.3.10 are read
+                // without the second and third curves.
                 writer.WriteAttributeString("SoftwareVersion", Assembly.GetExecutingAssembly().GetName().Version.ToString());
                 writer.WriteEndElement();
                 writer.WriteStartElement("PROVERKI");
@@ -704,7 +704,7 @@ namespace R64_PVZU_E
         /// Loads check items from an XML file written by Save and chooses the parser by the file's
         /// version. Files from 1.2.10 up to 1.3.10 are read with three sections per item:
         /// parameters, graph data and one point curve. From 1.3.10 onward two more point curves are
-        /// read. Older files load nothing.
+        /// read. Older files are read like those once the user agrees to go on loading them.
         /// </summary>
         public bool Load(String xmlfile = "LAST.pvzu_e")
         {
@@ -720,6 +720,7 @@ namespace R64_PVZU_E
                 Version verFile = new Version();
                 Version batchVersion = new Version(1, 2, 10);
                 Version version1_3_10 = new Version(1, 3, 10);
+                bool boOldAccepted = false;
                 XmlTextReader reader = new XmlTextReader(xmlfile);
                 reader.XmlResolver = null;
                 while (!reader.EOF)
@@ -734,9 +735,8 @@ namespace R64_PVZU_E
                             Version currVersion = Assembly.GetExecutingAssembly().GetName().Version;
                             if (Assembly.GetExecutingAssembly().GetName().Version.ToString() != versionFile)
                             {
-                                // The prompt threshold here is 1.3.10, while loading starts at
-                                // 1.2.10. A file from 1.2.10 up to 1.3.10 is therefore loaded
-                                // after the prompt.
+                                // The prompt threshold here is 1.3.10, so any file below 1.3.10,
+                                // including one older than 1.2.10, is loaded after the prompt.
                                 if (verFile < version1_3_10)
                                     if (proc.OldFileDeclined(false))
                                     {
@@ -745,9 +745,10 @@ namespace R64_PVZU_E
                                         return boGood;
                                     }
                             }
+                            boOldAccepted = verFile < batchVersion;
                         }
 
-                        if (verFile >= batchVersion)
+                        if (verFile >= batchVersion || boOldAccepted)
                         {
                             // Files older than 1.3.10 have no GRAPH2 or GRAPH3 sections, so this
                             // branch stops each item after the first point curve.
@@ -761,6 +762,7 @@ namespace R64_PVZU_E
                                 this.Clear();
                                 Init();
                                 ushort ui_N_P = 0;
+                                List<ListParamProverka> LoadedPunkts = new List<ListParamProverka>();
 
                                 bool bbb = true;
                                 // bbb does the same job as while1b in Load_. It is false when an
@@ -779,13 +781,14 @@ namespace R64_PVZU_E
                                         if (ushort.TryParse(reader.GetAttribute("N_P"), NumberStyles.Integer, Ci, out ushort ui_N_P_i))
                                         {
                                             ui_N_P = ui_N_P_i;
-                                            ListParamProverka pp = this.FirstOrDefault(t => t.byNumberProv == ui_N_P);
+                                            ListParamProverka pp = this.FirstOrDefault(t => t.byNumberProv == ui_N_P && !LoadedPunkts.Any(l => ReferenceEquals(l, t)));
                                             if (pp == null)
                                             {
                                                 pp = new ListParamProverka((uint)ui_N_P);
                                                 this.Add(pp);
                                             }
                                             pp.Clear();
+                                            LoadedPunkts.Add(pp);
                                             bool b1 = true;
                                             bool b2 = true;
                                             bool b3 = true;
@@ -803,6 +806,8 @@ namespace R64_PVZU_E
                                                     continue;
                                                 if (reader.Name == "VAR_PARAM")
                                                 {
+                                                    if (reader.IsEmptyElement)
+                                                        break;
                                                     string sName = reader.Name;
                                                     if (ushort.TryParse(reader.GetAttribute("Count_Param"), NumberStyles.Integer, Ci, out ushort count_Param))
                                                     {
@@ -854,6 +859,8 @@ namespace R64_PVZU_E
                                                     continue;
                                                 if (reader.Name == "GRAPH_PARAM")
                                                 {
+                                                    if (reader.IsEmptyElement)
+                                                        break;
                                                     string sName = reader.Name;
                                                     if (ushort.TryParse(reader.GetAttribute("Count_Param"), NumberStyles.Integer, Ci, out ushort count_Param))
                                                     {
@@ -986,6 +993,7 @@ namespace R64_PVZU_E
                                     this.Clear();
                                     Init();
                                     ushort ui_N_P = 0;
+                                    List<ListParamProverka> LoadedPunkts = new List<ListParamProverka>();
 
                                     bool bbb = true;
                                     // The read is skipped when bbb is false because the next PUNKT
@@ -1003,7 +1011,7 @@ namespace R64_PVZU_E
                                             if (ushort.TryParse(reader.GetAttribute("N_P"), NumberStyles.Integer, Ci, out ushort ui_N_P_i))
                                             {
                                                 ui_N_P = ui_N_P_i;
-                                                ListParamProverka pp = this.FirstOrDefault(t => t.byNumberProv == ui_N_P);
+                                                ListParamProverka pp = this.FirstOrDefault(t => t.byNumberProv == ui_N_P && !LoadedPunkts.Any(l => ReferenceEquals(l, t)));
                                                 if (pp == null)
                                                 {
                                                     pp = new ListParamProverka((uint)ui_N_P);
@@ -1013,6 +1021,7 @@ namespace R64_PVZU_E
                                                 // absent from the file leaves that collection empty
                                                 // rather than holding its defaults.
                                                 pp.Clear();
+                                                LoadedPunkts.Add(pp);
                                                 bool b1 = true;
                                                 bool b2 = true;
                                                 bool b3 = true;
@@ -1032,6 +1041,8 @@ namespace R64_PVZU_E
                                                         continue;
                                                     if (reader.Name == "VAR_PARAM")
                                                     {
+                                                        if (reader.IsEmptyElement)
+                                                            break;
                                                         string sName = reader.Name;
                                                         if (ushort.TryParse(reader.GetAttribute("Count_Param"), NumberStyles.Integer, Ci, out ushort count_Param))
                                                         {
@@ -1085,6 +1096,8 @@ namespace R64_PVZU_E
                                                         continue;
                                                     if (reader.Name == "GRAPH_PARAM")
                                                     {
+                                                        if (reader.IsEmptyElement)
+                                                            break;
                                                         string sName = reader.Name;
                                                         if (ushort.TryParse(reader.GetAttribute("Count_Param"), NumberStyles.Integer, Ci, out ushort count_Param))
                                                         {
@@ -1144,6 +1157,8 @@ namespace R64_PVZU_E
                                                         continue;
                                                     if (reader.Name == "GRAPH_POINTS_PARAM")
                                                     {
+                                                        if (reader.IsEmptyElement)
+                                                            break;
                                                         string sName = reader.Name;
                                                         if (ushort.TryParse(reader.GetAttribute("Count_Param"), NumberStyles.Integer, Ci, out ushort count_Param))
                                                         {
@@ -1207,6 +1222,8 @@ namespace R64_PVZU_E
                                                         continue;
                                                     if (reader.Name == "GRAPH2_POINTS_PARAM")
                                                     {
+                                                        if (reader.IsEmptyElement)
+                                                            break;
                                                         string sName = reader.Name;
                                                         if (ushort.TryParse(reader.GetAttribute("Count_Param"), NumberStyles.Integer, Ci, out ushort count_Param))
                                                         {

@@ -178,6 +178,7 @@ namespace R64_UPKC_PRD
       {
         Version v_file = new Version();
         Version v_250 = new Version(1, 2, 10);
+        bool boOldAccepted = false;
         XmlTextReader myXML = new XmlTextReader(xmlfile);
         // Keeps the reader from fetching external DTDs or entities named in the file.
         myXML.XmlResolver = null;
@@ -201,10 +202,11 @@ namespace R64_UPKC_PRD
                 boLoadGood = false;
                 return false;
               }
+              boOldAccepted = v_file < v_250;
             }
-            // Points are read only once an Info element has given a version of at least 1.2.10;
-            // older files, or files without Info, keep the default points.
-            if (v_file >= v_250 && myXML.Name == "PROVERKI")
+            // Points are read only once an Info element has given a version of at least 1.2.10,
+            // or an older one the user agreed to load; files without Info keep the default points.
+            if ((v_file >= v_250 || boOldAccepted) && myXML.Name == "PROVERKI")
             {
               // A missing, non-numeric or zero COUNT_PUNKT leaves the current list untouched.
               // Otherwise the list is reset to the default points first, so points absent from the

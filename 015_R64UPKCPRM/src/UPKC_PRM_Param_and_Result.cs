@@ -170,6 +170,7 @@ namespace R64_UPKC_PRM
       {
         Version v_file = new Version();
         Version v_250 = new Version(1, 2, 10);
+        bool boOldAccepted = false;
         XmlTextReader myXML = new XmlTextReader(xmlfile);
         // Keeps the reader from fetching external DTDs or entities named in the file.
         myXML.XmlResolver = null;
@@ -193,10 +194,11 @@ namespace R64_UPKC_PRM
                 boLoadGood = false;
                 return false;
               }
+              boOldAccepted = v_file < v_250;
             }
-            // Points are read only once an Info element has given a version of at least 1.2.10;
-            // older files, or files without Info, keep the default points.
-            if (v_file >= v_250 && myXML.Name == "PROVERKI")
+            // Points are read only once an Info element has given a version of at least 1.2.10, or
+            // loading an older file was confirmed; files without Info keep the default points.
+            if ((v_file >= v_250 || boOldAccepted) && myXML.Name == "PROVERKI")
             {
               // A missing, non-numeric or zero COUNT_PUNKT leaves the current list untouched.
               // Otherwise the list is reset to the default points first, so points absent from the
@@ -212,6 +214,7 @@ namespace R64_UPKC_PRM
                 // handled without another Read and the following point is not skipped.
                 while (!voidlol || myXML.Read())
                 {
+                  voidlol = true;
                   if (myXML.NodeType == XmlNodeType.EndElement && myXML.Name == "PROVERKI")
                   {
                     break;
@@ -260,6 +263,7 @@ namespace R64_UPKC_PRM
                       {
                         if (myXML.Name != "VAR_PARAM")
                         {
+                          boSaveG = false;
                           if (myXML.Name == "PUNKT")
                           {
                             // The point had no VAR_PARAM and the reader is on the next PUNKT, so
@@ -308,6 +312,7 @@ namespace R64_UPKC_PRM
                       {
                         if (myXML.Name != "GRAPH_PARAM")
                         {
+                          boSaveGP = false;
                           if (myXML.Name == "PUNKT")
                           {
                             // The point had no GRAPH_PARAM and the reader is on the next PUNKT, so
@@ -317,6 +322,7 @@ namespace R64_UPKC_PRM
                           }
                           break;
                         }
+                        boSaveG = true;
                         if (ushort.TryParse(myXML.GetAttribute("Count_Param"), NumberStyles.Integer, Ci, out usShortCount))
                         {
                           if (usShortCount > 0)
@@ -364,6 +370,7 @@ namespace R64_UPKC_PRM
                           }
                           break;
                         }
+                        boSaveGP = true;
                         if (ushort.TryParse(myXML.GetAttribute("Count_Param"), NumberStyles.Integer, Ci, out usShortCount))
                         {
                           if (usShortCount > 0)

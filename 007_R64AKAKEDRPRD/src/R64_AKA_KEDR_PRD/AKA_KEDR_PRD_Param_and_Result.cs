@@ -268,6 +268,7 @@ namespace R64_AKA_KEDR_PRD
             {
                 Version csVersionInFile = new Version();
                 Version csVersionForLoad = new Version(1, 2, 10);
+                bool boOldAccepted = false;
 
                 // A null XmlResolver keeps the reader from resolving outside resources that the
                 // file may reference.
@@ -303,16 +304,17 @@ namespace R64_AKA_KEDR_PRD
                                     textReader.Close();
                                     return boLoadGood = false;
                                 }
+                                boOldAccepted = true;
                             }
 
                         }
 
                         // Only the PROVERKI element of a file whose Info version is at least
-                        // 1.2.10 is parsed; every other element, and the whole body of an older
-                        // file once the user agrees to continue, is skipped. The version starts as
+                        // 1.2.10, or of an older file once the user agrees to continue, is parsed;
+                        // every other element is skipped. The version starts as
                         // 0.0 and is only raised by an Info element, so a file without Info loads
                         // no steps at all.
-                        if (!(!(csVersionInFile < csVersionForLoad) && (textReader.Name == "PROVERKI")))
+                        if (!((!(csVersionInFile < csVersionForLoad) || boOldAccepted) && (textReader.Name == "PROVERKI")))
                         {
                             continue;
                         }
@@ -421,6 +423,7 @@ namespace R64_AKA_KEDR_PRD
                                             {
                                                 if (textReader.Name != "PUNKT")
                                                 {
+                                                    bReadGraphParam = false;
                                                     break;
                                                 }
                                                 bNotInPoint = bReadGraphParam = bReadGraphPoints = false;
@@ -489,11 +492,13 @@ namespace R64_AKA_KEDR_PRD
                                             {
                                                 if (textReader.Name != "PUNKT")
                                                 {
+                                                    bReadGraphPoints = false;
                                                     break;
                                                 }
                                                 bReadGraphPoints = bNotInPoint = false;
                                                 break;
                                             }
+                                            bReadGraphParam = true;
 
                                             if (ushort.TryParse(textReader.GetAttribute("Count_Param"),
                                                     System.Globalization.NumberStyles.Integer, Ci, out tempUIntValue))
@@ -559,6 +564,7 @@ namespace R64_AKA_KEDR_PRD
                                                 bNotInPoint = false;
                                                 break;
                                             }
+                                            bReadGraphPoints = true;
 
                                             if (ushort.TryParse(textReader.GetAttribute("Count_Param"),
                                                     System.Globalization.NumberStyles.Integer, Ci, out tempUIntValue))

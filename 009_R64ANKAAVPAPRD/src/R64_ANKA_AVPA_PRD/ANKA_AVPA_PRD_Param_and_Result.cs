@@ -208,6 +208,7 @@ namespace R64_ANKA_AVPA_PRD
             {
                 Version version = new Version();
                 Version versionRef = new Version(1, 2, 10);
+                bool boOldAccepted = false;
 
                 XmlTextReader xmlRdText = new XmlTextReader(xmlfile);
                 // With no resolver, external DTDs and entities named in the file are not fetched.
@@ -246,17 +247,19 @@ namespace R64_ANKA_AVPA_PRD
                                         // The list keeps whatever it held before this call.
                                         return boLoadGood = isGood = isCrush = false; 
                                     }
+                                    boOldAccepted = true;
                                 }
                             }
                             // Info holds no items, so the rest of the element checks are skipped.
                             continue;
                         }
 
-                        // Items are read only when the file's version is at least 1.2.10. Until an
+                        // Items are read only when the file's version is at least 1.2.10, or when
+                        // the user agreed to go on loading an older file. Until an
                         // Info element has been read, version is a default Version (0.0), which is
                         // less than versionRef. So a PROVERKI element that comes before Info is
                         // skipped. Save always writes Info first, which keeps this order valid.
-                        if (!(version < versionRef))
+                        if (!(version < versionRef) || boOldAccepted)
                         {
                             if (xmlRdText.Name == ("PROVERKI"))
                             {
@@ -341,6 +344,10 @@ namespace R64_ANKA_AVPA_PRD
                                                             {
                                                                 if (xmlRdText.Name == ("VAR_PARAM"))
                                                                 {
+                                                                    if (xmlRdText.IsEmptyElement)
+                                                                    {
+                                                                        break;
+                                                                    }
                                                                     if (ushort.TryParse(
                                                                         xmlRdText.GetAttribute("Count_Param"),
                                                                         NumberStyles.Integer, Ci,
@@ -418,6 +425,10 @@ namespace R64_ANKA_AVPA_PRD
                                                             {
                                                                 if (xmlRdText.Name == ("GRAPH_PARAM"))
                                                                 {
+                                                                    if (xmlRdText.IsEmptyElement)
+                                                                    {
+                                                                        break;
+                                                                    }
                                                                     if (ushort.TryParse(
                                                                         xmlRdText.GetAttribute("Count_Param"),
                                                                         NumberStyles.Integer, Ci,
