@@ -120,8 +120,8 @@ namespace R64_AKA_KEDR_PRM
 
             btnCancel.IsEnabled = (btnOk.IsEnabled = (boStart_Stop == false));
 
-            // Assigns the field, so the setter's refresh of btnStartStop does not run.
-            this._Start_Stop = boStart_Stop;
+            // Assigns the property, so the setter's refresh of btnStartStop runs.
+            this.Start_Stop = boStart_Stop;
 
 
             if (boStart_Stop)

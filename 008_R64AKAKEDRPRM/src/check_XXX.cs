@@ -157,9 +157,9 @@ namespace R64_AKA_KEDR_PRM
 
             btnCancel.IsEnabled = (btnOk.IsEnabled = (boStart_Stop == false));
 
-            // Assigns the field rather than the property, so the setter's refresh of btnStartStop
-            // does not run here.
-            this._Start_Stop = boStart_Stop;
+            // Assigns the property rather than the field, so the setter's refresh of btnStartStop
+            // runs here.
+            this.Start_Stop = boStart_Stop;
 
 
             if (boStart_Stop)

@@ -110,7 +110,7 @@ namespace R64_ANKA_AVPA_PRM
         {
             boStart_Stop = !boStart_Stop;
             btnCancel.IsEnabled = btnOk.IsEnabled = !boStart_Stop;
-            _Start_Stop = boStart_Stop;
+            Start_Stop = boStart_Stop;
             if (boStart_Stop)
             {
                 SetParamRetom();

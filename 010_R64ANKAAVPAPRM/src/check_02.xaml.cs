@@ -95,9 +95,8 @@ namespace R64_ANKA_AVPA_PRM
         {
             boStart_Stop = !boStart_Stop;
             btnCancel.IsEnabled = btnOk.IsEnabled = !boStart_Stop;
-            // Only the backing field is set here, so btnStartStop is not refreshed through the
-            // property setter.
-            _Start_Stop = boStart_Stop;
+            // The property is set here, so btnStartStop is refreshed through its setter.
+            Start_Stop = boStart_Stop;
             // On start, the details are saved and proc.ThreadSleep runs. The recursive call then
             // toggles back to stopped and re-enables OK and Cancel.
             if (boStart_Stop)

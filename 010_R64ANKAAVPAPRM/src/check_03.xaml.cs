@@ -95,9 +95,8 @@ namespace R64_ANKA_AVPA_PRM
         {
             boStart_Stop = !boStart_Stop;
             btnCancel.IsEnabled = btnOk.IsEnabled = !boStart_Stop;
-            // Assigning the field bypasses the Start_Stop setter, so btnStartStop is not refreshed
-            // here.
-            _Start_Stop = boStart_Stop;
+            // Assigning through the Start_Stop setter refreshes btnStartStop here.
+            Start_Stop = boStart_Stop;
             // Starting saves the details and calls proc.ThreadSleep. The recursive call then
             // returns to the stopped state with OK and Cancel enabled.
             if (boStart_Stop)

@@ -114,9 +114,8 @@ namespace R64_ANKA_AVPA_PRM
         {
             boStart_Stop = !boStart_Stop;
             btnCancel.IsEnabled = btnOk.IsEnabled = !boStart_Stop;
-            // This writes the backing field, so btnStartStop is not refreshed here as it is by the
-            // Start_Stop setter.
-            _Start_Stop = boStart_Stop;
+            // This writes through the Start_Stop setter, so btnStartStop is refreshed here.
+            Start_Stop = boStart_Stop;
             // On start, the details are saved and proc.ThreadSleep(2000, 50, false) runs. The
             // second call then flips the state back, so a start ends stopped with OK and Cancel
             // enabled again.

@@ -313,9 +313,9 @@ namespace R64_UPKC_PRD
         {
             boStart_Stop = !boStart_Stop;
             btnCancel.IsEnabled = btnOk.IsEnabled = !boStart_Stop;
-            // Writing the field bypasses the Start_Stop setter, so btnStartStop is not refreshed
-            // through UpdateDataFrameworkElement here.
-            _Start_Stop = boStart_Stop;
+            // Writing through the Start_Stop setter refreshes btnStartStop through
+            // UpdateDataFrameworkElement here.
+            Start_Stop = boStart_Stop;
 
             if (boStart_Stop)
             {

@@ -210,20 +210,21 @@ namespace R64_UPKC_PRM
             try
             {
                 int ind = cbdF.SelectedIndex;
+                string Content_ = Param18;
                 cbdF.Items.Clear();
                 ComboBoxItem cbi1 = new ComboBoxItem() { Content = f30 };
                 cbdF.Items.Add(cbi1);
                 ComboBoxItem cbi2 = new ComboBoxItem() { Content = f44 };
-                // For indices 6–8 both values are "0", so only one item is added and the earlier
-                // selection index is set again.
+                // For indices 6–8 both values are "0", so only one item is added and it is
+                // selected.
                 if (f30 != f44)
                 {
                     cbdF.Items.Add(cbi2);
-                    cbdF.SelectedIndex = 0;
+                    cbdF.SelectedIndex = Object.Equals(f44, Content_) ? 1 : 0;
                 }
                 else
                 {
-                    cbdF.SelectedIndex = ind;
+                    cbdF.SelectedIndex = 0;
                 }
                 // Called directly so Param18 follows the rebuilt list whether or not the selection
                 // event fires.
@@ -312,9 +313,9 @@ namespace R64_UPKC_PRM
         {
             boStart_Stop = !boStart_Stop;
             btnCancel.IsEnabled = btnOk.IsEnabled = !boStart_Stop;
-            // Writing the field bypasses the Start_Stop setter, so btnStartStop is not refreshed
-            // through UpdateDataFrameworkElement here.
-            _Start_Stop = boStart_Stop;
+            // Writing through the Start_Stop setter refreshes btnStartStop through
+            // UpdateDataFrameworkElement here.
+            Start_Stop = boStart_Stop;
 
             if (boStart_Stop)
             {

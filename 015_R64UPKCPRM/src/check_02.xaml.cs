@@ -97,8 +97,8 @@ namespace R64_UPKC_PRM
 			// close mid-cycle.
 			boStart_Stop = !boStart_Stop;
 			btnCancel.IsEnabled = btnOk.IsEnabled = !boStart_Stop;
-			// Sets the field, not the property, so the toggle is not refreshed here.
-			_Start_Stop = boStart_Stop;
+			// Sets the property, so the toggle is refreshed here.
+			Start_Stop = boStart_Stop;
 			if (boStart_Stop)
 			{
 				SetParamRetom(null);

@@ -139,8 +139,8 @@ namespace R64_AKA_KEDR_PRD
 
             btnCancel.IsEnabled = (btnOk.IsEnabled = (boStart_Stop == false));
 
-            // Assigns the field, so the btnStartStop refresh in the setter is skipped.
-            this._Start_Stop = boStart_Stop;
+            // Assigns the property, so the setter refreshes btnStartStop.
+            this.Start_Stop = boStart_Stop;
 
 
             if (boStart_Stop)
