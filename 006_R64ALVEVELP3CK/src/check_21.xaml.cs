@@ -364,8 +364,9 @@ namespace R64_ALVEVEL_P3CK
 											GoNextStep();
 											// After moving to the next step, the zero output level
 											// is sent with the raw message codes 70 and 34.
-											SendMsg(70, 34, Uout);
-											boStartCheck = true;
+											SendMsg(70, 34, 0.0);
+											if (boStart_Stop)
+												boStartCheck = true;
 										}
 
 
@@ -697,10 +698,9 @@ namespace R64_ALVEVEL_P3CK
 					// dBm).
 					Uout = 0.775;
 
-                    // When no row is ticked, bStep is -1. Length > -1 is still true, so
-                    // CommandFreq[-1] would be read here; the else branch is reached only when
-                    // CommandFreq is empty.
-                    if (CommandFreq.Length > bStep)
+                    // When no row is ticked, bStep is -1, and the else branch stops the run, as it
+                    // also does when bStep is past the end of CommandFreq.
+                    if (bStep >= 0 && CommandFreq.Length > bStep)
                     {
                         Fout = CommandFreq[this.bStep];
                         StartOut1(Fout, Uout, (byte)Command_Generator.ON_Generator);

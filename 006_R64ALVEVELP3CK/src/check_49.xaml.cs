@@ -160,7 +160,7 @@ namespace R64_ALVEVEL_P3CK
                             // Generator is at or near zero, which happens at the very start and
                             // after a command finishes and GoNextStep has set Uout to 0. With
                             // Ustep = 1 the threshold is 0.5 V.
-                            if (Uout < Math.Abs(Ustep / 2))
+                            if (Ustep > 0 && Uout < Math.Abs(Ustep / 2))
                             {
                                 // Voltage still reads above 5 * |Ustep| (5 V when |Ustep| is 1)
                                 // while the output is zero. The zero setpoint is sent again and
@@ -379,6 +379,7 @@ namespace R64_ALVEVEL_P3CK
                                                            SetStr(bStep, Uizm.ToString(), 1);
                                                            UpdateLV();
                                                            GoNextStep();
+                                                           if (!boStart_Stop) return;
                                                        }
                                                        else
                                                        {

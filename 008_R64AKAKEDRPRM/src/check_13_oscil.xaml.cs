@@ -832,17 +832,19 @@ namespace R64_AKA_KEDR_PRM
                 System.Windows.Input.InputManager.Current.ProcessInput(_e);
                 SetFU();
             }
-            // The arrow keys step the frequency from anywhere in the window, even when btnUp and
-            // btnDown are disabled or the check is stopped.
+            // The arrow keys step the frequency from anywhere in the window, but only while the
+            // check runs and btnUp and btnDown are enabled.
             if (e.Key == Key.Up)
             {
                 e.Handled = true;
-                btnUp_Click(null, null);
+                if (boStart_Stop && btnUp.IsEnabled)
+                    btnUp_Click(null, null);
             }
             if (e.Key == Key.Down)
             {
                 e.Handled = true;
-                btnDown_Click(null, null);
+                if (boStart_Stop && btnDown.IsEnabled)
+                    btnDown_Click(null, null);
             }
 
             base.OnPreviewKeyDown(e);

@@ -283,9 +283,10 @@ namespace R64_PVZU_E
                                     // come after the result is stored.
                                     GoNextStep();
 
-                                    SendMsg(70, 34, Uout);
+                                    SendMsg(70, 34, (double)0);
                                     
-                                    boStartCheck = true;
+                                    if (boStart_Stop)
+                                        boStartCheck = true;
                                 }
                                 else
                                 {

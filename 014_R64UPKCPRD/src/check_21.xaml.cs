@@ -364,8 +364,9 @@ namespace R64_UPKC_PRD
 											GoNextStep();
 											// After moving to the next step, the zero output level
 											// is sent with the raw message codes 70 and 34.
-											SendMsg(70, 34, Uout);
-											boStartCheck = true;
+											SendMsg(70, 34, 0.0);
+											if (boStart_Stop)
+												boStartCheck = true;
 										}
 
 
@@ -699,10 +700,9 @@ namespace R64_UPKC_PRD
 					// dBm).
 					Uout = 0.775;
 
-                    // When no row is ticked, bStep is -1. Length > -1 is still true, so
-                    // CommandFreq[-2] would be read here; the else branch is reached only when
-                    // CommandFreq is empty.
-                    if (CommandFreq.Length > bStep)
+                    // When no row is ticked, bStep is -1, and the else branch stops the run, as it
+                    // also does when bStep is not below CommandFreq.Length.
+                    if (bStep >= 0 && CommandFreq.Length > bStep)
                     {
                         Fout = (bStep == 0) ? Fкч : CommandFreq[bStep - 1];
                         StartOut1(Fout, Uout, (byte)Command_Generator.ON_Generator);

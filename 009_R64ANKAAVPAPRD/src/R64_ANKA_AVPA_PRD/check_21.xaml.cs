@@ -364,8 +364,9 @@ namespace R64_ANKA_AVPA_PRD
 											GoNextStep();
 											// After moving to the next step, the zero output level
 											// is sent with the raw message codes 70 and 34.
-											SendMsg(70, 34, Uout);
-											boStartCheck = true;
+											SendMsg(70, 34, 0.0);
+											if (boStart_Stop)
+												boStartCheck = true;
 										}
 
 
