@@ -903,10 +903,10 @@ namespace R64_ANKA_AVPA_PRM
                         }
 
                         U = dAmplMax;
-                        // The peak is converted to a level, 3 is added, and the result is
+                        // The peak is converted to a level, 3 is subtracted, and the result is
                         // converted back with different parameters. The band edges are then read
                         // at that level.
-                        double dAnnotation = proc.ConvertVTodB(proc.ConvertVTodB(dAmplMax, 6, 75, 1, 400) + 3, 106, 75, 1, 400);
+                        double dAnnotation = proc.ConvertVTodB(proc.ConvertVTodB(dAmplMax, 6, 75, 1, 400) - 3, 106, 75, 1, 400);
                         ((LineAnnotation)oxypGraphAFC_check24.mm.Model.Annotations[0]).Y = dAnnotation;
                         oxypGraphAFC_check24.mm.Model.Annotations[0].Text = ((LineAnnotation)oxypGraphAFC_check24.mm.Model.Annotations[0]).Y.ToString((String.Format("0.00 {0}",
                             oxypGraphAFC_check24.mm.Model.Axes[0].Title)));

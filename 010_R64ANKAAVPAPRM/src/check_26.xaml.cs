@@ -550,9 +550,9 @@ namespace R64_ANKA_AVPA_PRM
                             if (boMinus)
                             {
                                 // The level passes through proc.ConvertVTodB twice, once with 6
-                                // and once with 106, with 3 added in between. Only this branch
+                                // and once with 106, with 3 subtracted in between. Only this branch
                                 // runs, because sMinusPlus and boMinus are fixed just above.
-                                dAxis = proc.ConvertVTodB(proc.ConvertVTodB(_dU_max__, 6) + 3, 106);   
+                                dAxis = proc.ConvertVTodB(proc.ConvertVTodB(_dU_max__, 6) - 3, 106);   
                             }
                             else
                             {
@@ -562,7 +562,7 @@ namespace R64_ANKA_AVPA_PRM
                         else
                             if (boMinus)
                             {
-                                dAxis = proc.ConvertVTodB(proc.ConvertVTodB(_dU_min__, 6) - 3, 106);
+                                dAxis = proc.ConvertVTodB(proc.ConvertVTodB(_dU_min__, 6) + 3, 106);
                             }
                             else
                             {

@@ -738,10 +738,10 @@ namespace R64_ANKA_AVPA_PRM
                         {
                             if (MaxMin)
                             {
-                            // The maximum is turned into dB, 3 dB is added, and the result is
+                            // The maximum is turned into dB, 3 dB is subtracted, and the result is
                             // turned back into volts. This gives the level of the band-edge line.
                             // MaxMin and iCorrect are constants, so only this branch runs.
-                            dY = proc.ConvertVTodB(proc.ConvertVTodB(Y_max, 6, 75, 1, 400) + 3, 106, 75, 1, 400);
+                            dY = proc.ConvertVTodB(proc.ConvertVTodB(Y_max, 6, 75, 1, 400) - 3, 106, 75, 1, 400);
                             }
                             else
                             {
@@ -753,7 +753,7 @@ namespace R64_ANKA_AVPA_PRM
                         {
                             if (MaxMin)
                             {
-                            dY = proc.ConvertVTodB(proc.ConvertVTodB(Y_min, 6, 75, 1, 400) - 3, 106, 75, 1, 400);
+                            dY = proc.ConvertVTodB(proc.ConvertVTodB(Y_min, 6, 75, 1, 400) + 3, 106, 75, 1, 400);
                             }
                             else
                             {

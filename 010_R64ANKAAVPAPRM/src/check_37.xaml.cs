@@ -1069,7 +1069,7 @@ namespace R64_ANKA_AVPA_PRM
                                 break;
                             case 1: // АЧХ
                                 if (bType)
-                                    aD = proc.ConvertVTodB(proc.ConvertVTodB(max, 6) + 3, 106);
+                                    aD = proc.ConvertVTodB(proc.ConvertVTodB(max, 6) - 3, 106);
                                 else
                                     aD = max - 3;
                                 break;
@@ -1079,7 +1079,7 @@ namespace R64_ANKA_AVPA_PRM
                         if (iType == 0)
                         {
                             if (bType)
-                                aD = proc.ConvertVTodB(proc.ConvertVTodB(min, 6) - 3, 106);
+                                aD = proc.ConvertVTodB(proc.ConvertVTodB(min, 6) + 3, 106);
                             else
                                 aD = min + 3;
                         }

@@ -429,7 +429,7 @@ namespace RetomHF64_HAND
                                         // In volts the level is converted to dB (mode 6), shifted
                                         // by 3 and converted back (mode 106), using dR1, dUo and
                                         // dR2; in dB modes the 3 is added or subtracted directly.
-                                        d1 = proc_func_const.proc.ConvertVTodB(proc_func_const.proc.ConvertVTodB(maxx, (byte)6, dR1, dUo, dR2) + 3, (byte)106, dR1, dUo, dR2);
+                                        d1 = proc_func_const.proc.ConvertVTodB(proc_func_const.proc.ConvertVTodB(maxx, (byte)6, dR1, dUo, dR2) - 3, (byte)106, dR1, dUo, dR2);
                                         break;
                                     case 1:
                                     case 2:
@@ -450,7 +450,7 @@ namespace RetomHF64_HAND
                                 switch (iTypeViewStep)
                                 {
                                     case 0:     //  Вольты
-                                        d1 = proc_func_const.proc.ConvertVTodB(proc_func_const.proc.ConvertVTodB(minn, (byte)6, dR1, dUo, dR2) - 3, (byte)106, dR1, dUo, dR2);
+                                        d1 = proc_func_const.proc.ConvertVTodB(proc_func_const.proc.ConvertVTodB(minn, (byte)6, dR1, dUo, dR2) + 3, (byte)106, dR1, dUo, dR2);
                                         break;
                                     case 1:
                                     case 2:
