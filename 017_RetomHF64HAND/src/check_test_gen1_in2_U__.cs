@@ -566,6 +566,7 @@ namespace RetomHF64_HAND
                         GoNextStep();
                         ui32_MultSendGet++;
                         boReadyRead_Ampl = true;
+                        boStartCheck = true;
                         startTime_ = DateTime.Now;
                         SendMsg(10001, 1, string.Format("время ожидания прошло переход на след.шаг выдачи {0}", bStep + 1));
                     }));

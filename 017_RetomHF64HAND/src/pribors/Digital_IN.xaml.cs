@@ -100,7 +100,6 @@ namespace RetomHF64_HAND.pribors
           break;
       }
 
-      base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
     }
     private void onCheck(object sender, RoutedEventArgs e)
     {

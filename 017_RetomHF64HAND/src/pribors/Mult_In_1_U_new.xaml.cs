@@ -234,8 +234,7 @@ namespace RetomHF64_HAND.pribors
 
         public override void ReceiveMsg(long message, long command, object oParam1, object oParam2, object oParam3 = null, object oParam4 = null, object oParam5 = null, object oParam6 = null)
         {
-            // The base class sees every message before this handler. The early returns below skip
-            // the second base call at the end.
+            // The base class sees every message once, before this handler.
             base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
 
             if (message == (long)Constants.CommandBaseMessage.MB_RM_CORRECT_STATE)
@@ -615,7 +614,6 @@ namespace RetomHF64_HAND.pribors
                 }
             }
 
-            base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
         }
 
         #endregion // SendMsg

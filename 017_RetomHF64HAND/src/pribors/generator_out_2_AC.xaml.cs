@@ -113,8 +113,8 @@ namespace RetomHF64_HAND.pribors
 		public override void ReceiveMsg(long message, long command, object oParam1, object oParam2, object oParam3 = null, object oParam4 = null, object oParam5 = null,
 			object oParam6 = null)
 		{
-			// The base handler runs both before and after the local handling, so any base-side
-			// effects happen twice for each message.
+			// The base handler runs before the local handling, so any base-side effects happen
+			// once for each message.
 			base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
 			if (message == (long) Messages.WM_PRIBOR_RX_DATA)
 			{
@@ -139,7 +139,6 @@ namespace RetomHF64_HAND.pribors
 						break;
 				}
 			}
-			base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
 		}
 
         private void onClickSendData_U_And_F(object sender, RoutedEventArgs e)

@@ -95,8 +95,7 @@ namespace RetomHF64_HAND.pribors
         public override void ReceiveMsg(Int64 message, Int64 command, object oParam1, object oParam2, object oParam3 = null, object oParam4 = null, object oParam5 = null, object oParam6 = null)
         {
             const int Generator_HF_Command = 171;
-            // The base handler is called both before and after the switch, so every message
-            // reaches it twice.
+            // The base handler is called before the switch, so every message reaches it once.
             base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
             if (message == Generator_HF_Command)
             {
@@ -120,7 +119,6 @@ namespace RetomHF64_HAND.pribors
                         break;
                 }
             }
-            base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
         }
 
         private void onClickSendData_U_And_F(object sender, RoutedEventArgs e)

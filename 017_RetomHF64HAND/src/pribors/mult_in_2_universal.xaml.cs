@@ -1070,7 +1070,7 @@ namespace RetomHF64_HAND.pribors
         /// </summary>
         public override void ReceiveMsg(long message, long command, object oParam1, object oParam2, object oParam3 = null, object oParam4 = null, object oParam5 = null, object oParam6 = null)
         {
-            // The base handler runs both before and after this window's own handling.
+            // The base handler runs once, before this window's own handling.
             base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
 
             // Command 68 rebuilds the display converter. Invoke marshals the call to the UI thread
@@ -1312,7 +1312,6 @@ namespace RetomHF64_HAND.pribors
                 }
             }
 
-            base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
         }
         /// <summary>
         /// The block size comes from a fixed rate code, not from the sample-rate combo box: 3

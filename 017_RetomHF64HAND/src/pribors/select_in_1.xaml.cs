@@ -842,7 +842,6 @@ namespace RetomHF64_HAND.pribors
                     return;
             }
 
-            base.ReceiveMsg(message, command, oParam1, oParam2, oParam3, oParam4, oParam5, oParam6);
         }
 
         #endregion
