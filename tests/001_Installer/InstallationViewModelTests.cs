@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading.Tasks;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Microsoft.Tools.WindowsInstallerXml.UX;
 using Xunit;
@@ -29,6 +30,24 @@ namespace Tests.P001
                 // As BA.Run builds it: the panel the root view-model holds; no folder chosen, so no free space.
                 var panel = new RootViewModel(new Model(new Host())).InstallationViewModel;
                 Assert.Equal("Требуется: " + expected + "; ", panel.CapacityInfo.Replace(',', '.'));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void CapacityInfo_DamagedDataFile_ShowsNothingAndReturns()
+        {
+            string file = Path.Combine(Path.GetDirectoryName(typeof(InstallationViewModel).Assembly.Location), "BootstrapperApplicationData.xml");
+            File.WriteAllText(file, "<BootstrapperApplicationData><WixPackageProperties Package=");
+            try
+            {
+                var panel = new RootViewModel(new Model(new Host())).InstallationViewModel;
+                var read = Task.Run(() => panel.CapacityInfo);
+                Assert.True(read.Wait(10000));
+                Assert.Equal("", read.Result);
             }
             finally
             {

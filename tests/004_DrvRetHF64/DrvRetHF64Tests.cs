@@ -62,6 +62,43 @@ namespace Tests.P004
             File.Delete(file);
         }
 
+        [Fact]
+        public void Generator2VoltagePointsAllLoadBack()
+        {
+            var ri = new RetomInformation { IPadress = "127.0.0.1", Number = 180 };
+            var saved = new RetomHF64_Parameters { RI = ri };
+            saved.Gen2.Koef.koefU_AC = new[] { new CalibrKoef { Freq = 1000, Amin = 0, Amax = 1, dKmin = 0, dKmax = 100 }, new CalibrKoef { Freq = 5000, Amin = 1, Amax = 10, dKmin = 100, dKmax = 1000 } };
+            saved.Gen2.Koef.koefU_DC = new[] { new CalibrKoef { Amin = 0, Amax = 2, dKmin = 0, dKmax = 200 }, new CalibrKoef { Amin = 2, Amax = 20, dKmin = 200, dKmax = 2000 } };
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".koef");
+            Assert.True(saved.SaveXmlFileCoef(file));
+
+            var p = new RetomHF64_Parameters { RI = ri };
+            Assert.True(p.LoadXmlFileCoef(file, out _));
+            var ac = p.Gen2.Koef.koefU_AC;
+            var dc = p.Gen2.Koef.koefU_DC;
+            Assert.Equal(new[] { 1000, 0, 1, 0, 100, 5000, 1, 10, 100, 1000.0 }, new[] { ac[0].Freq, ac[0].Amin, ac[0].Amax, ac[0].dKmin, ac[0].dKmax, ac[1].Freq, ac[1].Amin, ac[1].Amax, ac[1].dKmin, ac[1].dKmax });
+            Assert.Equal(new[] { 0, 2, 0, 200, 2, 20, 200, 2000.0 }, new[] { dc[0].Amin, dc[0].Amax, dc[0].dKmin, dc[0].dKmax, dc[1].Amin, dc[1].Amax, dc[1].dKmin, dc[1].dKmax });
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void RangeAfterAnEmptyMidRangeLoadsBack()
+        {
+            var ri = new RetomInformation { IPadress = "127.0.0.1", Number = 180 };
+            var saved = new RetomHF64_Parameters { RI = ri };
+            // Mid of U_LF_AC is reset to 0 points, so it is saved as an empty element before Hi.
+            Assert.Equal(0, saved.ADC2.Koef.Koef_ADC2_U_LF_AC.bCount_Koef_Predel_Mid);
+            saved.ADC2.Koef.Koef_ADC2_U_LF_AC.Predel_Hi = new[] { new CalibrKoef { Amin = 3, Amax = 30, dKmin = 7, dKmax = 700 } };
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".koef");
+            Assert.True(saved.SaveXmlFileCoef(file));
+
+            var p = new RetomHF64_Parameters { RI = ri };
+            Assert.True(p.LoadXmlFileCoef(file, out _));
+            var hi = p.ADC2.Koef.Koef_ADC2_U_LF_AC.Predel_Hi[0];
+            Assert.Equal(new[] { 3, 30, 7, 700.0 }, new[] { hi.Amin, hi.Amax, hi.dKmin, hi.dKmax });
+            File.Delete(file);
+        }
+
         // Every damaged file ends in an error dialog, which can't run under Mono; the part before
         // it is the block reader reporting the damaged block.
         [Fact]
@@ -108,6 +145,17 @@ namespace Tests.P004
             double f = 500;
             Assert.True(gen.CorrectF1(ref f));
             Assert.Equal(600, f, 9);
+        }
+
+        [Fact]
+        public void Generator1SecondFrequencyUsesItsOwnCalibration()
+        {
+            var gen = new _Generator1_();
+            gen.Koef.koefF1 = new CalibrKoef { Amin = 100, Amax = 1100, dKmin = 0, dKmax = 1000 };
+            gen.Koef.koefF2 = new CalibrKoef { Amin = 0, Amax = 2000, dKmin = 0, dKmax = 1000 };
+            double f = 500;
+            Assert.True(gen.CorrectF2(ref f));
+            Assert.Equal(1000, f, 9);
         }
 
         [Fact]

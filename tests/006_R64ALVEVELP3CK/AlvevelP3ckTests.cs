@@ -34,6 +34,29 @@ namespace Tests.P006
             Assert.NotEqual("stale", loaded.First(t => t.byNumberProv == 48).CollectionParam[0]);
         }
 
+        // Save writes a section with no entries as an empty element; the section after it still loads: graphs of a
+        // record without values, points of a record without graphs.
+        [Fact]
+        public void EmptySectionDoesNotHideTheNextOne()
+        {
+            string file = Path.GetTempFileName();
+            var data = new ALVEVEL_P3CK_Param_and_Result();
+            var noValues = data.First(t => t.byNumberProv == 0xE6);
+            noValues.CollectionParam.Clear();
+            noValues.CollectionGraph.Clear();
+            noValues.CollectionGraph.Add("iVBORw0");
+            var noGraphs = data.First(t => t != noValues);
+            noGraphs.CollectionGraph.Clear();
+            noGraphs.CollectionPoints.Add(new System.Windows.Point(1000, -3.5));
+            Assert.True(data.Save(file));
+
+            var loaded = new ALVEVEL_P3CK_Param_and_Result();
+            Assert.True(loaded.Load(file));
+            File.Delete(file);
+            Assert.Equal(new[] { "iVBORw0" }, loaded.First(t => t.byNumberProv == 0xE6).CollectionGraph.Cast<string>());
+            Assert.Equal(new System.Windows.Point(1000, -3.5), loaded[data.IndexOf(noGraphs)].CollectionPoints.Single());
+        }
+
         // check_21 (record 0xE6) measures step i at CommandFreq[i] and writes row i's results into slots
         // 3*bNum-2..3*bNum, which 230.html shows as command bNum: as check_21 builds the table, row i is command i + 1.
         [Fact]

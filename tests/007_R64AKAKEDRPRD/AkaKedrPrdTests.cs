@@ -31,6 +31,29 @@ namespace Tests.P007
             Assert.Equal(data.Count, loaded.Count);
         }
 
+        // Save writes a section with no entries as an empty element; the section after it still loads: graphs of a
+        // record without values, points of a record without graphs.
+        [Fact]
+        public void EmptySectionDoesNotHideTheNextOne()
+        {
+            string file = Path.GetTempFileName();
+            var data = new AKA_KEDR_PRD_Param_and_Result();
+            var noValues = data.First(t => t.byNumberProv == 22);
+            noValues.CollectionParam.Clear();
+            noValues.CollectionGraph.Clear();
+            noValues.CollectionGraph.Add("iVBORw0");
+            var noGraphs = data.First(t => t != noValues);
+            noGraphs.CollectionGraph.Clear();
+            noGraphs.CollectionPoints.Add(new System.Windows.Point(1000, -3.5));
+            Assert.True(data.Save(file));
+
+            var loaded = new AKA_KEDR_PRD_Param_and_Result();
+            Assert.True(loaded.Load(file));
+            File.Delete(file);
+            Assert.Equal(new[] { "iVBORw0" }, loaded.First(t => t.byNumberProv == 22).CollectionGraph.Cast<string>());
+            Assert.Equal(new System.Windows.Point(1000, -3.5), loaded[data.IndexOf(noGraphs)].CollectionPoints.Single());
+        }
+
         // check_20 stores row bNum in parameters 2*bNum-1 and 2*bNum: КЧ1/КЧ2 are numbered past the 32 commands.
         // Called as check_20 calls it: AddElements(CommandFreq (34 tones, CheckMain), CountCommands (16 or 32)).
         [Fact]

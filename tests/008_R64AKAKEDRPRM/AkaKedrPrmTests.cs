@@ -32,6 +32,29 @@ namespace Tests.P008
             Assert.Equal(data.Count, loaded.Count);
         }
 
+        // Save writes a section with no entries as an empty element; the section after it still loads: graphs of a
+        // record without values, points of a record without graphs.
+        [Fact]
+        public void EmptySectionDoesNotHideTheNextOne()
+        {
+            string file = Path.GetTempFileName();
+            var data = new AKA_KEDR_PRM_Param_and_Result();
+            var noValues = data.First(t => t.byNumberProv == 15);
+            noValues.CollectionParam.Clear();
+            noValues.CollectionGraph.Clear();
+            noValues.CollectionGraph.Add("iVBORw0");
+            var noGraphs = data.First(t => t != noValues);
+            noGraphs.CollectionGraph.Clear();
+            noGraphs.CollectionPoints.Add(new System.Windows.Point(1000, -3.5));
+            Assert.True(data.Save(file));
+
+            var loaded = new AKA_KEDR_PRM_Param_and_Result();
+            Assert.True(loaded.Load(file));
+            File.Delete(file);
+            Assert.Equal(new[] { "iVBORw0" }, loaded.First(t => t.byNumberProv == 15).CollectionGraph.Cast<string>());
+            Assert.Equal(new System.Windows.Point(1000, -3.5), loaded[data.IndexOf(noGraphs)].CollectionPoints.Single());
+        }
+
         // The command frequencies as CheckMain fills them: 16 commands, then 16 more, then 3000, 2880, 3060, 3180.
         static readonly int[] CommandFreq =
             Enumerable.Range(0, 16).Select(i => 1140 + 120 * i)

@@ -34,6 +34,29 @@ namespace Tests.P009
             Assert.NotEqual("stale", loaded.First(t => t.byNumberProv == 18).CollectionParam[0]);
         }
 
+        // Save writes a section with no entries as an empty element; the section after it still loads: graphs of a
+        // record without values, points of a record without graphs.
+        [Fact]
+        public void EmptySectionDoesNotHideTheNextOne()
+        {
+            string file = Path.GetTempFileName();
+            var data = new ANKA_AVPA_PRD_Param_and_Result();
+            var noValues = data.First(t => t.byNumberProv == 33);
+            noValues.CollectionParam.Clear();
+            noValues.CollectionGraph.Clear();
+            noValues.CollectionGraph.Add("iVBORw0");
+            var noGraphs = data.First(t => t != noValues);
+            noGraphs.CollectionGraph.Clear();
+            noGraphs.CollectionPoints.Add(new System.Windows.Point(1000, -3.5));
+            Assert.True(data.Save(file));
+
+            var loaded = new ANKA_AVPA_PRD_Param_and_Result();
+            Assert.True(loaded.Load(file));
+            File.Delete(file);
+            Assert.Equal(new[] { "iVBORw0" }, loaded.First(t => t.byNumberProv == 33).CollectionGraph.Cast<string>());
+            Assert.Equal(new System.Windows.Point(1000, -3.5), loaded[data.IndexOf(noGraphs)].CollectionPoints.Single());
+        }
+
         // A check keeps row bNum of its table in slots k*(bNum-1)+1..k*bNum of its record, and GetParamProverka writes only
         // the slots the record holds: a row past the record's count loses its results.
         [Fact]

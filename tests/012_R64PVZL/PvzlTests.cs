@@ -33,5 +33,38 @@ namespace Tests.P012
             Assert.Equal(new System.Windows.Point(1000, -3.5), back.CollectionPoints.Single());
             Assert.Equal(data.Count, loaded.Count);
         }
+
+        // Two records carry check number 15 (the listed 15 and the first number counted from 15): each file block
+        // comes back into its own record, so the second one's defaults don't overwrite the first one's values.
+        [Fact]
+        public void RecordsSharingNumber15LoadIntoTheirOwn()
+        {
+            string file = Path.GetTempFileName();
+            var data = new PVZL_Param_and_Result();
+            data.First(t => t.byNumberProv == 15).CollectionParam[0] = "1500";
+            Assert.True(data.Save(file));
+
+            var loaded = new PVZL_Param_and_Result();
+            Assert.True(loaded.Load(file));
+            File.Delete(file);
+
+            Assert.Equal("1500", loaded.First(t => t.byNumberProv == 15).CollectionParam[0]);
+        }
+
+        // A record without graphs is saved with an empty GRAPH_PARAM element; its points, written after it, come back.
+        [Fact]
+        public void PointsAfterEmptyGraphSectionLoadBack()
+        {
+            string file = Path.GetTempFileName();
+            var data = new PVZL_Param_and_Result();
+            data.First(t => t.byNumberProv == 20).CollectionPoints.Add(new System.Windows.Point(500, 2.5));
+            Assert.True(data.Save(file));
+
+            var loaded = new PVZL_Param_and_Result();
+            Assert.True(loaded.Load(file));
+            File.Delete(file);
+
+            Assert.Equal(new System.Windows.Point(500, 2.5), loaded.First(t => t.byNumberProv == 20).CollectionPoints.Single());
+        }
     }
 }

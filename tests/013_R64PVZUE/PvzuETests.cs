@@ -37,6 +37,43 @@ namespace Tests.P013
             Assert.Equal(data.Count, loaded.Count);
         }
 
+        // Init lists check number 15 twice (the second from uiRetomVarParam); each record loads back into its own.
+        [Fact]
+        public void BothRecordsOfCheck15LoadBack()
+        {
+            string file = Path.GetTempFileName();
+            var data = new PVZU_E_Param_and_Result();
+            data.Where(t => t.byNumberProv == 15).ElementAt(0).CollectionParam[2] = "12.5";
+            data.Where(t => t.byNumberProv == 15).ElementAt(1).CollectionParam[0] = "2.1";
+            Assert.True(data.Save(file));
+
+            var loaded = new PVZU_E_Param_and_Result();
+            Assert.True(loaded.Load(file));
+            File.Delete(file);
+
+            Assert.Equal("12.5", loaded.Where(t => t.byNumberProv == 15).ElementAt(0).CollectionParam[2]);
+            Assert.Equal("2.1", loaded.Where(t => t.byNumberProv == 15).ElementAt(1).CollectionParam[0]);
+        }
+
+        // Save writes a section with no entries as an empty element (<GRAPH_PARAM Count_Param="0" />); the section after
+        // it still loads: points of a record without graphs, curve 2 of a record without curve 1.
+        [Fact]
+        public void EmptySectionDoesNotHideTheNextOne()
+        {
+            string file = Path.GetTempFileName();
+            var data = new PVZU_E_Param_and_Result();
+            data.First(t => t.byNumberProv == 13).CollectionPoints.Add(new System.Windows.Point(1000, -3.5));
+            data.First(t => t.byNumberProv == 4).CollectionPoints2.Add(new System.Windows.Point(1500, 2));
+            Assert.True(data.Save(file));
+
+            var loaded = new PVZU_E_Param_and_Result();
+            Assert.True(loaded.Load(file));
+            File.Delete(file);
+
+            Assert.Equal(new System.Windows.Point(1000, -3.5), loaded.First(t => t.byNumberProv == 13).CollectionPoints.Single());
+            Assert.Equal(new System.Windows.Point(1500, 2), loaded.First(t => t.byNumberProv == 4).CollectionPoints2.Single());
+        }
+
         // On a first start there is no LAST.pvzu_e yet: the default file fails quietly, as in the other parts.
         [Fact]
         public void MissingDefaultProtocolLoadsQuietly()

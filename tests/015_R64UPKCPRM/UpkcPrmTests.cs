@@ -33,5 +33,21 @@ namespace Tests.P015
             Assert.Equal(data.Count, loaded.Count);
             Assert.Equal("P0_1", loaded.First(t => t.byNumberProv == 0).CollectionParam[0]);
         }
+
+        // A point without graphs is saved with an empty GRAPH_PARAM element; its curve points, written after it, come back.
+        [Fact]
+        public void PointsAfterEmptyGraphSectionLoadBack()
+        {
+            string file = Path.GetTempFileName();
+            var data = new UPKC_PRM_Param_and_Result();
+            data.First(t => t.byNumberProv == 10).CollectionPoints.Add(new System.Windows.Point(500, 2.5));
+            Assert.True(data.Save(file));
+
+            var loaded = new UPKC_PRM_Param_and_Result();
+            Assert.True(loaded.Load(file));
+            File.Delete(file);
+
+            Assert.Equal(new System.Windows.Point(500, 2.5), loaded.First(t => t.byNumberProv == 10).CollectionPoints.Single());
+        }
     }
 }
