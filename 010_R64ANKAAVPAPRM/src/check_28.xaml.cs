@@ -1475,19 +1475,19 @@ namespace R64_ANKA_AVPA_PRM
                 }
                 case ((int)BTypeMetod.BV_LF):
                 {
-                    SetStr(bStep, Uizm2.ToString(), 0);
-                    SetStr(bStep, Iizm2.ToString(), 1);
+                    SetStr(bStep, Uizm2 == double.MinValue ? "не изм." : Uizm2.ToString(), 0);
+                    SetStr(bStep, Iizm2 == double.MinValue ? "не изм." : Iizm2.ToString(), 1);
                     break;
                 }
                 case ((int)BTypeMetod.BV_HF):
                 {
-                    SetStr(bStep, Uizm1.ToString(), 0);
-                    SetStr(bStep, Fizm1.ToString(), 1);
+                    SetStr(bStep, Uizm1 == double.MinValue ? "не изм." : Uizm1.ToString(), 0);
+                    SetStr(bStep, Fizm1 == double.MinValue ? "не изм." : Fizm1.ToString(), 1);
                     break;
                 }
                 case ((int)BTypeMetod.Fгар_LF):
                 {
-                    SetStr(bStep, Uizm2.ToString(), 0);
+                    SetStr(bStep, Uizm2 == double.MinValue ? "не изм." : Uizm2.ToString(), 0);
                     break;
                 }
                     
