@@ -738,10 +738,10 @@ namespace R64_ANKA_AVPA_PRM
                         {
                             if (MaxMin)
                             {
-                            // The maximum is turned into dB, 3 dB is added, and the result is
+                            // The maximum is turned into dB, 3 dB is subtracted, and the result is
                             // turned back into volts. This gives the level of the band-edge line.
                             // MaxMin and iCorrect are constants, so only this branch runs.
-                            dY = proc.ConvertVTodB(proc.ConvertVTodB(Y_max, 6, 75, 1, 400) + 3, 106, 75, 1, 400);
+                            dY = proc.ConvertVTodB(proc.ConvertVTodB(Y_max, 6, 75, 1, 400) - 3, 106, 75, 1, 400);
                             }
                             else
                             {
@@ -753,7 +753,7 @@ namespace R64_ANKA_AVPA_PRM
                         {
                             if (MaxMin)
                             {
-                            dY = proc.ConvertVTodB(proc.ConvertVTodB(Y_min, 6, 75, 1, 400) - 3, 106, 75, 1, 400);
+                            dY = proc.ConvertVTodB(proc.ConvertVTodB(Y_min, 6, 75, 1, 400) + 3, 106, 75, 1, 400);
                             }
                             else
                             {
@@ -1607,8 +1607,8 @@ namespace R64_ANKA_AVPA_PRM
         public override void onSave(object sender, RoutedEventArgs e)
         {
             // Uizm is stored as text. If nothing was measured it is still double.MinValue, and
-            // that value is written as is. With bStep at −1, SetStr targets slot −1 cast to uint.
-            SetStr(bStep, Uizm.ToString(), iStep2);
+            // the row is marked as not measured. With bStep at −1, SetStr targets slot −1 cast to uint.
+            SetStr(bStep, Uizm == double.MinValue ? "не изм." : Uizm.ToString(), iStep2);
 
             UpdateLV();
             GoNextStep();

@@ -270,6 +270,7 @@ namespace R64_PVZ_90
                 // для сообщения о старых версиях файла
                 var TekVersion = new Version();
                 var BordVersion = new Version(1, 2, 10);
+                bool boOldAccepted = false;
 
                 XmlTextReader reader = new XmlTextReader(xmlfile);
                 // A null resolver stops the reader from fetching any external DTD or entity named
@@ -309,13 +310,14 @@ namespace R64_PVZ_90
                                 boLoadGood = false;
                                 return false;
                             }
+                            boOldAccepted = true;
                         }
 
                     }
 
-                    // Only files of version 1.2.10 or later have their items parsed. Older files
-                    // load without error but leave the list as it was.
-                    if (TekVersion >= BordVersion && reader.Name == "PROVERKI")
+                    // Only files of version 1.2.10 or later, or older files the user agreed to go
+                    // on loading, have their items parsed.
+                    if ((TekVersion >= BordVersion || boOldAccepted) && reader.Name == "PROVERKI")
                     {//количество пунктов проверки
                         ushort TekValue;
                         // COUNT_PUNKT is only checked for being at least 1. The actual number of
@@ -331,6 +333,7 @@ namespace R64_PVZ_90
                             // пунктов проверки
                             UInt16 ui_N_P = 0;
                             bool boRead = true;
+                            List<ListParamProverka> LoadedPunkts = new List<ListParamProverka>();
                             //прочитываем пункты проверки
                             while (boRead ? reader.Read() : true)
                             {
@@ -355,7 +358,7 @@ namespace R64_PVZ_90
                                         continue; // номер проверки
                                     ui_N_P = TekValue;
                                     // прочитываем записанные параметры проведенной проверки 
-                                    ListParamProverka TekPunkt = this.FirstOrDefault(t => t.byNumberProv == ui_N_P);
+                                    ListParamProverka TekPunkt = this.FirstOrDefault(t => t.byNumberProv == ui_N_P && !LoadedPunkts.Any(l => ReferenceEquals(l, t)));
                                     if (TekPunkt == null)
                                     {
                                         // An unknown check number is added as a new item with both
@@ -366,6 +369,7 @@ namespace R64_PVZ_90
                                     // Old contents are cleared so values from Init or an earlier
                                     // file do not mix with the file's values.
                                     TekPunkt.Clear();
+                                    LoadedPunkts.Add(TekPunkt);
                                     // переменные для ч записанных параметров
                                     bool boVarParam = true, boGrafParam = true, boGrafPointParam = true, boGrafPointParam2 = true, boGrafPointParam3 = true;
                                     // Each section loop reads forward to its own element. If it
@@ -420,7 +424,7 @@ namespace R64_PVZ_90
                                                 } //Прочитываем параметры в переменные
                                             }
                                             // не 0 параметров
-                                            continue;
+                                            if (!reader.IsEmptyElement) continue;
                                         }//входим в переменные
                                         // Meeting the next PUNKT here means this item had no more
                                         // sections. The later loops are turned off so they do not
@@ -476,7 +480,7 @@ namespace R64_PVZ_90
                                                 } //Прочитываем параметры в графике
 
                                             }// не 0 параметров
-                                            continue;
+                                            if (!reader.IsEmptyElement) continue;
                                         }//входим в графики
                                         if (reader.Name == "PUNKT")
                                         {//если попал в иное место - это
@@ -538,7 +542,7 @@ namespace R64_PVZ_90
                                                 } //Прочитываем параметры в графике
 
                                             }// не 0 параметров
-                                            continue;
+                                            if (!reader.IsEmptyElement) continue;
                                         }//входим в графики
                                         // Here only boRead is cleared, so the outer loop keeps the
                                         // reader on this PUNKT start tag.
@@ -597,7 +601,7 @@ namespace R64_PVZ_90
                                                 } //Прочитываем параметры в графике
 
                                             }// не 0 параметров
-                                            continue;
+                                            if (!reader.IsEmptyElement) continue;
                                         }//входим в графики
                                         // Only boRead is cleared, so the outer loop keeps the
                                         // reader on this PUNKT start tag.
@@ -656,7 +660,7 @@ namespace R64_PVZ_90
                                                 } //Прочитываем параметры в графике
 
                                             }// не 0 параметров
-                                            continue;
+                                            if (!reader.IsEmptyElement) continue;
                                         }//входим в графики
                                         // Only boRead is cleared, so the outer loop keeps the
                                         // reader on this PUNKT start tag.
