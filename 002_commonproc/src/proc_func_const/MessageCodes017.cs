@@ -1,6 +1,6 @@
 namespace proc_func_const
 {
-    // Codes the manual-mode windows (017) name; issue 4 lists them for 002. Where a window sends to the
+    // Codes the manual-mode windows (017) name. Where a window sends to the
     // driver, the member takes the driver's number (groups 10 generator 1, 20 ADC1, 80 ADC2, 90 digital
     // in/out; 10001/1 the log line); the rest are distinct.
 
