@@ -228,13 +228,13 @@ namespace R64_PVZL {
                 this.Init();  // ДЛЯ УВЕЛИЧЕНИЯ структуры загрузки
                 UInt16 ui_N_P = 0;
                 List<ListParamProverka> loadedPunkts = new List<ListParamProverka>();
-                Boolean ReadFileBreak = true;
+                Boolean boReadNext = true;
                 // Each nested read loop below stops once it has already read past its own element.
                 // A false flag tells the next loop to examine the current node instead of calling
                 // Read again, so a node that was already read is not skipped.
-                while (!ReadFileBreak ||
+                while (!boReadNext ||
                       xtrReaderProverkas.Read()) {
-                  ReadFileBreak = true;
+                  boReadNext = true;
                   if ((xtrReaderProverkas.NodeType == XmlNodeType.EndElement) &&
                        (xtrReaderProverkas.Name == "PROVERKI"))
                     // Закончен процесс чтения данных
@@ -247,7 +247,7 @@ namespace R64_PVZL {
                   // back here. Setting the flag back to true makes the outer loop read forward
                   // past it.
                   if (xtrReaderProverkas.Name == "Parametrs_RETOM") {
-                    ReadFileBreak = true;
+                    boReadNext = true;
                     continue;
                   }
 
@@ -288,7 +288,7 @@ namespace R64_PVZL {
 
                     if (xtrReaderProverkas.Name != "VAR_PARAM") {
                       if (xtrReaderProverkas.Name == "PUNKT")
-                        ReadFileBreak = boReadGraph = boReadPointGraph = false;
+                        boReadNext = boReadGraph = boReadPointGraph = false;
                       break;
                     }
                     if (xtrReaderProverkas.IsEmptyElement)
@@ -325,7 +325,7 @@ namespace R64_PVZL {
 
                     if (xtrReaderProverkas.Name != "GRAPH_PARAM") {
                       if (xtrReaderProverkas.Name == "PUNKT")
-                        boReadPointGraph = ReadFileBreak = false;
+                        boReadPointGraph = boReadNext = false;
                       break;
                     }
                     if (xtrReaderProverkas.IsEmptyElement)
@@ -363,7 +363,7 @@ namespace R64_PVZL {
 
                     if (xtrReaderProverkas.Name != "GRAPH_POINTS_PARAM") {
                       if (xtrReaderProverkas.Name == "PUNKT")
-                        ReadFileBreak = false;
+                        boReadNext = false;
                       break;
                     }
                     //Считать количество параметров.

@@ -216,13 +216,13 @@ namespace R64_UPKC_PRD
                 Clear();
                 Init();
                 ushort ui_N_P = 0;
-                bool voidlol = true;
-                // voidlol starts true so the first pass reads a node; it is set false when an
+                bool boReadNext = true;
+                // boReadNext starts true so the first pass reads a node; it is set false when an
                 // inner loop has already stopped on the next PUNKT start tag, so that tag is
                 // handled without another Read and the following point is not skipped.
-                while (!voidlol || myXML.Read())
+                while (!boReadNext || myXML.Read())
                 {
-                  voidlol = true;
+                  boReadNext = true;
                   if (myXML.NodeType == XmlNodeType.EndElement && myXML.Name == "PROVERKI")
                   {
                     break;
@@ -235,7 +235,7 @@ namespace R64_UPKC_PRD
                       // any other element ends the point loop.
                       if (myXML.Name == "Parametrs_RETOM")
                       {
-                        voidlol = true;
+                        boReadNext = true;
                         continue;
                       }
                       break;
@@ -276,7 +276,7 @@ namespace R64_UPKC_PRD
                           {
                             // The point had no VAR_PARAM and the reader is on the next PUNKT, so
                             // the graph and curve loops and the outer loop must not read past it.
-                            voidlol = boSaveG = boSaveGP = false;
+                            boReadNext = boSaveG = boSaveGP = false;
                           }
                           break;
                         }
@@ -326,7 +326,7 @@ namespace R64_UPKC_PRD
                             // The point had no GRAPH_PARAM and the reader is on the next PUNKT, so
                             // the curve loop and the outer loop must start from this tag without
                             // reading.
-                            voidlol = boSaveGP = false;
+                            boReadNext = boSaveGP = false;
                           }
                           break;
                         }
@@ -374,7 +374,7 @@ namespace R64_UPKC_PRD
                         {
                           if (myXML.Name == "PUNKT")
                           {
-                            voidlol = false;
+                            boReadNext = false;
                           }
                           break;
                         }

@@ -208,13 +208,13 @@ namespace R64_UPKC_PRM
                 Clear();
                 Init();
                 ushort ui_N_P = 0;
-                bool voidlol = true;
-                // voidlol starts true so the first pass reads a node; it is set false when an
+                bool boReadNext = true;
+                // boReadNext starts true so the first pass reads a node; it is set false when an
                 // inner loop has already stopped on the next PUNKT start tag, so that tag is
                 // handled without another Read and the following point is not skipped.
-                while (!voidlol || myXML.Read())
+                while (!boReadNext || myXML.Read())
                 {
-                  voidlol = true;
+                  boReadNext = true;
                   if (myXML.NodeType == XmlNodeType.EndElement && myXML.Name == "PROVERKI")
                   {
                     break;
@@ -227,7 +227,7 @@ namespace R64_UPKC_PRM
                       // any other element ends the point loop.
                       if (myXML.Name == "Parametrs_RETOM")
                       {
-                        voidlol = true;
+                        boReadNext = true;
                         continue;
                       }
                       break;
@@ -268,7 +268,7 @@ namespace R64_UPKC_PRM
                           {
                             // The point had no VAR_PARAM and the reader is on the next PUNKT, so
                             // the graph and curve loops and the outer loop must not read past it.
-                            voidlol = boSaveG = boSaveGP = false;
+                            boReadNext = boSaveG = boSaveGP = false;
                           }
                           break;
                         }
@@ -318,7 +318,7 @@ namespace R64_UPKC_PRM
                             // The point had no GRAPH_PARAM and the reader is on the next PUNKT, so
                             // the curve loop and the outer loop must start from this tag without
                             // reading.
-                            voidlol = boSaveGP = false;
+                            boReadNext = boSaveGP = false;
                           }
                           break;
                         }
@@ -366,7 +366,7 @@ namespace R64_UPKC_PRM
                         {
                           if (myXML.Name == "PUNKT")
                           {
-                            voidlol = false;
+                            boReadNext = false;
                           }
                           break;
                         }
