@@ -250,8 +250,8 @@ namespace R64_UPKC_PRM
                                                 {
                                                     if (Data != null)
                                                     {
-                                                        var qwe = Data.FirstOrDefault(t => t.byNumberProv == iProw0);
-                                                        if (qwe != null)
+                                                        var punkt = Data.FirstOrDefault(t => t.byNumberProv == iProw0);
+                                                        if (punkt != null)
                                                         {
                                                             switch (cType)
                                                             {
@@ -260,9 +260,9 @@ namespace R64_UPKC_PRM
                                                                         // Without a stored picture, the default image file
                                                                         // is used.
                                                                         st3 = stPathStartApp + "1.png";
-                                                                        if (qwe.CollectionGraph != null && qwe.CollectionGraph.Count > iParN0 - 1)
+                                                                        if (punkt.CollectionGraph != null && punkt.CollectionGraph.Count > iParN0 - 1)
                                                                         {
-                                                                            string stGraph = qwe.CollectionGraph[iParN0 - 1];
+                                                                            string stGraph = punkt.CollectionGraph[iParN0 - 1];
                                                                             // Only strings starting like base64 PNG data are
                                                                             // embedded as a data URI.
                                                                             if (stGraph.Length > 4 && stGraph.Substring(0, 5) == "iVBOR")
@@ -274,9 +274,9 @@ namespace R64_UPKC_PRM
                                                                     break;
                                                                 case 'P':
                                                                     {
-                                                                        if (qwe.CollectionParam != null && qwe.CollectionParam.Count > iParN0 - 1)
+                                                                        if (punkt.CollectionParam != null && punkt.CollectionParam.Count > iParN0 - 1)
                                                                         {
-                                                                            st3 = qwe.CollectionParam[iParN0 - 1];
+                                                                            st3 = punkt.CollectionParam[iParN0 - 1];
                                                                         }
                                                                         break;
                                                                     }

@@ -441,13 +441,13 @@ namespace R64_UPKC_PRM
                             {
                                 if (tc1 == TypeCode.Object)
                                 {
-                                    byte[] bar = (byte[])oParam1;
-                                    // The frame must reach bar[6]. Bytes 3-4 form the low word and
+                                    byte[] frame = (byte[])oParam1;
+                                    // The frame must reach frame[6]. Bytes 3-4 form the low word and
                                     // bytes 5-6 the high word, each stored low byte first.
-                                    if (bar.Length > 6)
+                                    if (frame.Length > 6)
                                     {
-                                        ushort l = proc_func_const.proc.MakeUInt16(bar[3 + 1], bar[3 + 0]);
-                                        ushort h = proc_func_const.proc.MakeUInt16(bar[3 + 3], bar[3 + 2]);
+                                        ushort l = proc_func_const.proc.MakeUInt16(frame[3 + 1], frame[3 + 0]);
+                                        ushort h = proc_func_const.proc.MakeUInt16(frame[3 + 3], frame[3 + 2]);
                                         uint ui32 = proc_func_const.proc.MakeUInt32(h, l);
                                         this.Dispatcher.Invoke(new Action(() => { this.Fout = (double)ui32; }));
                                     }
