@@ -59,7 +59,7 @@ namespace Tests.P002
         [Fact]
         public void ChecksumOnAFrame()
         {
-            // A 9-byte frame as the driver builds it (CDrvRetom.2.cs): checksum over the frame with the last
+            // A 9-byte frame as the driver builds it (CDrvRetom.Commands.cs): checksum over the frame with the last
             // two bytes 0, then written low byte first.
             var work = new byte[] { 1, 0, 7, 0x12, 0x34, 0x56, 0x78, 0, 0 };
             ushort crc = proc.GetChecksum(work);
