@@ -150,7 +150,7 @@ namespace RetomHF64_HAND
 
     /// <summary>
     /// The AFC views (iTypeView) and the proc.ConvertVTodB type codes their points and the generator level carry
-    /// (AFC.2.xaml.cs pairs each view with a code: volts 0 or dB 6, dBm 4, dBn 3).
+    /// (AFC.MessagesAndGraph.cs pairs each view with a code: volts 0 or dB 6, dBm 4, dBn 3).
     /// </summary>
     public enum TypeViewAFC { TO_MILLI_VOLTS = 0, TO_DBM = 1, TO_DBN = 2, TO_DB = 3 }
     public enum typePoints : byte { ModuleAlpha_dB_V = 0, Extraction = 3, Phase_Fi = 4, ModuleAlpha_dB_mV = 6 }

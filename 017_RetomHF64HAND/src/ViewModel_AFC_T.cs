@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace RetomHF64_HAND
 {
     /// <summary>
-    /// The band-search values of the chart model (its constructor and Model are in ViewModel_AFC_T.2.cs); their
+    /// The band-search values of the chart model (its constructor and Model are in ViewModel_AFC_T.Chart.cs); their
     /// setters raise PolosasChanged and AnnotationChanged.
     /// </summary>
     public partial class ViewModel_AFC_T

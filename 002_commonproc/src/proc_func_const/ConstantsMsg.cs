@@ -72,7 +72,7 @@ namespace proc_func_const
         public const long TAG_111_SetValueEditItem = 111, TAG_180_ValueParamRetom = 180, TAG_190_AsyncEventFromDevice = 190;
         #endregion
 
-        #region 017 (check_test_gen1_in1, RZ.2, Mult_In_1_U_new)
+        #region 017 (check_test_gen1_in1, RZ.Messages, Mult_In_1_U_new)
         public const long MSG_WIN = 10005, CMD_START = 901, CMD_STOP = 902;
         public const long mExecution = 111, cSendedAll = 77, mMetr1_report = 121, cs_RMS = 35, cmSetGen = 72;
 
@@ -151,7 +151,7 @@ namespace proc_func_const
         wm_OutDataFrameworkElement2 = 10033, wm_AnalizSignalValueChange = 111, wm_AnalizSignalValueChangeADC2 = 171,
     }
 
-    /// <summary>Message groups named by 011 (______4_1) and 017 (MainManualWindow.3): 108 the driver, 121/180 readings, 190 digital inputs, 10004 the start/stop report of check_04's tabs, 10001 the status line.</summary>
+    /// <summary>Message groups named by 011 (______4_1) and 017 (MainManualWindow.ConnectAndStatus): 108 the driver, 121/180 readings, 190 digital inputs, 10004 the start/stop report of check_04's tabs, 10001 the status line.</summary>
     public enum Message : uint
     {
         MessageDriver = 108, REQUEST_ADC1_RMS = 121, REQUEST_ADC2_RMS = 180, ReceiveDIB = 190, ADC2_FIFO = 80,

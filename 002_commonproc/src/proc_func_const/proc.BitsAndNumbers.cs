@@ -19,7 +19,7 @@ namespace proc_func_const
         /// <summary>The program's start type (017 sets it from the start window's choice; each part's panel reads it).</summary>
         public static short iTypeStartProg;
 
-        /// <summary>Start types: 1-9 manual and automatic modes, 100-109 the special programs (017 MainManualWindow.2.cs).</summary>
+        /// <summary>Start types: 1-9 manual and automatic modes, 100-109 the special programs (017 MainManualWindow.StartAndInstruments.cs).</summary>
         public enum TypeStartProg : byte
         {
             typeStartProgManual = 1,
