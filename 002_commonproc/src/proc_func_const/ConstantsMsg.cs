@@ -151,7 +151,7 @@ namespace proc_func_const
         wm_OutDataFrameworkElement2 = 10033, wm_AnalizSignalValueChange = 111, wm_AnalizSignalValueChangeADC2 = 171,
     }
 
-    /// <summary>Message groups named by 011 (______4_1) and 017 (MainManualWindow.ConnectAndStatus): 108 the driver, 121/180 readings, 190 digital inputs, 10004 the start/stop report of check_04's tabs, 10001 the status line.</summary>
+    /// <summary>Message groups named by 011 (check_04_1) and 017 (MainManualWindow.ConnectAndStatus): 108 the driver, 121/180 readings, 190 digital inputs, 10004 the start/stop report of check_04's tabs, 10001 the status line.</summary>
     public enum Message : uint
     {
         MessageDriver = 108, REQUEST_ADC1_RMS = 121, REQUEST_ADC2_RMS = 180, ReceiveDIB = 190, ADC2_FIFO = 80,
