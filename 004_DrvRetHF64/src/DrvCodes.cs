@@ -126,7 +126,7 @@ namespace DrvRetHF64
         COMMAND_ROLLBACK_ATTENUATOR_INWIN00 = 31,
         COMMAND_RETOM_COMMAND_OFF_POWER_INWIN33 = 33,
         COMMAND_CHANGE_U_GENERATOR_INWIN00 = 34,
-        // the AX window and check_15 (the numbers afc_t, Oscil_IN1 and 011 Main_Check write for the same messages)
+        // the AX window and check_15 (the numbers afc_t, Oscil_IN1 and 011 check_09_пуск_NORM write for the same messages)
         cRecord1DataExlRclbk = 1,                   // строка в журнал (10001)
         cCommand1RclbkInputKanalActiv = 77,         // генератор установлен (111/77)
         cStartAfterLabelWarningFirstClbk = 100,     // перепроверка предела (10001/100)

@@ -1,7 +1,7 @@
 namespace R64_PVZ_90
 {
     /// <summary>
-    /// Message codes of check_09_пуск (named by it alone); check_09_пуск_NORM (Main_Check.cs) sends the same
+    /// Message codes of check_09_пуск (named by it alone); check_09_пуск_NORM (check_09_пуск_NORM.xaml.cs) sends the same
     /// messages as literals: 171/76 the recorder started, 80/45 ADC2 restart, 121 the ADC1 reading, 80 ADC2
     /// (CalcPredelAuto's instrument), 70/34 the generator 2 level, 10009 with 901/902 a step started/stopped.
     /// </summary>
