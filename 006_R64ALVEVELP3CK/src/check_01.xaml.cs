@@ -209,7 +209,6 @@ namespace R64_ALVEVEL_P3CK
 
             try
             {
-                int ind = cbdF.SelectedIndex;
                 string Content_ = Param18;
                 cbdF.Items.Clear();
                 ComboBoxItem cbi1 = new ComboBoxItem() { Content = f30 };

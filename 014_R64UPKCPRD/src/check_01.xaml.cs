@@ -209,7 +209,6 @@ namespace R64_UPKC_PRD
 
             try
             {
-                int ind = cbdF.SelectedIndex;
                 string Content_ = Param18;
                 cbdF.Items.Clear();
                 ComboBoxItem cbi1 = new ComboBoxItem() { Content = f30 };
