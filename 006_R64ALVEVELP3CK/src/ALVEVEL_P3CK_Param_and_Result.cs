@@ -270,8 +270,10 @@ namespace R64_ALVEVEL_P3CK
                             // After a PUNKT has been left by stepping onto the next PUNKT start
                             // tag, boread_PUNKT is false, so the loop handles that tag without
                             // calling Read again. Otherwise the next PUNKT would be skipped.
+                            // The pass that takes that tag reads on again.
                             while (!boread_PUNKT || reader.Read())
                             {
+                                boread_PUNKT = true;
                                 if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "PROVERKI")
                                 {
                                     break;

@@ -57,6 +57,27 @@ namespace Tests.P006
             Assert.Equal(new System.Windows.Point(1000, -3.5), loaded[data.IndexOf(noGraphs)].CollectionPoints.Single());
         }
 
+        // A record holding only its values (no graph sections) is left on the next record's start tag; the load
+        // goes on past that record and ends.
+        [Fact]
+        public void RecordWithoutGraphSectionsLetsTheLoadEnd()
+        {
+            string file = Path.GetTempFileName();
+            var data = new ALVEVEL_P3CK_Param_and_Result();
+            data[1].CollectionPoints.Add(new System.Windows.Point(1000, -3.5));
+            Assert.True(data.Save(file));
+            var doc = System.Xml.Linq.XDocument.Load(file);
+            var first = doc.Descendants("PUNKT").First();
+            System.Xml.Linq.Extensions.Remove(first.Elements().Where(e => e.Name != "VAR_PARAM"));
+            doc.Save(file);
+
+            var loaded = new ALVEVEL_P3CK_Param_and_Result();
+            var load = System.Threading.Tasks.Task.Run(() => loaded.Load(file));
+            Assert.True(load.Wait(10000));
+            File.Delete(file);
+            Assert.Equal(new System.Windows.Point(1000, -3.5), loaded[1].CollectionPoints.Single());
+        }
+
         // check_21 (record 0xE6) measures step i at CommandFreq[i] and writes row i's results into slots
         // 3*bNum-2..3*bNum, which 230.html shows as command bNum: as check_21 builds the table, row i is command i + 1.
         [Fact]
