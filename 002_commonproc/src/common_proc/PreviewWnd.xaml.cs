@@ -219,12 +219,9 @@ namespace common_proc
 	                                    _row.Cells.Add(new TableCell(new Paragraph(new Run(Params[1]))));
 	                            }
 	                            else _row.Cells.Add(new TableCell(new Paragraph(new Run(Params[1]))));
+	                            _row.Cells[0].Style = _style;
+	                            _row.Cells[1].Style = _style;
 	                        }
-
-	                        // Assumes the header row got two cells, which only happens when Params
-	                        // is not null.
-	                        _row.Cells[0].Style = _style;
-	                        _row.Cells[1].Style = _style;
 	                        #endregion
                             // Set true before each curve, so a close during an earlier curve is
                             // reset here.

@@ -496,7 +496,7 @@ namespace common_proc
                 }
             }
             string[] argPreviewWnd = { tH, tV, ConverterParam, "Settings.Default.Device",
-                "Settings.Default.Tester" };
+                "Settings.Default.Tester", "°" };
 
             var pos = tabControl1.SelectedIndex;
 
@@ -1065,6 +1065,8 @@ namespace common_proc
 
         private void Closing_Table(object sender, CancelEventArgs e)
         {
+            if (string.IsNullOrEmpty(PathXamlGraphFile))
+                return;
             var fi = new FileInfo(PathXamlGraphFile);
             if (fi.Exists)
             {
