@@ -855,17 +855,17 @@ namespace R64_ANKA_AVPA_PRM
                                                 // RF attenuation is measured relative to the level
                                                 // recorded at step 5. The point is drawn on graph 1
                                                 // at X = threshold in dB, and stored in
-                                                // Param10..Param14 by threshold index.
+                                                // Param30..Param34 by threshold index.
                                                 double d = 20 * Math.Log10(dIzm_In / proc.CheckZero(dUувч));
                                                 oxypGraph_AFC.AddPointToGraph(1, N[iCountN], d);
 
                                                 switch (iCountN)
                                                 {
-                                                    case 0: Param10 = d.ToString(); break;
-                                                    case 1: Param11 = d.ToString(); break;
-                                                    case 2: Param12 = d.ToString(); break;
-                                                    case 3: Param13 = d.ToString(); break;
-                                                    case 4: Param14 = d.ToString(); break;
+                                                    case 0: Param30 = d.ToString(); break;
+                                                    case 1: Param31 = d.ToString(); break;
+                                                    case 2: Param32 = d.ToString(); break;
+                                                    case 3: Param33 = d.ToString(); break;
+                                                    case 4: Param34 = d.ToString(); break;
                                                 }
 
                                                 st = String.Format("-на график  затух увч = {0} дБ, Uизм {2} В, Uвыд = {3}/{5} В, Uувч {6} шаг {4}", d, dFtek / 1000, dIzm_In, dUout, iStep, dIzm_Out, dUувч);
@@ -887,17 +887,17 @@ namespace R64_ANKA_AVPA_PRM
                                 Dispatcher.Invoke(new Action(() =>
                                 {
                                     // IF attenuation is relative to the step 6 level and goes to
-                                    // graph 2 and Param15..Param19.
+                                    // graph 2 and Param35..Param39.
                                     double d = 20 * Math.Log10(dIzm_In / proc.CheckZero(dUпч));
                                     oxypGraph_AFC.AddPointToGraph(2, N[iCountN], d);
 
                                     switch (iCountN)
                                     {
-                                        case 0: Param15 = d.ToString(); break;
-                                        case 1: Param16 = d.ToString(); break;
-                                        case 2: Param17 = d.ToString(); break;
-                                        case 3: Param18 = d.ToString(); break;
-                                        case 4: Param19 = d.ToString(); break;
+                                        case 0: Param35 = d.ToString(); break;
+                                        case 1: Param36 = d.ToString(); break;
+                                        case 2: Param37 = d.ToString(); break;
+                                        case 3: Param38 = d.ToString(); break;
+                                        case 4: Param39 = d.ToString(); break;
                                     }
                                     st = String.Format("-на график  затух пч = {0} дБ, Uизм {2} В, Uвыд = {3}/{5} В, Uпч {6} шаг {4}", d, dFtek / 1000, dIzm_In, dUout, iStep, dIzm_Out, dUпч);
 
