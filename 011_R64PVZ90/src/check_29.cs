@@ -1246,7 +1246,7 @@ namespace R64_PVZ_90
                         //дошли до максимума
                         if (dFtek > Math.Max(dF2, dF1) + dStepF / 2)
                         {
-                            bo3db = true;
+                            bo3db = false;
                             _3dB_Click(zatFpr);
                             onStart(null, null);
                             boStop = true;
@@ -1727,9 +1727,8 @@ namespace R64_PVZ_90
         /// </summary>
         private void _3dB_Click(double M)
         {
-            // The flag is toggled before use. Do() sets it to true just before calling, so the
-            // level ends up as Minimum + 3, which is the extreme attenuation of the curve plus 3
-            // dB.
+            // The flag is toggled before use. Do() sets it to false just before calling, so the
+            // level ends up as Maximum - 3, 3 dB under the peak of the curve.
             bo3db = !bo3db;
             if (oxypGraph_AFC != null && oxypGraph_AFC.AssertGraph(0))
             {
