@@ -460,7 +460,7 @@ namespace RetomHF64_HAND
                             wc.CancelAsync();
                         };
 
-                        wc.DownloadFileAsync(new Uri("http://www.vendor.example/userfiles/file/product/retom-vch/RETOM-HF64.exe"), System.IO.Path.GetTempPath() + RetomHF64_HAND.Properties.Resources.stNameFileInstall);
+                        wc.DownloadFileAsync(new Uri("https://www.vendor.example/userfiles/file/product/retom-vch/RETOM-HF64.exe"), System.IO.Path.GetTempPath() + RetomHF64_HAND.Properties.Resources.stNameFileInstall);
                     }
                 }
 
