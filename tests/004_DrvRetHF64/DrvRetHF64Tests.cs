@@ -169,6 +169,16 @@ namespace Tests.P004
             Assert.Equal(50, adc.CorrectParametr(ref u, (byte)syrefen_const.ConstSost.sUefCurInput, (byte)syrefen_const.diap.Diap_hi), 9);
         }
 
+        [Fact]
+        public void Adc2LowFrequencyAcVoltageOnLoUsesTheLoTable()
+        {
+            // Без загрузки коэффициентов: Lo - 0..3 В, Hi - 0..300 В на 0..1024
+            var adc = new _ADC2_();
+            adc.ParamADC.bPribor_AC_DC = (byte)syrefen_const.AC_or_DC.AC;
+            double u = 512;
+            Assert.Equal(1.5, adc.CorrectParametr(ref u, (byte)syrefen_const.ConstSost.sUefInput, (byte)syrefen_const.diap.Diap_lo), 9);
+        }
+
         [Theory]
         [InlineData(1, 1.5, 2, true)]    // выше 1.3 на нижнем пределе - вверх
         [InlineData(2, 1.0, 1, true)]    // ниже 1.2 на верхнем - вниз
