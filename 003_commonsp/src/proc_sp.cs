@@ -791,8 +791,9 @@ namespace common_sp
                                           System.Windows.Controls.ListBox lb_Список_проверок
                                           )
         {
-            // Merges the per-command pages into one report under %temp%\dynamics\retomhf64 and
-            // fills it through PrepareDataHTML in full mode. It then closes the html and body tags
+            // Merges the per-command pages, each filled through PrepareDataHTML in full mode, into
+            // one report under %temp%\dynamics\retomhf64 below the header written first, and fills
+            // the merged file once more, keeping that header. It then closes the html and body tags
             // and opens the result in Word, or opens its folder when Word is not installed.
             // Failures are written to the console only.
             string tempPath = System.Environment.GetEnvironmentVariable("temp") + "\\dynamics\\retomhf64\\";
@@ -819,6 +820,7 @@ namespace common_sp
 						"<head>",
 						"<meta http-equiv=\"Content-Language\" content=\"ru\">",
 						"<meta http-equiv=\"Content-Type\" content=\"text/html; charset=windows-1251\">",
+						"<link rel=\"stylesheet\" href=\"html.css\" type=\"text/css\" media=\"all\" />",
 						" ",
 						"</head>",
 						},
@@ -848,7 +850,7 @@ namespace common_sp
                                 if (!String.IsNullOrEmpty(path) && File.Exists(path))
                                 {
                                     //read html file in string
-                                    string[] filesHTML = File.ReadAllLines(path, System.Text.Encoding.GetEncoding(1251));
+                                    string[] filesHTML = File.ReadAllLines(PrepareDataHTML(path, PathStartApp, Data, true), System.Text.Encoding.GetEncoding(1251));
                                     //write string in file
                                     File.AppendAllLines(fullPathFilenameDest, filesHTML, System.Text.Encoding.GetEncoding(1251));
                                 }
@@ -871,7 +873,7 @@ namespace common_sp
                                 fullPathFilenameDest_store = PrepareDataHTML(fullPathFilenameDest,
                                                                                   PathStartApp,
                                                                                   Data,
-                                                                                  true);
+                                                                                  false);
                             }
                             catch (System.Exception)
                             {
