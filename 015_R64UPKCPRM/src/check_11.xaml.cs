@@ -1026,13 +1026,13 @@ namespace R64_UPKC_PRM
         }
 
         /// <summary>
-        /// Saving overwrites Param2 and Param3 with the current live reading, replacing the step-3
-        /// threshold result.
+        /// Saving overwrites the warning threshold (Param3 in V, Param4 in dB) with the current
+        /// live reading, replacing the step-3 threshold result.
         /// </summary>
         public override void onSave(object sender, RoutedEventArgs e)
         {
-            Param2 = Uizm.ToString();
-            Param3 = UizmdB.ToString();
+            Param3 = Uizm.ToString();
+            Param4 = UizmdB.ToString();
         }
 
 
