@@ -647,30 +647,37 @@ namespace common_proc
 
             #endregion
   
-            #region   готовим данные
-
-            var stPath = ((string)obj);
-            OxyPlot.Reporting.Report r = CreateReport(stPath);
-            ReportStyle reportStyle = new ReportStyle("Arial", "Verdana", "Courier New")
+            // A failure while the report is built or written must still set the stop flag below;
+            // otherwise the caller's wait loop never ends.
+            try
             {
-                FigureTextFormatString = "График {0}. {1}",
-                TableCaptionFormatString = "Таблица {0}. {1}"
-            };
+                #region   готовим данные
 
-            #endregion
-
-            // The report writer runs on the UI thread through Dispatcher.Invoke, and this worker
-            // thread blocks until it finishes. The UI thread must keep pumping messages while it
-            // waits, which printMenuitem_Click_Word does with DoEvents; otherwise the two threads
-            // would wait on each other forever.
-            Dispatcher.Invoke(new Action(() =>
-            {
-                using (WordDocumentReportWriter writer = new OxyPlot.OpenXml.WordDocumentReportWriter(stPath))
+                var stPath = ((string)obj);
+                OxyPlot.Reporting.Report r = CreateReport(stPath);
+                ReportStyle reportStyle = new ReportStyle("Arial", "Verdana", "Courier New")
                 {
-                    writer.WriteReport(r, reportStyle);
-                    writer.Save();
-                }
-            }));
+                    FigureTextFormatString = "График {0}. {1}",
+                    TableCaptionFormatString = "Таблица {0}. {1}"
+                };
+
+                #endregion
+
+                // The report writer runs on the UI thread through Dispatcher.Invoke, and this worker
+                // thread blocks until it finishes. The UI thread must keep pumping messages while it
+                // waits, which printMenuitem_Click_Word does with DoEvents; otherwise the two threads
+                // would wait on each other forever.
+                Dispatcher.Invoke(new Action(() =>
+                {
+                    using (WordDocumentReportWriter writer = new OxyPlot.OpenXml.WordDocumentReportWriter(stPath))
+                    {
+                        writer.WriteReport(r, reportStyle);
+                        writer.Save();
+                    }
+                }));
+            }
+            catch (Exception ee)
+            { Console.WriteLine(ee); }
 
             boThread_WR_Stop = true;
         }
@@ -698,7 +705,7 @@ namespace common_proc
                 double.TryParse(xlsApp.Version, NumberStyles.Float, Ci, out version);
                 xlsApp.Workbooks.Add();
                
-                var d1 = DateTime.Now.ToShortDateString(); 
+                var d1 = DateTime.Now.ToShortDateString().Replace('/', '.'); // Excel forbids '/' in a sheet name
                 dynamic sheet = xlsApp.ActiveSheet;
                 sheet.Name = d1;
 
@@ -829,7 +836,7 @@ namespace common_proc
                 double.TryParse(xlsApp.Version, NumberStyles.Float, Ci, out version);
                 xlsApp.Workbooks.Add();
 
-                var d1 = DateTime.Now.ToShortDateString();
+                var d1 = DateTime.Now.ToShortDateString().Replace('/', '.'); // Excel forbids '/' in a sheet name
 
                 dynamic sheet = xlsApp.ActiveSheet;
                 sheet.Name = d1;
