@@ -27,7 +27,8 @@ namespace R64_ALVEVEL_P3CK
 
         /// <summary>
         /// Each call appends the default items. Callers that need a fresh set must call Clear
-        /// first, as Load does. The first argument is the check number that Load matches on.
+        /// first, as Load does. The first argument is the check number that Load matches on. Number
+        /// 11 appears twice, with 6 and 10.
         /// </summary>
         public void Init()
         {
@@ -45,6 +46,7 @@ namespace R64_ALVEVEL_P3CK
             this.Add(new ListParamProverka(6, 40, 0));   
             this.Add(new ListParamProverka(9, 40, 2));           
             this.Add(new ListParamProverka(10,15, 0));
+            this.Add(new ListParamProverka(11, 10, 0));
             this.Add(new ListParamProverka(13, 10, 0));     
             this.Add(new ListParamProverka(14, 15, 2));
             this.Add(new ListParamProverka(15, 15, 2));
@@ -266,6 +268,9 @@ namespace R64_ALVEVEL_P3CK
                             Init();
 
                             ushort ui_N_P = 0;
+                            // Init lists number 11 twice, and Save writes both. Each PUNKT fills the
+                            // first item of its number that this block has not filled yet.
+                            HashSet<ListParamProverka> readItems = new HashSet<ListParamProverka>();
                             bool boread_PUNKT = true;
                             // After a PUNKT has been left by stepping onto the next PUNKT start
                             // tag, boread_PUNKT is false, so the loop handles that tag without
@@ -299,7 +304,7 @@ namespace R64_ALVEVEL_P3CK
                                             continue;
                                         }
                                         
-                                        ListParamProverka listParamProverka = this.FirstOrDefault(t => t.byNumberProv == ui_N_P);
+                                        ListParamProverka listParamProverka = this.FirstOrDefault(t => t.byNumberProv == ui_N_P && readItems.Add(t));
                                         if (listParamProverka == null)
                                         {
                                             // A check number that Init does not know is appended

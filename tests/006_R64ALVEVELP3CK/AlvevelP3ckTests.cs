@@ -78,6 +78,22 @@ namespace Tests.P006
             Assert.Equal(new System.Windows.Point(1000, -3.5), loaded[1].CollectionPoints.Single());
         }
 
+        // Init lists number 11 twice and Save writes both records: each comes back into its own item.
+        [Fact]
+        public void BothRecordsOfARepeatedCheckNumberComeBack()
+        {
+            string file = Path.GetTempFileName();
+            var data = new ALVEVEL_P3CK_Param_and_Result();
+            data.Where(t => t.byNumberProv == 11).First().CollectionParam[0] = "12.5";
+            data.Where(t => t.byNumberProv == 11).Last().CollectionParam[0] = "7";
+            Assert.True(data.Save(file));
+
+            var loaded = new ALVEVEL_P3CK_Param_and_Result();
+            Assert.True(loaded.Load(file));
+            File.Delete(file);
+            Assert.Equal(new[] { "12.5", "7" }, loaded.Where(t => t.byNumberProv == 11).Select(t => t.CollectionParam[0]));
+        }
+
         // check_21 (record 0xE6) measures step i at CommandFreq[i] and writes row i's results into slots
         // 3*bNum-2..3*bNum, which 230.html shows as command bNum: as check_21 builds the table, row i is command i + 1.
         [Fact]
