@@ -725,7 +725,7 @@ namespace R64_AKA_KEDR_PRM
                                         // dividing by the ADC constant and taking the square root
                                         // gives the RMS. The divisor depends on message, so the
                                         // 121 and 180 paths pick different constants.
-                                        _dU_ = Math.Sqrt(_res / ((message == 121) ? (uint)Constants.DIV_RMS_ADC1 : (uint)Constants.DIV_RMS_ADC2));
+                                        _dU_ = Math.Sqrt(_res / ((message == 121) ? Constants.DIV_RMS_ADC1 : Constants.DIV_RMS_ADC2));
                                     }
                                     if (T1 == TypeCode.Double)
                                     {
@@ -773,7 +773,7 @@ namespace R64_AKA_KEDR_PRM
                                  if (T1 == TypeCode.UInt64)
                                  {
                                      ulong _res = (ulong)oParam1;
-                                     _dU_ = Math.Sqrt(_res / ((message == 121) ? (uint)Constants.DIV_RMS_ADC1 : (uint)Constants.DIV_RMS_ADC2));
+                                     _dU_ = Math.Sqrt(_res / ((message == 121) ? Constants.DIV_RMS_ADC1 : Constants.DIV_RMS_ADC2));
                                  }
                                  if (T1 == TypeCode.Double)
                                  {
