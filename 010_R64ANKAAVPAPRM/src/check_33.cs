@@ -1213,8 +1213,9 @@ namespace R64_ANKA_AVPA_PRM
                                         #endregion
                                         #region Проверка входов
                                         // The input check runs on step 1 only. It waits through
-                                        // five notifications before comparing D1, then stops the
-                                        // run or moves to step 2.
+                                        // five notifications before comparing D1, then may stop
+                                        // the run. It leaves the step to Do, as step 1 is still
+                                        // measuring its frequency.
                                         if (iStep == 1)
                                         {
                                             if (iCount < 5)
@@ -1222,8 +1223,7 @@ namespace R64_ANKA_AVPA_PRM
                                             else
                                             {
                                                 // If D1 equals the stored D1_e, the run is stopped
-                                                // with a warning. Otherwise the sweep moves on to
-                                                // step 2.
+                                                // with a warning.
                                                 if (D1 == D1_e)
                                                 {
                                                     MessageBoxEx.Show("Начальное состояние D1 отличается от заданного", "Внимание !!!", MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK, 10000);
@@ -1233,8 +1233,6 @@ namespace R64_ANKA_AVPA_PRM
                                                         false;
                                                     onStart(null, null);
                                                 }
-                                                else
-                                                    iStep = 2;
                                             }
                                         }
                                         #endregion

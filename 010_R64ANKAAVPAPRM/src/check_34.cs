@@ -1026,9 +1026,9 @@ namespace R64_ANKA_AVPA_PRM
                                                     {
                                                         // The reading at the УВЧ point is kept as the
                                                         // reference for the step 9 attenuation and is stored
-                                                        // in Param1.
+                                                        // in Param40.
                                                         dUувч = dIzm_In;
-                                                        Param1 = dIzm_In.ToString();
+                                                        Param40 = dIzm_In.ToString();
                                                         _boStart_ = false;
                                                         MessageBoxEx.Show("Подключите измеритель Вход 1 к ПРМ1 ПЧ - Земля", "Внимание !!!", MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK, 100000);
                                                         iStep = 6;
@@ -1047,7 +1047,7 @@ namespace R64_ANKA_AVPA_PRM
                                                         // step 10. iCountN restarts at the first threshold,
                                                         // and the voltage step becomes 2.5 × UstepM.
                                                         dUпч = dIzm_In;
-                                                        Param2 = dIzm_In.ToString();
+                                                        Param41 = dIzm_In.ToString();
                                                         _boStart_ = false;
                                                         MessageBoxEx.Show("Подключите измеритель Вход 1 к ЛФ Вых - Земля", "Внимание !!!", MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK, 100000);
                                                         Ustep = UstepM * 2.5;
@@ -1124,25 +1124,25 @@ namespace R64_ANKA_AVPA_PRM
                                                         // The УВЧ attenuation at this threshold is taken
                                                         // relative to dUувч and plotted on graph 1 at X =
                                                         // threshold dB. Thresholds 0–4 go to
-                                                        // Param10–Param14.
+                                                        // Param30–Param34.
                                                         double zat = 20 * Math.Log10(dIzm_In / proc.CheckZero(dUувч));
                                                         oxypGraph_AFC.AddPointToGraph(1, N[iCountN], zat);
                                                         switch (iCountN)
                                                         {
                                                             case 0:
-                                                                Param10 = zat.ToString();
+                                                                Param30 = zat.ToString();
                                                                 break;
                                                             case 1:
-                                                                Param11 = zat.ToString();
+                                                                Param31 = zat.ToString();
                                                                 break;
                                                             case 2:
-                                                                Param12 = zat.ToString();
+                                                                Param32 = zat.ToString();
                                                                 break;
                                                             case 3:
-                                                                Param13 = zat.ToString();
+                                                                Param33 = zat.ToString();
                                                                 break;
                                                             case 4:
-                                                                Param14 = zat.ToString();
+                                                                Param34 = zat.ToString();
                                                                 break;
                                                         }
                                                         string stt = string.Format("-на график  затух увч = {0} дБ, Uизм {2} В, Uвыд = {3}/{5} В, Uувч {6} шаг {4}", zat, dFtek / 1000, dIzm_In, dUout, iStep, dIzm_Out, dUувч);
@@ -1162,25 +1162,25 @@ namespace R64_ANKA_AVPA_PRM
                                                     {
                                                         // The ПЧ attenuation is taken relative to dUпч and
                                                         // plotted on graph 2. Thresholds 0–4 go to
-                                                        // Param15–Param19.
+                                                        // Param35–Param39.
                                                         double zat = 20 * Math.Log10(dIzm_In / proc.CheckZero(dUпч));
                                                         oxypGraph_AFC.AddPointToGraph(2, N[iCountN], zat);
                                                         switch (iCountN)
                                                         {
                                                             case 0:
-                                                                Param15 = zat.ToString();
+                                                                Param35 = zat.ToString();
                                                                 break;
                                                             case 1:
-                                                                Param16 = zat.ToString();
+                                                                Param36 = zat.ToString();
                                                                 break;
                                                             case 2:
-                                                                Param17 = zat.ToString();
+                                                                Param37 = zat.ToString();
                                                                 break;
                                                             case 3:
-                                                                Param18 = zat.ToString();
+                                                                Param38 = zat.ToString();
                                                                 break;
                                                             case 4:
-                                                                Param19 = zat.ToString();
+                                                                Param39 = zat.ToString();
                                                                 break;
                                                         }
                                                         string stt = string.Format("-на график  затух пч = {0} дБ, Uизм {2} В, Uвыд = {3}/{5} В, Uпч {6} шаг {4}", zat, dFtek / 1000, dIzm_In, dUout, iStep, dIzm_Out, dUпч);
@@ -1591,12 +1591,6 @@ namespace R64_ANKA_AVPA_PRM
                     {
                         Dispatcher.Invoke(new Action(() =>
                         {
-                            // Each generator step also advances iStep while the step machine is
-                            // running (iStep > 0).
-                            if (iStep > 0)
-                            {
-                                iStep++;
-                            }
                             bool boret = false;
                             double freq = double.NaN;
 

@@ -1101,7 +1101,7 @@ namespace R64_ANKA_AVPA_PRM
                 {
                   dUувч = dIzm_In;
 
-                  Param1 = dIzm_In.ToString();
+                  Param41 = dIzm_In.ToString();
                   _boStart_ = false;
                   MessageBoxEx.Show("Подключите измеритель Вход 1 к ПРМ1 ПЧ - Земля", "Внимание !!!",
                         MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK, 100000, false);
@@ -1120,7 +1120,7 @@ namespace R64_ANKA_AVPA_PRM
                 {
                   iCountN = 0;
                   dUпч = dIzm_In;
-                  Param2 = dIzm_In.ToString();
+                  Param42 = dIzm_In.ToString();
                   _boStart_ = false;
                   MessageBoxEx.Show("Подключите измеритель Вход 1 к ЛФ Вых - Земля", "Внимание !!!",
                         MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK, 100000, false);
@@ -1200,25 +1200,25 @@ namespace R64_ANKA_AVPA_PRM
                 Dispatcher.Invoke(new Action(() =>
                 {
                   // Attenuation relative to the stored УВЧ voltage is plotted on graph 1 at x =
-                  // N[iCountN]. The table cells are Param10 to Param14.
+                  // N[iCountN]. The results go to Param31 to Param35.
                   double zatPch = 20.0 * Math.Log10(dIzm_In / proc.CheckZero(dUувч, tolerance: .000001));
                   oxypGraph_AFC.AddPointToGraph(1, N[iCountN], zatPch);
                   switch (iCountN)
                   {
                     case 0:
-                      Param10 = zatPch.ToString();
+                      Param31 = zatPch.ToString();
                       break;
                     case 1:
-                      Param11 = zatPch.ToString();
+                      Param32 = zatPch.ToString();
                       break;
                     case 2:
-                      Param12 = zatPch.ToString();
+                      Param33 = zatPch.ToString();
                       break;
                     case 3:
-                      Param13 = zatPch.ToString();
+                      Param34 = zatPch.ToString();
                       break;
                     case 4:
-                      Param14 = zatPch.ToString();
+                      Param35 = zatPch.ToString();
                       break;
                     default:
                       break;
@@ -1247,25 +1247,25 @@ namespace R64_ANKA_AVPA_PRM
                 Dispatcher.Invoke(new Action(() =>
                 {
                   // The same calculation relative to the ПЧ voltage goes on graph 2 and into
-                  // Param15 to Param19.
+                  // Param36 to Param40.
                   double zatPch = 20.0 * Math.Log10(dIzm_In / proc.CheckZero(dUпч, tolerance: .000001));
                   oxypGraph_AFC.AddPointToGraph(2, N[iCountN], zatPch);
                   switch (iCountN)
                   {
                     case 0:
-                      Param15 = zatPch.ToString();
+                      Param36 = zatPch.ToString();
                       break;
                     case 1:
-                      Param16 = zatPch.ToString();
+                      Param37 = zatPch.ToString();
                       break;
                     case 2:
-                      Param17 = zatPch.ToString();
+                      Param38 = zatPch.ToString();
                       break;
                     case 3:
-                      Param18 = zatPch.ToString();
+                      Param39 = zatPch.ToString();
                       break;
                     case 4:
-                      Param19 = zatPch.ToString();
+                      Param40 = zatPch.ToString();
                       break;
                     default:
                       break;
@@ -1718,10 +1718,6 @@ namespace R64_ANKA_AVPA_PRM
           {
             Dispatcher.Invoke(new Action(() =>
             {
-              // Each frequency change also advances iStep once it is above zero.
-              if (iStep > 0)
-                iStep++;
-
               bool boResult_Parse = false; double res1 = double.NaN;
 
               // In the point phase, frequencies come from Param10 to Param18 in turn. A value that
